@@ -1,0 +1,121 @@
+using QuaviRex.Data;
+using QuaviRex.Options;
+using QuaviRex.Prefs;
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Windows.Controls;
+
+namespace QuaviRex.Pages {
+	/// <summary>
+	/// Base for settings screens: supplies category and layout choices and tracks changes to
+	/// general preferences while the page is loaded.
+	/// </summary>
+	public abstract class BaseSettingsPage : BasePage {
+		#region --------------> Private Variables <--------------
+		private const string TAG = "BaseSettingsPage";
+
+		private List<BaseOption<string>> _DefaultCategoryOptions;
+		private List<UIFormatOption> _UIFormatOptions;
+
+		private String _SearchText;
+		#endregion
+
+		protected SettingPages.SettingsPage SettingsPage {
+			get {
+				// Non-null only when hosted in MainWindow with a SettingsPage in its content
+				// frame.
+				if (this.ParentWindow != null && this.ParentWindow is MainWindow) {
+					return ((MainWindow)ParentWindow).NavigationBarControl.ContentFrame.Content as SettingPages.SettingsPage;
+				}
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// Built once per page and cached; later category changes are not reflected until a new
+		/// page is created.
+		/// </summary>
+		public List<BaseOption<string>> DefaultCategoryOptions {
+			get {
+				if (_DefaultCategoryOptions == null) {
+					_DefaultCategoryOptions = new List<BaseOption<string>>();
+					// The first choice has an empty key, meaning the active category filter is
+					// used.
+					_DefaultCategoryOptions.Add(new BaseOption<string>(App.GetString("DefaultCategoryActiveCategoryFilter"), ""));
+
+					// Ordered by specialCode descending so special categories come before the
+					// rest, then by name.
+					using (var table = App.DB.Categories.GetRecords(null, null, "specialCode DESC, clxcategory ASC")) {
+						if (table != null && table.Rows.Count > 0) {
+							foreach (System.Data.DataRow row in table.Rows) {
+								long lspecialCode = (long)row["specialCode"];
+								// Categories with special code 90 are never offered.
+								if (lspecialCode == 90)
+									continue;
+								String sCategory = row["clxcategory"] as String;
+								String sCategoryKey = sCategory;
+								// Special code 100 is shown with a localized label and stored as
+								// "-", the same value as the unfiled filter.
+								if (lspecialCode == 100) {
+									sCategory = App.GetString("CategoryUnfiled");
+									sCategoryKey = "-";
+								}
+								_DefaultCategoryOptions.Add(new BaseOption<string>(sCategory, sCategoryKey));
+							}
+						}
+					}
+				}
+				return _DefaultCategoryOptions;
+			}
+		}
+
+		public List<UIFormatOption> UIFormatOptions {
+			get {
+				if (_UIFormatOptions == null) {
+					_UIFormatOptions = UIFormatOption.All;
+				}
+				return _UIFormatOptions;
+			}
+		}
+
+		public String SearchText {
+			get {
+				return _SearchText;
+			}
+			set {
+				_SearchText = value;
+				OnPropertyChanged("SearchText");
+			}
+		}
+
+		public virtual Boolean UseCenteredLayout {
+			get {
+				// The centered layout is used only when the new setting display style is selected.
+				return (Prefs != null && Prefs.General.SettingDisplayStyle == GeneralPrefs.SettingDisplayStyleOption.New) ? true : false;
+			}
+		}
+
+		public BaseSettingsPage() {
+		}
+
+		protected override void OnLoaded() {
+			base.OnLoaded();
+			if (Prefs != null) {
+				// Paired with the removal in OnUnloaded so the preferences object does not keep
+				// this page alive.
+				Prefs.General.OnPreferenceChanged += General_OnPreferenceChanged;
+			}
+		}
+
+		protected override void OnUnloaded() {
+			base.OnUnloaded();
+			if (Prefs != null) {
+				Prefs.General.OnPreferenceChanged -= General_OnPreferenceChanged;
+			}
+		}
+
+		private void General_OnPreferenceChanged(object source, BasePrefs.PreferenceChangedArgs e) {
+		}
+	}
+}
