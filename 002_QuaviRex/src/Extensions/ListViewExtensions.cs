@@ -1,4 +1,3 @@
-using QuaviRex.Common.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

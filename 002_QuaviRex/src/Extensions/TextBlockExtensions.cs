@@ -814,7 +814,7 @@ namespace QuaviRex.Extensions
             textBlock.SetValue(CopyTextProperty, sValue);
         }
 
-        public static string GetCopyText(DependencyObject textBlock)
+        public static string GetCopyText(this DependencyObject textBlock)
         {
             return textBlock.GetValue(CopyTextProperty) as string;
         }

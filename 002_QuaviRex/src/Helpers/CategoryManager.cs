@@ -416,10 +416,10 @@ namespace QuaviRex.Helpers
                         case BaseTable.RecordType.Contact:
                             bAdd = pCategoryInfo.IsContactCategory;
                             break;
-                        case BaseTable.RecordType.List:
+                        case BaseTable.RecordType.Task:
                             bAdd = pCategoryInfo.IsTaskCategory;
                             break;
-                        case BaseTable.RecordType.Events:
+                        case BaseTable.RecordType.Event:
                             bAdd = pCategoryInfo.IsCalendarCategory;
                             break;
                         case BaseTable.RecordType.Memo:

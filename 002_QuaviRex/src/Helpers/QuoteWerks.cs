@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Documents;
 using System.Data;
-using QuaviRex.Analytics;
 using static QuoteWerksHelper.Record;
 using QuaviRex.Options;
 

@@ -9,7 +9,7 @@ using System.Net.NetworkInformation;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using static QuaviRex.Helpers.Utility;
+using static QuaviRex.Utility;
 using System.Windows.Documents;
 using QuaviRex;
 using System.Diagnostics.Eventing.Reader;

@@ -4,9 +4,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Diagnostics;
-using static QuaviRex.Helpers.CsHelper;
-using static QuaviRex.Helpers.OSHelper;
-using static QuaviRex.Helpers.FileHelper;
 using QuaviRex.Database;
 using QuaviRex.Prefs;
 using System.Collections.Generic;
@@ -559,23 +556,17 @@ namespace QuaviRex.Helpers
             int iRecordType = 0;
             switch (recordType)
             {
-                case BaseTable.RecordType.Appointment:
+                case BaseTable.RecordType.Event:
                     iRecordType = 'A';
                     break;
                 case BaseTable.RecordType.Contact:
                     iRecordType = 'D';
                     break;
-                case BaseTable.RecordType.Call:
+                case BaseTable.RecordType.Task:
                     iRecordType = 'T';
                     break;
                 case BaseTable.RecordType.Memo:
                     iRecordType = 'M';
-                    break;
-                case BaseTable.RecordType.CustomMessage:
-                    iRecordType = 'X';
-                    break;
-                case BaseTable.RecordType.Signature:
-                    iRecordType = 'Y';
                     break;
                 case BaseTable.RecordType.History:
                     iRecordType = 'H';
