@@ -22,6 +22,17 @@ namespace QuaviRex.Helpers
   {
     public const string TAG = nameof(SellazaPipeHelper);
 
+    /// <summary>
+    /// First parameter of a message from the add-in: OutlookData is followed by the message id
+    /// and a text, OutlookCommand by the id only. The values share the numbering of the
+    /// DJOWMessage ids that travel in the first parameter too.
+    /// </summary>
+    public enum DataType
+    {
+      OutlookData = 4,
+      OutlookCommand = 5
+    }
+
     // Largest message accepted from the pipe
     const int MaxMessageSize = 268435456;
 
