@@ -8,7 +8,7 @@ namespace QuoteWerks
     /// A local COM interop definition matched by GUID; members are bound by DispId, so those
     /// numbers must match the product's type library.
     /// </summary>
-    [ComImport, Guid("F9645556-065C-457E-86BE-6FB4328DDCA8"), TypeIdentifier]
+    [ComImport, Guid("F9645556-065C-457E-86BE-6FB4328DDCA8")]
     public interface _Application
     {
         [MethodImpl(MethodImplOptions.InternalCall), DispId(1610809352)]
@@ -48,12 +48,10 @@ namespace QuoteWerks
     //
     // Summary:
     //     Triggered after a document is opened
-    [TypeIdentifier("a612fade-1457-11d8-862d-0002b387f5bc", "QuoteWerks.__Application_AfterOpenDocumentEventHandler")]
     public delegate void __Application_AfterOpenDocumentEventHandler();
 
     //
     // Summary:
     //     Triggered after a document is saved
-    [TypeIdentifier("a612fade-1457-11d8-862d-0002b387f5bc", "QuoteWerks.__Application_AfterSaveDocumentEventHandler")]
     public delegate void __Application_AfterSaveDocumentEventHandler([In] short iResult);
 }

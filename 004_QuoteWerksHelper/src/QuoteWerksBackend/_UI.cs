@@ -7,7 +7,7 @@ namespace QuoteWerksBackend
     /// <summary>
     /// Backend interop definition matched by GUID and bound by DispId.
     /// </summary>
-    [ComImport, Guid("DBDB2ECF-16E0-11D9-862D-0002B387F5BC"), TypeIdentifier]
+    [ComImport, Guid("DBDB2ECF-16E0-11D9-862D-0002B387F5BC")]
     public interface _UI
     {
         [DispId(1745027078)]

@@ -15,6 +15,64 @@ namespace QuoteWerksHelper
 
         private QuoteWerks.Application App;
 
+        /// <summary>
+        /// Instances registered while the program was not running; Helper.Launch connects them
+        /// once it runs.
+        /// </summary>
+        private static readonly List<Events> Pending = new List<Events>();
+
+        #endregion
+
+        #region Register
+
+        /// <summary>
+        /// Connects the program's AfterSaveDocument and AfterOpenDocument events to this instance.
+        /// When the program is not running, the instance waits until Helper.Launch starts it.
+        /// </summary>
+        public void RegisterForEvents()
+        {
+            lock (Pending)
+            {
+                if (App != null)
+                    return;
+
+                App = Helper.App;
+                if (App != null)
+                {
+                    App.AfterSaveDocument += App_AfterSaveDocument;
+                    App.AfterOpenDocument += App_AfterOpenDocument;
+                    Pending.Remove(this);
+                }
+                else if (!Pending.Contains(this))
+                {
+                    Pending.Add(this);
+                }
+            }
+        }
+
+        public void UnregisterForEvents()
+        {
+            lock (Pending)
+            {
+                Pending.Remove(this);
+                if (App != null)
+                {
+                    App.AfterSaveDocument -= App_AfterSaveDocument;
+                    App.AfterOpenDocument -= App_AfterOpenDocument;
+                    App = null;
+                }
+            }
+        }
+
+        internal static void RegisterPending()
+        {
+            lock (Pending)
+            {
+                foreach (Events events in Pending.ToArray())
+                    events.RegisterForEvents();
+            }
+        }
+
         #endregion
 
         #region Custom Events

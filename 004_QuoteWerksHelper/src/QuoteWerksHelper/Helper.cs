@@ -40,7 +40,13 @@ namespace QuoteWerksHelper
                     // does not start one.
                     App = Interaction.GetObject(null, "QuoteWerks.Application") as QuoteWerks.Application;
                 }
-                catch { }
+                catch
+                {
+                    // Without COM the null path always fails; the program's class then refuses
+                    // creation unless it is running.
+                    if (NoCom)
+                        try { App = Interaction.GetObject("", "QuoteWerks.Application") as QuoteWerks.Application; } catch { }
+                }
                 return App;
             }
         }
@@ -70,6 +76,9 @@ namespace QuoteWerksHelper
                 }
                 catch
                 {
+                    // Without COM the ProgID is looked up by creating the class that has it.
+                    if (NoCom)
+                        try { return Interaction.CreateObject("QuoteWerksBackend.Installations") != null; } catch { }
                 }
                 return false;
             }
@@ -128,6 +137,8 @@ namespace QuoteWerksHelper
                 }
 
                 bSuccess = (App != null);
+                if (bSuccess)
+                    Events.RegisterPending();
             }
             catch (Exception ex)
             {
@@ -242,11 +253,8 @@ namespace QuoteWerksHelper
                     if (iResult >= 0)
                     {
                         bSuccess = true;
+                        Log.Debug(TAG, "OpenDocument() succeeded");
                     }
-
-                    // This message is logged whenever the product was reachable, even when the
-                    // open failed.
-                    Log.Debug(TAG, "OpenDocument() succeeded");
                 }
             }
             catch (Exception ex)
@@ -313,6 +321,7 @@ namespace QuoteWerksHelper
                     }
 
                     Log.Debug(TAG, "LogCurrentRecord()\r\n" + sb.ToString());
+                    bSuccess = true;
                 }
             }
             catch (Exception ex)
@@ -320,7 +329,6 @@ namespace QuoteWerksHelper
                 Log.Error(TAG, "LogCurrentRecord()", ex);
             }
 
-            // The return value is false on every path.
             return bSuccess;
         }
 
@@ -451,6 +459,7 @@ namespace QuoteWerksHelper
                             // it is passed as false, false, true.
                             App.DocFunctions.SetDocumentHeaderValue(sField, values[sField], (count2 >= count));
                         }
+                        bSuccess = true;
                     }
                 }
 
@@ -461,7 +470,6 @@ namespace QuoteWerksHelper
                 Log.Error(TAG, "UpdateCurrentRecord()", ex);
             }
 
-            // The return value is false on every path, including successful writes.
             return bSuccess;
         }
 
@@ -481,6 +489,7 @@ namespace QuoteWerksHelper
                 if (App != null)
                 {
                     App.BringToFocus();
+                    bSuccess = true;
                 }
             }
             catch (Exception ex)
@@ -488,7 +497,6 @@ namespace QuoteWerksHelper
                 Log.Error(TAG, "Focus()", ex);
             }
 
-            // The return value is false on every path, even after the window is brought to focus.
             return bSuccess;
         }
 
