@@ -310,14 +310,14 @@ namespace QuaviRex.Database
             {
                 if (sWhere.Length > 0)
                     sWhere += DbHelper.OPERATOR_AND;
-                sWhere += Tasks.Fields.ALARMDATETIME + " > " + DbHelper.PARAM;
+                sWhere += Tasks.Fields.ALARM_TIME + " > " + DbHelper.PARAM;
                 whereParams.Add((ToDateTime(dtStart, true)).ToString());
             }
             if (dtEnd != DateTime.MinValue && dtEnd != DateTime.MaxValue)
             {
                 if (sWhere.Length > 0)
                     sWhere += DbHelper.OPERATOR_AND;
-                sWhere += Tasks.Fields.ALARMDATETIME + " < " + DbHelper.PARAM;
+                sWhere += Tasks.Fields.ALARM_TIME + " < " + DbHelper.PARAM;
                 whereParams.Add((ToDateTime(dtEnd, true)).ToString());
             }
 
@@ -359,8 +359,8 @@ namespace QuaviRex.Database
             long lKeepDate = ToDateTime(dt.AddDays(-7), true);
 
             lAlarmTime = (long)record[InternalEvents.Fields.COL_ALARM_INSTANCE];
-            lLastSnooze = (long)record[InternalEvents.Fields.COL_LAST_SNOOZE];
-            lLastSnoozeTime = (long)record[InternalEvents.Fields.COL_LAST_SNOOZE_TIME];
+            lLastSnooze = (long)record[InternalEvents.Fields.COL_LASTSNOOZE];
+            lLastSnoozeTime = (long)record[InternalEvents.Fields.COL_LASTSNOOZETIME];
             // A snooze taken after the scheduled instance moves the alarm to snooze time plus
             // snooze length. For example, a snooze at T with length 300000 gives T + 300000, in
             // the same units ToDateTime produces.
@@ -372,7 +372,7 @@ namespace QuaviRex.Database
             if (lAlarmTime != 0 && lAlarmTime > lKeepDate)
             {
                 // Set the foreign records
-                newRecord.Add(Fields.PARENTID, record[InternalEvents.Fields.COL_MASTER_ID]); // Event ID
+                newRecord.Add(Fields.PARENTID, record[InternalEvents.Fields.COL_MASTER]); // Event ID
                 newRecord.Add(Fields.PARENTID2, record[InternalEvents.Fields.COL_ID]); // Internal Event ID;
 
                 // Copy basic record information
@@ -382,8 +382,8 @@ namespace QuaviRex.Database
                 // uses this flag to choose between clearing and advancing.
                 newRecord.Add(Fields.ISRECURRING, string.IsNullOrWhiteSpace(record[InternalEvents.Fields.COL_RRULE] as string) ? 0 : 1);
                 newRecord.Add(Fields.PRIVATE, record[InternalEvents.Fields.COL_PRIVATE]);
-                newRecord.Add(Fields.START_TIME, record[InternalEvents.Fields.COL_START_UTC]);
-                newRecord.Add(Fields.ALLDAY, record[InternalEvents.Fields.COL_ISALLDAY]);
+                newRecord.Add(Fields.START_TIME, record[InternalEvents.Fields.COL_START_TIME_UTC]);
+                newRecord.Add(Fields.ALLDAY, record[InternalEvents.Fields.COL_ALL_DAY]);
                 // The display day is local midnight of today, not the event's own day.
                 newRecord.Add(Fields.DISPLAYDAY, lDisplayDay);
                 newRecord.Add(Fields.MULTICATEGORY, record[InternalEvents.Fields.COL_MULTICATEGORY]);
@@ -425,8 +425,8 @@ namespace QuaviRex.Database
             // The three alarm and snooze keys are required; a missing key throws, and a non-long
             // value fails the cast.
             lAlarmTime = (long)record[InternalEvents.Fields.ALARM_INSTANCE];
-            lLastSnooze = (long)record[InternalEvents.Fields.LAST_SNOOZE];
-            lLastSnoozeTime = (long)record[InternalEvents.Fields.LAST_SNOOZE_TIME];
+            lLastSnooze = (long)record[InternalEvents.Fields.LASTSNOOZE];
+            lLastSnoozeTime = (long)record[InternalEvents.Fields.LASTSNOOZETIME];
             if (lLastSnoozeTime != 0 && lLastSnoozeTime > lAlarmTime)
             {
                 lAlarmTime = lLastSnoozeTime + lLastSnooze;
@@ -449,8 +449,8 @@ namespace QuaviRex.Database
                 newRecord.Add(Fields.LOCATION, record[InternalEvents.Fields.LOCATION]);
                 newRecord.Add(Fields.ISRECURRING, string.IsNullOrWhiteSpace(record[InternalEvents.Fields.RRULE] as string) ? 0 : 1);
                 newRecord.Add(Fields.PRIVATE, record[InternalEvents.Fields.PRIVATE]);
-                newRecord.Add(Fields.START_TIME, record[InternalEvents.Fields.START_UTC]);
-                newRecord.Add(Fields.ALLDAY, record[InternalEvents.Fields.ISALLDAY]);
+                newRecord.Add(Fields.START_TIME, record[InternalEvents.Fields.START_TIME_UTC]);
+                newRecord.Add(Fields.ALLDAY, record[InternalEvents.Fields.ALL_DAY]);
                 newRecord.Add(Fields.DISPLAYDAY, lDisplayDay);
                 newRecord.Add(Fields.MULTICATEGORY, record[InternalEvents.Fields.MULTICATEGORY]);
 
@@ -487,7 +487,7 @@ namespace QuaviRex.Database
             long lDisplayDay = ToDateTime(new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0, 0, DateTimeKind.Local), true);
             long lKeepDate = ToDateTime(dt.AddDays(-7), true);
 
-            lAlarmTime = (long)record[Tasks.Fields.COL_ALARMDATETIME];
+            lAlarmTime = (long)record[Tasks.Fields.COL_ALARMTIME];
             if (lAlarmTime != 0 && lAlarmTime > lKeepDate)
             {
                 // Set the foreign record
@@ -496,9 +496,9 @@ namespace QuaviRex.Database
                 // Copy basic record info
                 newRecord.Add(Fields.NAME, record[Tasks.Fields.COL_SUBJECT]);
                 newRecord.Add(Fields.LOCATION, record[Tasks.Fields.COL_LOCATION]);
-                newRecord.Add(Fields.ISRECURRING, string.IsNullOrWhiteSpace(record[Tasks.Fields.COL_RECURRENCERULE] as string) ? 0 : 1);
+                newRecord.Add(Fields.ISRECURRING, string.IsNullOrWhiteSpace(record[Tasks.Fields.COL_RRULE] as string) ? 0 : 1);
                 newRecord.Add(Fields.PRIVATE, record[Tasks.Fields.COL_PRIVATE]);
-                newRecord.Add(Fields.START_TIME, record[Tasks.Fields.COL_STARTTIMESTAMP]);
+                newRecord.Add(Fields.START_TIME, record[Tasks.Fields.COL_DUEDATE]);
                 // Tasks are always treated as all-day.
                 newRecord.Add(Fields.ALLDAY, 1L);
                 newRecord.Add(Fields.DISPLAYDAY, lDisplayDay);
@@ -514,7 +514,7 @@ namespace QuaviRex.Database
                     newRecord.Add(Fields.USERID, record.GetInt64(Tasks.Fields.COL_USERID));
                 }
 
-                newRecord.Add(Fields.PROJECT, record[Tasks.Fields.COL_PROJECTNAME]);
+                newRecord.Add(Fields.PROJECT, record[Tasks.Fields.COL_PROJECT]);
                 newRecord.Add(Fields.RECORD_TYPE, (long)RecordType.Task);
                 newRecord.Add(Fields.MODIFIED, 0);
                 newRecord.Add(Fields.CREATEDATE, ToDateTime(DateTime.UtcNow, true));
@@ -560,16 +560,16 @@ namespace QuaviRex.Database
             // Update the alarm time on the event
             newRecord.Clear();
             newRecord.Add(InternalEvents.Fields.ALARM_INSTANCE, lSnoozeTime);
-            newRecord.Add(InternalEvents.Fields.MODIFIEDHH, ToDateTime(DateTime.UtcNow, true));
+            newRecord.Add(InternalEvents.Fields.MODIFIED_HH, ToDateTime(DateTime.UtcNow, true));
             tableInternalEvents.UpdateRecord(lInternalEventID, newRecord);
 
             // Update the last snooze time
             newRecord.Clear();
             // The snooze length and snooze start are stored on the event, which is why
             // AddInternalEventAlarm can recompute the time after a rebuild.
-            newRecord.Add(Events.Fields.LAST_SNOOZE, lSnoozeTimeMS);
-            newRecord.Add(Events.Fields.LAST_SNOOZE_TIME, ToDateTime(dtNow, true));
-            newRecord.Add(Events.Fields.MODIFIEDHH, ToDateTime(DateTime.UtcNow, true));
+            newRecord.Add(Events.Fields.LASTSNOOZE, lSnoozeTimeMS);
+            newRecord.Add(Events.Fields.LASTSNOOZETIME, ToDateTime(dtNow, true));
+            newRecord.Add(Events.Fields.MODIFIED_HH, ToDateTime(DateTime.UtcNow, true));
             tableEvents.UpdateRecord(lEventID, newRecord);
 
             // Update the alarm
@@ -609,9 +609,9 @@ namespace QuaviRex.Database
 
             // Update the alarm time on the task
             newRecord.Clear();
-            newRecord.Add(Tasks.Fields.ALARMDATETIME, lSnoozeTime);
-            newRecord.Add(Tasks.Fields.LAST_SNOOZE, lSnoozeTimeMS);
-            newRecord.Add(Tasks.Fields.MODIFIEDHH, ToDateTime(DateTime.UtcNow, true));
+            newRecord.Add(Tasks.Fields.ALARM_TIME, lSnoozeTime);
+            newRecord.Add(Tasks.Fields.LASTSNOOZE, lSnoozeTimeMS);
+            newRecord.Add(Tasks.Fields.MODIFIED_HH, ToDateTime(DateTime.UtcNow, true));
             tableTasks.UpdateRecord(lTaskID, newRecord);
 
             // Update the alarm
@@ -691,7 +691,7 @@ namespace QuaviRex.Database
             // Remove the alarm time from the event
             newRecord.Clear();
             newRecord.Add(InternalEvents.Fields.ALARM_INSTANCE, 0L);
-            newRecord.Add(InternalEvents.Fields.MODIFIEDHH, ToDateTime(DateTime.UtcNow, true));
+            newRecord.Add(InternalEvents.Fields.MODIFIED_HH, ToDateTime(DateTime.UtcNow, true));
             tableInternalEvents.UpdateRecord(lInternalEventID, newRecord);
 
             // Remove the alarm minute setting from the event, or set it to the next value
@@ -699,8 +699,8 @@ namespace QuaviRex.Database
             // -1 in the alarm minutes marks the event as having no alarm.
             if (!bIsRecurring)
             {
-                newRecord.Add(Events.Fields.ALARMMINS, -1L);
-                newRecord.Add(Events.Fields.MODIFIEDHH, ToDateTime(DateTime.UtcNow, true));
+                newRecord.Add(Events.Fields.ALARM_MINS, -1L);
+                newRecord.Add(Events.Fields.MODIFIED_HH, ToDateTime(DateTime.UtcNow, true));
                 tableEvents.UpdateRecord(lEventID, newRecord);
             }
             else
@@ -708,7 +708,7 @@ namespace QuaviRex.Database
                 long lLastEventDateTime = 0, lNextAlarmTime = 0;
 
                 // Get the start time for the current internal event
-                using (DataTable internalEvent = tableInternalEvents.GetRecord(lInternalEventID, InternalEvents.Fields.START_UTC))
+                using (DataTable internalEvent = tableInternalEvents.GetRecord(lInternalEventID, InternalEvents.Fields.START_TIME_UTC))
                 {
                     if (internalEvent != null && internalEvent.Rows.Count > 0)
                     {
@@ -721,7 +721,7 @@ namespace QuaviRex.Database
                 if (lLastEventDateTime != 0)
                 {
                     // Get the next internal event
-                    using (DataTable internalEvent = tableInternalEvents.GetRecords(new string[] { InternalEvents.Fields.START_UTC }, InternalEvents.Fields.START_UTC + DbHelper.OPERATOR_GREATER_THAN + DbHelper.PARAM + DbHelper.OPERATOR_AND + InternalEvents.Fields.MASTER_ID + DbHelper.OPERATOR_EQUAL + DbHelper.PARAM, new string[] { lLastEventDateTime.ToString(), lEventID.ToString() }, InternalEvents.Fields.START_UTC + DbHelper.OPERATOR_ASC))
+                    using (DataTable internalEvent = tableInternalEvents.GetRecords(new string[] { InternalEvents.Fields.START_TIME_UTC }, InternalEvents.Fields.START_TIME_UTC + DbHelper.OPERATOR_GREATER_THAN + DbHelper.PARAM + DbHelper.OPERATOR_AND + InternalEvents.Fields.MASTER_ID + DbHelper.OPERATOR_EQUAL + DbHelper.PARAM, new string[] { lLastEventDateTime.ToString(), lEventID.ToString() }, InternalEvents.Fields.START_TIME_UTC + DbHelper.OPERATOR_ASC))
                     {
                         if (internalEvent != null && internalEvent.Rows.Count > 0)
                         {
@@ -729,8 +729,8 @@ namespace QuaviRex.Database
                         }
                     }
 
-                    newRecord.Add(Events.Fields.MIN_ALARM_TIME, lNextAlarmTime);
-                    newRecord.Add(Events.Fields.MODIFIEDHH, ToDateTime(DateTime.UtcNow, true));
+                    newRecord.Add(Events.Fields.MINALARMTIME, lNextAlarmTime);
+                    newRecord.Add(Events.Fields.MODIFIED_HH, ToDateTime(DateTime.UtcNow, true));
                     tableEvents.UpdateRecord(lEventID, newRecord);
                 }
             }
@@ -783,7 +783,7 @@ namespace QuaviRex.Database
             // Set values on the task, clear out the alarm or move to next recurring value
             long lTaskStartDate = 0;
             bool bIsUsingTimestampToRecur = false;
-            using (DataTable task = tableTasks.GetRecord(lTaskID, new string[] { Tasks.Fields.ALARMDATETIME, Tasks.Fields.ORIGINALALARM, Tasks.Fields.RECURRENCESTARTDATE, Tasks.Fields.STARTTIMESTAMP }))
+            using (DataTable task = tableTasks.GetRecord(lTaskID, new string[] { Tasks.Fields.ALARM_TIME, Tasks.Fields.ORIGINAL_ALARM, Tasks.Fields.RECURRENCE_START_DATE, Tasks.Fields.DUE_TIME }))
             {
                 if (task != null && task.Rows.Count > 0)
                 {
@@ -807,23 +807,23 @@ namespace QuaviRex.Database
                 }
             }
             newRecord.Clear();
-            newRecord.Add(Tasks.Fields.ALARMDATETIME, 0L);
-            newRecord.Add(Tasks.Fields.MODIFIEDHH, ToDateTime(DateTime.UtcNow, true));
+            newRecord.Add(Tasks.Fields.ALARM_TIME, 0L);
+            newRecord.Add(Tasks.Fields.MODIFIED_HH, ToDateTime(DateTime.UtcNow, true));
             // Not recurring and no start time, clear the original alarm
             if (!bIsRecurring && lStartTime == 0)
             {
-                newRecord.Add(Tasks.Fields.ORIGINALALARM, 0);
+                newRecord.Add(Tasks.Fields.ORIGINAL_ALARM, 0);
             }
             // Otherwise save the original alarm setting
             else if (lOriginalAlarm > 0)
             {
-                newRecord.Add(Tasks.Fields.ORIGINALALARM, lOriginalAlarm);
+                newRecord.Add(Tasks.Fields.ORIGINAL_ALARM, lOriginalAlarm);
             }
 
             // Use the start timestamp as the recurrence start date
             if (bIsUsingTimestampToRecur)
             {
-                newRecord.Add(Tasks.Fields.RECURRENCESTARTDATE, lTaskStartDate);
+                newRecord.Add(Tasks.Fields.RECURRENCE_START_DATE, lTaskStartDate);
             }
 
             tableTasks.UpdateRecord(lTaskID, newRecord);

@@ -9,14 +9,7 @@ using System.Threading;
 using Newtonsoft.Json.Linq;
 using QuaviRex.Extensions;
 using QuaviRex.Controls;
-using QuaviRex.Models;
-using QuaviRex.Interface;
-using QuaviRex.Windows;
-using QuaviRex.Utilities;
-using DejaOfficePC.Utilities;
 using System.Data;
-using DejaOfficePC.UserControls;
-using DejaOfficePC.Windows;
 using QuaviRex.Prefs;
 
 namespace QuaviRex.Database
@@ -552,6 +545,21 @@ namespace QuaviRex.Database
             return GetRecords(GetFields(), null, null, null);
         }
 
+        public DataTable GetRecords(String[] sFields)
+        {
+            return GetRecords(sFields, null, null, null);
+        }
+
+        public DataTable GetRecords(String[] sFields, String sSelection)
+        {
+            return GetRecords(sFields, sSelection, null, null);
+        }
+
+        public DataTable GetRecords(String[] sFields, String sSelection, String[] sSelectionArgs)
+        {
+            return GetRecords(sFields, sSelection, sSelectionArgs, null);
+        }
+
         public DataTable GetRecords(List<long> listIds)
         {
             return GetRecords(GetFields(), listIds);
@@ -596,7 +604,7 @@ namespace QuaviRex.Database
         /// <summary>
         /// Retrieves records with matching ID
         /// </summary>
-        public DataTable GetRecord(long lID, String[] sFields)
+        public DataTable GetRecord(long lID, params String[] sFields)
         {
             if (lID == 0 && !IsIDZeroValid)
             {
@@ -3500,7 +3508,18 @@ namespace QuaviRex.Database
         public enum ClearNotifyType
         {
             ClearNotifyFlag = 0,
-            RemoveUser
+            RemoveUser,
+
+            // Names the callers use for the answer given to a notification: a decline takes the
+            // user off the record, every other answer only clears the notify flag.
+            ClearLabel = ClearNotifyFlag,
+            ClearReminder = ClearNotifyFlag,
+            Accepted = ClearNotifyFlag,
+            Declined = RemoveUser,
+            Completed = ClearNotifyFlag,
+            Cancel = ClearNotifyFlag,
+            Cleared = ClearNotifyFlag,
+            Dismissed = ClearNotifyFlag,
         }
 
         public DataTable GetEmptyTable()

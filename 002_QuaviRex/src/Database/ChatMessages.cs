@@ -1,4 +1,3 @@
-using QuaviRex.DejaOffice;
 using System.Data.Common;
 
 namespace QuaviRex.Database
@@ -18,7 +17,7 @@ namespace QuaviRex.Database
             "CREATE TABLE IF NOT EXISTS " + TABLE_NAME + "(" +
             "autoid" + " INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, " +
             "modifiedHH" + " INTEGER DEFAULT 0, " +
-            "recordType" + " INTEGER DEFAULT " + (int)RecordType.ChatMessages + ", " +
+            "recordType" + " INTEGER DEFAULT 102, " +
             "createDate" + " INTEGER DEFAULT 0, " +
             "userID" + " INTEGER DEFAULT 0, " +
             "message" + " TEXT DEFAULT '', " +

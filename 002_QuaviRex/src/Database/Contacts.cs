@@ -2092,6 +2092,16 @@ namespace QuaviRex.Database
             return sRet;
         }
 
+        /// <summary>Positions of the parts in the array SplitFullName returns.</summary>
+        public enum NameParts
+        {
+            Prefix = 0,
+            First = 1,
+            Middle = 2,
+            Last = 3,
+            Suffix = 4,
+        }
+
         public static string[] SplitFullName(string sFullName)
         {
             if (string.IsNullOrWhiteSpace(sFullName))

@@ -11,8 +11,6 @@ using System.Collections.Generic;
 using System.Windows.Documents;
 using System.Linq;
 using QuaviRex.Helpers;
-using DejaOfficePC;
-using QuaviRex.FirstTimeExperience;
 using static QuaviRex.Database.Categories;
 
 namespace QuaviRex.Database

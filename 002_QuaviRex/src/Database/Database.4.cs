@@ -455,7 +455,7 @@ namespace QuaviRex.Database
                     BaseTable.RecordType rType = (BaseTable.RecordType)(long)internalEventRow["internal_recordType"];
                     // A generated instance has no row of its own to keep a flag, so the master
                     // event is completed instead.
-                    if (rType == BaseTable.RecordType.Internal_FakeInstance) // This is a generated instance of a recurring gregorian event, so complete the actual master event
+                    if (rType == BaseTable.RecordType.Event) // Rows generated from an event carry its type (2), so complete the actual master event
                     {
                         lMasterEventId = (long)internalEventRow["master_id"];
                     }
@@ -542,7 +542,7 @@ namespace QuaviRex.Database
             values.Add("locMapFileOther", task[42]);
             values.Add("locMapType", task[40]);
             values.Add("type", (long)type);
-            values.Add("result", (long)Histories.ResultType.NotSet);
+            values.Add("result", (long)Histories.HistoryResult.Unsupported);
             values.Add("note", task[6]);
 
             DateTime dtStartTime    = BaseTable.ToDateTime((long)task[13]);
@@ -630,7 +630,7 @@ namespace QuaviRex.Database
             values["contactIds"]       = recordEvent[21] as string;
             values["contactNames"]     = recordEvent[22] as string;
             values["type"]             = (long)type;
-            values["result"]           = (long)Histories.ResultType.NotSet;
+            values["result"]           = (long)Histories.HistoryResult.Unsupported;
             values["note"]             = recordEvent[16];
             sLocation                  = recordEvent[17] as string;
             values["location"]         = sLocation;
@@ -721,7 +721,7 @@ namespace QuaviRex.Database
             values["contactIds"]       = recordInternalEvent[20] as string;
             values["contactNames"]     = recordInternalEvent["multiContactNames"] as string;
             values["type"]             = (long)type;
-            values["result"]           = (long)Histories.ResultType.NotSet;
+            values["result"]           = (long)Histories.HistoryResult.Unsupported;
             sLocation                  = recordInternalEvent[14] as string;
             values["location"]         = sLocation;
             DateTime eventStartTime    = BaseTable.ToDateTime((long)recordInternalEvent[4]);

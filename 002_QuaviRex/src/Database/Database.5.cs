@@ -4,8 +4,6 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.Text;
-using QuaviRex.Data;
-using QuaviRex.DatabaseTables;
 using QuaviRex.Extensions;
 using QuaviRex.Helpers;
 using Microsoft.Data.Sqlite;
@@ -785,10 +783,13 @@ Log.d(TAG, "RolloverTaskCalls()");
 				string sDatabasePath = System.IO.Path.Combine(DatabasePath);
 				string sPassword = Password;
 
-				SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_sqlcipher());
+				// SQLite3 Multiple Ciphers, set to read and write the SQLCipher 4 file format.
+				SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_sqlite3mc());
 
 				oConnection = new SqliteConnection("Data Source=" + sDatabasePath);
 				oConnection.Open();
+
+				new SqliteCommand("PRAGMA cipher = 'sqlcipher'; PRAGMA legacy = 4;", oConnection).ExecuteNonQuery();
 
 				SqliteCommand oCommand = new SqliteCommand("SELECT quote($password);", oConnection);
 				oCommand.Parameters.AddWithValue("$password", sPassword);

@@ -1,7 +1,3 @@
-using QuaviRex.Database.DejaOfficeEmail;
-using QuaviRex.Database.LibTest;
-using QuaviRex.Database.QuoteWerks;
-using QuaviRex.Database.SMS;
 using QuaviRex.Extensions;
 using QuaviRex.Helpers;
 using System;

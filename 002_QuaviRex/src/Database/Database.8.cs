@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
-using QuaviRex.Data;
 using QuaviRex.Extensions;
 using QuaviRex.Helpers;
 
@@ -24,8 +23,8 @@ namespace QuaviRex.Database
                 {
                     DataRow eventRow = tableEvents.Rows[0];
                     string sRRule = eventRow["rrule"] as String;
-                    string sTimeZone = eventRow[(int)Events.Fields.timeZone] as String;
-                    DateTime dtStartTimestampUTC = Events.ToDateTime((long)eventRow[(int)Events.Fields.startTimestampUTC]);
+                    string sTimeZone = eventRow[Events.Fields.COL_EVENT_TIMEZONE] as String;
+                    DateTime dtStartTimestampUTC = Events.ToDateTime((long)eventRow[Events.Fields.COL_START_TIME_UTC]);
                     if (!string.IsNullOrWhiteSpace(sRRule))
                     {
                         RecurringHelper rh = new RecurringHelper(sRRule, dtStartTimestampUTC, sTimeZone, null);

@@ -8,9 +8,7 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
-using QuaviRex.Database.Helpers;
 using QuaviRex.Extensions;
-using QuaviRex.Forms;
 using QuaviRex.Helpers;
 using Newtonsoft.Json;
 using Microsoft.Win32;
@@ -56,8 +54,8 @@ namespace QuaviRex.Database
             if (listInstances != null)
             {
                 sWhere = "type=? AND result=?";
-                listArgs.Add(BaseTable.HistoryType.Task.ToLongValue().ToString());
-                listArgs.Add(BaseTable.HistoryResult.Complete.ToLongValue().ToString());
+                listArgs.Add(((long)Histories.HistoryType.Task).ToString());
+                listArgs.Add(((long)Histories.HistoryResult.Completed).ToString());
             }
             else
             {
@@ -69,8 +67,8 @@ namespace QuaviRex.Database
 
                 listArgs.Add(BaseTable.ToDateTime(dtStartOfDay, true).ToString());
                 listArgs.Add(BaseTable.ToDateTime(dtEndOfDay, true).ToString());
-                listArgs.Add(BaseTable.HistoryType.Task.ToLongValue().ToString());
-                listArgs.Add(BaseTable.HistoryResult.Complete.ToLongValue().ToString());
+                listArgs.Add(((long)Histories.HistoryType.Task).ToString());
+                listArgs.Add(((long)Histories.HistoryResult.Completed).ToString());
             }
 
             listSubjects = new List<string>();
@@ -628,7 +626,7 @@ namespace QuaviRex.Database
 
                         // Older rows with no format but a real date are shown in the DateTimeDPC
                         // form.
-                        if (iFormat == ContactNotes.NoteFormat.NotSet && dtDate != DateTime.MinValue)
+                        if (iFormat == ContactNotes.NoteFormat.None && dtDate != DateTime.MinValue)
                             iFormat = ContactNotes.NoteFormat.DateTimeDPC;
 
                         string sAppendNote = NoteParser.NoteEntryToNote(sSubject, sBody, sType, dtDate, iFormat);
@@ -839,7 +837,7 @@ namespace QuaviRex.Database
                     }
                     break;
 
-                case BaseTable.RecordType.MemoLetter:
+                case BaseTable.RecordType.Memo:
                     {
                         Dictionary<string, object> dictUpdateMemo = new Dictionary<string, object>();
 

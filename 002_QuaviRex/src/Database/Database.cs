@@ -152,6 +152,41 @@ namespace QuaviRex.Database
             return db;
         }
 
+        /// <summary>
+        /// Opens the connection and creates every table that is not there yet (the statements are
+        /// all "IF NOT EXISTS", so an existing store is left as it is), then binds the UNICODE
+        /// collation. Indexes and later columns are added by VerifyIndexes and VerifyFields when
+        /// the tables are opened. Returns true: the store is ready for its first use.
+        /// </summary>
+        private bool CreateDatabase()
+        {
+            DBConnection = CreateConnection();
+            if (DBConnection == null)
+            {
+                throw new InvalidOperationException("CreateDatabase() no connection to " + DatabasePath);
+            }
+
+            string[] createTables = new string[]
+            {
+                Contacts.CREATE_TABLE, Events.CREATE_TABLE, Tasks.CREATE_TABLE, Memos.CREATE_TABLE,
+                Histories.CREATE_TABLE, InternalEvents.CREATE_TABLE, Preferences.CREATE_TABLE,
+                PriorityStrings.CREATE_TABLE, Categories.CREATE_TABLE, Userfields.CREATE_TABLE,
+                Alarms.CREATE_TABLE, Deleted.CREATE_TABLE, Expenses.CREATE_TABLE,
+                ExpenseCurrency.CREATE_TABLE, ExpenseMethods.CREATE_TABLE, ExpenseTypes.CREATE_TABLE,
+                Deals.CREATE_TABLE, DealStages.CREATE_TABLE, ActivityTypes.CREATE_TABLE,
+                Attachments.CREATE_TABLE, Users.CREATE_TABLE, Filters.CREATE_TABLE,
+                ChatConversations.CREATE_TABLE, ChatMessages.CREATE_TABLE, ContactNotes.CREATE_TABLE,
+                Templates.CREATE_TABLE,
+            };
+            foreach (string sCreateTable in createTables)
+            {
+                CreateTable(sCreateTable);
+            }
+
+            CreateCollations();
+            return true;
+        }
+
         private DbConnection CreateConnection()
         {
             DbConnection connection = null;

@@ -1,4 +1,3 @@
-using QuaviRex.DejaOffice;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 
-using QuaviRex.DejaOffice;
 using QuaviRex.Prefs;
 
 namespace QuaviRex.Database
@@ -35,9 +34,9 @@ namespace QuaviRex.Database
             "modifiedPC" + " INTEGER DEFAULT 0, " +
             "modifiedHH" + " INTEGER DEFAULT 0, " +
             "clxdeleted" + " INTEGER DEFAULT 0, " +
-            "recordType" + " INTEGER DEFAULT " + (long)RecordType.Deal + ", " +
+            "recordType" + " INTEGER DEFAULT 9, " +
             "multiCategory" + " TEXT DEFAULT '', " +
-            "status" + " INTEGER DEFAULT " + (int)Status.Open + ", " +
+            "status" + " INTEGER DEFAULT 1, " +
             "probability" + " INTEGER DEFAULT 0, " +
             "openDate" + " INTEGER DEFAULT 0, " +
             "private" + " INTEGER DEFAULT 0, " +

@@ -1,4 +1,3 @@
-using QuaviRex.DejaOffice;
 using System.Data.Common;
 
 namespace QuaviRex.Database
@@ -17,7 +16,7 @@ namespace QuaviRex.Database
         public const string CREATE_TABLE =
             "CREATE TABLE IF NOT EXISTS " + TABLE_NAME + "(" +
             "autoid" + " INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, " +
-            "recordType" + " INTEGER DEFAULT " + (int)BaseTable.RecordType.Unknown + ", " +
+            "recordType" + " INTEGER DEFAULT 0, " +
             "modifiedHH" + " INTEGER DEFAULT 0," +
             "recordId" + " INTEGER DEFAULT 0, " +
             "id" + " TEXT, " +

@@ -123,7 +123,7 @@ namespace QuaviRex.Database
             ", externalId TEXT" +
             ", clxcategory TEXT DEFAULT ''" +
             ", multiCategory TEXT DEFAULT ''" +
-            ", recordType INTEGER DEFAULT " + (int)RecordType.Expense +
+            ", recordType INTEGER DEFAULT 6" +
             ", modifiedPC INTEGER DEFAULT 0" +
             ", modifiedHH INTEGER DEFAULT 0" +
             ", private INTEGER DEFAULT 0" +

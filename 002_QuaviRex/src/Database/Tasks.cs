@@ -378,7 +378,7 @@ namespace QuaviRex.Database
             int iIndex = 0;
             Random random = new Random();
             Dictionary<string, object> map = new Dictionary<string, object>();
-            long lNow = ToDateTime(DateTime.Now, using_datetime_pretend: true);
+            long lNow = ToDateTime(DateTime.Now, bConvertToUTC: true);
 
             for (iIndex = 0; iIndex < iCount; iIndex++)
             {
@@ -396,7 +396,7 @@ namespace QuaviRex.Database
                 map[Fields.PRIORITY] = 2;
                 map[Fields.LOCATION] = "Location " + iIndex.ToString();
                 map[Fields.RECORD_TYPE] = GetRecordType();
-                map[Fields.DUE_TIME] = ToDateTime(date, using_datetime_pretend: true);
+                map[Fields.DUE_TIME] = ToDateTime(date, bConvertToUTC: true);
 
                 AddRecord(map);
             } 
@@ -690,7 +690,7 @@ namespace QuaviRex.Database
             dtDate = new DateTime(dtDate.Year, dtDate.Month, dtDate.Day, 12, 0, 0, 0, DateTimeKind.Utc);
             map[Fields.DUE_TIME] = ToDateTime(dtDate, true);
 
-            map[Fields.MODIFIED_HH] = ToDateTime(DateTime.Now, using_datetime_pretend: true);
+            map[Fields.MODIFIED_HH] = ToDateTime(DateTime.Now, bConvertToUTC: true);
 
             UpdateRecord(lTaskID, map);
         }
@@ -810,7 +810,7 @@ namespace QuaviRex.Database
 
                                         map = new Dictionary<string, object>();
                                         map[Fields.PRIORITY_STRING] = strNewPriority;
-                                        map[Fields.MODIFIED_HH] = ToDateTime(DateTime.UtcNow, using_datetime_pretend: true);
+                                        map[Fields.MODIFIED_HH] = ToDateTime(DateTime.UtcNow, bConvertToUTC: true);
                                         UpdateRecord(lIndex, map);
                                     }
                                     // Chaining from the computed value, not the stored one, means

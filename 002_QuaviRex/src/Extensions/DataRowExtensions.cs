@@ -24,6 +24,11 @@ namespace QuaviRex.Extensions
             return oValue.ToString();
         }
 
+        public static string GetString(this DataRow record, int columnIndex)
+        {
+            return GetString(record, columnIndex, null);
+        }
+
         public static string GetString(this DataRow record, int columnIndex, string sDefaultIfNull)
         {
             object oValue = record[columnIndex];
@@ -109,6 +114,11 @@ namespace QuaviRex.Extensions
                 return l == 1;
             }
             return bDefaultIfNull;
+        }
+
+        public static bool GetBool(this DataRow record, string sColumnName)
+        {
+            return GetBool(record, sColumnName, false);
         }
 
         public static long GetInt64(this DataRow record, int columnIndex)
