@@ -79,8 +79,9 @@ namespace QuaviRex.Helpers
             if (tz == null || !tz.SupportsDaylightSavingTime) { return null; }
             if (iYear <= 0) { iYear = DateTime.Now.Year; }
 
-            TimeZoneInfo.AdjustmentRule rule = tz.GetAdjustmentRules().FirstOrDefault(r => r.DateStart.Year <= iYear && r.DateEnd.Year >= iYear);
-            if (rule == null || rule.DaylightDelta == TimeSpan.Zero) { return null; }
+            // Some systems split a year into several rules, only one of them with a saving.
+            TimeZoneInfo.AdjustmentRule rule = tz.GetAdjustmentRules().FirstOrDefault(r => r.DateStart.Year <= iYear && r.DateEnd.Year >= iYear && r.DaylightDelta != TimeSpan.Zero);
+            if (rule == null) { return null; }
 
             return new DaylightTime(TransitionDate(rule.DaylightTransitionStart, iYear), TransitionDate(rule.DaylightTransitionEnd, iYear), rule.DaylightDelta);
         }
