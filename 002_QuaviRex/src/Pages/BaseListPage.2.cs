@@ -1,23 +1,15 @@
 using AWeberHelper;
-using Deja.Office;
-using QuaviRex.Application;
 using QuaviRex.Controls;
-using QuaviRex.Data;
 using QuaviRex.Database;
 using QuaviRex.Dialogs;
 using QuaviRex.Extensions;
 using QuaviRex.Helpers;
 using QuaviRex.Options;
 using QuaviRex.Pages.CategoryPages;
-using QuaviRex.Pages.OptionChoosePages;
-using QuaviRex.Pages.ToDoPages;
-using QuaviRex.Pages.ViewPages;
 using QuaviRex.Prefs;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using QuoteWerksHelper;
-using QuoteWerksHelper.Data;
-using QuoteWerksHelper.Interface.v1;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -35,9 +27,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
 using static QuaviRex.Database.BaseTable;
-using static QuaviRex.Pages.TitleBarButtonsPage;
-using static QuoteWerksHelper.QuoteData;
-using static QuoteWerksHelper.WebserviceHelp;
 
 namespace QuaviRex.Pages {
     public abstract partial class BaseListPage : BasePage, IRecordDisplayListWithViewEdit {

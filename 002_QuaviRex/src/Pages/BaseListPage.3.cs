@@ -11,7 +11,6 @@ namespace QuaviRex.Pages
     using QuaviRex.Helpers;
     using QuaviRex.Options;
     using QuaviRex.Dialogs;
-    using QuaviRex.Pages.CalendarPages;
     using QuaviRex.Prefs;
 
 

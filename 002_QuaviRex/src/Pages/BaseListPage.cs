@@ -9,33 +9,20 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using QuaviRex.Service;
 using Microsoft.Win32;
 using QuaviRex.Dialogs;
 using System.Windows.Navigation;
-using QuaviRex.Maps;
 using QuaviRex.Controls;
 using QuaviRex.Options;
 using QuaviRex.Helpers;
 using QuaviRex.Prefs;
 using QuaviRex.Pages.CategoryPages;
 using QuaviRex.Pages.ContactPages;
-using QuaviRex.Pages.RecordPages;
-using QuaviRex.Pages.GroupPages;
-using QuaviRex.Attachments;
-using static QuaviRex.Controls.DateTimeRangePicker;
-using static QuaviRex.Pages.CalendarListPage;
-using static QuaviRex.Pages.ContactPages.ContactListPage;
-using static QuaviRex.Pages.ContactPages.ContactPage;
-using static QuaviRex.Pages.RecordPages.RecordListPage;
-using static QuaviRex.Pages.TaskPages.TaskPage;
 using System.Threading;
 using System.Windows.Threading;
-using static QuaviRex.Controls.ProspectRoutesControl;
 using System.Windows.Documents;
 using System.Data.Common;
 using static QuaviRex.Controls.SearchListControl;
-using static QuaviRex.Controls.TimeZoneControl;
 
 namespace QuaviRex.Pages
 {
@@ -487,10 +474,8 @@ namespace QuaviRex.Pages
         #endregion Commands
 
 
-        public delegate void SelectionChangedHandler(ICollection<long> selectedIDs);
         public event SelectionChangedHandler SelectionChanged;
 
-        public delegate void DropDataConverterHandler(Type fromType, IDataObject data, out object from, out bool handled);
         public event DropDataConverterHandler DropDataConverter;
 
         public BaseListPage()

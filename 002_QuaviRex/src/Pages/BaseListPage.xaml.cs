@@ -7,11 +7,9 @@ using QuaviRex.Controls;
 using QuaviRex.Database;
 using QuaviRex.Dialogs;
 using QuaviRex.Extensions;
-using QuaviRex.Handlers;
 using QuaviRex.Helpers;
 using QuaviRex.Pages.CategoryPages;
 using QuaviRex.Prefs;
-using QuaviRex.Printing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -1,4 +1,3 @@
-using QuaviRex.Data;
 using QuaviRex.Options;
 using QuaviRex.Prefs;
 using System;
