@@ -20,19 +20,25 @@ namespace AWeberHelper
 
 		// API info
 
-		private const string ClientID = "YOUR_AWEBER_CLIENT_ID";
+		// The client id and server addresses are settable so that a run can point them at another
+		// server (e.g. a local stand-in); the defaults are the service's own.
+
+		public static string ClientID { get; set; } = "YOUR_AWEBER_CLIENT_ID";
 
 		private const string RedirectURL = "urn:ietf:wg:oauth:2.0:oob";
 
-		private const string AuthorizationURL = "https://auth.aweber.com/oauth2/authorize";
+		public static string AuthorizationURL { get; set; } = "https://auth.aweber.com/oauth2/authorize";
 
-		private const string OAuthTokenURL = "https://auth.aweber.com/oauth2/token";
+		public static string OAuthTokenURL { get; set; } = "https://auth.aweber.com/oauth2/token";
 
 		private const string Scopes = "account.read list.read list.write subscriber.read subscriber.write";
 
 		// URLS
 
-		private const string API_URL = "https://api.aweber.com/1.0";
+		public static string API_URL { get; set; } = "https://api.aweber.com/1.0";
+
+		// Opens the sign-in page; settable for a run without a browser, which then fetches the page itself.
+		public static Action<string> OpenBrowser { get; set; } = Utility.LaunchBrowserURL;
 
 		// OAuth2 variables
 
@@ -163,7 +169,7 @@ namespace AWeberHelper
 		public void LaunchAuthorizeOAuth()
 		{
 			// The state value is fixed and nothing in this class checks it on return.
-			Utility.LaunchBrowserURL(AuthorizationURL + "?client_id=" + WebUtility.UrlEncode(ClientID) + "&redirect_uri=" + WebUtility.UrlEncode(RedirectURL) +
+			OpenBrowser(AuthorizationURL + "?client_id=" + WebUtility.UrlEncode(ClientID) + "&redirect_uri=" + WebUtility.UrlEncode(RedirectURL) +
 				"&scope=" + WebUtility.UrlEncode(Scopes) + "&state=" + WebUtility.UrlEncode("12345") +
 				"&code_challenge=" + CodeChallenge + "&code_challenge_method=" + "S256");
 		}
@@ -208,9 +214,7 @@ namespace AWeberHelper
 					int nExpiresIn = json["expires_in"].ToObject<int>();
 
 					DateTime dt = DateTime.UtcNow;
-					// expires_in is added as minutes, so a value of 3600 sets expiry 60 hours
-					// ahead rather than one hour.
-					dtExpiresAtUTC = dt.AddMinutes(nExpiresIn);
+					dtExpiresAtUTC = dt.AddSeconds(nExpiresIn);
 
 					if (!string.IsNullOrWhiteSpace(sRefreshToken))
 					{
@@ -276,7 +280,7 @@ namespace AWeberHelper
 					int nExpiresIn = json["expires_in"].ToObject<int>();
 
 					DateTime dt = DateTime.UtcNow;
-					dtExpiresAtUTC = dt.AddMinutes(nExpiresIn);
+					dtExpiresAtUTC = dt.AddSeconds(nExpiresIn);
 
 					// must have a new refresh token for success case
 					if (!string.IsNullOrWhiteSpace(sNewRefreshToken))
@@ -667,9 +671,9 @@ namespace AWeberHelper
 							}
 						}
 					}
-					else
+					else if (sResult != null)
 					{
-						// An empty response body is taken as success.
+						// An empty response body is taken as success; null means no response.
 						bRetVal = true;
 					}
 				}
@@ -788,7 +792,7 @@ namespace AWeberHelper
 							bRetVal = true;
 						}
 					}
-					else
+					else if (sResult != null)
 					{
 						// An empty response body is taken as success, as in AddSubscriber.
 						bRetVal = true;
@@ -866,7 +870,8 @@ namespace AWeberHelper
 
 			// Offsets in the text are honoured and the result is normalised to UTC, e.g.
 			// "...T20:30:37+02:00" becomes 18:30:37 UTC.
-			if (DateTime.TryParse(sDate, out dt))
+			// JSON.NET has already turned the date into invariant text ("07/10/2020 20:30:37").
+			if (DateTime.TryParse(sDate, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out dt))
 			{
 				return dt.ToUniversalTime();
 			}
