@@ -16,6 +16,12 @@ namespace QuaviRex.Database
         // --------------------------------------------------------------------------------
         public const string CREATE_TABLE = "CREATE TABLE IF NOT EXISTS contactnotes(autoid INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, id TEXT, note TEXT DEFAULT '', subject TEXT DEFAULT '', modifiedPC INTEGER DEFAULT 0, modifiedHH INTEGER DEFAULT 0, clxdeleted INTEGER DEFAULT 0, recordType INTEGER DEFAULT 21000, private INTEGER DEFAULT 0, contactID INTEGER DEFAULT 0, date INTEGER DEFAULT 0, createDate INTEGER DEFAULT 0, noteType TEXT DEFAULT '', noteFormat INTEGER DEFAULT 0)";
 
+        /// <summary>Positions in a row read with ALL_FIELDS, under the names the record copy uses.</summary>
+        public enum FieldIndex
+        {
+            key = Fields.COL_PRIVATE,
+        }
+
         public class Fields
         {
             /// <summary>

@@ -310,6 +310,25 @@ namespace QuaviRex.Database
         public const string INDEX_CITYSTATELASTFIRSTCOMPANY = "CREATE INDEX IF NOT EXISTS IndexCityStateLastFirstCompany " +
             "ON contacts (COALESCE(nullif(addrCity1,''),nullif(addrState1,''),nullif(lastName,''),nullif(firstName,''),nullif(companyName,'')) COLLATE NOCASE)";
 
+        /// <summary>Positions in a row read with ALL_FIELDS, under the names the record copy uses.</summary>
+        public enum FieldIndex
+        {
+            Name = Fields.COL_FULLNAME,
+            CompanyName = Fields.COL_COMPANYNAME,
+            Categories = Fields.COL_MULTICATEGORY,
+            Title = Fields.COL_JOBTITLE,
+            Department = Fields.COL_DEPARTMENT,
+            AssistantName = Fields.COL_ASSISTANT_NAME,
+            Spouse = Fields.COL_SPOUSE,
+            Children = Fields.COL_CHILDREN,
+            Birthday = Fields.COL_BIRTHDAY,
+            Anniversary = Fields.COL_ANNIVERSARY,
+            Private = Fields.COL_PRIVATE,
+            LinkedName = Fields.COL_MULTICONTACTNAMES,
+            LinkedID = Fields.COL_MULTICONTACTIDS,
+            Notes = Fields.COL_NOTES,
+        }
+
         public class Fields
         {
             public const string ID = "autoid";

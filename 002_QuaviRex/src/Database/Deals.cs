@@ -82,6 +82,29 @@ namespace QuaviRex.Database
         /// position of its name in ALL_FIELDS, so adding or moving a field means updating both
         /// together.
         /// </summary>
+        /// <summary>Positions in a row read with ALL_FIELDS, under the names the record copy uses.</summary>
+        public enum FieldIndex
+        {
+            Title = Fields.COL_SUBJECT,
+            Category = Fields.COL_MULTICATEGORY,
+            Private = Fields.COL_PRIVATE,
+            OpenDate = Fields.COL_OPEN_DATE,
+            CloseDate = Fields.COL_ESTIMATED_CLOSE_DATE,
+            ActualCloseDate = Fields.COL_ACTUAL_CLOSE_DATE,
+            ExpensesTotal = Fields.COL_TOTAL,
+            ExpensesCurrency = Fields.COL_CURRENCY,
+            Source = Fields.COL_SOURCE,
+            Status = Fields.COL_STATUS,
+            Probability = Fields.COL_PROBABILITY,
+            Stage = Fields.COL_STAGE,
+            Custom1 = Fields.COL_USER1,
+            Custom2 = Fields.COL_USER2,
+            LinkedName = Fields.COL_MULTICONTACTNAMES,
+            LinkedID = Fields.COL_MULTICONTACTIDS,
+            Location = Fields.COL_LOCATION,
+            Notes = Fields.COL_NOTE,
+        }
+
         public new class Fields
         {
             public const string ID = "autoid";

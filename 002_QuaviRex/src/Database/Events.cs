@@ -37,6 +37,12 @@ namespace QuaviRex.Database
 
         public const BaseTable.RecordType Type = RecordType.Event;
 
+        /// <summary>Positions in a row read with ALL_FIELDS, under the names the record copy uses.</summary>
+        public enum FieldIndex
+        {
+            Notes = Fields.COL_NOTE,
+        }
+
         public class Fields
         {
             public const string ID = "autoid";

@@ -25,6 +25,13 @@ namespace QuaviRex.Database
             "createDate" + " INTEGER DEFAULT 0" +
             ")";
 
+        /// <summary>Positions in a row read with ALL_FIELDS, under the names the record copy uses.</summary>
+        public enum FieldIndex
+        {
+            type = Fields.COL_NAME,
+            multiplier = Fields.COL_DIGITS,
+        }
+
         public new class Fields
         {
             public const string ID = "_id";

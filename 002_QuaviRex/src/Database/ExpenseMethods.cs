@@ -26,6 +26,12 @@ namespace QuaviRex.Database
         public const String TABLE_NAME = "expense_methods";
         public const RecordType Type = RecordType.Unknown;
 
+        /// <summary>Positions in a row read with ALL_FIELDS, under the names the record copy uses.</summary>
+        public enum FieldIndex
+        {
+            Type = Fields.COL_NAME,
+        }
+
         public class Fields
         {
             public const String ID = "_id";

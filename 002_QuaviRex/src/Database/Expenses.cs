@@ -16,6 +16,23 @@ namespace QuaviRex.Database
 
         private const String TAG = "Expenses";
 
+        /// <summary>Positions in a row read with ALL_FIELDS, under the names the record copy uses.</summary>
+        public enum FieldIndex
+        {
+            layoutname = Fields.COL_VENDOR,
+            Category = Fields.COL_MULTICATEGORY,
+            ExpenseType = Fields.COL_TYPE,
+            Amount = Fields.COL_AMOUNT,
+            Currency = Fields.COL_CURRENCY,
+            Payment = Fields.COL_PAYMENT,
+            Date = Fields.COL_DATETIME,
+            Private = Fields.COL_PRIVATE,
+            LinkedName = Fields.COL_MULTICONTACTNAMES,
+            LinkedID = Fields.COL_MULTICONTACTIDS,
+            Location = Fields.COL_LOCATION,
+            Notes = Fields.COL_NOTE,
+        }
+
         public class Fields
         {
             public const String ID = "autoid";

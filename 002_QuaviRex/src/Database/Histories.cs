@@ -10,6 +10,24 @@ namespace QuaviRex.Database
 		private const String TAG = "Histories";
 
 
+		/// <summary>Positions in a row read with ALL_FIELDS, under the names the record copy uses.</summary>
+		public enum FieldIndex
+		{
+		    Notes = Fields.COL_SUBJECT,
+		    Category = Fields.COL_MULTICATEGORY,
+		    Type = Fields.COL_TYPE,
+		    Result = Fields.COL_RESULT,
+		    Date = Fields.COL_TIMESTAMP,
+		    Duration = Fields.COL_DURATION,
+		    Priority = Fields.COL_PRIORITY,
+		    PriorityString = Fields.COL_PRIORITY_STRING,
+		    Private = Fields.COL_PRIVATE,
+		    LinkedName = Fields.COL_CONTACTNAMES,
+		    LinkedID = Fields.COL_CONTACTIDS,
+		    Location = Fields.COL_LOCATION,
+		    Description = Fields.COL_NOTE,
+		}
+
 		public class Fields
 		{
 			public const String RECORDTYPE = "recordType";

@@ -121,6 +121,23 @@ namespace QuaviRex.Database
             // nothing to do
         }
 
+        /// <summary>Positions in a row read with ALL_FIELDS, under the names the record copy uses.</summary>
+        public enum FieldIndex
+        {
+            Title = Fields.COL_SUBJECT,
+            Categories = Fields.COL_MULTICATEGORY,
+            StartDate = Fields.COL_START_TIME_UTC,
+            EndDate = Fields.COL_END_TIME_UTC,
+            AllDayEvent = Fields.COL_ALL_DAY,
+            AlarmDue = Fields.COL_ALARM_INSTANCE,
+            Status = Fields.COL_COMPLETED,
+            Private = Fields.COL_PRIVATE,
+            LinkedName = Fields.COL_MULTICONTACTNAME,
+            LinkedID = Fields.COL_MULTICONTACTIDS,
+            Location = Fields.COL_LOCATION,
+            RRule = Fields.COL_RRULE,
+        }
+
         public class Fields
         {
             public const string ID = "_id";

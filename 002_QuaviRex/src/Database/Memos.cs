@@ -104,6 +104,19 @@ namespace QuaviRex.Database
             // nothing to do
         }
 
+        /// <summary>Positions in a row read with ALL_FIELDS, under the names the record copy uses.</summary>
+        public enum FieldIndex
+        {
+            Title = Fields.COL_SUBJECT,
+            Categories = Fields.COL_MULTICATEGORY,
+            LinkedName = Fields.COL_MULTICONTACTNAMES,
+            LinkedID = Fields.COL_MULTICONTACTIDS,
+            Private = Fields.COL_PRIVATE,
+            Location = Fields.COL_LOCATION,
+            Date = Fields.COL_DATE,
+            Memo = Fields.COL_NOTE,
+        }
+
         public class Fields
         {
             public const string ID = "autoid";

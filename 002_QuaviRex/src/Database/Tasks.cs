@@ -98,6 +98,28 @@ namespace QuaviRex.Database
             return Fields.ALL_FIELDS;
         }
 
+        /// <summary>Positions in a row read with ALL_FIELDS, under the names the record copy uses.</summary>
+        public enum FieldIndex
+        {
+            Title = Fields.COL_SUBJECT,
+            Categories = Fields.COL_MULTICATEGORY,
+            StartDate = Fields.COL_STARTDATE,
+            Due = Fields.COL_DUEDATE,
+            Alarm = Fields.COL_ALARMTIME,
+            Project = Fields.COL_PROJECT,
+            Priority = Fields.COL_PRIORITY,
+            PriorityString = Fields.COL_PRIORITY_STRING,
+            Status = Fields.COL_STATUS,
+            Complete = Fields.COL_COMPLETED,
+            PercentComplete = Fields.COL_PERCENT_COMPLETE,
+            Private = Fields.COL_PRIVATE,
+            LinkedName = Fields.COL_MULTICONTACTNAMES,
+            LinkedID = Fields.COL_MULTICONTACTIDS,
+            Location = Fields.COL_LOCATION,
+            RRule = Fields.COL_RRULE,
+            Notes = Fields.COL_NOTE,
+        }
+
         public class Fields
         {
             public const string ID                = "autoid";

@@ -46,6 +46,13 @@ namespace QuaviRex.Database
         }
 
 
+        /// <summary>Positions in a row read with ALL_FIELDS, under the names the record copy uses.</summary>
+        public enum FieldIndex
+        {
+            Name = Fields.COL_NAME,
+            Number = Fields.COL_USERINDEX,
+        }
+
         public class Fields
         {
             public const string ID          = "autoid";

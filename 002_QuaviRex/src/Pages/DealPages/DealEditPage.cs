@@ -240,14 +240,14 @@ namespace QuaviRex.Pages.DealPages
 			// only if the string is empty.
 			if (currencyId >= 0)
 			{
-				_DealTotalNumber = (decimal)GetFieldLong(Database.BaseTable.Deal.COLUMN_TOTAL, 0);
+				_DealTotalNumber = (decimal)GetFieldLong(Database.Deals.Fields.TOTAL, 0);
 			}
 			else
 			{
-				string dealTotalString = GetFieldString(Database.BaseTable.Deal.COLUMN_TOTAL_STRING, null);
+				string dealTotalString = GetFieldString(Database.Deals.Fields.TOTAL_STRING, null);
 				if (string.IsNullOrWhiteSpace(dealTotalString))
 				{
-					_DealTotalNumber = (decimal)GetFieldLong(Database.BaseTable.Deal.COLUMN_TOTAL, 0);
+					_DealTotalNumber = (decimal)GetFieldLong(Database.Deals.Fields.TOTAL, 0);
 				}
 				else
 				{
@@ -255,7 +255,7 @@ namespace QuaviRex.Pages.DealPages
 				}
 			}
 
-			string priceString = GetFieldString(Database.BaseTable.Deal.COLUMN_PRICE_STRING, null);
+			string priceString = GetFieldString(Database.Deals.Fields.PRICE_STRING, null);
 			PriceTotalAmount = priceString;
 
 			OnPropertyChanged(nameof(DealTotalAmount));
@@ -420,9 +420,9 @@ namespace QuaviRex.Pages.DealPages
 
 			if (!string.IsNullOrWhiteSpace(defaultCategories))
 			{
-				SetFieldString(Database.BaseTable.Deal.COLUMN_MULTICATEGORY, defaultCategories);
+				SetFieldString(Database.Deals.Fields.MULTICATEGORY, defaultCategories);
 				// The single category column holds the first item of the normalized list.
-				SetFieldString(Database.BaseTable.Deal.COLUMN_CATEGORY, Database.BaseTable.FirstInList(defaultCategories));
+				SetFieldString(Database.Deals.Fields.CATEGORY, Database.BaseTable.FirstInList(defaultCategories));
 			}
 		}
 
@@ -491,12 +491,12 @@ namespace QuaviRex.Pages.DealPages
 			// the field.
 			if (ProbabilityPrevious == -1 || ProbabilityPrevious == 100)
 			{
-				ProbabilityPrevious = GetFieldLong(Database.BaseTable.Deal.COLUMN_PROBABILITY, 0);
+				ProbabilityPrevious = GetFieldLong(Database.Deals.Fields.PROBABILITY, 0);
 			}
 
 			if (ActualCloseDatePrevious == -1)
 			{
-				ActualCloseDatePrevious = GetFieldLong(Database.BaseTable.Deal.COLUMN_ACTUALCLOSEDATE, 0);
+				ActualCloseDatePrevious = GetFieldLong(Database.Deals.Fields.ACTUAL_CLOSE_DATE, 0);
 			}
 
 			// Set the Probability field to either 100% (Closed - Sold) or 0% (Closed - Lost), or, for open statuses, restore Probability to what it 
@@ -508,21 +508,21 @@ namespace QuaviRex.Pages.DealPages
 				// 100 is not restored, because it is the value a closed-sold deal forces.
 				if (ProbabilityPrevious != -1 && ProbabilityPrevious != 100)
 				{
-					SetField(Database.BaseTable.Deal.COLUMN_PROBABILITY, ProbabilityPrevious);
+					SetField(Database.Deals.Fields.PROBABILITY, ProbabilityPrevious);
 				}
 
 				if (ActualCloseDatePrevious != -1)
 				{
-					SetField(Database.BaseTable.Deal.COLUMN_ACTUALCLOSEDATE, ActualCloseDatePrevious);
+					SetField(Database.Deals.Fields.ACTUAL_CLOSE_DATE, ActualCloseDatePrevious);
 				}
 				break;
 			case (long)Options.DealStatusOption.Type.Closed_Sold:
-				SetField(Database.BaseTable.Deal.COLUMN_PROBABILITY, 100);
-				SetField(Database.BaseTable.Deal.COLUMN_ACTUALCLOSEDATE, Database.BaseTable.ToDateTime(nowAsUtcMidday));
+				SetField(Database.Deals.Fields.PROBABILITY, 100);
+				SetField(Database.Deals.Fields.ACTUAL_CLOSE_DATE, Database.BaseTable.ToDateTime(nowAsUtcMidday));
 				break;
 			case (long)Options.DealStatusOption.Type.Closed_Lost:
-				SetField(Database.BaseTable.Deal.COLUMN_PROBABILITY, 0);
-				SetField(Database.BaseTable.Deal.COLUMN_ACTUALCLOSEDATE, Database.BaseTable.ToDateTime(nowAsUtcMidday));
+				SetField(Database.Deals.Fields.PROBABILITY, 0);
+				SetField(Database.Deals.Fields.ACTUAL_CLOSE_DATE, Database.BaseTable.ToDateTime(nowAsUtcMidday));
 				break;
 			default:
 				break;
@@ -588,7 +588,7 @@ namespace QuaviRex.Pages.DealPages
 		{
 			get
 			{
-				long currencySymbolId = GetFieldLong(Database.BaseTable.Deal.COLUMN_CURRENCY_ID, 0);
+				long currencySymbolId = GetFieldLong(Database.Deals.Fields.CURRENCY, 0);
 				long currencyDecimalPlaces = 0;
 				if (currencySymbolId >= 0)
 				{
@@ -612,7 +612,7 @@ namespace QuaviRex.Pages.DealPages
 				// Null, empty or "0" resets the total to 0.
 				if (value != null && value.Length > 0 && !value.Equals("0"))
 				{
-					long currencySymbolId = GetFieldLong(Database.BaseTable.Deal.COLUMN_CURRENCY_ID, 0);
+					long currencySymbolId = GetFieldLong(Database.Deals.Fields.CURRENCY, 0);
 					long currencyDecimalPlaces = 0;
 					if (currencySymbolId >= 0)
 					{
@@ -712,28 +712,28 @@ namespace QuaviRex.Pages.DealPages
 		{
 			base.AddDefaultContact(lContactID, sContactName, sMultiCategory, sLocation, sLocationName, sLocationCompany, sLocationStreet, sLocationCity, sLocationState, sLocationZip, sLocationCountry, lLocationMapType, sLocationMapFile, sLocationMapFileOther, dLocationLatitude, dLocationLongitude, bPrivate);
 
-			SetField(Database.BaseTable.Deal.COLUMN_MULTICONTACTID, Database.BaseTable.NormalizeList(lContactID.ToString()));
-			SetField(Database.BaseTable.Deal.COLUMN_MULTICONTACTNAME, Database.BaseTable.NormalizeList(sContactName));
-			SetField(Database.BaseTable.Deal.COLUMN_MULTICATEGORY, Database.BaseTable.NormalizeList(sMultiCategory));
+			SetField(Database.Deals.Fields.MULTICONTACTIDS, Database.BaseTable.NormalizeList(lContactID.ToString()));
+			SetField(Database.Deals.Fields.MULTICONTACTNAMES, Database.BaseTable.NormalizeList(sContactName));
+			SetField(Database.Deals.Fields.MULTICATEGORY, Database.BaseTable.NormalizeList(sMultiCategory));
 			// The single category column takes the first entry of the contact's categories.
-			SetField(Database.BaseTable.Deal.COLUMN_CATEGORY, Database.BaseTable.FirstInList(sMultiCategory));
+			SetField(Database.Deals.Fields.CATEGORY, Database.BaseTable.FirstInList(sMultiCategory));
 
-			SetField(Database.BaseTable.Deal.COLUMN_LOCATION, sLocation);
+			SetField(Database.Deals.Fields.LOCATION, sLocation);
 
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_NAME, sLocationName);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_COMPANY, sLocationCompany);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_STREET, sLocationStreet);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_CITY, sLocationCity);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_STATE, sLocationState);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_ZIP, sLocationZip);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_COUNTRY, sLocationCountry);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_URL_TYPE, lLocationMapType);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_URL, sLocationMapFile);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_URL_OTHER, sLocationMapFileOther);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_LATITUDE, dLocationLatitude);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_LONGITUDE, dLocationLongitude);
+			SetField(Database.Deals.Fields.LOCATION_NAME, sLocationName);
+			SetField(Database.Deals.Fields.LOCATION_COMPANY, sLocationCompany);
+			SetField(Database.Deals.Fields.LOCATION_STREET, sLocationStreet);
+			SetField(Database.Deals.Fields.LOCATION_CITY, sLocationCity);
+			SetField(Database.Deals.Fields.LOCATION_STATE, sLocationState);
+			SetField(Database.Deals.Fields.LOCATION_ZIP, sLocationZip);
+			SetField(Database.Deals.Fields.LOCATION_COUNTRY, sLocationCountry);
+			SetField(Database.Deals.Fields.LOCATION_MAPTYPE, lLocationMapType);
+			SetField(Database.Deals.Fields.LOCATION_MAPFILE, sLocationMapFile);
+			SetField(Database.Deals.Fields.LOCATION_MAPFILE_OTHER, sLocationMapFileOther);
+			SetField(Database.Deals.Fields.LOCATION_LATITUDE, dLocationLatitude);
+			SetField(Database.Deals.Fields.LOCATION_LONGITUDE, dLocationLongitude);
 
-			SetField(Database.BaseTable.Deal.COLUMN_PRIVATE, (long)(bPrivate ? 1 : 0));
+			SetField(Database.Deals.Fields.PRIVATE, (long)(bPrivate ? 1 : 0));
 		}
 
 		/// <summary>
@@ -743,27 +743,27 @@ namespace QuaviRex.Pages.DealPages
 		{
 			base.AddDefaultContacts(sMultiContactIds, sMultiContactNames, sMultiCategory, sLocation, sLocationName, sLocationCompany, sLocationStreet, sLocationCity, sLocationState, sLocationZip, sLocationCountry, lLocationMapType, sLocationMapFile, sLocationMapFileOther, dLocationLatitude, dLocationLongitude, bPrivate);
 
-			SetField(Database.BaseTable.Deal.COLUMN_MULTICONTACTID, Database.BaseTable.NormalizeList(sMultiContactIds));
-			SetField(Database.BaseTable.Deal.COLUMN_MULTICONTACTNAME, Database.BaseTable.NormalizeList(sMultiContactNames));
-			SetField(Database.BaseTable.Deal.COLUMN_MULTICATEGORY, Database.BaseTable.NormalizeList(sMultiCategory));
-			SetField(Database.BaseTable.Deal.COLUMN_CATEGORY, Database.BaseTable.FirstInList(sMultiCategory));
+			SetField(Database.Deals.Fields.MULTICONTACTIDS, Database.BaseTable.NormalizeList(sMultiContactIds));
+			SetField(Database.Deals.Fields.MULTICONTACTNAMES, Database.BaseTable.NormalizeList(sMultiContactNames));
+			SetField(Database.Deals.Fields.MULTICATEGORY, Database.BaseTable.NormalizeList(sMultiCategory));
+			SetField(Database.Deals.Fields.CATEGORY, Database.BaseTable.FirstInList(sMultiCategory));
 
-			SetField(Database.BaseTable.Deal.COLUMN_LOCATION, sLocation);
+			SetField(Database.Deals.Fields.LOCATION, sLocation);
 
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_NAME, sLocationName);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_COMPANY, sLocationCompany);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_STREET, sLocationStreet);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_CITY, sLocationCity);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_STATE, sLocationState);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_ZIP, sLocationZip);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_COUNTRY, sLocationCountry);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_URL_TYPE, lLocationMapType);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_URL, sLocationMapFile);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_URL_OTHER, sLocationMapFileOther);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_LATITUDE, dLocationLatitude);
-			SetField(Database.BaseTable.Deal.COLUMN_MAP_LONGITUDE, dLocationLongitude);
+			SetField(Database.Deals.Fields.LOCATION_NAME, sLocationName);
+			SetField(Database.Deals.Fields.LOCATION_COMPANY, sLocationCompany);
+			SetField(Database.Deals.Fields.LOCATION_STREET, sLocationStreet);
+			SetField(Database.Deals.Fields.LOCATION_CITY, sLocationCity);
+			SetField(Database.Deals.Fields.LOCATION_STATE, sLocationState);
+			SetField(Database.Deals.Fields.LOCATION_ZIP, sLocationZip);
+			SetField(Database.Deals.Fields.LOCATION_COUNTRY, sLocationCountry);
+			SetField(Database.Deals.Fields.LOCATION_MAPTYPE, lLocationMapType);
+			SetField(Database.Deals.Fields.LOCATION_MAPFILE, sLocationMapFile);
+			SetField(Database.Deals.Fields.LOCATION_MAPFILE_OTHER, sLocationMapFileOther);
+			SetField(Database.Deals.Fields.LOCATION_LATITUDE, dLocationLatitude);
+			SetField(Database.Deals.Fields.LOCATION_LONGITUDE, dLocationLongitude);
 
-			SetField(Database.BaseTable.Deal.COLUMN_PRIVATE, (long)(bPrivate ? 1 : 0));
+			SetField(Database.Deals.Fields.PRIVATE, (long)(bPrivate ? 1 : 0));
 		}
 
 		#endregion
@@ -822,7 +822,7 @@ namespace QuaviRex.Pages.DealPages
 
 		protected void ButtonDateAndTime_Click(object sender, System.Windows.RoutedEventArgs e)
 		{
-			AddDateTimeStamp(Database.BaseTable.Deal.COLUMN_NOTE, NoteFieldControl);
+			AddDateTimeStamp(Database.Deals.Fields.NOTE, NoteFieldControl);
 		}
 
 		/// <summary>

@@ -314,30 +314,30 @@ namespace QuaviRex.Pages.HistoryPages
 
             // A single contact is stored in the same normalized list form as several contacts, so
             // readers of the multi-contact columns handle both cases alike.
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_MULTI_CONTACT_IDS, BaseTable.NormalizeList(lContactID.ToString()));
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_MULTI_CONTACT_NAMES, BaseTable.NormalizeList(sContactName));
+            SetField(Histories.Fields.CONTACTIDS, BaseTable.NormalizeList(lContactID.ToString()));
+            SetField(Histories.Fields.CONTACTNAMES, BaseTable.NormalizeList(sContactName));
 
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_MULTI_CATEGORIES, BaseTable.NormalizeList(sMultiCategory));
+            SetField(Histories.Fields.MULTICATEGORY, BaseTable.NormalizeList(sMultiCategory));
             // The single category column mirrors the first entry of the category list.
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_CATEGORY, BaseTable.FirstInList(sMultiCategory));
+            SetField(Histories.Fields.CATEGORY, BaseTable.FirstInList(sMultiCategory));
 
             // Location / Map
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION, sLocation);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_NAME, sLocationName);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_COMPANY, sLocationCompany);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_STREET, sLocationStreet);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_CITY, sLocationCity);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_STATE, sLocationState);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_ZIP, sLocationZip);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_COUNTRY, sLocationCountry);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_MAP_TYPE, lLocationMapType);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_MAP_FILE, sLocationMapFile);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_MAP_FILEOTHER, sLocationMapFileOther);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_LATITUDE, dLocationLatitude);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_LONGITUDE, dLocationLongitude);
+            SetField(Histories.Fields.LOCATION, sLocation);
+            SetField(Histories.Fields.LOCATION_NAME, sLocationName);
+            SetField(Histories.Fields.LOCATION_COMPANY, sLocationCompany);
+            SetField(Histories.Fields.LOCATION_STREET, sLocationStreet);
+            SetField(Histories.Fields.LOCATION_CITY, sLocationCity);
+            SetField(Histories.Fields.LOCATION_STATE, sLocationState);
+            SetField(Histories.Fields.LOCATION_ZIP, sLocationZip);
+            SetField(Histories.Fields.LOCATION_COUNTRY, sLocationCountry);
+            SetField(Histories.Fields.LOCATION_MAPTYPE, lLocationMapType);
+            SetField(Histories.Fields.LOCATION_MAPFILE, sLocationMapFile);
+            SetField(Histories.Fields.LOCATION_MAPFILE_OTHER, sLocationMapFileOther);
+            SetField(Histories.Fields.LOCATION_LATITUDE, dLocationLatitude);
+            SetField(Histories.Fields.LOCATION_LONGITUDE, dLocationLongitude);
 
             // Privacy
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_PRIVATE, bPrivate ? 1L : 0L);
+            SetField(Histories.Fields.PRIVATE, bPrivate ? 1L : 0L);
         }
 
         protected override void AddDefaultContacts(string sMultiContactIds, string sMultiContactNames, string sMultiCategory,
@@ -357,29 +357,29 @@ namespace QuaviRex.Pages.HistoryPages
 
             // Contact IDs and names are normalized separately. Their entries are expected to
             // correspond by position.
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_MULTI_CONTACT_IDS, BaseTable.NormalizeList(sMultiContactIds));
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_MULTI_CONTACT_NAMES, BaseTable.NormalizeList(sMultiContactNames));
+            SetField(Histories.Fields.CONTACTIDS, BaseTable.NormalizeList(sMultiContactIds));
+            SetField(Histories.Fields.CONTACTNAMES, BaseTable.NormalizeList(sMultiContactNames));
 
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_MULTI_CATEGORIES, BaseTable.NormalizeList(sMultiCategory));
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_CATEGORY, BaseTable.FirstInList(sMultiCategory));
+            SetField(Histories.Fields.MULTICATEGORY, BaseTable.NormalizeList(sMultiCategory));
+            SetField(Histories.Fields.CATEGORY, BaseTable.FirstInList(sMultiCategory));
 
             // Location / Map
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION, sLocation);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_NAME, sLocationName);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_COMPANY, sLocationCompany);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_STREET, sLocationStreet);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_CITY, sLocationCity);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_STATE, sLocationState);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_ZIP, sLocationZip);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_COUNTRY, sLocationCountry);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_MAP_TYPE, lLocationMapType);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_MAP_FILE, sLocationMapFile);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_MAP_FILEOTHER, sLocationMapFileOther);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_LATITUDE, dLocationLatitude);
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_LOCATION_LONGITUDE, dLocationLongitude);
+            SetField(Histories.Fields.LOCATION, sLocation);
+            SetField(Histories.Fields.LOCATION_NAME, sLocationName);
+            SetField(Histories.Fields.LOCATION_COMPANY, sLocationCompany);
+            SetField(Histories.Fields.LOCATION_STREET, sLocationStreet);
+            SetField(Histories.Fields.LOCATION_CITY, sLocationCity);
+            SetField(Histories.Fields.LOCATION_STATE, sLocationState);
+            SetField(Histories.Fields.LOCATION_ZIP, sLocationZip);
+            SetField(Histories.Fields.LOCATION_COUNTRY, sLocationCountry);
+            SetField(Histories.Fields.LOCATION_MAPTYPE, lLocationMapType);
+            SetField(Histories.Fields.LOCATION_MAPFILE, sLocationMapFile);
+            SetField(Histories.Fields.LOCATION_MAPFILE_OTHER, sLocationMapFileOther);
+            SetField(Histories.Fields.LOCATION_LATITUDE, dLocationLatitude);
+            SetField(Histories.Fields.LOCATION_LONGITUDE, dLocationLongitude);
 
             // Privacy
-            SetField(BaseTable.HistoryURI.PathSegs.tableHistory.COLUMN_PRIVATE, bPrivate ? 1L : 0L);
+            SetField(Histories.Fields.PRIVATE, bPrivate ? 1L : 0L);
         }
         #endregion
 

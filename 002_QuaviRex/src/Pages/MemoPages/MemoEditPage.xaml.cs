@@ -183,9 +183,9 @@ namespace QuaviRex.Pages.MemoPages
 			string sNote = null;
 			
 			// se the old note field as the old note
-			string sOldNote = GetFieldString((int)Memos.Columns.note, null);
+			string sOldNote = GetFieldString(Memos.Fields.COL_NOTE, null);
 			// use the new note for the new note
-			string sNewNote = GetFieldString((int)Memos.Columns.note_new, null);
+			string sNewNote = GetFieldString(Memos.Fields.COL_NEWNOTE, null);
 			
 			// Text typed in the editor wins over the note_new column value. It is read with as
 			// string, so a non-string value counts as empty.
@@ -257,28 +257,28 @@ namespace QuaviRex.Pages.MemoPages
 			                       bPrivate);
 			// A single contact goes through the same list normalization as several, so both paths
 			// store the same format. The primary category is the first entry in the category list.
-			SetField(Memos.Columns.contactId, BaseTable.NormalizeList(lContactID.ToString()));
-			SetField(Memos.Columns.contactName, BaseTable.NormalizeList(sContactName));
-			SetField(Memos.Columns.category, BaseTable.NormalizeList(sMultiCategory));
-			SetField(Memos.Columns.primaryCategory, BaseTable.FirstInList(sMultiCategory));
-			SetField(Memos.Columns.location, sLocation);
-			SetField(Memos.Columns.locationName, sLocationName);
-			SetField(Memos.Columns.locationCompany, sLocationCompany);
+			SetField(Memos.Fields.MULTICONTACTIDS, BaseTable.NormalizeList(lContactID.ToString()));
+			SetField(Memos.Fields.MULTICONTACTNAMES, BaseTable.NormalizeList(sContactName));
+			SetField(Memos.Fields.MULTICATEGORY, BaseTable.NormalizeList(sMultiCategory));
+			SetField(Memos.Fields.CATEGORY, BaseTable.FirstInList(sMultiCategory));
+			SetField(Memos.Fields.LOCATION, sLocation);
+			SetField(Memos.Fields.LOCATION_NAME, sLocationName);
+			SetField(Memos.Fields.LOCATION_COMPANY, sLocationCompany);
 			
-			SetField(Memos.Columns.locationStreet, sLocationStreet);
-			SetField(Memos.Columns.locationCity, sLocationCity);
-			SetField(Memos.Columns.locationState, sLocationState);
-			SetField(Memos.Columns.locationZip, sLocationZip);
-			SetField(Memos.Columns.locationCountry, sLocationCountry);
+			SetField(Memos.Fields.LOCATION_STREET, sLocationStreet);
+			SetField(Memos.Fields.LOCATION_CITY, sLocationCity);
+			SetField(Memos.Fields.LOCATION_STATE, sLocationState);
+			SetField(Memos.Fields.LOCATION_ZIP, sLocationZip);
+			SetField(Memos.Fields.LOCATION_COUNTRY, sLocationCountry);
 
-			SetField(Memos.Columns.locationMapType, lLocationMapType);
-			SetField(Memos.Columns.locationMapFile, sLocationMapFile);
-			SetField(Memos.Columns.locationMapFileOther, sLocationMapFileOther);
-			SetField(Memos.Columns.locationLatitude, dLocationLatitude);
-			SetField(Memos.Columns.locationLongitude, dLocationLongitude);
+			SetField(Memos.Fields.LOCATION_MAPTYPE, lLocationMapType);
+			SetField(Memos.Fields.LOCATION_MAPFILE, sLocationMapFile);
+			SetField(Memos.Fields.LOCATION_MAPFILE_OTHER, sLocationMapFileOther);
+			SetField(Memos.Fields.LOCATION_LATITUDE, dLocationLatitude);
+			SetField(Memos.Fields.LOCATION_LONGITUDE, dLocationLongitude);
 			
 			// Privacy is stored as 1 or 0 rather than as a bool.
-			SetField(Memos.Columns.privateRecord, bPrivate ? 1L : 0L);
+			SetField(Memos.Fields.PRIVATE, bPrivate ? 1L : 0L);
 		}
 
 		protected override void AddDefaultContacts(string sMultiContactIds, string sMultiContactNames,
@@ -302,27 +302,27 @@ namespace QuaviRex.Pages.MemoPages
 			                        dLocationLatitude, dLocationLongitude,
 			                        bPrivate);
 			
-			SetField(Memos.Columns.contactId, BaseTable.NormalizeList(sMultiContactIds));
-			SetField(Memos.Columns.contactName, BaseTable.NormalizeList(sMultiContactNames));
-			SetField(Memos.Columns.category, BaseTable.NormalizeList(sMultiCategory));
-			SetField(Memos.Columns.primaryCategory, BaseTable.FirstInList(sMultiCategory));
-			SetField(Memos.Columns.location, sLocation);
-			SetField(Memos.Columns.locationName, sLocationName);
-			SetField(Memos.Columns.locationCompany, sLocationCompany);
+			SetField(Memos.Fields.MULTICONTACTIDS, BaseTable.NormalizeList(sMultiContactIds));
+			SetField(Memos.Fields.MULTICONTACTNAMES, BaseTable.NormalizeList(sMultiContactNames));
+			SetField(Memos.Fields.MULTICATEGORY, BaseTable.NormalizeList(sMultiCategory));
+			SetField(Memos.Fields.CATEGORY, BaseTable.FirstInList(sMultiCategory));
+			SetField(Memos.Fields.LOCATION, sLocation);
+			SetField(Memos.Fields.LOCATION_NAME, sLocationName);
+			SetField(Memos.Fields.LOCATION_COMPANY, sLocationCompany);
 			
-			SetField(Memos.Columns.locationStreet, sLocationStreet);
-			SetField(Memos.Columns.locationCity, sLocationCity);
-			SetField(Memos.Columns.locationState, sLocationState);
-			SetField(Memos.Columns.locationZip, sLocationZip);
-			SetField(Memos.Columns.locationCountry, sLocationCountry);
+			SetField(Memos.Fields.LOCATION_STREET, sLocationStreet);
+			SetField(Memos.Fields.LOCATION_CITY, sLocationCity);
+			SetField(Memos.Fields.LOCATION_STATE, sLocationState);
+			SetField(Memos.Fields.LOCATION_ZIP, sLocationZip);
+			SetField(Memos.Fields.LOCATION_COUNTRY, sLocationCountry);
 
-			SetField(Memos.Columns.locationMapType, lLocationMapType);
-			SetField(Memos.Columns.locationMapFile, sLocationMapFile);
-			SetField(Memos.Columns.locationMapFileOther, sLocationMapFileOther);
-			SetField(Memos.Columns.locationLatitude, dLocationLatitude);
-			SetField(Memos.Columns.locationLongitude, dLocationLongitude);
+			SetField(Memos.Fields.LOCATION_MAPTYPE, lLocationMapType);
+			SetField(Memos.Fields.LOCATION_MAPFILE, sLocationMapFile);
+			SetField(Memos.Fields.LOCATION_MAPFILE_OTHER, sLocationMapFileOther);
+			SetField(Memos.Fields.LOCATION_LATITUDE, dLocationLatitude);
+			SetField(Memos.Fields.LOCATION_LONGITUDE, dLocationLongitude);
 			
-			SetField(Memos.Columns.privateRecord, bPrivate ? 1L : 0L);
+			SetField(Memos.Fields.PRIVATE, bPrivate ? 1L : 0L);
 		}
 
 		protected override void InitializeDefaultValues()
@@ -339,8 +339,8 @@ namespace QuaviRex.Pages.MemoPages
 			
 			if (!string.IsNullOrWhiteSpace(sMultiCategory))
 			{
-				SetFieldString(Memos.Columns.category, sMultiCategory);
-				SetFieldString(Memos.Columns.primaryCategory, BaseTable.FirstInList(sMultiCategory));
+				SetFieldString(Memos.Fields.MULTICATEGORY, sMultiCategory);
+				SetFieldString(Memos.Fields.CATEGORY, BaseTable.FirstInList(sMultiCategory));
 			}
 		}
 
@@ -364,7 +364,7 @@ namespace QuaviRex.Pages.MemoPages
 		
 		private void ButtonDateAndTime_Click(object sender, RoutedEventArgs e)
 		{
-			AddDateTimeStamp((int)Memos.Columns.note_new, TextBoxNote);
+			AddDateTimeStamp(Memos.Fields.COL_NEWNOTE, TextBoxNote);
 			
 		}
 
