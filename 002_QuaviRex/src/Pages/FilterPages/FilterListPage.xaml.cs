@@ -121,7 +121,7 @@ namespace QuaviRex.Pages.FilterPages
 
 			// The user filter runs after the search so its clause and arguments are added to the
 			// end of the combined selection.
-			if (Constants.Product.IsMultiUserSupported && Prefs.App.MultiUserEnabled)
+			if (Product.IsMultiUserSupported && Prefs.App.MultiUserEnabled)
 			{
 				Database.Users.AddUserFilterToQuery(UserFilterIds, PARAMETER_USER_ID, null, null, App.CurrentUserID, Prefs.App.MultiUserMultipleOwners, ref sSelection, ref listSelectionArgs);
 			}
