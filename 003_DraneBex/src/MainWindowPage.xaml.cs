@@ -14,6 +14,7 @@ using QuaviRex.Pages.MemoPages;
 using QuaviRex.Pages.SettingPages;
 using QuaviRex.Pages.TaskPages;
 using QuaviRex.Prefs;
+using QuaviRex.Objects;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -354,13 +355,13 @@ namespace DraneBex
             {
                 if (e.Option.NavigationUri != null) {
                     // The nav bar stores only the base list URI; the saved layout preference
-                    // decides which page opens. For contacts, anything other than ShowList or
-                    // DataGrid opens the list-detail page.
+                    // decides which page opens. For contacts, anything other than List or
+                    // Grid opens the list-detail page.
                     if (e.Option.NavigationUri.Equals(ContactListPage.NAVIGATE_URI)) {
-                        if (App.Prefs.Contacts.LastListView == BasePrefs.LastListViewOption.ShowList) {
+                        if (App.Prefs.Contacts.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = ContactListPage.NAVIGATE_URI;
                         }
-                        else if(App.Prefs.Contacts.LastListView == BasePrefs.LastListViewOption.DataGrid) {
+                        else if(App.Prefs.Contacts.LastListView == BasePrefs.LastListViewOption.Grid) {
                             e.NavigationUri = ContactDataGridPage.NAVIGATE_URI;
                         }
                         else {
@@ -370,10 +371,10 @@ namespace DraneBex
                     else if ((e.Option.NavigationUri.Equals(EventDayWeekPage.NAVIGATE_URI) && e.Option.ID == NAVBAR_ID_CALENDAR_DAYVIEW) ||
                         (e.Option.NavigationUri.Equals(EventDayWeekPage.NAVIGATE_URI_DAY) && e.Option.ID == NAVBAR_ID_CALENDAR_DAYVIEW) ||
                         (e.Option.NavigationUri.Equals(EventDayWeekPage.NAVIGATE_URI_WEEK) && e.Option.ID == NAVBAR_ID_CALENDAR_DAYVIEW)) {
-                        if (App.Prefs.Events.LastListView == BasePrefs.LastListViewOption.ListDetail) {
+                        if (App.Prefs.Events.LastListView == BasePrefs.LastListViewOption.Other) {
                             e.NavigationUri = EventDayWeekPage.NAVIGATE_URI;
                         }
-                        else if (App.Prefs.Events.LastListView == BasePrefs.LastListViewOption.ShowList) {
+                        else if (App.Prefs.Events.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = EventListPage.NAVIGATE_URI;
                         }
                         else {
@@ -381,7 +382,7 @@ namespace DraneBex
                         }
                     }
                     else if (e.Option.NavigationUri.Equals(TaskListPage.NAVIGATE_URI)) {
-                        if (App.Prefs.Tasks.LastListView == BasePrefs.LastListViewOption.ShowList) {
+                        if (App.Prefs.Tasks.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = TaskListPage.NAVIGATE_URI;
                         }
                         else {
@@ -389,7 +390,7 @@ namespace DraneBex
                         }
                     }
                     else if (e.Option.NavigationUri.Equals(MemoListPage.NAVIGATE_URI)) {
-                        if (App.Prefs.Memos.LastListView == BasePrefs.LastListViewOption.ShowList) {
+                        if (App.Prefs.Memos.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = MemoListPage.NAVIGATE_URI;
                         }
                         else {
@@ -397,7 +398,7 @@ namespace DraneBex
                         }
                     }
                     else if (e.Option.NavigationUri.Equals(HistoryListPage.NAVIGATE_URI)) {
-                        if (App.Prefs.Histories.LastListView == BasePrefs.LastListViewOption.ShowList) {
+                        if (App.Prefs.Histories.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = HistoryListPage.NAVIGATE_URI;
                         }
                         else {
@@ -405,7 +406,7 @@ namespace DraneBex
                         }
                     }
                     else if (e.Option.NavigationUri.Equals(DealListPage.NAVIGATE_URI)) {
-                        if (App.Prefs.Deals.LastListView == BasePrefs.LastListViewOption.ShowList) {
+                        if (App.Prefs.Deals.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = DealListPage.NAVIGATE_URI;
                         }
                         else {
@@ -413,7 +414,7 @@ namespace DraneBex
                         }
                     }
                     else if (e.Option.NavigationUri.Equals(ExpenseListPage.NAVIGATE_URI)) {
-                        if (App.Prefs.Expenses.LastListView == BasePrefs.LastListViewOption.ShowList) {
+                        if (App.Prefs.Expenses.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = ExpenseListPage.NAVIGATE_URI;
                         }
                         else {

@@ -506,7 +506,7 @@ namespace QuaviRex.Controls
             PriorityConverter converter = (PriorityConverter)FindResource(sResourceName);
             if (converter != null)
             {
-                converter.PriorityStyle = (TasksPrefs.PriorityStyleOption)((App.Prefs != null) ? (Int32)App.Prefs.Tasks.PriorityStyle : (Int32)TasksPrefs.PriorityStyleOption.Words);
+                converter.PriorityStyle = (TasksPrefs.PriorityStyleOption)((App.Prefs != null) ? (Int32)App.Prefs.Tasks.PriorityStyle : (Int32)TasksPrefs.PriorityStyleOption.Basic);
                 converter.UseSymbol = bUseSymbol;
             }
             else
@@ -520,7 +520,7 @@ namespace QuaviRex.Controls
             PriorityColorConverter converter = (PriorityColorConverter)FindResource(sResourceName);
             if (converter != null)
             {
-                converter.PriorityStyle = (TasksPrefs.PriorityStyleOption)((App.Prefs != null) ? (Int32)App.Prefs.Tasks.PriorityStyle : (Int32)TasksPrefs.PriorityStyleOption.Words);
+                converter.PriorityStyle = (TasksPrefs.PriorityStyleOption)((App.Prefs != null) ? (Int32)App.Prefs.Tasks.PriorityStyle : (Int32)TasksPrefs.PriorityStyleOption.Basic);
                 converter.DefaultBrush = (System.Windows.Media.Brush)FindResource("ListForegroundColorBrush");
             }
             else

@@ -17,6 +17,7 @@ namespace QuaviRex.Controls
     using QuaviRex.Extensions;
     using QuaviRex.Pages;
     using QuaviRex.Helpers;
+    using QuaviRex.Objects;
 
     /// <summary>
     /// Interaction logic for NavigationBar.xaml

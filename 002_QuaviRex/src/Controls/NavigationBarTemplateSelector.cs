@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using QuaviRex.Objects;
 
 namespace QuaviRex.Controls
 {

@@ -6,6 +6,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Threading;
+using QuaviRex.Objects;
 
 namespace QuaviRex.Controls
 {

@@ -35,7 +35,7 @@ namespace QuaviRex.Converters
             if(values != null && values.Length > 0 && values[0] != null)
             {
                 // Special case, check the priority and return a color corresponding to that
-                if (PriorityStyle == TasksPrefs.PriorityStyleOption.Standard)
+                if (PriorityStyle == TasksPrefs.PriorityStyleOption.Basic)
                 {
                     if (values[0] != null && values[0] is long)
                     {

@@ -88,7 +88,7 @@ namespace QuaviRex.Converters
                 sResult = value as string;
 
             }
-            else if (PriorityStyle == TasksPrefs.PriorityStyleOption.Standard)
+            else if (PriorityStyle == TasksPrefs.PriorityStyleOption.Basic)
             {
                 // priority is passed in as a number 1, 2 or 3
                 if (bUseSymbol == false)
@@ -169,7 +169,7 @@ namespace QuaviRex.Converters
                 // Priority is passed in as an alpha-numeric value. 
                 obj = sPriority;
             }
-            else if (PriorityStyle == TasksPrefs.PriorityStyleOption.Standard)
+            else if (PriorityStyle == TasksPrefs.PriorityStyleOption.Basic)
             {
                 // Priority is being passed in as a string,
                 // we need to convert to a number

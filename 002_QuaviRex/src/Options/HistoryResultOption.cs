@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using QuaviRex.Database.Histories;
+using static QuaviRex.Database.Histories;
 
 namespace QuaviRex.Options
 {

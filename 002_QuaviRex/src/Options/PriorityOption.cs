@@ -134,7 +134,7 @@ namespace QuaviRex.Options
                 case TasksPrefs.PriorityStyleOption.Numeric:
                     result = lPriority.ToString();
                     break;
-                case TasksPrefs.PriorityStyleOption.FranklinCovey:
+                case TasksPrefs.PriorityStyleOption.Basic:
                     // Values 1, 2 and 3 map to high, medium and low; any other value, including 0,
                     // shows as medium.
                     switch (lPriority - 1)

@@ -369,7 +369,7 @@ namespace QuaviRex.Prefs
         }
 
         public PhoneFormat.PhoneFormatType PhoneFormatStyle {
-            get { return (PhoneFormat.PhoneFormatType)GetUserPrefInt("contactPhoneFormatStyle", (long)PhoneFormat.PhoneFormatType.StandardUnitedStates); }
+            get { return (PhoneFormat.PhoneFormatType)GetUserPrefInt("contactPhoneFormatStyle", (long)PhoneFormat.PhoneFormatType.Standard); }
             set { SetUserPref("contactPhoneFormatStyle", (long)value); }
         }
 

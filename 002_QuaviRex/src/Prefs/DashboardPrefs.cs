@@ -106,7 +106,7 @@ namespace QuaviRex.Prefs
         }
 
         public TasksPrefs.ShowPastDueOption ShowPastDue {
-            get { return (TasksPrefs.ShowPastDueOption)GetUserPrefInt("dashboardShowPastDue", (Int64)TasksPrefs.ShowPastDueOption.Forever); }
+            get { return (TasksPrefs.ShowPastDueOption)GetUserPrefInt("dashboardShowPastDue", (Int64)TasksPrefs.ShowPastDueOption.All); }
             set { SetUserPref("dashboardShowPastDue", (Int64)value); }
         }
 

@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using QuaviRex.Database;
 using QuaviRex.Helpers;
-using QuaviRex.UIComponents.JSView;
-using QuaviRex.Enums;
 using System.ComponentModel;
-using QuaviRex.Logic;
-using QuaviRex.Comparators;
 
 namespace QuaviRex.Prefs
 {
@@ -192,7 +188,7 @@ namespace QuaviRex.Prefs
 
         public UIFormatMode UIFormat
         {
-            get => (UIFormatMode)GetUserPrefInt(PreferenceNames.UIFormat, (long)UIFormatMode.Grid);
+            get => (UIFormatMode)GetUserPrefInt(PreferenceNames.UIFormat, (long)UIFormatMode.Format2020);
             set { SetUserPref(PreferenceNames.UIFormat, (long)value); }
         }
 

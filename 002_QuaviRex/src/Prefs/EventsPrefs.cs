@@ -1345,9 +1345,9 @@ namespace QuaviRex.Prefs
 		{
 			get
 			{
-				// Reads and writes the shared UIFormatMode by its int value; WebStyle is the
+				// Reads and writes the shared UIFormatMode by its int value; Format2020 is the
 				// fallback.
-				return (UIFormatMode)GetUserPrefInt(PreferenceNames.UIFormat, (int)UIFormatMode.WebStyle);
+				return (UIFormatMode)GetUserPrefInt(PreferenceNames.UIFormat, (int)UIFormatMode.Format2020);
 			}
 			set
 			{

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using QuaviRex.Database;
-using QuaviRex.Reflection;
 
 namespace QuaviRex.Prefs
 {

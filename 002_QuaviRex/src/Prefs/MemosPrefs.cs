@@ -66,6 +66,19 @@ namespace QuaviRex.Prefs
             CreateDate
         }
 
+        /// <summary>
+        /// The options above as the IDs of the list page's group and sort pickers.
+        /// </summary>
+        public const long GROUPBY_NONE = (long)GroupByOption.None;
+        public const long GROUPBY_CATEGORY = (long)GroupByOption.Category;
+        public const long GROUPBY_CONTACTS = (long)GroupByOption.Contacts;
+        public const long GROUPBY_DATE = (long)GroupByOption.Date;
+        public const long SORTBY_NONE = (long)SortByOption.None;
+        public const long SORTBY_SUBJECT = (long)SortByOption.Subject;
+        public const long SORTBY_CATEGORY = (long)SortByOption.Category;
+        public const long SORTBY_MOST_RECENT = (long)SortByOption.MostRecent;
+        public const long SORTBY_CREATE_DATE = (long)SortByOption.CreateDate;
+
         public MemosPrefs(Dictionary<string, PrefValue> prefValues, Dictionary<string, PrefValue> userPrefValues) : base(prefValues, userPrefValues)
         {
         }

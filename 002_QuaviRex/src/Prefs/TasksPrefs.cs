@@ -1,4 +1,3 @@
-using QuaviRex.Data;
 using QuaviRex.Database;
 using QuaviRex.Pages;
 using System;

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Shapes;
+using QuaviRex.Database;
 
 namespace QuaviRex.Prefs {
 	/// <summary>

@@ -247,7 +247,7 @@ namespace QuaviRex.Pages.ContactPages
                 // Categories are passed into the search only in exact-match mode and only when a
                 // filter is active. Otherwise null leaves category matching to the other filter
                 // paths.
-                if (this.Prefs.Categories.CategorySearch == CategoriesPrefs.CategorySearchOption.Exact &&
+                if (this.Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory &&
                     this.CategoryFilterList != null && this.CategoryFilterList.Count > 0)
                 {
                     CategoriesMatch = this.CategoryFilterList.ToArray();
@@ -361,7 +361,7 @@ namespace QuaviRex.Pages.ContactPages
             SearchOptions.Add(new BaseOption<long>(App.GetString("SearchAllExceptNotes"), (int)ContactsPrefs.SearchFieldOption.AllExceptNotes));
             SearchOptions.Add(new BaseOption<long>(App.GetString("SearchNameOnly"), (int)ContactsPrefs.SearchFieldOption.NameOnly));
             SearchOptions.Add(new BaseOption<long>(App.GetString("SearchCompanyOnly"), (int)ContactsPrefs.SearchFieldOption.CompanyOnly));
-            SearchOptions.Add(new BaseOption<long>(sCustomUserName, (int)ContactsPrefs.SearchFieldOption.CustomUserField1));
+            SearchOptions.Add(new BaseOption<long>(sCustomUserName, (int)ContactsPrefs.SearchFieldOption.Custom1Only));
 
             return SearchOptions;
         }

@@ -795,7 +795,7 @@ namespace QuaviRex.Pages.DashboardPages
                 if (SearchText != null && SearchText.Length > 1)
                 {
                     // Category filtering
-                    String[] categoryFilter = (Prefs.Categories.CategorySearch == Prefs.CategoryPrefs.CategorySearchMode.Exclusive)
+                    String[] categoryFilter = (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory)
                         && (CategoryFilterList != null && CategoryFilterList.Count > 0) ? CategoryFilterList.ToArray() : null;
 
                     // Build the selection string based on the criteria
@@ -892,8 +892,8 @@ namespace QuaviRex.Pages.DashboardPages
             String sOrderBy = "startTimestamp ASC, subject ASC";
 
             // With All, neither branch runs, so completed state does not filter the rows at all.
-            if ((Prefs.Dashboard.ShowCompleted != Prefs.TasksPrefs.ShowCompletedOption.None) &&
-                (Prefs.Dashboard.ShowCompleted != Prefs.TasksPrefs.ShowCompletedOption.All))
+            if ((Prefs.Dashboard.ShowCompleted != TasksPrefs.ShowCompletedOption.None) &&
+                (Prefs.Dashboard.ShowCompleted != TasksPrefs.ShowCompletedOption.All))
             {
                 Int64 lNegativeAmount = 0;
                 Int64 lNegativeTodayAmount = 0;
@@ -905,19 +905,19 @@ namespace QuaviRex.Pages.DashboardPages
 
                 switch (Prefs.Dashboard.ShowCompleted)
                 {
-                    case Prefs.TasksPrefs.ShowCompletedOption.Days1:
+                    case TasksPrefs.ShowCompletedOption.Days1:
                         dtStart = dtStart.AddDays(-1.0);
                         break;
-                    case Prefs.TasksPrefs.ShowCompletedOption.Days2:
+                    case TasksPrefs.ShowCompletedOption.Days2:
                         dtStart = dtStart.AddDays(-2.0);
                         break;
-                    case Prefs.TasksPrefs.ShowCompletedOption.Days5:
+                    case TasksPrefs.ShowCompletedOption.Days5:
                         dtStart = dtStart.AddDays(-5.0);
                         break;
-                    case Prefs.TasksPrefs.ShowCompletedOption.Days10:
+                    case TasksPrefs.ShowCompletedOption.Days10:
                         dtStart = dtStart.AddDays(-10.0);
                         break;
-                    case Prefs.TasksPrefs.ShowCompletedOption.Days30:
+                    case TasksPrefs.ShowCompletedOption.Days30:
                         dtStart = dtStart.AddDays(-30.0);
                         break;
                 }
@@ -946,7 +946,7 @@ namespace QuaviRex.Pages.DashboardPages
                 listSelectionArgs.Add("0");
                 listSelectionArgs.Add(lNegativeTodayAmount.ToString());
             }
-            else if (Prefs.Dashboard.ShowCompleted == Prefs.TasksPrefs.ShowCompletedOption.None)
+            else if (Prefs.Dashboard.ShowCompleted == TasksPrefs.ShowCompletedOption.None)
             {
                 if (sSelection.Length > 0)
                 {
@@ -969,24 +969,24 @@ namespace QuaviRex.Pages.DashboardPages
             // past-due, no-due-date, so these blocks must not be reordered.
             switch (App.Prefs.Dashboard.ShowActive)
             {
-                case Prefs.TasksPrefs.ShowActiveOption.Next7Days:
-                case Prefs.TasksPrefs.ShowActiveOption.Next30Days:
-                case Prefs.TasksPrefs.ShowActiveOption.Next90Days:
-                case Prefs.TasksPrefs.ShowActiveOption.Next3Days:
+                case TasksPrefs.ShowActiveOption.Next7Days:
+                case TasksPrefs.ShowActiveOption.Next30Days:
+                case TasksPrefs.ShowActiveOption.Next90Days:
+                case TasksPrefs.ShowActiveOption.Next3Days:
                     {
                         // Seven is the starting value. Next7Days keeps it, and the three other
                         // ranged options overwrite it. For example, Next3Days with today at noon
                         // gives an upper bound three days later at noon, inclusive.
                         Int32 days = 7;
-                        if (App.Prefs.Dashboard.ShowActive == Prefs.TasksPrefs.ShowActiveOption.Next30Days)
+                        if (App.Prefs.Dashboard.ShowActive == TasksPrefs.ShowActiveOption.Next30Days)
                         {
                             days = 30;
                         }
-                        else if (App.Prefs.Dashboard.ShowActive == Prefs.TasksPrefs.ShowActiveOption.Next90Days)
+                        else if (App.Prefs.Dashboard.ShowActive == TasksPrefs.ShowActiveOption.Next90Days)
                         {
                             days = 90;
                         }
-                        else if (App.Prefs.Dashboard.ShowActive == Prefs.TasksPrefs.ShowActiveOption.Next3Days)
+                        else if (App.Prefs.Dashboard.ShowActive == TasksPrefs.ShowActiveOption.Next3Days)
                         {
                             days = 3;
                         }
@@ -1002,7 +1002,7 @@ namespace QuaviRex.Pages.DashboardPages
                         listSelectionArgs.Add(lNext7Days.ToString());
                     }
                     break;
-                case Prefs.TasksPrefs.ShowActiveOption.Today:
+                case TasksPrefs.ShowActiveOption.Today:
                     {
                         // Matches tasks starting within [today noon, tomorrow noon). It also
                         // matches tasks with a non-zero second date at or before today whose start
@@ -1022,7 +1022,7 @@ namespace QuaviRex.Pages.DashboardPages
                     }
                     break;
                 // All active means every task starting today or later. There is no upper bound.
-                case Prefs.TasksPrefs.ShowActiveOption.All:
+                case TasksPrefs.ShowActiveOption.All:
                     sSelectionActive = "startTimestamp >= ?";
                     listSelectionArgs.Add(lTodayUTC.ToString());
                     break;
@@ -1030,10 +1030,10 @@ namespace QuaviRex.Pages.DashboardPages
 
             switch (App.Prefs.Dashboard.ShowPastDue)
             {
-                case Prefs.TasksPrefs.ShowPastDueOption.Past7Days:
-                case Prefs.TasksPrefs.ShowPastDueOption.Past1Day:
-                case Prefs.TasksPrefs.ShowPastDueOption.Past2Days:
-                case Prefs.TasksPrefs.ShowPastDueOption.Past30Days:
+                case TasksPrefs.ShowPastDueOption.Past7Days:
+                case TasksPrefs.ShowPastDueOption.Past1Day:
+                case TasksPrefs.ShowPastDueOption.Past2Days:
+                case TasksPrefs.ShowPastDueOption.Past30Days:
                     {
                         // The default of 7 is always overwritten by the inner switch for the four
                         // options that reach here. For example, Past2Days gives [today noon − 2
@@ -1041,16 +1041,16 @@ namespace QuaviRex.Pages.DashboardPages
                         Int32 days = 7;
                         switch (App.Prefs.Dashboard.ShowPastDue)
                         {
-                            case Prefs.TasksPrefs.ShowPastDueOption.Past1Day:
+                            case TasksPrefs.ShowPastDueOption.Past1Day:
                                 days = 1;
                                 break;
-                            case Prefs.TasksPrefs.ShowPastDueOption.Past2Days:
+                            case TasksPrefs.ShowPastDueOption.Past2Days:
                                 days = 2;
                                 break;
-                            case Prefs.TasksPrefs.ShowPastDueOption.Past7Days:
+                            case TasksPrefs.ShowPastDueOption.Past7Days:
                                 days = 7;
                                 break;
-                            case Prefs.TasksPrefs.ShowPastDueOption.Past30Days:
+                            case TasksPrefs.ShowPastDueOption.Past30Days:
                                 days = 30;
                                 break;
                         }
@@ -1068,7 +1068,7 @@ namespace QuaviRex.Pages.DashboardPages
                     break;
                 // With no past-due days, this clause repeats the "today only" window, so an empty
                 // past-due choice still keeps today's tasks in the union.
-                case Prefs.TasksPrefs.ShowPastDueOption.None:
+                case TasksPrefs.ShowPastDueOption.None:
                     {
                         sSelectionPastDue = "startTimestamp >= ? AND startTimestamp < ?";
 
@@ -1078,7 +1078,7 @@ namespace QuaviRex.Pages.DashboardPages
                     break;
                 // The lower bound "> 0" leaves out tasks with no due date, which are stored as 0.
                 // They appear only when ShowNoDueDate adds its own clause.
-                case Prefs.TasksPrefs.ShowPastDueOption.All:
+                case TasksPrefs.ShowPastDueOption.All:
                     sSelectionPastDue = "startTimestamp <= ? AND startTimestamp > ?";
 
                     listSelectionArgs.Add(lTodayUTC.ToString());
@@ -1164,7 +1164,7 @@ namespace QuaviRex.Pages.DashboardPages
             if (SearchText != null && SearchText.Length > 1)
             {
                 // Category filtering
-                String[] categoryFilter = (Prefs.Categories.CategorySearch == Prefs.CategoryPrefs.CategorySearchMode.Exclusive)
+                String[] categoryFilter = (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory)
                     && (CategoryFilterList != null && CategoryFilterList.Count > 0) ? CategoryFilterList.ToArray() : null;
 
                 // Build the selection string based on the criteria
@@ -1423,7 +1423,7 @@ namespace QuaviRex.Pages.DashboardPages
 
                 // With completed tasks hidden, the row is dropped from the loaded table at once
                 // rather than waiting on the reload.
-                if (Prefs.Tasks.ShowCompleted == Prefs.TasksPrefs.ShowCompletedOption.None)
+                if (Prefs.Tasks.ShowCompleted == TasksPrefs.ShowCompletedOption.None)
                 {
                     RemoveRecordFromRecordTable(lRecordID);
                 }

@@ -72,7 +72,7 @@ namespace QuaviRex.Pages.DealPages
 				List<string> listSearchArgs = null;
 				// Category names are passed to the search only when the search option says to use
 				// the selected list and that list has entries; otherwise null is passed.
-				string[] catArgs = Prefs.Categories.CategorySearch==CategorySearchOption.BySelectedList && CategoryFilterList != null && CategoryFilterList.Count>0 ? CategoryFilterList.ToArray() : null;
+				string[] catArgs = Prefs.Categories.CategorySearch==CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count>0 ? CategoryFilterList.ToArray() : null;
 				sSearch = Deals.BuildSearchSelection(Prefs.Deals.SearchField, SearchText, out listSearchArgs, catArgs);
 				if(!string.IsNullOrEmpty(sSearch))
 					{

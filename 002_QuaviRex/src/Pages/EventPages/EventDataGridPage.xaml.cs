@@ -231,7 +231,7 @@ namespace QuaviRex.Pages.EventPages
                 String squery = null;
                 List<String> sargs = null;
 
-                String[] acategories = Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.Filtered && CategoryFilterList != null && CategoryFilterList.Count > 0 ? CategoryFilterList.ToArray() : null;
+                String[] acategories = Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0 ? CategoryFilterList.ToArray() : null;
                 squery = Events.BuildSearchSelection(Prefs.Events.SearchField, SearchText, out sargs, acategories);
 
                 if (!String.IsNullOrEmpty(squery))
@@ -542,9 +542,9 @@ namespace QuaviRex.Pages.EventPages
                 options = new List<BaseOption<long>>();
             }
             options.Add(new BaseOption<long>(App.GetString("SearchSubject"), (long)EventsPrefs.SearchFieldOption.Subject));
-            options.Add(new BaseOption<long>(App.GetString("SearchSubjectNotes"), (long)EventsPrefs.SearchFieldOption.SubjectAndNote));
+            options.Add(new BaseOption<long>(App.GetString("SearchSubjectNotes"), (long)EventsPrefs.SearchFieldOption.SubjectNotes));
             options.Add(new BaseOption<long>(App.GetString("SearchAll"), (long)EventsPrefs.SearchFieldOption.All));
-            options.Add(new BaseOption<long>(App.GetString("SearchAllExceptNotes"), (long)EventsPrefs.SearchFieldOption.AllExceptNote));
+            options.Add(new BaseOption<long>(App.GetString("SearchAllExceptNotes"), (long)EventsPrefs.SearchFieldOption.AllExceptNotes));
             return options;
         }
 

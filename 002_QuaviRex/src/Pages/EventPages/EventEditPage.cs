@@ -248,16 +248,16 @@ namespace QuaviRex.Pages.EventPages
 					if (IsRecordLoaded)
 					{
 						if (value == true
-							&& GetFieldLong("busyStatus", 0) == ((long)BusyStatusOption.EnumBusyStatus.Busy))
+							&& GetFieldLong("busyStatus", 0) == ((long)QuaviRex.Database.Events.BusyStatus.Busy))
 						{
 							// Alldays are usually free so reset the busy status to free
-							SetField(BaseTable.FIELD_BUSY_STATUS, (long)BusyStatusOption.EnumBusyStatus.Free);
+							SetField(BaseTable.FIELD_BUSY_STATUS, (long)QuaviRex.Database.Events.BusyStatus.Free);
 						}
 						else if (value == false
-							&& GetFieldLong("busyStatus", 0) == ((long)BusyStatusOption.EnumBusyStatus.Free))
+							&& GetFieldLong("busyStatus", 0) == ((long)QuaviRex.Database.Events.BusyStatus.Free))
 						{
 							// Timed events are usually busy so reset the busy status to busy
-							SetField(BaseTable.FIELD_BUSY_STATUS, (long)BusyStatusOption.EnumBusyStatus.Busy);
+							SetField(BaseTable.FIELD_BUSY_STATUS, (long)QuaviRex.Database.Events.BusyStatus.Busy);
 						}
 					}
 
@@ -600,14 +600,14 @@ namespace QuaviRex.Pages.EventPages
 							&& newDataType.GetHistoryType() == Histories.HistoryType.Call)
 						{
 							// New type is Call, set to free
-							SetFieldLong("busyStatus", (long) BusyStatusOption.EnumBusyStatus.Free);
+							SetFieldLong("busyStatus", (long) QuaviRex.Database.Events.BusyStatus.Free);
 						}
 						else if (oldDataType != null
 							&& oldDataType.GetHistoryType() == Histories.HistoryType.Call
 							&& !Allday)
 						{
 							// Old type is call and not an allday event, set to busy
-							SetFieldLong("busyStatus", (long) BusyStatusOption.EnumBusyStatus.Busy);
+							SetFieldLong("busyStatus", (long) QuaviRex.Database.Events.BusyStatus.Busy);
 						}
 
 					}
@@ -737,7 +737,7 @@ namespace QuaviRex.Pages.EventPages
 
 		private DateTime ConflictStartTime = DateTime.MinValue;
 		private DateTime ConflictEndTime = DateTime.MinValue;
-		private long ConflictBusyStatus = (long) BusyStatusOption.EnumBusyStatus.Busy;
+		private long ConflictBusyStatus = (long) QuaviRex.Database.Events.BusyStatus.Busy;
 		protected virtual Popup ConflictPopup
 		{
 			get;
@@ -1294,7 +1294,7 @@ namespace QuaviRex.Pages.EventPages
 				if (bAllday)
 				{
 					// Allday events should be free
-					SetField(BaseTable.FIELD_BUSY_STATUS, (long) BusyStatusOption.EnumBusyStatus.Free);
+					SetField(BaseTable.FIELD_BUSY_STATUS, (long) QuaviRex.Database.Events.BusyStatus.Free);
 				}
 
 				// These setters push the fields into the page properties and record them in
@@ -1341,7 +1341,7 @@ namespace QuaviRex.Pages.EventPages
 			if (Parameters != null
 				&& Parameters.GetBool(PARAMETER_IS_CALL, false))
 			{
-				if (Prefs.Events.CalendarFormat == EventsPrefs.EventCalendarFormat.Standard)
+				if (Prefs.Events.CalendarFormat == EventsPrefs.CalendarFormatOption.BradaVexOriginal)
 				{
 					SetField(PARAMETER_SUBJECT, "(Call) ");
 				}
@@ -2331,7 +2331,7 @@ namespace QuaviRex.Pages.EventPages
 				return;
 
 			// ok, but no conflict if busyStatus says "Free"
-			if (GetFieldLong("busyStatus", 0) == (long) BusyStatusOption.EnumBusyStatus.Free)
+			if (GetFieldLong("busyStatus", 0) == (long) QuaviRex.Database.Events.BusyStatus.Free)
 			{
 				CalendarConflicts = null;
 				return;
@@ -2376,7 +2376,7 @@ namespace QuaviRex.Pages.EventPages
 
 				// Busy status is checked again because it may have changed to Free while the
 				// events were being built.
-				if (GetFieldLong("busyStatus", 0) == (long) BusyStatusOption.EnumBusyStatus.Free)
+				if (GetFieldLong("busyStatus", 0) == (long) QuaviRex.Database.Events.BusyStatus.Free)
 				{
 					CalendarConflicts = null;
 					return;

@@ -197,7 +197,7 @@ namespace QuaviRex.Pages.EventPages
 						{
 							bAllday = true;
 						}
-						OptionHelper.InsertOptionByValue2(_DurationQuickOptionItems, 
+						BaseOptionHelper.InsertOptionByValue2(_DurationQuickOptionItems, 
 							new QuickOptionItem(DateTimeFormatter.Duration((int)Prefs.Events.CustomDurationMinutes, true), Prefs.Events.CustomDurationMinutes, null, bAllday));
 					}
 					if (Prefs.Events.CustomDurationMinutes2 >= 0)
@@ -207,7 +207,7 @@ namespace QuaviRex.Pages.EventPages
 						{
 							bAllday = true;
 						}
-						OptionHelper.InsertOptionByValue2(_DurationQuickOptionItems,
+						BaseOptionHelper.InsertOptionByValue2(_DurationQuickOptionItems,
 							new QuickOptionItem(DateTimeFormatter.Duration((int)Prefs.Events.CustomDurationMinutes2, true), Prefs.Events.CustomDurationMinutes2, null, bAllday));
 					}
 
@@ -337,7 +337,7 @@ namespace QuaviRex.Pages.EventPages
 					// is also the "None" item.
 					if (Prefs.Alarms.DefaultAlarmMinutes >= 0)
 					{
-						OptionHelper.InsertOptionByValue2(_AlarmQuickOptionItems, 
+						BaseOptionHelper.InsertOptionByValue2(_AlarmQuickOptionItems, 
 							new QuickOptionItem(DateTimeFormatter.Duration((int)Prefs.Alarms.DefaultAlarmMinutes, false), Prefs.Alarms.DefaultAlarmMinutes));
 					}
 				}
@@ -367,7 +367,7 @@ namespace QuaviRex.Pages.EventPages
 					};
 					if (Prefs.Alarms.DefaultAlldayAlarmMinutes >= 0)
 					{
-						OptionHelper.InsertOptionByValue2(_AlarmAlldayQuickOptionItems, 
+						BaseOptionHelper.InsertOptionByValue2(_AlarmAlldayQuickOptionItems, 
 							new QuickOptionItem(DateTimeFormatter.Time(dt.AddMinutes(Prefs.Alarms.DefaultAlldayAlarmMinutes)), Prefs.Alarms.DefaultAlldayAlarmMinutes));
 					}
 				}

@@ -161,7 +161,7 @@ namespace QuaviRex.Pages.EventPages
 			{
 				// With all-category search active, the category filter is not applied to the
 				// query, so it is hidden as well.
-				if (UseSearchInQuery && Prefs.Categories.CategorySearch == Prefs.CategoryPrefs.CategorySearchOption.AllCategories)
+				if (UseSearchInQuery && Prefs.Categories.CategorySearch == QuaviRex.Prefs.CategoryPrefs.CategorySearchOption.AllCategories)
 				{
 					return Visibility.Collapsed;
 				}
@@ -362,7 +362,7 @@ namespace QuaviRex.Pages.EventPages
 			{
 				String selectionCategory = null;
 				List<String> selectionArgsCategory = null;
-				selectionCategory = App.DB.InternalEvents.GetSelectCategoryFilter("multiCategory", CategoryFilterList, out selectionArgsCategory, Prefs.Categories.MultiCategoryMode == Prefs.CategoryPrefs.MultiCategoryModeOption.And);
+				selectionCategory = App.DB.InternalEvents.GetSelectCategoryFilter("multiCategory", CategoryFilterList, out selectionArgsCategory, Prefs.Categories.MultiCategoryMode == QuaviRex.Prefs.CategoryPrefs.MultiCategoryModeOption.And);
 
 				if (!String.IsNullOrEmpty(selectionCategory) && selectionArgsCategory != null)
 				{
@@ -402,7 +402,7 @@ namespace QuaviRex.Pages.EventPages
 				List<String> selectionArgsSearch = null;
 				String sortOrderSearch = null;
 
-				String[] categoryFilter = (Prefs.Categories.CategorySearch == Prefs.CategoryPrefs.CategorySearchOption.FilteredCategory && CategoryFilterList != null && CategoryFilterList.Count > 0) ? CategoryFilterList.ToArray() : null;
+				String[] categoryFilter = (Prefs.Categories.CategorySearch == QuaviRex.Prefs.CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0) ? CategoryFilterList.ToArray() : null;
 
 				selectionSearch = InternalEvents.BuildSearchSelection(Prefs.Events.SearchField, SearchText, out selectionArgsSearch, out sortOrderSearch, categoryFilter);
 

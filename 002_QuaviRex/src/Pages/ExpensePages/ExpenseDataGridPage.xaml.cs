@@ -215,7 +215,7 @@ namespace QuaviRex.Pages.ExpensePages
                 // With the Separate category search option, the active category filter is passed
                 // to the search builder instead, because the filter block above is skipped when
                 // search is used in the query.
-                string[] categories = Prefs.Categories.CategorySearch == QuaviRex.Prefs.CategoryPrefs.CategorySearchFieldOption.Separate && CategoryFilterList != null && CategoryFilterList.Count > 0 ? CategoryFilterList.ToArray() : null;
+                string[] categories = Prefs.Categories.CategorySearch == QuaviRex.Prefs.CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0 ? CategoryFilterList.ToArray() : null;
 
                 strSelection = Database.Expenses.BuildSearchSelection(Prefs.Expenses.SearchField, SearchText, out listValues, categories);
 

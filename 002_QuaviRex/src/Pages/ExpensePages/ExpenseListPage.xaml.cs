@@ -208,7 +208,7 @@ namespace QuaviRex.Pages.ExpensePages
                 List<String> listSearchArgs = null;
                 // Categories are handed to the search builder only in CQL search mode with an
                 // active filter; otherwise null is passed.
-                String[] aCategoriesToFilter = ((CategorySearchOption)Prefs.Categories.CategorySearch == CategorySearchOption.CQL && CategoryFilterList != null && CategoryFilterList.Count > 0) ? CategoryFilterList.ToArray() : null;
+                String[] aCategoriesToFilter = (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0) ? CategoryFilterList.ToArray() : null;
                 sSearchSelection = Expenses.BuildSearchSelection((ExpensePrefs.SearchFieldOption)Prefs.Expenses.SearchField, SearchText, out listSearchArgs, aCategoriesToFilter);
                 if (!String.IsNullOrEmpty(sSearchSelection))
                 {

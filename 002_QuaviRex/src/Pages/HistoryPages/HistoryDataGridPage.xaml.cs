@@ -275,7 +275,7 @@ namespace QuaviRex.Pages.HistoryPages {
 				// Categories are handed to the search only when category search follows the
 				// category filter and the filter is not empty. Otherwise searchCategories stays
 				// null.
-				if (Prefs.Categories.CategorySearch == Prefs.CategoryPrefs.CategorySearchOption.ByCategoryFilter && CategoryFilterList != null && CategoryFilterList.Count > 0)
+				if (Prefs.Categories.CategorySearch == Prefs.CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0)
 					searchCategories = CategoryFilterList.ToArray();
 				searchSelection = Histories.BuildSearchSelection(Prefs.Histories.SearchField, SearchText, out searchArgs, searchCategories);
 

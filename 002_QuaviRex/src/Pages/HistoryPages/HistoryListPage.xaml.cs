@@ -301,7 +301,7 @@ namespace QuaviRex.Pages.HistoryPages
 
 				// The category filter is only passed into the text search when the preference says
 				// the filter applies to searches.
-				string[] categoryFilter = Prefs.Categories.CategorySearch == QuaviRex.Prefs.CategoryPrefs.CategorySearchOption.Applies && CategoryFilterList != null && CategoryFilterList.Count > 0 ? CategoryFilterList.ToArray() : null;
+				string[] categoryFilter = Prefs.Categories.CategorySearch == QuaviRex.Prefs.CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0 ? CategoryFilterList.ToArray() : null;
 
 				searchSearch = Histories.BuildSearchSelection(Prefs.Histories.SearchField, SearchText, out argsSearch, categoryFilter);
 

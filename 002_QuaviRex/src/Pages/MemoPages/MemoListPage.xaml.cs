@@ -233,23 +233,23 @@ namespace QuaviRex.Pages.MemoPages
 			SelectedGroupConverter = null;
 			switch (SelectedGroupByID)
 			{
-				case Prefs.MemosPrefs.GROUPBY_NONE:
+				case MemosPrefs.GROUPBY_NONE:
 					SelectedGroupField = null;
 					break;
-				case Prefs.MemosPrefs.GROUPBY_CATEGORY:
+				case MemosPrefs.GROUPBY_CATEGORY:
 					SelectedGroupField = App.DB.Memos.FieldCategoryJoined;
 					sJoin = App.DB.Memos.GetJoinCategory();
 					listFieldsSelected.Add(Categories.TableName + "." + Memos.Fields.CAT_CATEGORY + " AS " + App.DB.Memos.FieldCategoryJoined);
 					bJoinCategories = true;
 					break;
-				case Prefs.MemosPrefs.GROUPBY_CONTACTS:
+				case MemosPrefs.GROUPBY_CONTACTS:
 					SelectedGroupField = App.DB.Memos.FieldContactsJoined;
 					sJoin = App.DB.Memos.GetJoinContacts();
 					listFieldsSelected.Add(Contacts.TableName + "." + Memos.Fields.CON_DISPLAY_TEXT + " AS " + App.DB.Memos.FieldContactsJoined);
 					bJoinContacts = true;
 					SelectedGroupConverter = (System.Windows.Data.IValueConverter)this.FindResource("BlankToNoContactsConverter");
 					break;
-				case Prefs.MemosPrefs.GROUPBY_DATE:
+				case MemosPrefs.GROUPBY_DATE:
 					SelectedGroupField = Memos.Fields.MEM_DATE;
 					SelectedGroupConverter = (System.Windows.Data.IValueConverter)this.FindResource("DateOnlyConverterGroupHeader");
 					break;
@@ -257,19 +257,19 @@ namespace QuaviRex.Pages.MemoPages
 
 			switch (SelectedSortByID)
 			{
-				case Prefs.MemosPrefs.SORTBY_NONE:
+				case MemosPrefs.SORTBY_NONE:
 					SelectedSortField = null;
 					break;
-				case Prefs.MemosPrefs.SORTBY_SUBJECT:
+				case MemosPrefs.SORTBY_SUBJECT:
 					SelectedSortField = SortOrderSubject;
 					break;
-				case Prefs.MemosPrefs.SORTBY_CATEGORY:
+				case MemosPrefs.SORTBY_CATEGORY:
 					SelectedSortField = SortOrderCategory;
 					break;
-				case Prefs.MemosPrefs.SORTBY_MOST_RECENT:
+				case MemosPrefs.SORTBY_MOST_RECENT:
 					SelectedSortField = SortOrderMostRecent;
 					break;
-				case Prefs.MemosPrefs.SORTBY_CREATE_DATE:
+				case MemosPrefs.SORTBY_CREATE_DATE:
 					SelectedSortField = SortOrderCreateDate;
 					break;
 			}
@@ -289,7 +289,7 @@ namespace QuaviRex.Pages.MemoPages
 			{
 				string sSelectCategoryFilter = null;
 				List<string> listArgsCategoryFilter = null;
-				sSelectCategoryFilter = App.DB.Memos.GetSelectCategoryFilter(Memos.Fields.MEM_CATEGORY_MULTI, this.CategoryFilterList, out listArgsCategoryFilter, Prefs.Categories.MultiCategoryMode == Prefs.CategoryPrefs.MultiCategoryModeOption.And);
+				sSelectCategoryFilter = App.DB.Memos.GetSelectCategoryFilter(Memos.Fields.MEM_CATEGORY_MULTI, this.CategoryFilterList, out listArgsCategoryFilter, Prefs.Categories.MultiCategoryMode == CategoryPrefs.MultiCategoryModeOption.And);
 				if (!string.IsNullOrEmpty(sSelectCategoryFilter) && listArgsCategoryFilter != null)
 				{
 					// Each clause is wrapped as "(earlier) AND (new)", so OR terms inside a
@@ -320,7 +320,7 @@ namespace QuaviRex.Pages.MemoPages
 			{
 				string sSelectSearch = null;
 				List<string> listSearchArgs = null;
-				string[] arrFilteredCategoryIds = (Prefs.Categories.CategorySearch == Prefs.CategoryPrefs.CategorySearchOption.CategoryFilter && CategoryFilterList != null && CategoryFilterList.Count > 0) ? CategoryFilterList.ToArray() : null;
+				string[] arrFilteredCategoryIds = (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0) ? CategoryFilterList.ToArray() : null;
 				sSelectSearch = Memos.BuildSearchSelection(this.SearchText, out listSearchArgs, arrFilteredCategoryIds);
 				if (!string.IsNullOrEmpty(sSelectSearch))
 				{
@@ -525,10 +525,10 @@ namespace QuaviRex.Pages.MemoPages
 			List<GroupByOption> listResult = base.GetGroupByOptions();
 			if (listResult == null)
 				listResult = new List<GroupByOption>();
-			listResult.Add(new GroupByOption(Prefs.MemosPrefs.GROUPBY_NONE, App.GetString("None")));
-			listResult.Add(new GroupByOption(Prefs.MemosPrefs.GROUPBY_CATEGORY, App.GetString("Category")));
-			listResult.Add(new GroupByOption(Prefs.MemosPrefs.GROUPBY_DATE, App.GetString("Date")));
-			listResult.Add(new GroupByOption(Prefs.MemosPrefs.GROUPBY_CONTACTS, App.GetString("Contacts")));
+			listResult.Add(new GroupByOption(MemosPrefs.GROUPBY_NONE, App.GetString("None")));
+			listResult.Add(new GroupByOption(MemosPrefs.GROUPBY_CATEGORY, App.GetString("Category")));
+			listResult.Add(new GroupByOption(MemosPrefs.GROUPBY_DATE, App.GetString("Date")));
+			listResult.Add(new GroupByOption(MemosPrefs.GROUPBY_CONTACTS, App.GetString("Contacts")));
 			return listResult;
 		}
 
@@ -537,17 +537,17 @@ namespace QuaviRex.Pages.MemoPages
 			List<SortByOption> listResult = base.GetSortByOptions();
 			if (listResult == null)
 				listResult = new List<SortByOption>();
-			listResult.Add(new SortByOption(Prefs.MemosPrefs.SORTBY_SUBJECT, App.GetString("Subject")));
-			listResult.Add(new SortByOption(Prefs.MemosPrefs.SORTBY_CATEGORY, App.GetString("Category")));
-			listResult.Add(new SortByOption(Prefs.MemosPrefs.SORTBY_MOST_RECENT, App.GetString("MostRecent")));
-			listResult.Add(new SortByOption(Prefs.MemosPrefs.SORTBY_CREATE_DATE, App.GetString("CreateDate")));
+			listResult.Add(new SortByOption(MemosPrefs.SORTBY_SUBJECT, App.GetString("Subject")));
+			listResult.Add(new SortByOption(MemosPrefs.SORTBY_CATEGORY, App.GetString("Category")));
+			listResult.Add(new SortByOption(MemosPrefs.SORTBY_MOST_RECENT, App.GetString("MostRecent")));
+			listResult.Add(new SortByOption(MemosPrefs.SORTBY_CREATE_DATE, App.GetString("CreateDate")));
 			return listResult;
 		}
 
 		protected override void OnSelectedSortByIDChanged()
 		{
 			base.OnSelectedSortByIDChanged();
-			Prefs.Memos.SortBy = (Prefs.MemosPrefs.SortByOption)SelectedSortByID;
+			Prefs.Memos.SortBy = (MemosPrefs.SortByOption)SelectedSortByID;
 		}
 
 		protected override void OnSelectedSortDirectionChanged()
@@ -559,7 +559,7 @@ namespace QuaviRex.Pages.MemoPages
 		protected override void OnSelectedGroupByIDChanged()
 		{
 			base.OnSelectedGroupByIDChanged();
-			Prefs.Memos.GroupBy = (Prefs.MemosPrefs.GroupByOption)SelectedGroupByID;
+			Prefs.Memos.GroupBy = (MemosPrefs.GroupByOption)SelectedGroupByID;
 		}
 
 		public override void SaveListPageInfo()

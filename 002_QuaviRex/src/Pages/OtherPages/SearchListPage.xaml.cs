@@ -351,7 +351,7 @@ namespace QuaviRex.Pages.OtherPages
                 string sSelectionSearch = null;
                 List<string> listSelectionArgsSearch = null;
                 string[] sCategoryFilterArgs = null;
-                if (Prefs.Categories.CategorySearch == CategoryPrefs.OptionCategorySearch.Or
+                if (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory
                     && CategoryFilterList != null
                     && CategoryFilterList.Count > 0)
                 {
@@ -494,7 +494,7 @@ namespace QuaviRex.Pages.OtherPages
                 List<string> listSelectionArgsSearch = null;
                 string sSortFieldFullSearch = null;
                 string[] sCategoryFilterArgs = null;
-                if (Prefs.Categories.CategorySearch == CategoryPrefs.OptionCategorySearch.Or
+                if (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory
                     && CategoryFilterList != null
                     && CategoryFilterList.Count > 0)
                 {
@@ -618,7 +618,7 @@ namespace QuaviRex.Pages.OtherPages
                 string sSelectionSearch = null;
                 List<string> listSelectionArgsSearch = null;
                 string[] sCategoryFilterArgs = null;
-                if (Prefs.Categories.CategorySearch == CategoryPrefs.OptionCategorySearch.Or
+                if (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory
                     && CategoryFilterList != null
                     && CategoryFilterList.Count > 0)
                 {
@@ -719,7 +719,7 @@ namespace QuaviRex.Pages.OtherPages
                 string sSelectionSearch = null;
                 List<string> listSelectionArgsSearch = null;
                 string[] sCategoryFilterArgs = null;
-                if (Prefs.Categories.CategorySearch == CategoryPrefs.OptionCategorySearch.Or
+                if (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory
                     && CategoryFilterList != null
                     && CategoryFilterList.Count > 0)
                 {
@@ -821,7 +821,7 @@ namespace QuaviRex.Pages.OtherPages
                 string sSelectionSearch = null;
                 List<string> listSelectionArgsSearch = null;
                 string[] sCategoryFilterArgs = null;
-                if (Prefs.Categories.CategorySearch == CategoryPrefs.OptionCategorySearch.Or
+                if (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory
                     && CategoryFilterList != null
                     && CategoryFilterList.Count > 0)
                 {
@@ -927,7 +927,7 @@ namespace QuaviRex.Pages.OtherPages
                 string sSelectionSearch = null;
                 List<string> listSelectionArgsSearch = null;
                 string[] sCategoryFilterArgs = null;
-                if (Prefs.Categories.CategorySearch == CategoryPrefs.OptionCategorySearch.Or
+                if (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory
                     && CategoryFilterList != null
                     && CategoryFilterList.Count > 0)
                 {
@@ -1013,7 +1013,7 @@ namespace QuaviRex.Pages.OtherPages
                 string sSelectionSearch = null;
                 List<string> listSelectionArgsSearch = null;
                 string[] sCategoryFilterArgs = null;
-                if (Prefs.Categories.CategorySearch == CategoryPrefs.OptionCategorySearch.Or
+                if (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory
                     && CategoryFilterList != null
                     && CategoryFilterList.Count > 0)
                 {
@@ -1520,11 +1520,11 @@ namespace QuaviRex.Pages.OtherPages
             string sSortPriority = null;
             if (App.Prefs.Tasks.PriorityStyle == TasksPrefs.PriorityStyleOption.Alpha)
             {
-                // The FranklinCovey style sorts numeric priority in the opposite direction from
+                // The Basic style sorts numeric priority in the opposite direction from
                 // the list. The Alpha style sorts on its own field.
                 sSortPriority = Tasks.AlphaPrioritySortField + " " + SelectedSortDirection;
             }
-            else if (App.Prefs.Tasks.PriorityStyle == TasksPrefs.PriorityStyleOption.FranklinCovey)
+            else if (App.Prefs.Tasks.PriorityStyle == TasksPrefs.PriorityStyleOption.Basic)
             {
                 sSortPriority = Tasks.Fields.PRIORITY + " " + SelectedSortDirectionOpposite;
             }
@@ -1579,7 +1579,7 @@ namespace QuaviRex.Pages.OtherPages
                 }
                 // When completed tasks are hidden, the row is dropped locally so it disappears
                 // without waiting for a reload.
-                if (this.Prefs.Tasks.ShowCompleted == TasksPrefs.ShowCompletedOption.Hide)
+                if (this.Prefs.Tasks.ShowCompleted == TasksPrefs.ShowCompletedOption.None)
                 {
                     RemoveRecordFromRecordTable(lSearchID);
                 }
@@ -1914,7 +1914,7 @@ namespace QuaviRex.Pages.OtherPages
                             OnRecordChanged(Database.BaseTable.RecordType.Task, lRecordID);
                         }
                         this.Prefs.Tasks.ListLastRecordID = 0;
-                        if (this.Prefs.Tasks.ShowCompleted == TasksPrefs.ShowCompletedOption.Hide)
+                        if (this.Prefs.Tasks.ShowCompleted == TasksPrefs.ShowCompletedOption.None)
                         {
                             RemoveRecordFromRecordTable(SelectedRecordID);
                         }

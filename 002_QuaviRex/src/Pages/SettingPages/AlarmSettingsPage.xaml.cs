@@ -180,16 +180,16 @@ namespace QuaviRex.Pages.SettingPages
 			}
 		}
 
-		private List<BaseOption<Prefs.AlarmPrefs.NotificationStyleOption>>_NotificationStylesOptions = null;
-		public List<BaseOption<Prefs.AlarmPrefs.NotificationStyleOption>> NotificationStylesOptions
+		private List<BaseOption<AlarmPrefs.NotificationStyleOption>>_NotificationStylesOptions = null;
+		public List<BaseOption<AlarmPrefs.NotificationStyleOption>> NotificationStylesOptions
 		{
 			get
 			{
 				if (_NotificationStylesOptions == null)
 				{
-					_NotificationStylesOptions = new List<BaseOption<Prefs.AlarmPrefs.NotificationStyleOption>>();
-					_NotificationStylesOptions.Add(new BaseOption<Prefs.AlarmPrefs.NotificationStyleOption>(App.GetString("MenuList"), Prefs.AlarmPrefs.NotificationStyleOption.List));
-					_NotificationStylesOptions.Add(new BaseOption<Prefs.AlarmPrefs.NotificationStyleOption>(App.GetString("Detailed"), Prefs.AlarmPrefs.NotificationStyleOption.Detailed));
+					_NotificationStylesOptions = new List<BaseOption<AlarmPrefs.NotificationStyleOption>>();
+					_NotificationStylesOptions.Add(new BaseOption<AlarmPrefs.NotificationStyleOption>(App.GetString("MenuList"), AlarmPrefs.NotificationStyleOption.List));
+					_NotificationStylesOptions.Add(new BaseOption<AlarmPrefs.NotificationStyleOption>(App.GetString("Detailed"), AlarmPrefs.NotificationStyleOption.Detailed));
 				}
 				return _NotificationStylesOptions;
 			}

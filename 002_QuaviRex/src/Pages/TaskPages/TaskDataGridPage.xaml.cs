@@ -145,7 +145,7 @@ namespace QuaviRex.Pages.TaskPages
 			{
 				// Refer to temporary lists for adding the search values so we can maintain proper index order ourselves
 				sSearch = Tasks.BuildSearchSelection((TasksPrefs.SearchFieldOption)Prefs.Tasks.SearchField, SearchText, out listArgsTemp,
-					Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.Selected && CategoryFilterList?.Count > 0 ? CategoryFilterList.ToArray() : null
+					Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList?.Count > 0 ? CategoryFilterList.ToArray() : null
 					);
 				if (!string.IsNullOrEmpty(sSearch))
 				{
@@ -476,7 +476,7 @@ namespace QuaviRex.Pages.TaskPages
 				listResult = new List<BaseOption<long>>();
 			}
 			listResult.Add(new BaseOption<long>(App.GetString("SearchSubject"),(long)TasksPrefs.SearchFieldOption.Subject));
-			listResult.Add(new BaseOption<long>(App.GetString("SearchSubjectNotes"), (long)TasksPrefs.SearchFieldOption.SubjectNote));
+			listResult.Add(new BaseOption<long>(App.GetString("SearchSubjectNotes"), (long)TasksPrefs.SearchFieldOption.SubjectNotes));
 			return listResult;
 		}
 
