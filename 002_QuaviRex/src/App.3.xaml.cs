@@ -528,7 +528,7 @@ namespace QuaviRex
         /// </summary>
         private void UpdateUseBorders()
         {
-            if (Prefs.General.UseBorders == GeneralPrefs.UseBordersOption.WithBorders)
+            if (Prefs.General.UseBorders == GeneralPrefs.UseBordersOption.Borders)
             {
                 if (DictionaryNoBorders != null) {
                     this.Resources.MergedDictionaries.Remove(DictionaryNoBorders);

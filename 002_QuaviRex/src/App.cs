@@ -534,7 +534,7 @@ namespace QuaviRex
             if (Prefs != null)
             {
                 // Launch CLSYNC (if its setup)
-                if (!(Prefs.Sync.DeviceProfile == QuaviRex.Prefs.SyncPrefs.SyncDevice.None && Prefs.Sync.SourceProfile == QuaviRex.Prefs.SyncPrefs.SyncSourceType.None))
+                if (!(Prefs.Sync.DeviceProfile == QuaviRex.Prefs.SyncPrefs.SyncProfileTarget.None && Prefs.Sync.SourceProfile == QuaviRex.Prefs.SyncPrefs.SyncProfileTarget.None))
                 {
                     if (SyncHelper.SyncInstalled && SyncHelper.SyncMode == SyncHelper.SyncModeOption.DejaOffice
                         && !SyncHelper.IsRunning && App.IsLoggedIn && SyncHelper.SyncProfileCount > 0)

@@ -230,9 +230,9 @@ namespace QuaviRex
 					DataRow dr = event1.Rows.Count > 0 ? event1.Rows[0] : null;
 					if (dr != null)
 					{
-						sEventName = dr[(int)Events.PropertyColumn.Name] as String;
-						sCategory = dr[(int)Events.PropertyColumn.Category] as String;
-						ownerUid = (long)dr[(int)Events.PropertyColumn.OwnerUid];
+						sEventName = dr[Events.Fields.COL_SUBJECT] as String;
+						sCategory = dr[Events.Fields.COL_CATEGORY] as String;
+						ownerUid = (long)dr[Events.Fields.COL_USERID];
 						bFound = true;
 					}
 				}
@@ -255,7 +255,7 @@ namespace QuaviRex
 						DataRow dr = internalEvent.Rows.Count > 0 ? internalEvent.Rows[0] : null;
 						if (dr != null)
 						{
-							dtInstance = Database.BaseTable.ToDateTime((long)dr[(int)InternalEvents.PropertyColumn.DateTime]);
+							dtInstance = Database.BaseTable.ToDateTime((long)dr[InternalEvents.Fields.COL_START_TIME_UTC]);
 							dtInstance = dtInstance.ToLocalTime();
 							bInternalFound = true;
 						}
@@ -650,7 +650,7 @@ namespace QuaviRex
 
 		public void ShowOpenEncryptedDatabasePrompt()
 		{
-			if (EncryptionPasswordType == QuaviRex.Prefs.PrivacyPrefs.PasswordMode.Unspecified)
+			if (EncryptionPasswordType == QuaviRex.Prefs.PrivacyPrefs.PasswordMode.None)
 			{
 				switch (DialogPrompt.Show(GetString("PasswordTypePrompt"), GetString("PasswordTypeUnlockCode"), GetString("PasswordTypePassword"), GetString("Cancel")))
 				{

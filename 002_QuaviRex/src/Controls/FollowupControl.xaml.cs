@@ -15,7 +15,6 @@ using QuaviRex.Helpers;
 using QuaviRex.Pages;
 using QuaviRex.Pages.UserPages;
 using QuaviRex.Prefs;
-using QuaviRex.Prefs.Displays;
 
 namespace QuaviRex.Controls
 {

@@ -121,8 +121,8 @@ namespace QuaviRex.Dialogs
 
         public bool IncludeAllUsers
         {
-            // True for Manager and every level that sorts below it in the enum.
-            get { return App.CurrentUserLevel <= UserPrefs.UserLevels.Manager; }
+            // True for Full and every level that sorts below it in the enum.
+            get { return App.CurrentUserLevel <= QuaviRex.Database.Users.UserLevel.Full; }
         }
 
         public List<BaseOption<long>> UserList

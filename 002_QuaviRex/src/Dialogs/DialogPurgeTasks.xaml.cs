@@ -109,9 +109,9 @@ namespace QuaviRex.Dialogs
 
         public bool IncludeAllUsers
         {
-            // True for Manager and every level that sorts below it in the enum; any other level
+            // True for Full and every level that sorts below it in the enum; any other level
             // sees only its own user.
-            get { return App.CurrentUserLevel <= UserPrefs.UserLevels.Manager; }
+            get { return App.CurrentUserLevel <= QuaviRex.Database.Users.UserLevel.Full; }
         }
 
         public List<BaseOption<long>> UserList

@@ -97,9 +97,9 @@ namespace QuaviRex.Pages.EventPages
 			{
 				List<Frame> frames = new List<Frame>();
 
-				// OneCharts fills the 3x2 grid row by row (Mon Tue Wed / Thu Fri Sat+Sun). The
+				// Horizontal fills the 3x2 grid row by row (Mon Tue Wed / Thu Fri Sat+Sun). The
 				// other mode fills it column by column (Mon Thu / Tue Fri / Wed Sat+Sun).
-				if (Prefs.Events.WeekGridMode == Prefs.EventPrefs.WeekGridModeOption.OneCharts)
+				if (Prefs.Events.WeekGridMode == QuaviRex.Prefs.EventsPrefs.WeekGridModeOption.Horizontal)
 				{
 					frames.Add(Frame00);
 					frames.Add(Frame01);

@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using static QuaviRex.Prefs.BasePrefs;
-using static QuaviRex.Prefs.MainPrefs;
 
 namespace QuaviRex.Pages.TaskPages
 {
