@@ -161,7 +161,7 @@ namespace QuaviRex.Controls
                 nSpecialCode = record.GetLong(5);
                 // The All and Unfiled entries appear only when their show flag is set; every other
                 // code always passes.
-                if ((nSpecialCode != (long)Categories.SpecialCode.All || ShowCategoryAll)
+                if ((nSpecialCode != (long)Categories.SpecialCode.AllCategories || ShowCategoryAll)
                     && (nSpecialCode != (long)Categories.SpecialCode.Unfiled || ShowCategoryUnfiled)
                     )
                 {

@@ -1,5 +1,5 @@
 using QuaviRex.Database;
-using QuaviRex.Database.Histories;
+using static QuaviRex.Database.Histories;
 using System;
 using System.Threading.Tasks;
 using System.Windows;

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using QuaviRex.Database.Events;
+using static QuaviRex.Database.Events;
 
 namespace QuaviRex.Converters
 {

@@ -1,4 +1,4 @@
-using QuaviRex.Database.Histories;
+using static QuaviRex.Database.Histories;
 using QuaviRex.Options;
 using System;
 using System.Collections.Generic;
@@ -42,7 +42,7 @@ namespace QuaviRex.Converters
                     case (long)HistoryType.Other:
                         oReturn = App.GetString("HistoryTypeOther");
                         break;
-                    case (long)HistoryType.SMS_MMS:
+                    case (long)HistoryType.SMSMMS:
                         oReturn = App.GetString("HistoryTypeSMSMMS");
                         break;
                     case (long)HistoryType.Task:

@@ -1,6 +1,6 @@
 using QuaviRex.Controls;
 using QuaviRex.Database;
-using QuaviRex.Database.Contacts;
+using static QuaviRex.Database.Contacts;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -46,6 +46,43 @@ namespace QuaviRex.Database
             ContactNote = 21000,
 
             GridSettingsContacts = 22000,
+
+            // Kinds of calendar entries the lists and views tell apart.
+            EventInstance = 201,
+            EventRecurrence = 202,
+            EventException = 203,
+            EventOriginalInstance = 204,
+            EventInvited = 205,
+            EventChanged = 206,
+            EventCanceled = 207,
+            EventRemoteStored = 208,
+            EventDeviceCalendar = 209,
+            EventHoliday = 210,
+
+            // Items of the mail program and its folders.
+            Note = 300,
+            Mail = 301,
+            Journal = 302,
+            Folder = 303,
+        }
+
+        // Column names shared by the record tables (history names its key "_id").
+        public const string AUTOID_FIELD = "autoid";
+        public const string AUTOID_FIELD_SHORT = "_id";
+        public const string CATEGORY_FIELD = "clxcategory";
+        public const string MULTI_CATEGORY_FIELD = "multiCategory";
+
+        /// <summary>Positions of the id and the name in rows of the small lookup tables (currencies, types, methods).</summary>
+        public enum CommonFieldID
+        {
+            RecordID = 0,
+            FieldName = 1,
+        }
+
+        public static class Contact
+        {
+            /// <summary>Shown for "none" in pickers of linked values.</summary>
+            public const string CATEGORY_NoneSymbol = "-";
         }
         
         private String TAG = "BaseTable";

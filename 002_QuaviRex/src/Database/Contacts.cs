@@ -1124,6 +1124,15 @@ namespace QuaviRex.Database
             Other = 3
         }
 
+        /// <summary>Values of the imLabel columns.</summary>
+        public enum IMLabel
+        {
+            None = 0,
+            Home = 1,
+            Work = 2,
+            Other = 3
+        }
+
         public enum PhoneLabel
         {
             None = 0,

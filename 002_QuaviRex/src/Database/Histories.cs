@@ -179,6 +179,7 @@ namespace QuaviRex.Database
 			Opportunity = 7,
 			BusinessProject = 8,
 			Fax = 9,
+			MeetingFollowUp = 10,	// offered by no result list yet
 		};
 
 		public enum HistoryResult
@@ -193,6 +194,7 @@ namespace QuaviRex.Database
 			LetterSent = 7,
 			Attachment = 8,
 			AutoAttached = 9,
+			Canceled = 10,
 		};
 
 		public enum SMSMMSType

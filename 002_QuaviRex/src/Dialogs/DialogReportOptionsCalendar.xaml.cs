@@ -357,7 +357,7 @@ namespace QuaviRex.Dialogs
                 case BaseTable.RecordType.Contact:
                     PrintRecordType = App.GetString("PrintContact");
                     break;
-                case BaseTable.RecordType.Calendar:
+                case BaseTable.RecordType.Event:
                     PrintRecordType = App.GetString("PrintCalendar");
                     break;
                 case BaseTable.RecordType.Task:

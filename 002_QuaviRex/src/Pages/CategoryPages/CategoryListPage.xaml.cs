@@ -183,7 +183,7 @@ namespace QuaviRex.Pages.CategoryPages
 				// Swapping the All code for 999999 before the descending sort puts All Categories
 				// above every other special code, whatever value All has. The direction still goes
 				// last.
-				return "replace(specialCode," + ((int)Database.Categories.SpecialCode.All).ToString() + ",999999) DESC, clxcategory COLLATE NOCASE " + SelectedSortDirection;
+				return "replace(specialCode," + ((int)Database.Categories.SpecialCode.AllCategories).ToString() + ",999999) DESC, clxcategory COLLATE NOCASE " + SelectedSortDirection;
 			}
 		}
 
@@ -493,7 +493,7 @@ namespace QuaviRex.Pages.CategoryPages
 				if (ShowAllCategories)
 				{
 					sSelection += " OR specialCode=?";
-					listSelectArgs.Add(((int)Database.Categories.SpecialCode.All).ToString());
+					listSelectArgs.Add(((int)Database.Categories.SpecialCode.AllCategories).ToString());
 				}
 			}
 			else
@@ -504,7 +504,7 @@ namespace QuaviRex.Pages.CategoryPages
 				if (ShowAllCategories)
 				{
 					sSelection += " OR specialCode=?";
-					listSelectArgs.Add(((int)Database.Categories.SpecialCode.All).ToString());
+					listSelectArgs.Add(((int)Database.Categories.SpecialCode.AllCategories).ToString());
 				}
 			}
 
@@ -517,7 +517,7 @@ namespace QuaviRex.Pages.CategoryPages
 					case Database.BaseTable.RecordType.Contact:
 						sTypeAppliesTo = "isContact=?";
 						break;
-					case Database.BaseTable.RecordType.Calendar:
+					case Database.BaseTable.RecordType.Event:
 						sTypeAppliesTo = "isCalendar=?";
 						break;
 					case Database.BaseTable.RecordType.Task:
@@ -888,7 +888,7 @@ namespace QuaviRex.Pages.CategoryPages
 												bShowAllCategories = true;
 											sName = "-";
 										}
-										else if (categoryRecord != null && categoryRecord.GetLong(5) == (int)Database.Categories.SpecialCode.All)
+										else if (categoryRecord != null && categoryRecord.GetLong(5) == (int)Database.Categories.SpecialCode.AllCategories)
 										{ // ALL CATEGORIES (select ALL categories)
 											bShowAllCategories = true;
 											sName = "-";
@@ -990,7 +990,7 @@ namespace QuaviRex.Pages.CategoryPages
 								case Database.BaseTable.RecordType.Contact:
 									bTypeVisible = record.GetBool("isContact");
 									break;
-								case Database.BaseTable.RecordType.Calendar:
+								case Database.BaseTable.RecordType.Event:
 									bTypeVisible = record.GetBool("isCalendar");
 									break;
 								case Database.BaseTable.RecordType.Expense:
@@ -1015,7 +1015,7 @@ namespace QuaviRex.Pages.CategoryPages
 
 							// The All Categories row is never counted, because it is not a real
 							// category and would make the count one too high.
-							if ((long)record["specialCode"] != (int)Database.Categories.SpecialCode.All)
+							if ((long)record["specialCode"] != (int)Database.Categories.SpecialCode.AllCategories)
 							{
 								if (bTypeVisible)
 								{

@@ -1,5 +1,5 @@
 using QuaviRex.Database;
-using QuaviRex.Database.Userfields;
+using static QuaviRex.Database.Userfields;
 using System;
 using System.Collections.Generic;
 using System.Windows;

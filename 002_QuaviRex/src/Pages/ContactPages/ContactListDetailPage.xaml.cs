@@ -215,12 +215,12 @@ namespace QuaviRex.Pages.ContactPages
             }
             else
             {
-                Columns.Add(Database.Contacts.Fields.AUTO_ID);
-                Columns.Add(Database.Contacts.Fields.FirstName);
-                Columns.Add(Database.Contacts.Fields.LastName);
-                Columns.Add(Database.Contacts.Fields.CompanyName);
-                Columns.Add(Database.Contacts.Fields.DisplayText);
-                Columns.Add(Database.Contacts.Fields.FullName);
+                Columns.Add(Database.Contacts.Fields.ID);
+                Columns.Add(Database.Contacts.Fields.FIRSTNAME);
+                Columns.Add(Database.Contacts.Fields.LASTNAME);
+                Columns.Add(Database.Contacts.Fields.COMPANYNAME);
+                Columns.Add(Database.Contacts.Fields.DISPLAYTEXT);
+                Columns.Add(Database.Contacts.Fields.FULLNAME);
             }
 
             string sWhere = "";
@@ -279,7 +279,7 @@ namespace QuaviRex.Pages.ContactPages
 
             // Sorted by display text so that CurrentIndex stepping follows the visible
             // alphabetical order.
-            return App.DB.Contacts.GetRecords(Columns.ToArray(), sWhere, Args != null ? Args.ToArray() : null, QuaviRex.Database.Contacts.Fields.DisplayText + " ASC");
+            return App.DB.Contacts.GetRecords(Columns.ToArray(), sWhere, Args != null ? Args.ToArray() : null, QuaviRex.Database.Contacts.Fields.DISPLAYTEXT + " ASC");
         }
 
         protected override void OnRecordsLoaded()

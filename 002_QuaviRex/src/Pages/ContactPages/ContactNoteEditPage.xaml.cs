@@ -197,14 +197,14 @@ namespace QuaviRex.Pages.ContactPages
             // no contact ID set.
             if (this.Parameters != null && this.Parameters.Contains(PARAMETER_LINKED_CONTACT_ID))
             {
-                this.SetFieldLong(Database.ContactNotes.Fields.ContactID, this.Parameters.GetLong(PARAMETER_LINKED_CONTACT_ID));
+                this.SetFieldLong(Database.ContactNotes.Fields.CONTACTID, this.Parameters.GetLong(PARAMETER_LINKED_CONTACT_ID));
             }
 
             if (this.ShowAddedBy)
             {
                 if (App.IsLoggedIn)
                 {
-                    this.SetFieldString(Database.ContactNotes.Fields.NoteType, App.CurrentUserName);
+                    this.SetFieldString(Database.ContactNotes.Fields.NOTE_TYPE, App.CurrentUserName);
                 }
             }
         }
@@ -241,10 +241,10 @@ namespace QuaviRex.Pages.ContactPages
             Boolean bCopyableField = base.IsCopyField(sField);
             // Timestamps and the auto ID are never copied, so a copy gets fresh values and a new
             // row. Names are matched case-insensitively.
-            if (Database.ContactNotes.Fields.CreateDate.Equals(sField, StringComparison.InvariantCultureIgnoreCase) ||
-                Database.ContactNotes.Fields.ModifiedHH.Equals(sField, StringComparison.InvariantCultureIgnoreCase) ||
-                Database.ContactNotes.Fields.ModifiedPC.Equals(sField, StringComparison.InvariantCultureIgnoreCase) ||
-                Database.ContactNotes.Fields.AUTO_ID.Equals(sField, StringComparison.InvariantCultureIgnoreCase))
+            if (Database.ContactNotes.Fields.CREATEDATE.Equals(sField, StringComparison.InvariantCultureIgnoreCase) ||
+                Database.ContactNotes.Fields.MODIFIED_HH.Equals(sField, StringComparison.InvariantCultureIgnoreCase) ||
+                Database.ContactNotes.Fields.MODIFIED_PC.Equals(sField, StringComparison.InvariantCultureIgnoreCase) ||
+                Database.ContactNotes.Fields.ID.Equals(sField, StringComparison.InvariantCultureIgnoreCase))
             {
                 bCopyableField = false;
             }

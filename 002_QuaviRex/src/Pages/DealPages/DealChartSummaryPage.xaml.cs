@@ -118,7 +118,7 @@ namespace QuaviRex.Pages.DealPages
                         // A stage row counts only open deals and deals with an undefined status;
                         // closed deals appear in the outcome rows instead.
                         string where = "stage=? AND (status=? OR status=?)";
-                        string[] whereArgs = { "" + stage.ID, "" + (long)Database.Deals.Status.Open, "" + (long)Database.Deals.Status._UNDEFINED };
+                        string[] whereArgs = { "" + stage.ID, "" + (long)Database.Deals.Status.Open, "" + (long)Database.Deals.Status.Unknown };
                         using (DataTable deals = App.DB.Deals.GetRecords(where, whereArgs))
                         {
                             if (deals != null && deals.Rows.Count > 0)
@@ -135,7 +135,7 @@ namespace QuaviRex.Pages.DealPages
             {
                 // Every status except undefined, open and inactive gets its own row, in enum
                 // declaration order.
-                if (status != Database.Deals.Status._UNDEFINED && status != Database.Deals.Status.Open && status != Database.Deals.Status.Inactive)
+                if (status != Database.Deals.Status.Unknown && status != Database.Deals.Status.Open && status != Database.Deals.Status.Inactive)
                 {
                     StageData stage = new StageData();
                     stage.ID = 0;

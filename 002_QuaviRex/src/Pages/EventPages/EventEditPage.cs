@@ -207,7 +207,7 @@ namespace QuaviRex.Pages.EventPages
 
 		public bool Allday
 		{
-			get => GetFieldLong(BaseTable.FIELD_ALLDAY, 0) == 1;
+			get => GetFieldLong(Database.Events.Fields.ALL_DAY, 0) == 1;
 			set
 			{
 				if (Allday != value)
@@ -216,7 +216,7 @@ namespace QuaviRex.Pages.EventPages
 					// off can restore the duration the event had before it was switched on.
 					long lTimedDurationMinutes = TimedDurationMinutesOld;
 					TimedDurationMinutesOld = DurationMinutes;
-					SetField(BaseTable.FIELD_ALLDAY, value ? 1L : 0L);
+					SetField(Database.Events.Fields.ALL_DAY, value ? 1L : 0L);
 					OnPropertyChanged(nameof(Allday));
 					ChangedFields["allDay"] = value ? 1L : 0L;
 
@@ -251,13 +251,13 @@ namespace QuaviRex.Pages.EventPages
 							&& GetFieldLong("busyStatus", 0) == ((long)QuaviRex.Database.Events.BusyStatus.Busy))
 						{
 							// Alldays are usually free so reset the busy status to free
-							SetField(BaseTable.FIELD_BUSY_STATUS, (long)QuaviRex.Database.Events.BusyStatus.Free);
+							SetField(Database.Events.Fields.BUSY_STATUS, (long)QuaviRex.Database.Events.BusyStatus.Free);
 						}
 						else if (value == false
 							&& GetFieldLong("busyStatus", 0) == ((long)QuaviRex.Database.Events.BusyStatus.Free))
 						{
 							// Timed events are usually busy so reset the busy status to busy
-							SetField(BaseTable.FIELD_BUSY_STATUS, (long)QuaviRex.Database.Events.BusyStatus.Busy);
+							SetField(Database.Events.Fields.BUSY_STATUS, (long)QuaviRex.Database.Events.BusyStatus.Busy);
 						}
 					}
 
@@ -308,7 +308,7 @@ namespace QuaviRex.Pages.EventPages
 		{
 			get
 			{
-				long lAlarmMins = GetFieldLong(BaseTable.FIELD_ALARM_MINS, 0);
+				long lAlarmMins = GetFieldLong(Database.Events.Fields.ALARM_MINS, 0);
 				if (lAlarmMins == -1)
 				{
 					return BaseTable.DateNotSet;
@@ -326,7 +326,7 @@ namespace QuaviRex.Pages.EventPages
 				if (BaseTable.ToDateTime(value, true) == -1
 					|| value == BaseTable.DateNotSet)
 				{
-					SetFieldLong(BaseTable.FIELD_ALARM_MINS, -1);
+					SetFieldLong(Database.Events.Fields.ALARM_MINS, -1);
 					OnPropertyChanged(nameof(AlldayAlarmTime));
 					OnPropertyChanged(nameof(AlldayAlarmTimeMilliseconds));
 					OnPropertyChanged(nameof(AlldayAlarmMinutesIntoDay));
@@ -340,7 +340,7 @@ namespace QuaviRex.Pages.EventPages
 
 					// Stores the minutes from the alarm back to the day start. An alarm later in
 					// the day gives a negative alarmMins.
-					SetFieldLong(BaseTable.FIELD_ALARM_MINS, (long) (dtStartDayStartUTC - value.ToUniversalTime()).TotalMinutes);
+					SetFieldLong(Database.Events.Fields.ALARM_MINS, (long) (dtStartDayStartUTC - value.ToUniversalTime()).TotalMinutes);
 					OnPropertyChanged(nameof(AlldayAlarmTime));
 					OnPropertyChanged(nameof(AlldayAlarmTimeMilliseconds));
 					OnPropertyChanged(nameof(AlldayAlarmMinutesIntoDay));
@@ -1001,7 +1001,7 @@ namespace QuaviRex.Pages.EventPages
 				return;
 			}
 
-			bool bIsCompleted = (GetFieldLong(BaseTable.FIELD_COMPLETED, 0) == 1);
+			bool bIsCompleted = (GetFieldLong(Database.Events.Fields.COMPLETED, 0) == 1);
 
 			// Check if multi user is enabled and if user ping is recent
 			if (this.Prefs.App.MultiUserEnabled)
@@ -1065,7 +1065,7 @@ namespace QuaviRex.Pages.EventPages
 				{
 					// We don't have a master parent id (e.g. through RecordInternalEventID) so we
 					// attempt to get the parent info from the internal events table
-					lMasterParentID = GetFieldLong(BaseTable.FIELD_PARENT_ID, 0);
+					lMasterParentID = GetFieldLong(Database.Events.Fields.PARENT_ID, 0);
 					if ((lMasterParentID == 0)
 						&& (Mode == EditMode.Instance)
 						&& (ParentData != null)
@@ -1276,31 +1276,31 @@ namespace QuaviRex.Pages.EventPages
 					dtEnd = new DateTime(dtEnd.Year, dtEnd.Month, dtEnd.Day, 12, 0, 0, 0, DateTimeKind.Utc);
 				}
 
-				SetField(BaseTable.FIELD_START, BaseTable.ToDateTime(dtStart, true));
+				SetField(Database.Events.Fields.START_TIME_UTC, BaseTable.ToDateTime(dtStart, true));
 
 				if (bAllday == false)
 				{
 					// A timed event with no end time and no default duration gets a one-hour end.
-					SetField(BaseTable.FIELD_END, BaseTable.ToDateTime((dtEnd != DateTime.MinValue) ? dtEnd : dtStart.AddHours(1), true));
+					SetField(Database.Events.Fields.END_TIME_UTC, BaseTable.ToDateTime((dtEnd != DateTime.MinValue) ? dtEnd : dtStart.AddHours(1), true));
 				}
 				else
 				{
 					// Set to same day so it's just an allday event
-					SetField(BaseTable.FIELD_END, BaseTable.ToDateTime((dtEnd != DateTime.MinValue) ? dtEnd : dtStart, true));
+					SetField(Database.Events.Fields.END_TIME_UTC, BaseTable.ToDateTime((dtEnd != DateTime.MinValue) ? dtEnd : dtStart, true));
 				}
 
-				SetField(BaseTable.FIELD_ALLDAY, bAllday ? 1L : 0L);
+				SetField(Database.Events.Fields.ALL_DAY, bAllday ? 1L : 0L);
 
 				if (bAllday)
 				{
 					// Allday events should be free
-					SetField(BaseTable.FIELD_BUSY_STATUS, (long) QuaviRex.Database.Events.BusyStatus.Free);
+					SetField(Database.Events.Fields.BUSY_STATUS, (long) QuaviRex.Database.Events.BusyStatus.Free);
 				}
 
 				// These setters push the fields into the page properties and record them in
 				// ChangedFields.
-				StartTimeMilliseconds = (long) GetField(BaseTable.FIELD_START);
-				EndTimeMilliseconds = (long) GetField(BaseTable.FIELD_END);
+				StartTimeMilliseconds = (long) GetField(Database.Events.Fields.START_TIME_UTC);
+				EndTimeMilliseconds = (long) GetField(Database.Events.Fields.END_TIME_UTC);
 				Allday = bAllday;
 			}
 			else
@@ -1394,8 +1394,8 @@ namespace QuaviRex.Pages.EventPages
 
 			if (!string.IsNullOrWhiteSpace(sCategories))
 			{
-				SetFieldString(BaseTable.FIELD_MULTI_CATEGORY, sCategories);
-				SetFieldString(BaseTable.FIELD_CATEGORY, BaseTable.FirstInList(sCategories));
+				SetFieldString(Database.Events.Fields.MULTICATEGORY, sCategories);
+				SetFieldString(Database.Events.Fields.CATEGORY, BaseTable.FirstInList(sCategories));
 			}
 		}
 
@@ -1446,13 +1446,13 @@ namespace QuaviRex.Pages.EventPages
 				bool startChanged = StartTimeMilliseconds != minDefaultValue;
 				bool endChanged = EndTimeMilliseconds != minDefaultValue;
 
-				StartTimeMilliseconds = GetFieldLong(BaseTable.FIELD_START, 0);
-				EndTimeMilliseconds = GetFieldLong(BaseTable.FIELD_END, 0);
+				StartTimeMilliseconds = GetFieldLong(Database.Events.Fields.START_TIME_UTC, 0);
+				EndTimeMilliseconds = GetFieldLong(Database.Events.Fields.END_TIME_UTC, 0);
 
 				// Keep track of whether we should update the dates during save
 				// This is done so we don't overwrite a DB value with custom timezone
 				// info if the user didn't update the date
-				IsCompletedPrevious = (GetFieldLong(BaseTable.FIELD_COMPLETED, 0) == 1);
+				IsCompletedPrevious = (GetFieldLong(Database.Events.Fields.COMPLETED, 0) == 1);
 
 				// Loading the stored values must not count as a user edit.
 				IsChanged = false;
@@ -1658,26 +1658,26 @@ namespace QuaviRex.Pages.EventPages
 				dLocationLongitude,
 				bPrivate);
 
-			SetField(BaseTable.FIELD_LOOKUP_ID, BaseTable.NormalizeList(lContactID.ToString()));
-			SetField(BaseTable.FIELD_CONTACT, BaseTable.NormalizeList(sContactName));
+			SetField(Database.Events.Fields.MULTICONTACTIDS, BaseTable.NormalizeList(lContactID.ToString()));
+			SetField(Database.Events.Fields.MULTICONTACTNAMES, BaseTable.NormalizeList(sContactName));
 
-			SetField(BaseTable.FIELD_MULTI_CATEGORY, BaseTable.NormalizeList(sMultiCategory));
-			SetField(BaseTable.FIELD_CATEGORY, BaseTable.FirstInList(sMultiCategory));
+			SetField(Database.Events.Fields.MULTICATEGORY, BaseTable.NormalizeList(sMultiCategory));
+			SetField(Database.Events.Fields.CATEGORY, BaseTable.FirstInList(sMultiCategory));
 
-			SetField(BaseTable.FIELD_LOCATION, sLocation);
-			SetField(BaseTable.FIELD_LOCATIONNAME, sLocationName);
-			SetField(BaseTable.FIELD_LOCATIONCOMPANY, sLocationCompany);
-			SetField(BaseTable.FIELD_LOCATIONSTREET, sLocationStreet);
-			SetField(BaseTable.FIELD_LOCATIONCITY, sLocationCity);
-			SetField(BaseTable.FIELD_LOCATIONSTATE, sLocationState);
-			SetField(BaseTable.FIELD_LOCATIONZIP, sLocationZip);
-			SetField(BaseTable.FIELD_LOCATIONCOUNTRY, sLocationCountry);
-			SetField(BaseTable.FIELD_MAPTYPE, lLocationMapType);
-			SetField(BaseTable.FIELD_MAP, sLocationMapFile);
-			SetField(BaseTable.FIELD_MAP_OTHER, sLocationMapFileOther);
-			SetField(BaseTable.FIELD_LATITUDE, dLocationLatitude);
-			SetField(BaseTable.FIELD_LONGITUDE, dLocationLongitude);
-			SetField(BaseTable.FIELD_PRIVATE, bPrivate ? 1L : 0L);
+			SetField(Database.Events.Fields.LOCATION, sLocation);
+			SetField(Database.Events.Fields.LOCATION_NAME, sLocationName);
+			SetField(Database.Events.Fields.LOCATION_COMPANY, sLocationCompany);
+			SetField(Database.Events.Fields.LOCATION_STREET, sLocationStreet);
+			SetField(Database.Events.Fields.LOCATION_CITY, sLocationCity);
+			SetField(Database.Events.Fields.LOCATION_STATE, sLocationState);
+			SetField(Database.Events.Fields.LOCATION_ZIP, sLocationZip);
+			SetField(Database.Events.Fields.LOCATION_COUNTRY, sLocationCountry);
+			SetField(Database.Events.Fields.LOCATION_MAPTYPE, lLocationMapType);
+			SetField(Database.Events.Fields.LOCATION_MAPFILE, sLocationMapFile);
+			SetField(Database.Events.Fields.LOCATION_MAPFILE_OTHER, sLocationMapFileOther);
+			SetField(Database.Events.Fields.LOCATION_LATITUDE, dLocationLatitude);
+			SetField(Database.Events.Fields.LOCATION_LONGITUDE, dLocationLongitude);
+			SetField(Database.Events.Fields.PRIVATE, bPrivate ? 1L : 0L);
 		}
 
 		protected override void AddDefaultContacts(
@@ -1718,26 +1718,26 @@ namespace QuaviRex.Pages.EventPages
 				dLocationLongitude,
 				bPrivate);
 
-			SetField(BaseTable.FIELD_LOOKUP_ID, BaseTable.NormalizeList(sMultiContactIds));
-			SetField(BaseTable.FIELD_CONTACT, BaseTable.NormalizeList(sMultiContactNames));
+			SetField(Database.Events.Fields.MULTICONTACTIDS, BaseTable.NormalizeList(sMultiContactIds));
+			SetField(Database.Events.Fields.MULTICONTACTNAMES, BaseTable.NormalizeList(sMultiContactNames));
 
-			SetField(BaseTable.FIELD_MULTI_CATEGORY, BaseTable.NormalizeList(sMultiCategory));
-			SetField(BaseTable.FIELD_CATEGORY, BaseTable.FirstInList(sMultiCategory));
+			SetField(Database.Events.Fields.MULTICATEGORY, BaseTable.NormalizeList(sMultiCategory));
+			SetField(Database.Events.Fields.CATEGORY, BaseTable.FirstInList(sMultiCategory));
 
-			SetField(BaseTable.FIELD_LOCATION, sLocation);
-			SetField(BaseTable.FIELD_LOCATIONNAME, sLocationName);
-			SetField(BaseTable.FIELD_LOCATIONCOMPANY, sLocationCompany);
-			SetField(BaseTable.FIELD_LOCATIONSTREET, sLocationStreet);
-			SetField(BaseTable.FIELD_LOCATIONCITY, sLocationCity);
-			SetField(BaseTable.FIELD_LOCATIONSTATE, sLocationState);
-			SetField(BaseTable.FIELD_LOCATIONZIP, sLocationZip);
-			SetField(BaseTable.FIELD_LOCATIONCOUNTRY, sLocationCountry);
-			SetField(BaseTable.FIELD_MAPTYPE, lLocationMapType);
-			SetField(BaseTable.FIELD_MAP, sLocationMapFile);
-			SetField(BaseTable.FIELD_MAP_OTHER, sLocationMapFileOther);
-			SetField(BaseTable.FIELD_LATITUDE, dLocationLatitude);
-			SetField(BaseTable.FIELD_LONGITUDE, dLocationLongitude);
-			SetField(BaseTable.FIELD_PRIVATE, bPrivate ? 1L : 0L);
+			SetField(Database.Events.Fields.LOCATION, sLocation);
+			SetField(Database.Events.Fields.LOCATION_NAME, sLocationName);
+			SetField(Database.Events.Fields.LOCATION_COMPANY, sLocationCompany);
+			SetField(Database.Events.Fields.LOCATION_STREET, sLocationStreet);
+			SetField(Database.Events.Fields.LOCATION_CITY, sLocationCity);
+			SetField(Database.Events.Fields.LOCATION_STATE, sLocationState);
+			SetField(Database.Events.Fields.LOCATION_ZIP, sLocationZip);
+			SetField(Database.Events.Fields.LOCATION_COUNTRY, sLocationCountry);
+			SetField(Database.Events.Fields.LOCATION_MAPTYPE, lLocationMapType);
+			SetField(Database.Events.Fields.LOCATION_MAPFILE, sLocationMapFile);
+			SetField(Database.Events.Fields.LOCATION_MAPFILE_OTHER, sLocationMapFileOther);
+			SetField(Database.Events.Fields.LOCATION_LATITUDE, dLocationLatitude);
+			SetField(Database.Events.Fields.LOCATION_LONGITUDE, dLocationLongitude);
+			SetField(Database.Events.Fields.PRIVATE, bPrivate ? 1L : 0L);
 		}
 #endregion
 
@@ -1787,7 +1787,7 @@ namespace QuaviRex.Pages.EventPages
 
 		protected void ButtonDateAndTime_Click(object sender, RoutedEventArgs e)
 		{
-			AddDateTimeStamp(BaseTable.FIELD_NOTE, NoteFieldControl);
+			AddDateTimeStamp(Database.Events.Fields.NOTE, NoteFieldControl);
 		}
 
 		protected void ComboBoxEmoji_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -1854,12 +1854,12 @@ namespace QuaviRex.Pages.EventPages
 		{
 			// Only recurring events ask whether to edit this occurrence, all occurrences, or
 			// future ones. Cancel closes the dialog.
-			if (!string.IsNullOrWhiteSpace(GetFieldString(BaseTable.FIELD_RRULE)))
+			if (!string.IsNullOrWhiteSpace(GetFieldString(Database.Events.Fields.RRULE)))
 			{
 				switch (DialogPrompt.Show(
 					new DialogPrompt.ShowParameters()
 					{
-						Message = App.GetString("EditExceptionOrParent", GetFieldString(BaseTable.FIELD_SUBJECT)),
+						Message = App.GetString("EditExceptionOrParent", GetFieldString(Database.Events.Fields.SUBJECT)),
 						Prompt = DialogPrompt.PromptType.Custom,
 						CustomButtonText1 = App.GetString("ThisInstance"),
 						CustomButtonText2 = App.GetString("AllInstances"),
@@ -1918,7 +1918,7 @@ namespace QuaviRex.Pages.EventPages
 			}
 
 			// Break the parent/child recurring sequence
-			SetField(BaseTable.FIELD_RRULE, "");
+			SetField(Database.Events.Fields.RRULE, "");
 
 			StoreParentData();
 		}
@@ -2142,7 +2142,7 @@ namespace QuaviRex.Pages.EventPages
 			string sEmoji = null;
 
 			// Subject
-			string sSubject = GetFieldString(BaseTable.FIELD_SUBJECT);
+			string sSubject = GetFieldString(Database.Events.Fields.SUBJECT);
 
 			// Check if we have an activity type on our subject
 			if (ActivityTypeHelper.IsLoaded)
@@ -2243,7 +2243,7 @@ namespace QuaviRex.Pages.EventPages
 				OnPropertyChanged(nameof(Emoji));
 			}
 
-			SetFieldString(BaseTable.FIELD_SUBJECT, sSubject);
+			SetFieldString(Database.Events.Fields.SUBJECT, sSubject);
 		}
 
 		protected override bool IsCopyField(string sField)

@@ -32,11 +32,11 @@ namespace QuaviRex.Pages.EventPages {
         }
 
         protected override string IDField {
-            get { return Database.Events.Fields.AUTOID_FIELD; }
+            get { return Database.Events.Fields.ID; }
         }
 
         protected override string ModifiedField {
-            get { return Database.Events.Fields.MODIFIED; }
+            get { return Database.Events.Fields.MODIFIED_HH; }
         }
 
         /// <summary>
@@ -71,9 +71,9 @@ namespace QuaviRex.Pages.EventPages {
             get {
                 string sSubject = GetFieldString(PARAMETER_SUBJECT);
 
-                DateTime dtStart = QuaviRex.Database.BaseTable.ToDateTime(GetFieldLong(Database.Events.Fields.START_TIMESTAMP_UTC));
+                DateTime dtStart = QuaviRex.Database.BaseTable.ToDateTime(GetFieldLong(Database.Events.Fields.START_TIME_UTC));
                 DateTime dtEnd = dtStart;
-                bool bAllday = GetFieldLong(Database.Events.Fields.ALLDAY) == 1;
+                bool bAllday = GetFieldLong(Database.Events.Fields.ALL_DAY) == 1;
                 string sDateRange = DateTimeFormatter.GetRelativeDateRange(dtStart, dtEnd, bAllday);
                 if (string.IsNullOrWhiteSpace(sSubject))
                     sSubject = "";
@@ -101,7 +101,7 @@ namespace QuaviRex.Pages.EventPages {
         public bool ShowTimezoneOnPrimaryDateLine {
             get {
                 if (App.UsePhoneLocalTime) {
-                    string sEventTZ = GetField(Database.Events.Fields.TIMEZONE) as string;
+                    string sEventTZ = GetField(Database.Events.Fields.EVENT_TIMEZONE) as string;
                     if (!string.Equals(sEventTZ, Helpers.TimeZoneHelper.CurrentTimezoneStandardID))
                         return true;
                 }
@@ -120,7 +120,7 @@ namespace QuaviRex.Pages.EventPages {
                 bool bSupported = false;
                 if (RecordInternalEvent != null)
                 {
-                    QuaviRex.Database.BaseTable.RecordType eType = (QuaviRex.Database.BaseTable.RecordType)((long)RecordInternalEvent[(int)QuaviRex.Database.BaseTable.InternalEvent.Fields.RECORD_TYPE]);
+                    QuaviRex.Database.BaseTable.RecordType eType = (QuaviRex.Database.BaseTable.RecordType)((long)RecordInternalEvent[(int)QuaviRex.Database.InternalEvents.Fields.RECORD_TYPE]);
                     bSupported = (eType != QuaviRex.Database.BaseTable.RecordType.Birthday
                         && eType != QuaviRex.Database.BaseTable.RecordType.Anniversary
                         && eType != QuaviRex.Database.BaseTable.RecordType.Holiday);
@@ -269,9 +269,9 @@ namespace QuaviRex.Pages.EventPages {
             // the row holds the first start, not the start of this occurrence.
             if (RecordInternalEvent != null) { // internal record in preference
                 if (IsRecordValid || !IsEventRecordSupported) {
-                    StartTimeMilliseconds = RecordInternalEvent.GetLong((int)Database.BaseTable.InternalEvent.Fields.START_UTC);
-                    EndTimeMilliseconds = RecordInternalEvent.GetLong((int)Database.BaseTable.InternalEvent.Fields.END_UTC);
-                    Allday = RecordInternalEvent.GetLong((int)Database.BaseTable.InternalEvent.Fields.IS_ALL_DAY) == 1;
+                    StartTimeMilliseconds = RecordInternalEvent.GetLong((int)Database.InternalEvents.Fields.START_TIME_UTC);
+                    EndTimeMilliseconds = RecordInternalEvent.GetLong((int)Database.InternalEvents.Fields.END_TIME_UTC);
+                    Allday = RecordInternalEvent.GetLong((int)Database.InternalEvents.Fields.ALL_DAY) == 1;
                 }
             }
         }
@@ -332,7 +332,7 @@ namespace QuaviRex.Pages.EventPages {
             Dictionary<string, object> values = new Dictionary<string, object>();
             values[Database.Events.Fields.MULTICATEGORY] = BaseTable.NormalizeList(sCategoryList);
             values[Database.Events.Fields.CATEGORY] = BaseTable.FirstInList(sCategoryList);
-            values[Database.Events.Fields.MODIFIED] = BaseTable.ToDateTime(DateTime.UtcNow, true);
+            values[Database.Events.Fields.MODIFIED_HH] = BaseTable.ToDateTime(DateTime.UtcNow, true);
 
             App.DB.Events.UpdateRecord(RecordID, values);
             App.DB.DeleteInternalEventByEventID(RecordID);
@@ -412,7 +412,7 @@ namespace QuaviRex.Pages.EventPages {
         }
 
         private void ButtonDateAndTime_Click(object sender, RoutedEventArgs e) {
-            AddDateTimeStamp(Database.BaseTable.VirtualFields.NOTE_JOURNAL_RTF, NoteFieldControl2.TextBoxControl, NoteFieldControl2.RichTextBoxControl);
+            AddDateTimeStamp(Database.Events.Fields.NOTE, NoteFieldControl2.TextBoxControl, NoteFieldControl2.RichTextBoxControl);
         }
 
         /// <summary>
@@ -421,7 +421,7 @@ namespace QuaviRex.Pages.EventPages {
         /// </summary>
         protected override void UpdateRecord(long lID, Dictionary<string, object> values) {
             base.UpdateRecord(lID, values);
-            values[Database.Events.Fields.MODIFIED] = BaseTable.ToDateTime(DateTime.UtcNow, true);
+            values[Database.Events.Fields.MODIFIED_HH] = BaseTable.ToDateTime(DateTime.UtcNow, true);
             App.DB.Events.UpdateRecord(lID, values);
             App.DB.DeleteInternalEventByEventID(lID);
             OnRecordChanged(BaseTable.RecordType.Event, lID);
@@ -441,10 +441,10 @@ namespace QuaviRex.Pages.EventPages {
                 if (RecordInternalEvent.ContainsColumn(sField)) {
                     type = RecordInternalEvent[sField].GetType();
                 }
-                else if (sField.Equals(Database.Events.Fields.ALLDAY)
-                    || sField.Equals(Database.Events.Fields.START_TIMESTAMP_UTC)
-                    || sField.Equals(Database.Events.Fields.END_TIMESTAMP_UTC)
-                    || sField.Equals(Database.Events.Fields.AUTOID_FIELD)
+                else if (sField.Equals(Database.Events.Fields.ALL_DAY)
+                    || sField.Equals(Database.Events.Fields.START_TIME_UTC)
+                    || sField.Equals(Database.Events.Fields.END_TIME_UTC)
+                    || sField.Equals(Database.Events.Fields.ID)
                     ) {
                     type = typeof(long);
                 }
@@ -464,14 +464,14 @@ namespace QuaviRex.Pages.EventPages {
                     }
                 }
             }
-            dr[Database.Events.Fields.ALLDAY] = (long)RecordInternalEvent["isAllDay"];
-            dr[Database.Events.Fields.START_TIMESTAMP_UTC] = (long)RecordInternalEvent["startUTC"];
+            dr[Database.Events.Fields.ALL_DAY] = (long)RecordInternalEvent["isAllDay"];
+            dr[Database.Events.Fields.START_TIME_UTC] = (long)RecordInternalEvent["startUTC"];
             // End is copied from the start on purpose. A read-only birthday or holiday is shown as
             // a single point in time.
-            dr[Database.Events.Fields.END_TIMESTAMP_UTC] = (long)RecordInternalEvent["startUTC"];
-            dr[Database.Events.Fields.TIMEZONE] = Helpers.TimeZoneHelper.WindowsIDToStandardID(TimeZoneInfo.Local.Id);
+            dr[Database.Events.Fields.END_TIME_UTC] = (long)RecordInternalEvent["startUTC"];
+            dr[Database.Events.Fields.EVENT_TIMEZONE] = Helpers.TimeZoneHelper.WindowsIDToStandardID(TimeZoneInfo.Local.Id);
             // An ID of zero stops editing for this synthetic row.
-            dr[Database.Events.Fields.AUTOID_FIELD] = 0L; // set this to zero to stop editing
+            dr[Database.Events.Fields.ID] = 0L; // set this to zero to stop editing
             return dt;
 
         }
@@ -581,7 +581,7 @@ namespace QuaviRex.Pages.EventPages {
 
             Dictionary<string, object> values = null;
             values = App.DB.Events.GetClearNotifyValues(RecordID, App.CurrentUserID, bResult ? BaseTable.ClearNotifyType.Accepted : BaseTable.ClearNotifyType.Declined, Prefs.App.MultiUserMultipleOwners);
-            values[Database.Events.Fields.MODIFIED] = BaseTable.ToDateTime(DateTime.Now, true);
+            values[Database.Events.Fields.MODIFIED_HH] = BaseTable.ToDateTime(DateTime.Now, true);
 
             App.DB.Events.UpdateRecord(RecordID, values);
             App.DB.DeleteInternalEventByEventID(RecordID);

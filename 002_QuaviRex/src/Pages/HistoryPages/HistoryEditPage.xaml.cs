@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using QuaviRex.Application;
 using QuaviRex.Controls;
 using QuaviRex.Database;
-using QuaviRex.Database.Histories;
+using static QuaviRex.Database.Histories;
 using QuaviRex.Dialogs;
 using QuaviRex.Options;
 using QuaviRex.Prefs;

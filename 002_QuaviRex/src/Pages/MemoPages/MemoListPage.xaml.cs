@@ -89,27 +89,27 @@ namespace QuaviRex.Pages.MemoPages
 		
 		protected override string IDField
 		{
-			get { return Memos.Fields.MEM_AUTOID; }
+			get { return Memos.Fields.ID; }
 		}
 
 		protected override string UserField
 		{
-			get { return Memos.Fields.MEM_USER_ID; }
+			get { return Memos.Fields.USERID; }
 		}
 
 		protected override string MultiUserField
 		{
-			get { return Memos.Fields.MEM_MULTIUSER_ID; }
+			get { return Memos.Fields.MULTIUSERID; }
 		}
 
 		protected override string CategoryField
 		{
-			get { return Memos.Fields.MEM_CATEGORY; }
+			get { return Memos.Fields.CATEGORY; }
 		}
 
 		protected override string MultiCategoryField
 		{
-			get { return Memos.Fields.MEM_CATEGORY_MULTI; }
+			get { return Memos.Fields.MULTICATEGORY; }
 		}
 
 		protected override Frame ViewFrameControl
@@ -159,22 +159,22 @@ namespace QuaviRex.Pages.MemoPages
 
 		private string SortOrderSubject
 		{
-			get { return Memos.Fields.MEM_SUBJECT + " COLLATE NOCASE " + SelectedSortDirection; }
+			get { return Memos.Fields.SUBJECT + " COLLATE NOCASE " + SelectedSortDirection; }
 		}
 
 		private string SortOrderCategory
 		{
-			get { return Memos.Fields.MEM_CATEGORY + " COLLATE NOCASE " + SelectedSortDirection + ", " + Memos.Fields.MEM_SUBJECT + " COLLATE NOCASE " + SelectedSortDirection; }
+			get { return Memos.Fields.CATEGORY + " COLLATE NOCASE " + SelectedSortDirection + ", " + Memos.Fields.SUBJECT + " COLLATE NOCASE " + SelectedSortDirection; }
 		}
 
 		private string SortOrderMostRecent
 		{
-			get { return (Memos.TableName + "." + Memos.Fields.MEM_MODIFIED_HH) + " " + SelectedSortDirection + ", " + Memos.Fields.MEM_SUBJECT; }
+			get { return (Memos.TABLE_NAME + "." + Memos.Fields.MODIFIED_HH) + " " + SelectedSortDirection + ", " + Memos.Fields.SUBJECT; }
 		}
 
 		private string SortOrderCreateDate
 		{
-			get { return (Memos.TableName + "." + Memos.Fields.MEM_CREATE_DATE) + " " + SelectedSortDirection + ", " + Memos.Fields.MEM_SUBJECT; }
+			get { return (Memos.TABLE_NAME + "." + Memos.Fields.CREATEDATE) + " " + SelectedSortDirection + ", " + Memos.Fields.SUBJECT; }
 		}
 
 		public override string MRUSearch
@@ -193,9 +193,9 @@ namespace QuaviRex.Pages.MemoPages
 
 			MiniViewTitle = App.GetString("Memos");
 			PrivateDataTemplteSelector = (DataTemplateSelector)this.FindResource("MaskPrivateDataTemplateSelector");
-			PrivateField = Memos.Fields.MEM_PRIVATE;
+			PrivateField = Memos.Fields.PRIVATE;
 			PageRecordType = BaseTable.RecordType.Memo;
-			AddDBTableMonitor(Memos.TableName);
+			AddDBTableMonitor(Memos.TABLE_NAME);
         }
 		#endregion
 
@@ -215,14 +215,14 @@ namespace QuaviRex.Pages.MemoPages
                 listFieldsSelected.AddRange(Memos.Fields.ALL_FIELDS);
             else
             {
-                listFieldsSelected.Add(Memos.Fields.MEM_AUTOID);
-                listFieldsSelected.Add(Memos.Fields.MEM_CATEGORY);
-                listFieldsSelected.Add(Memos.Fields.MEM_CATEGORY_MULTI);
-                listFieldsSelected.Add(Memos.Fields.MEM_SUBJECT);
-                listFieldsSelected.Add(Memos.Fields.MEM_LOCATION);
-                listFieldsSelected.Add(Memos.Fields.MEM_PRIVATE);
-                listFieldsSelected.Add(Memos.Fields.MEM_USER_ID);
-                listFieldsSelected.Add(Memos.Fields.MEM_MULTIUSER_ID);
+                listFieldsSelected.Add(Memos.Fields.ID);
+                listFieldsSelected.Add(Memos.Fields.CATEGORY);
+                listFieldsSelected.Add(Memos.Fields.MULTICATEGORY);
+                listFieldsSelected.Add(Memos.Fields.SUBJECT);
+                listFieldsSelected.Add(Memos.Fields.LOCATION);
+                listFieldsSelected.Add(Memos.Fields.PRIVATE);
+                listFieldsSelected.Add(Memos.Fields.USERID);
+                listFieldsSelected.Add(Memos.Fields.MULTIUSERID);
             }
 
 			// The subject order is the fallback. If SelectedSortByID matches no case in the switch
@@ -239,18 +239,18 @@ namespace QuaviRex.Pages.MemoPages
 				case MemosPrefs.GROUPBY_CATEGORY:
 					SelectedGroupField = App.DB.Memos.FieldCategoryJoined;
 					sJoin = App.DB.Memos.GetJoinCategory();
-					listFieldsSelected.Add(Categories.TableName + "." + Memos.Fields.CAT_CATEGORY + " AS " + App.DB.Memos.FieldCategoryJoined);
+					listFieldsSelected.Add(Categories.TABLE_NAME + "." + Categories.Fields.CATEGORY + " AS " + App.DB.Memos.FieldCategoryJoined);
 					bJoinCategories = true;
 					break;
 				case MemosPrefs.GROUPBY_CONTACTS:
 					SelectedGroupField = App.DB.Memos.FieldContactsJoined;
 					sJoin = App.DB.Memos.GetJoinContacts();
-					listFieldsSelected.Add(Contacts.TableName + "." + Memos.Fields.CON_DISPLAY_TEXT + " AS " + App.DB.Memos.FieldContactsJoined);
+					listFieldsSelected.Add(Contacts.TABLE_NAME + "." + Contacts.Fields.DISPLAYTEXT + " AS " + App.DB.Memos.FieldContactsJoined);
 					bJoinContacts = true;
 					SelectedGroupConverter = (System.Windows.Data.IValueConverter)this.FindResource("BlankToNoContactsConverter");
 					break;
 				case MemosPrefs.GROUPBY_DATE:
-					SelectedGroupField = Memos.Fields.MEM_DATE;
+					SelectedGroupField = Memos.Fields.DATE;
 					SelectedGroupConverter = (System.Windows.Data.IValueConverter)this.FindResource("DateOnlyConverterGroupHeader");
 					break;
 			}
@@ -289,7 +289,7 @@ namespace QuaviRex.Pages.MemoPages
 			{
 				string sSelectCategoryFilter = null;
 				List<string> listArgsCategoryFilter = null;
-				sSelectCategoryFilter = App.DB.Memos.GetSelectCategoryFilter(Memos.Fields.MEM_CATEGORY_MULTI, this.CategoryFilterList, out listArgsCategoryFilter, Prefs.Categories.MultiCategoryMode == CategoryPrefs.MultiCategoryModeOption.And);
+				sSelectCategoryFilter = App.DB.Memos.GetSelectCategoryFilter(Memos.Fields.MULTICATEGORY, this.CategoryFilterList, out listArgsCategoryFilter, Prefs.Categories.MultiCategoryMode == CategoryPrefs.MultiCategoryModeOption.And);
 				if (!string.IsNullOrEmpty(sSelectCategoryFilter) && listArgsCategoryFilter != null)
 				{
 					// Each clause is wrapped as "(earlier) AND (new)", so OR terms inside a
@@ -311,7 +311,7 @@ namespace QuaviRex.Pages.MemoPages
 					sSelection = "(" + sSelection + ") AND ";
 				// The column is qualified with the table name because a join may bring in another
 				// column of the same name. The bound "0" keeps only memos that are not private.
-				sSelection += "(" + Memos.TableName + "." + Memos.Fields.MEM_PRIVATE + "=?)";
+				sSelection += "(" + Memos.TABLE_NAME + "." + Memos.Fields.PRIVATE + "=?)";
 				listSelectionArgs.Add("0");
 			}
 
@@ -344,7 +344,7 @@ namespace QuaviRex.Pages.MemoPages
 			{
 				// This runs last because it takes sSelection and its args by ref and adds its own
 				// clause after the filters built above.
-				Database.Users.AddUserFilterToQuery(this.UserFilterIds, Memos.Fields.MEM_USER_ID, Memos.Fields.MEM_MULTIUSER_ID, Memos.Fields.MEM_PRIVATE, App.CurrentUserID, Prefs.App.MultiUserMultipleOwners, ref sSelection, ref listSelectionArgs);
+				Database.Users.AddUserFilterToQuery(this.UserFilterIds, Memos.Fields.USERID, Memos.Fields.MULTIUSERID, Memos.Fields.PRIVATE, App.CurrentUserID, Prefs.App.MultiUserMultipleOwners, ref sSelection, ref listSelectionArgs);
 			}
 
 			return App.DB.Memos.GetRecords(listFieldsSelected.ToArray(), sSelection, listSelectionArgs.ToArray(), SelectedSortField, sJoin, iLimit, iOffset);
@@ -432,7 +432,7 @@ namespace QuaviRex.Pages.MemoPages
 			DataRow row = GetRowFromListItemControl((FrameworkElement)sender);
 			if (lRecordID != 0 && row != null)
 			{
-				OnListItemCategory(lRecordID, row[Memos.Fields.MEM_CATEGORY_MULTI] as string);
+				OnListItemCategory(lRecordID, row[Memos.Fields.MULTICATEGORY] as string);
 			}
 		}
 
@@ -447,14 +447,14 @@ namespace QuaviRex.Pages.MemoPages
 				Dictionary<string, object> values = new Dictionary<string, object>();
 				// MEM_CATEGORY holds only the first entry of the multi list. Both columns are
 				// written together so they do not drift apart.
-				values[Memos.Fields.MEM_CATEGORY_MULTI] = BaseTable.NormalizeList(sCategoryList);
-				values[Memos.Fields.MEM_CATEGORY] = BaseTable.FirstInList(sCategoryList);
-				values[Memos.Fields.MEM_MODIFIED_HH] = BaseTable.ToDateTime(DateTime.UtcNow);
+				values[Memos.Fields.MULTICATEGORY] = BaseTable.NormalizeList(sCategoryList);
+				values[Memos.Fields.CATEGORY] = BaseTable.FirstInList(sCategoryList);
+				values[Memos.Fields.MODIFIED_HH] = BaseTable.ToDateTime(DateTime.UtcNow);
 				// A private category can only set MEM_PRIVATE to 1. This method never clears it.
 				// The view page is asked to refresh at once so that it masks the memo.
 				if (bIsPrivate)
 				{
-					values[Memos.Fields.MEM_PRIVATE] = 1L;
+					values[Memos.Fields.PRIVATE] = 1L;
 					if (ViewPage != null)
 						ViewPage.DBMonitorRefreshNextImmediately = true;
 				}
@@ -466,11 +466,11 @@ namespace QuaviRex.Pages.MemoPages
 		protected override string GetCategories(long lRecordID)
 		{
 			string sCategories = null;
-            using (DataTable dtbl = App.DB.Memos.GetRecord(lRecordID, new string[] { Memos.Fields.MEM_CATEGORY_MULTI }))
+            using (DataTable dtbl = App.DB.Memos.GetRecord(lRecordID, new string[] { Memos.Fields.MULTICATEGORY }))
             {
                 if (dtbl != null && dtbl.Rows.Count > 0)
                 {
-                    sCategories = dtbl.Rows[0][Memos.Fields.MEM_CATEGORY_MULTI] as string;
+                    sCategories = dtbl.Rows[0][Memos.Fields.MULTICATEGORY] as string;
                 }
             }
 			return sCategories;
@@ -603,9 +603,9 @@ namespace QuaviRex.Pages.MemoPages
 			// dtNow. Other columns are left to AddRecord's defaults.
 			Dictionary<string, object> values = new Dictionary<string, object>();
 			DateTime dtNow = DateTime.UtcNow;                                
-			values[Memos.Fields.MEM_SUBJECT] = e.Text;
-			values[Memos.Fields.MEM_MODIFIED_HH] = BaseTable.ToDateTime(dtNow);
-			values[Memos.Fields.MEM_CREATE_DATE] = BaseTable.ToDateTime(dtNow);
+			values[Memos.Fields.SUBJECT] = e.Text;
+			values[Memos.Fields.MODIFIED_HH] = BaseTable.ToDateTime(dtNow);
+			values[Memos.Fields.CREATEDATE] = BaseTable.ToDateTime(dtNow);
 			// The refresh flag is set before the insert, so the change the table monitor reports
 			// is applied right away.
 			DBMonitorRefreshNextImmediately = true;
@@ -690,9 +690,9 @@ namespace QuaviRex.Pages.MemoPages
             Dictionary<string, object> values = new Dictionary<string, object>();
             // The first ID becomes the main owner, and the full list, including that first ID,
             // goes into the multi-user field. No owner is notified.
-            values[Memos.Fields.MEM_USER_ID] = listOwnerIds[0];
-            values[Memos.Fields.MEM_MULTIUSER_ID] = BaseTable.ToMultiUserID(ownerInfos);
-            values[Memos.Fields.MEM_MODIFIED_HH] = BaseTable.ToDateTime(DateTime.UtcNow);
+            values[Memos.Fields.USERID] = listOwnerIds[0];
+            values[Memos.Fields.MULTIUSERID] = BaseTable.ToMultiUserID(ownerInfos);
+            values[Memos.Fields.MODIFIED_HH] = BaseTable.ToDateTime(DateTime.UtcNow);
             App.DB.Memos.UpdateRecord(lID, values);
             OnRecordChanged(BaseTable.RecordType.Memo, lID);
         }

@@ -64,14 +64,14 @@ namespace QuaviRex.Pages.OtherPages
         {
             get
             {
-                return GetSortFirstNotBlank(Database.Contacts.Fields.LAST_NAME,
-                                            Database.Contacts.Fields.FIRST_NAME,
-                                            Database.Contacts.Fields.COMPANY_NAME)
+                return GetSortFirstNotBlank(Database.Contacts.Fields.LASTNAME,
+                                            Database.Contacts.Fields.FIRSTNAME,
+                                            Database.Contacts.Fields.COMPANYNAME)
                     + " " + SelectedSortDirection
-                    + ", " + Database.Contacts.Fields.FIRST_NAME + " COLLATE NOCASE";
+                    + ", " + Database.Contacts.Fields.FIRSTNAME + " COLLATE NOCASE";
             }
         }
-        private string SortOrderEventsAlternate = Database.Events.Fields.START_TIMESTAMP_UTC + ", " + Database.BaseTable.StripEmojiAndActivityTypeField(Database.Events.Fields.SUBJECT);
+        private string SortOrderEventsAlternate = Database.Events.Fields.START_TIME_UTC + ", " + Database.BaseTable.StripEmojiAndActivityTypeField(Database.Events.Fields.SUBJECT);
         private string SortOrderEvents
         {
             get
@@ -107,7 +107,7 @@ namespace QuaviRex.Pages.OtherPages
             get
             {
                 return Database.Expenses.Fields.VENDOR + " COLLATE NOCASE " + SelectedSortDirection +
-                    ", " + GetSortTimeFieldUnsetAtEnd(Database.Expenses.Fields.DATE_TIME);
+                    ", " + GetSortTimeFieldUnsetAtEnd(Database.Expenses.Fields.DATETIME);
             }
         }
 
@@ -116,7 +116,7 @@ namespace QuaviRex.Pages.OtherPages
             get
             {
                 return Database.Deals.Fields.SUBJECT + " COLLATE NOCASE " + SelectedSortDirection +
-                    ", " + GetSortTimeFieldUnsetAtEnd(Database.Deals.Fields.EST_CLOSE_DATE);
+                    ", " + GetSortTimeFieldUnsetAtEnd(Database.Deals.Fields.ESTIMATED_CLOSE_DATE);
             }
         }
 
@@ -145,7 +145,7 @@ namespace QuaviRex.Pages.OtherPages
                         switch (lRecordType)
                         {
                             case (long)BaseTable.RecordType.Event:
-                                dtValue = BaseTable.ToDateTime((long)dr[Database.Events.Fields.START_TIMESTAMP_UTC]);
+                                dtValue = BaseTable.ToDateTime((long)dr[Database.Events.Fields.START_TIME_UTC]);
                                 break;
                         }
                     }
@@ -273,21 +273,21 @@ namespace QuaviRex.Pages.OtherPages
                 listFields.Add(BaseTable.AUTOID_FIELD);
                 listFields.Add(BaseTable.CATEGORY_FIELD);
                 listFields.Add(BaseTable.MULTI_CATEGORY_FIELD);
-                listFields.Add(Database.Contacts.Fields.FIRST_NAME);
-                listFields.Add(Database.Contacts.Fields.LAST_NAME);
-                listFields.Add(Database.Contacts.Fields.COMPANY_NAME);
-                listFields.Add(Database.Contacts.Fields.DISPLAY_TEXT);
-                listFields.Add(Database.Contacts.Fields.FULL_NAME);
-                listFields.Add(Database.Contacts.Fields.NICK_NAME);
-                listFields.Add(Database.Contacts.Fields.CUSTOM_VALUE_1);
-                listFields.Add(Database.Contacts.Fields.PHONE_VALUE_1);
-                listFields.Add(Database.Contacts.Fields.EMAIL_VALUE_1);
-                listFields.Add(Database.Contacts.Fields.ADDR_CITY_1);
-                listFields.Add(Database.Contacts.Fields.ADDR_STATE_1);
-                listFields.Add(Database.Contacts.Fields.ADDR_COUNTRY_1);
+                listFields.Add(Database.Contacts.Fields.FIRSTNAME);
+                listFields.Add(Database.Contacts.Fields.LASTNAME);
+                listFields.Add(Database.Contacts.Fields.COMPANYNAME);
+                listFields.Add(Database.Contacts.Fields.DISPLAYTEXT);
+                listFields.Add(Database.Contacts.Fields.FULLNAME);
+                listFields.Add(Database.Contacts.Fields.NICKNAME);
+                listFields.Add(Database.Contacts.Fields.CUSTOMVALUE1);
+                listFields.Add(Database.Contacts.Fields.PHONEVALUE1);
+                listFields.Add(Database.Contacts.Fields.EMAILVALUE1);
+                listFields.Add(Database.Contacts.Fields.ADDRESSCITY1);
+                listFields.Add(Database.Contacts.Fields.ADDRESSSTATE1);
+                listFields.Add(Database.Contacts.Fields.ADDRESSCOUNTRY1);
                 listFields.Add(Database.Contacts.Fields.PRIVATE);
-                listFields.Add(Database.Contacts.Fields.PICTURE_FILE);
-                listFields.Add(Database.Contacts.Fields.MULTI_CONTACT_NAMES);
+                listFields.Add(Database.Contacts.Fields.PICTUREFILE);
+                listFields.Add(Database.Contacts.Fields.MULTICONTACTNAMES);
                 listFields.Add(PARAMETER_USER_ID);
             }
             SelectedSortField = SortOrderContacts;
@@ -297,7 +297,7 @@ namespace QuaviRex.Pages.OtherPages
             {
                 if (App.DB.Contacts.IsTableLarge == false)
                 {
-                    SelectedSortField = SelectedSortField.Replace(Database.Contacts.Fields.LAST_NAME, Database.BaseTable.StripGroupField(Database.Contacts.Fields.LAST_NAME));
+                    SelectedSortField = SelectedSortField.Replace(Database.Contacts.Fields.LASTNAME, Database.BaseTable.StripGroupField(Database.Contacts.Fields.LASTNAME));
                 }
             }
 
@@ -430,16 +430,16 @@ namespace QuaviRex.Pages.OtherPages
                 listFields.Add(BaseTable.CATEGORY_FIELD);
                 listFields.Add(BaseTable.MULTI_CATEGORY_FIELD);
                 listFields.Add(Database.Events.Fields.SUBJECT);
-                listFields.Add(Database.Events.Fields.START_TIMESTAMP_UTC);
-                listFields.Add(Database.Events.Fields.END_TIMESTAMP_UTC);
+                listFields.Add(Database.Events.Fields.START_TIME_UTC);
+                listFields.Add(Database.Events.Fields.END_TIME_UTC);
                 listFields.Add(Database.Events.Fields.LOCATION);
                 listFields.Add(Database.Events.Fields.RECORD_TYPE);
                 listFields.Add(Database.Events.Fields.PRIVATE);
                 listFields.Add(Database.Events.Fields.ALL_DAY);
-                listFields.Add(Database.Events.Fields.COLOR_INT);
+                listFields.Add(Database.Events.Fields.COLORINT);
                 listFields.Add(Database.Events.Fields.ALARM_MINS);
-                listFields.Add(Database.Events.Fields.MULTI_CONTACT_NAMES);
-                listFields.Add(Database.Events.Fields.MULTI_CONTACT_IDS);
+                listFields.Add(Database.Events.Fields.MULTICONTACTNAMES);
+                listFields.Add(Database.Events.Fields.MULTICONTACTIDS);
                 listFields.Add(Database.Events.Fields.COMPLETED);
                 listFields.Add(Database.Events.Fields.RRULE);
                 listFields.Add(PARAMETER_USER_ID);
@@ -566,8 +566,8 @@ namespace QuaviRex.Pages.OtherPages
             {
                 listFields.Add(BaseTable.AUTOID_FIELD);
                 listFields.Add(Database.Tasks.Fields.SUBJECT);
-                listFields.Add(Database.Tasks.Fields.START_TIMESTAMP);
-                listFields.Add(Database.Tasks.Fields.START_DATE2);
+                listFields.Add(Database.Tasks.Fields.DUE_TIME);
+                listFields.Add(Database.Tasks.Fields.START_TIME);
                 listFields.Add(Database.Tasks.Fields.LOCATION);
                 listFields.Add(Database.Tasks.Fields.COMPLETED);
                 listFields.Add(Database.Tasks.Fields.STATUS);
@@ -885,7 +885,7 @@ namespace QuaviRex.Pages.OtherPages
                 listFields.Add(Database.Expenses.Fields.TYPE);
                 listFields.Add(Database.Expenses.Fields.PAYMENT);
                 listFields.Add(Database.Expenses.Fields.LOCATION);
-                listFields.Add(Database.Expenses.Fields.DATE_TIME);
+                listFields.Add(Database.Expenses.Fields.DATETIME);
                 listFields.Add(Database.Expenses.Fields.PRIVATE);
                 listFields.Add(PARAMETER_USER_ID);
             }
@@ -1066,7 +1066,7 @@ namespace QuaviRex.Pages.OtherPages
                 switch (recordType)
                 {
                     case BaseTable.RecordType.Contact:
-                        sDisplay = (string)drRecord[Database.Contacts.Fields.FULL_NAME];
+                        sDisplay = (string)drRecord[Database.Contacts.Fields.FULLNAME];
                         break;
                     case BaseTable.RecordType.Event:
                         sDisplay = (string)drRecord[Database.Events.Fields.SUBJECT];
@@ -1988,7 +1988,7 @@ namespace QuaviRex.Pages.OtherPages
                     {
                         if (dt != null && dt.Rows.Count > 0)
                         {
-                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Contacts.Fields.MULTI_CONTACT_IDS] as string);
+                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Contacts.Fields.MULTICONTACTIDS] as string);
                         }
                     }
                     break;
@@ -1997,7 +1997,7 @@ namespace QuaviRex.Pages.OtherPages
                     {
                         if (dt != null && dt.Rows.Count > 0)
                         {
-                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Events.Fields.MULTI_CONTACT_IDS] as string);
+                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Events.Fields.MULTICONTACTIDS] as string);
                         }
                     }
                     break;
@@ -2006,7 +2006,7 @@ namespace QuaviRex.Pages.OtherPages
                     {
                         if (dt != null && dt.Rows.Count > 0)
                         {
-                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Tasks.Fields.MULTI_CONTACT_IDS] as string);
+                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Tasks.Fields.MULTICONTACTIDS] as string);
                         }
                     }
                     break;
@@ -2015,7 +2015,7 @@ namespace QuaviRex.Pages.OtherPages
                     {
                         if (dt != null && dt.Rows.Count > 0)
                         {
-                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Memos.Fields.MULTI_CONTACT_IDS] as string);
+                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Memos.Fields.MULTICONTACTIDS] as string);
                         }
                     }
                     break;
@@ -2024,7 +2024,7 @@ namespace QuaviRex.Pages.OtherPages
                     {
                         if (dt != null && dt.Rows.Count > 0)
                         {
-                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Histories.Fields.CONTACT_IDS] as string);
+                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Histories.Fields.CONTACTIDS] as string);
                         }
                     }
                     break;
@@ -2033,7 +2033,7 @@ namespace QuaviRex.Pages.OtherPages
                     {
                         if (dt != null && dt.Rows.Count > 0)
                         {
-                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Expenses.Fields.MULTI_CONTACT_IDS] as string);
+                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Expenses.Fields.MULTICONTACTIDS] as string);
                         }
                     }
                     break;
@@ -2042,7 +2042,7 @@ namespace QuaviRex.Pages.OtherPages
                     {
                         if (dt != null && dt.Rows.Count > 0)
                         {
-                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Deals.Fields.MULTI_CONTACT_IDS] as string);
+                            sIDsContacts = Database.BaseTable.FirstInList(dt.Rows[0][Database.Deals.Fields.MULTICONTACTIDS] as string);
                         }
                     }
                     break;
@@ -2080,9 +2080,9 @@ namespace QuaviRex.Pages.OtherPages
                         if (dt != null && dt.Rows.Count > 0)
                         {
                             var row = dt.Rows[0];
-                            sLocation = row.GetString(Database.Contacts.Fields.ADDR_FREEFORM_ADDRESS_1, null);
-                            dLongitude = row.GetDouble(Database.Contacts.Fields.ADDR_LONGITUDE_1);
-                            dLatitude = row.GetDouble(Database.Contacts.Fields.ADDR_LATITUDE_1);
+                            sLocation = row.GetString(Database.Contacts.Fields.ADDRESSFREEFORMADDRESS1, null);
+                            dLongitude = row.GetDouble(Database.Contacts.Fields.ADDRESSLONGITUDE1);
+                            dLatitude = row.GetDouble(Database.Contacts.Fields.ADDRESSLATITUDE1);
                         }
                     }
                     break;
@@ -2095,8 +2095,8 @@ namespace QuaviRex.Pages.OtherPages
                             sLocation = row.GetString(Database.Events.Fields.LOCATION, null);
                             // For non-contact types the LATITUDE column is read into the longitude
                             // variable and LONGITUDE into the latitude variable.
-                            dLongitude = row.GetDouble(Database.Events.Fields.LATITUDE);
-                            dLatitude = row.GetDouble(Database.Events.Fields.LONGITUDE);
+                            dLongitude = row.GetDouble(Database.Events.Fields.LOCATION_LATITUDE);
+                            dLatitude = row.GetDouble(Database.Events.Fields.LOCATION_LONGITUDE);
                         }
                     }
                     break;
@@ -2107,8 +2107,8 @@ namespace QuaviRex.Pages.OtherPages
                         {
                             var row = dt.Rows[0];
                             sLocation = row.GetString(Database.Tasks.Fields.LOCATION, null);
-                            dLongitude = row.GetDouble(Database.Tasks.Fields.LATITUDE);
-                            dLatitude = row.GetDouble(Database.Tasks.Fields.LONGITUDE);
+                            dLongitude = row.GetDouble(Database.Tasks.Fields.LOCATION_LATITUDE);
+                            dLatitude = row.GetDouble(Database.Tasks.Fields.LOCATION_LONGITUDE);
                         }
                     }
                     break;
@@ -2119,8 +2119,8 @@ namespace QuaviRex.Pages.OtherPages
                         {
                             var row = dt.Rows[0];
                             sLocation = row.GetString(Database.Memos.Fields.LOCATION, null);
-                            dLongitude = row.GetDouble(Database.Memos.Fields.LATITUDE);
-                            dLatitude = row.GetDouble(Database.Memos.Fields.LONGITUDE);
+                            dLongitude = row.GetDouble(Database.Memos.Fields.LOCATION_LATITUDE);
+                            dLatitude = row.GetDouble(Database.Memos.Fields.LOCATION_LONGITUDE);
                         }
                     }
                     break;
@@ -2131,8 +2131,8 @@ namespace QuaviRex.Pages.OtherPages
                         {
                             var row = dt.Rows[0];
                             sLocation = row.GetString(Database.Histories.Fields.LOCATION, null);
-                            dLongitude = row.GetDouble(Database.Histories.Fields.LATITUDE);
-                            dLatitude = row.GetDouble(Database.Histories.Fields.LONGITUDE);
+                            dLongitude = row.GetDouble(Database.Histories.Fields.LOCATION_LATITUDE);
+                            dLatitude = row.GetDouble(Database.Histories.Fields.LOCATION_LONGITUDE);
                         }
                     }
                     break;
@@ -2143,8 +2143,8 @@ namespace QuaviRex.Pages.OtherPages
                         {
                             var row = dt.Rows[0];
                             sLocation = row.GetString(Database.Expenses.Fields.LOCATION, null);
-                            dLongitude = row.GetDouble(Database.Expenses.Fields.LATITUDE);
-                            dLatitude = row.GetDouble(Database.Expenses.Fields.LONGITUDE);
+                            dLongitude = row.GetDouble(Database.Expenses.Fields.LOCATION_LATITUDE);
+                            dLatitude = row.GetDouble(Database.Expenses.Fields.LOCATION_LONGITUDE);
                         }
                     }
                     break;
@@ -2155,8 +2155,8 @@ namespace QuaviRex.Pages.OtherPages
                         {
                             var row = dt.Rows[0];
                             sLocation = row.GetString(Database.Deals.Fields.LOCATION, null);
-                            dLongitude = row.GetDouble(Database.Deals.Fields.LATITUDE);
-                            dLatitude = row.GetDouble(Database.Deals.Fields.LONGITUDE);
+                            dLongitude = row.GetDouble(Database.Deals.Fields.LOCATION_LATITUDE);
+                            dLatitude = row.GetDouble(Database.Deals.Fields.LOCATION_LONGITUDE);
                         }
                     }
                     break;
@@ -2215,25 +2215,25 @@ namespace QuaviRex.Pages.OtherPages
             switch (recordType)
             {
                 case BaseTable.RecordType.Contact:
-                    sFieldMulti = Contacts.Fields.MULTI_CATEGORY;
+                    sFieldMulti = Contacts.Fields.MULTICATEGORY;
                     break;
                 case BaseTable.RecordType.Event:
-                    sFieldMulti = Events.Fields.MULTI_CATEGORY;
+                    sFieldMulti = Events.Fields.MULTICATEGORY;
                     break;
                 case BaseTable.RecordType.Task:
-                    sFieldMulti = Tasks.Fields.MULTI_CATEGORY;
+                    sFieldMulti = Tasks.Fields.MULTICATEGORY;
                     break;
                 case BaseTable.RecordType.Memo:
-                    sFieldMulti = Memos.Fields.MULTI_CATEGORY;
+                    sFieldMulti = Memos.Fields.MULTICATEGORY;
                     break;
                 case BaseTable.RecordType.History:
-                    sFieldMulti = Histories.Fields.MULTI_CATEGORY;
+                    sFieldMulti = Histories.Fields.MULTICATEGORY;
                     break;
                 case BaseTable.RecordType.Expense:
-                    sFieldMulti = Expenses.Fields.MULTI_CATEGORY;
+                    sFieldMulti = Expenses.Fields.MULTICATEGORY;
                     break;
                 case BaseTable.RecordType.Deal:
-                    sFieldMulti = Deals.Fields.MULTI_CATEGORY;
+                    sFieldMulti = Deals.Fields.MULTICATEGORY;
                     break;
             }
             // The multi-category value is read from the loaded search row, not from the database.

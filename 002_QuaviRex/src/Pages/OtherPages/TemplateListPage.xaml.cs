@@ -35,7 +35,7 @@ namespace QuaviRex.Pages.OtherPages
 		protected override TopBarControl TopBarControlFull		{ get { return TopBarOptionControlFull; } }
 		protected override TopBarControl TopBarControlPartial	{ get { return TopBarOptionControl; } }
 		protected override ListView		ListControl				{ get { return ListViewRecords; } }
-		protected override string		IDField					{ get { return Templates.Fields._ID; } }
+		protected override string		IDField					{ get { return Templates.Fields.ID; } }
 		protected override string		UserField				{ get { return null; } }
 		protected override string		MultiUserField			{ get { return null; } }
 		protected override string		CategoryField			{ get { return null; } }
@@ -97,7 +97,7 @@ namespace QuaviRex.Pages.OtherPages
 			}
 			else
 			{
-				fields.Add(Templates.Fields._ID);
+				fields.Add(Templates.Fields.ID);
 				fields.Add(PARAMETER_NAME);
 				fields.Add(Templates.Fields.DATA);
 			}
@@ -127,7 +127,7 @@ namespace QuaviRex.Pages.OtherPages
 
 			// Only templates of the page's record type are listed; with RecordType.Null this
 			// clause is skipped and every record type shows.
-			if (CurrentRecordType != BaseTable.RecordType.Null)
+			if (CurrentRecordType != BaseTable.RecordType.Unknown)
 			{
 				if (sFilter.Length > 0)
 				{
@@ -315,10 +315,10 @@ namespace QuaviRex.Pages.OtherPages
                 Dictionary<string, object> templateValues = new Dictionary<string, object>();
 
                 templateValues[Templates.Fields.NAME]			= result.Data;
-                templateValues[Templates.Fields.MODIFIED]		= BaseTable.ToDateTime(dtNow);
-                templateValues[Templates.Fields.CREATED]		= BaseTable.ToDateTime(dtNow);
+                templateValues[Templates.Fields.MODIFIED_HH]		= BaseTable.ToDateTime(dtNow);
+                templateValues[Templates.Fields.CREATEDATE]		= BaseTable.ToDateTime(dtNow);
                 templateValues[Templates.Fields.RECORD_TYPE]	= (long)CurrentRecordType;
-                templateValues[Templates.Fields.TEMPLATE_TYPE]	= (long)BaseTable.RecordType.Null;
+                templateValues[Templates.Fields.TEMPLATE_TYPE]	= (long)BaseTable.RecordType.Unknown;
 				// Whitespace-only data is not stored, so the template is created without a DATA
 				// value.
 				if (String.IsNullOrWhiteSpace(ExistingData) == false)
@@ -354,7 +354,7 @@ namespace QuaviRex.Pages.OtherPages
                 Dictionary<string, object> templateValues = new Dictionary<string, object>();
 
                 templateValues[Templates.Fields.NAME]			= result.Data;
-                templateValues[Templates.Fields.MODIFIED]		= BaseTable.ToDateTime(dtNow);
+                templateValues[Templates.Fields.MODIFIED_HH]		= BaseTable.ToDateTime(dtNow);
 
 				// This is set before the update, for the same reason as when adding, so the
 				// renamed entry shows at once.
@@ -383,7 +383,7 @@ namespace QuaviRex.Pages.OtherPages
 					Dictionary<string, object> templateValues = new Dictionary<string, object>();
 
 					templateValues[Templates.Fields.DATA]		= ExistingData;
-					templateValues[Templates.Fields.MODIFIED]	= BaseTable.ToDateTime(dtNow);
+					templateValues[Templates.Fields.MODIFIED_HH]	= BaseTable.ToDateTime(dtNow);
 
 					App.DB.Templates.UpdateRecord(lSelectedID, templateValues);
 				}
@@ -401,7 +401,7 @@ namespace QuaviRex.Pages.OtherPages
 
 			// The list is filtered by record type, so Template or Null here would not give a
 			// picker for a real record type.
-			if (recordType == BaseTable.RecordType.Template || recordType == BaseTable.RecordType.Null)
+			if (recordType == BaseTable.RecordType.Template || recordType == BaseTable.RecordType.Unknown)
 			{
 				Log.e(TAG, "Show() Should specify a template of appropriate record type");
 				return;

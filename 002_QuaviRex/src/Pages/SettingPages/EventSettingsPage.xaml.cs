@@ -956,11 +956,11 @@ namespace QuaviRex.Pages.SettingPages
                 {
                     foreach (DataRow dr in records.Rows)
                     {
-                        String strRecurrence = dr[(int)Event.eColumns.RRule] as String;
-                        DateTime dtStart = BaseTable.ToDateTime((long)dr[(int)Event.eColumns.StartDateTime]);
+                        String strRecurrence = dr[Events.Fields.COL_RRULE] as String;
+                        DateTime dtStart = BaseTable.ToDateTime((long)dr[Events.Fields.COL_START_TIME_UTC]);
                         RecurringHelper helper = new RecurringHelper(strRecurrence, dtStart);
                         if (helper.m_dtRecurrenceEndDate != DateTime.MaxValue && helper.m_dtRecurrenceEndDate < dtDate)
-                            ids.Add((long)dr[(int)BaseTable.eColumns.RecordID]);
+                            ids.Add((long)dr[Events.Fields.COL_ID]);
                     }
                 }
             }

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using QuaviRex.Controls;
-using QuaviRex.Database.Userfields;
+using static QuaviRex.Database.Userfields;
 using QuaviRex.Dialogs;
 using QuaviRex.Helpers;
 

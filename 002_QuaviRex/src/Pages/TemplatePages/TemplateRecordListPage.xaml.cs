@@ -42,7 +42,7 @@ namespace QuaviRex.Pages.TemplatePages
         protected override Uri ViewPageUri { get { return null; } }
         protected override Uri EditPageUri { get { return TemplateEditPage.NAVIGATE_URI; } }
         protected override Uri MiniListPageUri { get { return null; } }             
-        protected override string IDField { get { return Database.Templates.Fields._ID; } }
+        protected override string IDField { get { return Database.Templates.Fields.ID; } }
 
         protected override string UserField { get { return null; } }
         protected override string MultiUserField { get { return null; } }
@@ -84,9 +84,9 @@ namespace QuaviRex.Pages.TemplatePages
             }
             else
             {
-                sqlFields.Add(Database.Templates.Fields._ID);
+                sqlFields.Add(Database.Templates.Fields.ID);
                 sqlFields.Add(PARAMETER_NAME);
-                sqlFields.Add(Database.Templates.Fields.CREATE_DATE);
+                sqlFields.Add(Database.Templates.Fields.CREATEDATE);
                 sqlFields.Add(Database.Templates.Fields.MODIFIED_HH);
                 sqlFields.Add(PARAMETER_RECORD_TYPE);
             }
@@ -107,7 +107,7 @@ namespace QuaviRex.Pages.TemplatePages
                 // against None. Only a type other than None narrows the list.
                 BaseTable.RecordType recordType = (BaseTable.RecordType)Parameters.GetLong(PARAMETER_RECORD_TYPE, 0L);
 
-                if (recordType != BaseTable.RecordType.None)
+                if (recordType != BaseTable.RecordType.Unknown)
                 {
                     if (sqlSelection.Length > 0) { sqlSelection += " AND "; }
                     sqlSelection += Database.Templates.Fields.RECORD_TYPE + "=?";
@@ -215,12 +215,12 @@ namespace QuaviRex.Pages.TemplatePages
 
             if (this.Prefs.Deals.UseDeals)
             {
-                listNewRecords.Add(new BaseOption<long>(App.GetString("Deals"), (long)BaseTable.RecordType.Project));
+                listNewRecords.Add(new BaseOption<long>(App.GetString("Deals"), (long)BaseTable.RecordType.Deal));
             }
 
             if (this.Prefs.Expenses.UseExpenses)
             {
-                listNewRecords.Add(new BaseOption<long>(App.GetString("Expense"), (long)BaseTable.RecordType.Expenses));
+                listNewRecords.Add(new BaseOption<long>(App.GetString("Expense"), (long)BaseTable.RecordType.Expense));
             }
 
             if (this.Prefs.Histories.UseHistories)
@@ -383,7 +383,7 @@ namespace QuaviRex.Pages.TemplatePages
                     size = MemoEditPage.DefaultSize;
                     title = App.GetString("Memos");
                     break;
-                case BaseTable.RecordType.Expenses:
+                case BaseTable.RecordType.Expense:
                     uriPage = ExpenseEditPage.NAVIGATE_URI;
                     size = ExpenseEditPage.DefaultSize;
                     title = App.GetString("Expense");
@@ -393,7 +393,7 @@ namespace QuaviRex.Pages.TemplatePages
                     size = HistoryEditPage.DefaultSize;
                     title = App.GetString("History");
                     break;
-                case BaseTable.RecordType.Project:
+                case BaseTable.RecordType.Deal:
                     uriPage = DealEditPage.NAVIGATE_URI;
                     size = DealEditPage.DefaultSize;
                     title = App.GetString("Deals");
@@ -457,7 +457,7 @@ namespace QuaviRex.Pages.TemplatePages
             parameters[PARAMETER_PICKER] = 1L;
             // With None, no record type parameter is sent, and LoadRecords then lists templates of
             // every type.
-            if (recordType != BaseTable.RecordType.None)
+            if (recordType != BaseTable.RecordType.Unknown)
             {
                 parameters[PARAMETER_RECORD_TYPE] = (long)recordType;
             }
