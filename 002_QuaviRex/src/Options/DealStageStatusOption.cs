@@ -11,12 +11,6 @@ namespace QuaviRex.Options
     /// </summary>
     public class DealStageStatusOption : BaseOption<long>
     {
-        /// <summary>
-        /// Value of the "&lt; Manage &gt;" entry that opens the stage manager, the option manager
-        /// value the edit pages trap (as in PriorityOption.AllAlphaDB).
-        /// </summary>
-        public const long OPTION_MANAGE = -1000;
-
         public long Value2 { get; private set; }
 
         public DealStageStatusOption(string sName, long lStageID, Deals.Status status)
@@ -35,8 +29,9 @@ namespace QuaviRex.Options
 
         /// <summary>
         /// The stages in their order, then Inactive, Closed Won and Closed Lost, then the Manage
-        /// entry when bIncludeManage is set. Deleted stages are left out unless bIncludeDeleted is
-        /// set or the stage is selectId, the stage of the record shown.
+        /// entry (the option manager value the edit pages trap) when bIncludeManage is set.
+        /// Deleted stages are left out unless bIncludeDeleted is set or the stage is selectId, the
+        /// stage of the record shown.
         /// </summary>
         public static List<DealStageStatusOption> GetOptions(bool bIncludeDeleted = false, bool bIncludeManage = true, long selectId = 0)
         {
@@ -69,7 +64,7 @@ namespace QuaviRex.Options
             options.Add(new DealStageStatusOption(App.GetString("DealStatusClosedLost"), 0, Deals.Status.ClosedLost));
 
             if (bIncludeManage)
-                options.Add(new DealStageStatusOption("< " + App.GetString("Manage") + " >", OPTION_MANAGE, Deals.Status.Open));
+                options.Add(new DealStageStatusOption("< " + App.GetString("Manage") + " >", Pages.BaseEditPage.OPTION_MANAGE, Deals.Status.Open));
 
             return options;
         }
