@@ -225,6 +225,7 @@ namespace QuaviRex.Database
 
                 (connection as SQLiteConnection).BindFunction(new StripEmojiSQLiteFunction());
                 (connection as SQLiteConnection).BindFunction(new StripActivityTypeSQLiteFunction());
+                (connection as SQLiteConnection).BindFunction(new StripGroupSQLiteFunction());
             }
 
             return connection;

@@ -106,12 +106,15 @@ namespace QuaviRex.Helpers
                 || string.Equals(data.NameEnglishVariant1, sNameEnglish, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>The subject with the type of that ID put in front in the given format.</summary>
-        public string CombineType(string sSubject, long lActivityTypeID, ActivityTypeInfo.FormatType formatType, bool bUseEnglish)
+        /// <summary>
+        /// The subject with the type of that ID put in front as "(Type) subject". The calendar
+        /// format says how the subject and its links are shown; the type goes in front in each.
+        /// </summary>
+        public string CombineType(string sSubject, long lActivityTypeID, EventsPrefs.CalendarFormatOption calendarFormat, bool bUseEnglish)
         {
             ActivityTypeData data = GetActivityTypeDataByID(lActivityTypeID);
             if (data == null) { return sSubject; }
-            return data.CombineType(sSubject, formatType, bUseEnglish);
+            return data.CombineType(sSubject, ActivityTypeInfo.FormatType.FullWithParenthesis, bUseEnglish);
         }
 
         /// <summary>English name of the type new events get: the preference, else Meet (Appt).</summary>
