@@ -516,7 +516,7 @@ namespace QuaviRex.Helpers
             {
                 DateTime dtLatestModified = DateTime.MinValue;
                 // Returns only the newest row, ordered by the later of modified and createDate.
-                using (DataTable table = App.DB.Alarms.GetRecords(new string[] { "modified", "createDate" }, null, null, "max(modified, createDate) DESC", null, 1))
+                using (DataTable table = App.DB.Alarms.GetRecords(new string[] { "modified", "createDate" }, null, null, "max(modified, createDate) DESC", null, 1, 0))
                 {
                     if (table != null && table.Rows.Count > 0)
                     {
