@@ -1388,7 +1388,7 @@ namespace QuaviRex.Helpers
         {
             get
             {
-                string settingsPassword = RegistryHelper.GetString(Microsoft.Win32.Registry.CurrentUser, App.RegistryAppPathCL + "\\Setup", "Status");
+                string settingsPassword = RegistryHelper.GetString(Microsoft.Win32.Registry.CurrentUser, App.RegistryAppPathCL, "Status");
                 if (string.IsNullOrWhiteSpace(settingsPassword) && !string.IsNullOrWhiteSpace(SyncDataPath) && File.Exists(Path.Combine(SyncDataPath, "syncinfo.dat")))
                 {
                     settingsPassword = File.ReadAllText(Path.Combine(SyncDataPath, "syncinfo.dat"));

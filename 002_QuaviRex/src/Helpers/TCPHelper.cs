@@ -108,6 +108,11 @@ namespace QuaviRex.Helpers
 		static string _NetworkIPAddress=null;
 
 		/// <summary>
+		/// The outside address whose route NetworkIPAddressQuery asks for (no datagram is sent).
+		/// </summary>
+		public static string QueryRemoteAddress { get; set; } = "8.8.8.8";
+
+		/// <summary>
 		/// Returns back the localhost's IP address as determine by querying a remote IP address for the local endpoint.
 		/// </summary>
 
@@ -123,7 +128,7 @@ namespace QuaviRex.Helpers
 					// LocalEndPoint shows the address used to reach the outside.
 					using(Socket socket=new Socket(AddressFamily.InterNetwork, SocketType.Dgram, 0))
 					{
-						socket.Connect("8.8.8.8", 65530);
+						socket.Connect(QueryRemoteAddress, 65530);
 						IPEndPoint endPoint=socket.LocalEndPoint as IPEndPoint;
 						sRet=endPoint.Address.ToString();
 					}
@@ -164,10 +169,9 @@ namespace QuaviRex.Helpers
 				listener.Bind(localEndPoint);
 				listener.Listen(100);
 				
-				while(!CancelListenForChats)
-				{
-					listener.BeginAccept(new AsyncCallback(ChatAcceptCallback), listener);
-				}
+				// Each accepted connection arms the next accept (ChatAcceptCallback), so the
+				// caller's thread is not held.
+				listener.BeginAccept(new AsyncCallback(ChatAcceptCallback), listener);
 			}
 			catch(Exception e)
 			{
@@ -176,11 +180,11 @@ namespace QuaviRex.Helpers
 		}
 		
 		/// <summary>
-		/// The endpoint is built from NetworkIPAddress, not sIPAddress.
+		/// Sends the command to the copy of the app listening at sIPAddress.
 		/// </summary>
 		public static void SendChatCommand(string sIPAddress, string sCommand)
 		{
-			IPAddress ipAddress=IPAddress.Parse(NetworkIPAddress);
+			IPAddress ipAddress=IPAddress.Parse(sIPAddress);
 			IPEndPoint localEndPoint=new IPEndPoint(ipAddress, PortListenForChat);
 			Socket sender=null;
 
@@ -203,6 +207,8 @@ namespace QuaviRex.Helpers
 		{
 			Socket listener=(Socket) ar.AsyncState;
 			Socket handler=listener.EndAccept(ar);
+			if(!CancelListenForChats)
+				listener.BeginAccept(new AsyncCallback(ChatAcceptCallback), listener);
 
 			TCPData tcpData=new TCPData();
 			tcpData.Handler=handler;
