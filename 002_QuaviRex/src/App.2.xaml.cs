@@ -248,7 +248,7 @@ namespace QuaviRex
                     sPath = System.IO.Path.Combine(sBasePath, "Users");
                     break;
 
-                case BaseTable.RecordType.Folder:
+                case BaseTable.RecordType.Category:
                     sPath = System.IO.Path.Combine(sBasePath, "Categories");
                     break;
 

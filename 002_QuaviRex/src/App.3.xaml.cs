@@ -5,7 +5,7 @@ using System.Windows;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using System.Windows.Interop;
 using System.Data;
 using System.Collections.Generic;
@@ -14,14 +14,10 @@ using QuaviRex.Prefs;
 using QuaviRex.Controls;
 using QuaviRex.Extensions;
 using QuaviRex.Database;
-using QuaviRex.DataSource;
 using QuaviRex.Dialogs;
-using QuaviRex.CustomControls;
 using QuaviRex.Pages;
 using QuaviRex.Pages.EventPages;
 using QuaviRex.Pages.OtherPages;
-using QuaviRex.Classes;
-using QuaviRex.Source;
 using QuaviRex.Helpers;
 
 
@@ -617,7 +613,7 @@ namespace QuaviRex
                 resources.MergedDictionaries.Remove(DictionaryIconStyle2023Dark);
             }
 
-            if (Prefs.App.IconStyle != AppPrefs.IconStyleOption.vClassic) {
+            if (Prefs.App.IconStyle != AppPrefs.IconStyleOption.Old) {
                 if (Prefs.App.IconStyle == AppPrefs.IconStyleOption.v2023) {
                     if (DictionaryIconStyle2023Light == null) {
                         String sXamlFile = "Themes/IconStyle2023_White.xaml";

@@ -3,7 +3,7 @@ using QuaviRex.Dialogs;
 using QuaviRex.Helpers;
 using QuaviRex.Pages;
 using QuaviRex.Prefs;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -691,7 +691,7 @@ namespace QuaviRex
 				}
 				else if (EncryptionPasswordType == QuaviRex.Prefs.PrivacyPrefs.PasswordMode.UnlockCode)
 				{
-					DialogUnlockCode.UnlockCodeResultResult r = DialogUnlockCode.ShowPrompt(MainWindow);
+					DialogUnlockCode.UnlockCodeResultResult r = DialogUnlockCode.ShowPrompt(MainWindow, false);
 					if (r != null && r.Points != null && r.Points.Count > 0)
 					{
 						sPassword = r.PointsString;
@@ -1024,7 +1024,7 @@ namespace QuaviRex
 			{
 				case QuaviRex.Prefs.PrivacyPrefs.PasswordMode.UnlockCode:
 				{
-					DialogUnlockCode.UnlockCodeResultResult r = DialogUnlockCode.ShowPrompt(owner);
+					DialogUnlockCode.UnlockCodeResultResult r = DialogUnlockCode.ShowPrompt(owner, false);
 					if (r != null && r.Points != null && r.Points.Count > 0)
 					{
 						sPassword = r.PointsString;

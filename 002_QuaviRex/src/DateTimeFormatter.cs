@@ -74,7 +74,7 @@ namespace QuaviRex {
 
         public static void UpdateFormats() {
             Log.d(TAG, "UpdateFormats() START");
-            if (App.Prefs.Events.HourFormatOptions == Preferences.TimeFormatOptions.TWELVE_HOUR) {
+            if (App.Prefs.Events.HourFormatOptions == QuaviRex.Prefs.EventsPrefs.HourFormatOption.Use12Hour) {
                 TIME_FORMAT = "h:mm";
                 AMPM_FORMAT = " " + App.GetString("FormatAMPM");
             } else {
