@@ -14,10 +14,19 @@ namespace QuaviRex.Controls
         /// made by the button.
         /// </summary>
         public static readonly DependencyProperty MoreModeProperty = DependencyProperty.Register("MoreMode", typeof(MoreModeOption), typeof(SaveCancelMoreBaseControl), new FrameworkPropertyMetadata(MoreModeOption.More, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnMoreModeChanged));
+        /// <summary>
+        /// Edit pages name the two states in several ways; the extra names are the same two
+        /// values.
+        /// </summary>
         public enum MoreModeOption
         {
             More,
             Less,
+            Shown = More,
+            More1 = More,
+            Hidden = Less,
+            Hide = Less,
+            LessNone = Less,
         }
         public MoreModeOption MoreMode
         {

@@ -69,7 +69,7 @@ namespace QuaviRex.Dialogs
         }
 
         public static readonly DependencyProperty CustomButtonTextProperty = DependencyProperty.Register("CustomButtonText", typeof(String), typeof(DialogWindow));
-        public static readonly DependencyProperty CustomButtonRightTextProperty = DependencyProperty.Register("CustomButtonRightText", typeof(String), typeof(DialogWindow));
+        public static readonly DependencyProperty CustomButtonRightTextProperty = DependencyProperty.Register("CustomButtonRightText", typeof(String), typeof(DialogWindow), new PropertyMetadata(null, (d, e) => ((DialogWindow)d).OnPropertyChanged("ShowCustomRight")));
 
         private BottomBarMode _BottomBar;
         public BottomBarMode BottomBar
@@ -84,6 +84,7 @@ namespace QuaviRex.Dialogs
                 this.OnPropertyChanged("ShowCancel");
                 this.OnPropertyChanged("ShowBottomBar");
                 this.OnPropertyChanged("ShowCustom");
+                this.OnPropertyChanged("ShowCustomRight");
                 this.OnPropertyChanged("ShowDelete");
             }
         }
@@ -134,7 +135,11 @@ namespace QuaviRex.Dialogs
             set => this.SetValue(CustomButtonRightTextProperty, value);
         }
 
-        public static readonly DependencyProperty OKEditModeProperty = DependencyProperty.Register("OKEditMode", typeof(OKEditModeOption), typeof(DialogWindow), new PropertyMetadata(OKEditModeOption.None));
+        public static readonly DependencyProperty OKEditModeProperty = DependencyProperty.Register("OKEditMode", typeof(OKEditModeOption), typeof(DialogWindow), new PropertyMetadata(OKEditModeOption.None, (d, e) =>
+        {
+            ((DialogWindow)d).OnPropertyChanged("ShowOKEdit");
+            ((DialogWindow)d).OnPropertyChanged("ShowDismissSnooze");
+        }));
         public bool ShowOKEdit { get => this.OKEditMode == OKEditModeOption.Show; }
         public bool ShowDismissSnooze { get => this.OKEditMode == OKEditModeOption.ShowWithDismissSnooze; }
 
