@@ -71,6 +71,7 @@ namespace QuaviRex.Database
         public const string AUTOID_FIELD_SHORT = "_id";
         public const string CATEGORY_FIELD = "clxcategory";
         public const string MULTI_CATEGORY_FIELD = "multiCategory";
+        public const string MODIFIED_HH_FIELD = "modifiedHH";
 
         /// <summary>Positions of the id and the name in rows of the small lookup tables (currencies, types, methods).</summary>
         public enum CommonFieldID

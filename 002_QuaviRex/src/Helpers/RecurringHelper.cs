@@ -205,6 +205,17 @@ namespace QuaviRex.Helpers
             return m_setExceptions.Count;
         }
 
+        /// <summary>The i-th excluded day, earliest first, as stored (milliseconds since 1970).</summary>
+        public long getException(int i)
+        {
+            return m_setExceptions.ElementAt(i);
+        }
+
+        public void clearExceptions()
+        {
+            m_setExceptions.Clear();
+        }
+
         public string getExceptions()
         {
             return string.Join(",", m_setExceptions.Select(l => l.ToString(CultureInfo.InvariantCulture)));

@@ -132,7 +132,7 @@ namespace QuaviRex.Pages.ContactPages
             // Refreshes on changes to either table. Contacts are listed here, and history changes
             // can also require a reload.
             AddDBTableMonitor(QuaviRex.Database.Contacts.TABLE_NAME);
-            AddDBTableMonitor(QuaviRex.Database.History.TABLE_NAME);
+            AddDBTableMonitor(QuaviRex.Database.Histories.TABLE_NAME);
 
             this.PageRecordType = BaseTable.RecordType.Contact;
         }

@@ -123,7 +123,7 @@ namespace QuaviRex.Pages.ExpensePages
         {
             // Reloading resets the cached amount from the record or template. ExpenseAmountChanged
             // is not cleared here.
-            _ExpenseAmountNumber = GetFieldLong((int)ExpenseFieldID.ExpenseAmount,0);
+            _ExpenseAmountNumber = GetFieldLong(Expenses.Fields.COL_AMOUNT,0);
             OnPropertyChanged(nameof(ExpenseAmount));
         }
         public override void SaveRecord() {
@@ -250,10 +250,10 @@ namespace QuaviRex.Pages.ExpensePages
 				Categories=BaseTable.NormalizeList(this.Prefs.Expenses.DefaultCategory);
 			}
 			if(!string.IsNullOrWhiteSpace(Categories)) {
-                SetFieldString((int)ExpenseFieldID.Category,Categories);
+                SetFieldString(Expenses.Fields.COL_MULTICATEGORY,Categories);
                 // FirstCategory mirrors the first entry of the category list, so the two must
                 // always be set together.
-                SetFieldString((int)ExpenseFieldID.FirstCategory,BaseTable.FirstInList(Categories));
+                SetFieldString(Expenses.Fields.COL_CATEGORY,BaseTable.FirstInList(Categories));
 			}
 		}
 
@@ -282,7 +282,7 @@ namespace QuaviRex.Pages.ExpensePages
             // A stored 1234 with precision 2 is shown through GetFormattedCurrency as a
             // two-decimal value.
             get {
-                long currencyID=GetFieldLong((int)ExpenseFieldID.ExpenseCurrency,0);
+                long currencyID=GetFieldLong(Expenses.Fields.COL_CURRENCY,0);
                 long amountPrecision=0;
 
                 // A currency ID of 0 passes this check, so a record with no currency still queries
@@ -304,7 +304,7 @@ namespace QuaviRex.Pages.ExpensePages
                 // other text goes through the culture-tolerant parse below.
                 if(value!=null&&value.Length>0&&!value.Equals("0")) {
 
-                    long currencyID=GetFieldLong((int)ExpenseFieldID.ExpenseCurrency,0);
+                    long currencyID=GetFieldLong(Expenses.Fields.COL_CURRENCY,0);
                     long amountPrecision=0;
 
                     if(currencyID>=0) {
@@ -393,55 +393,55 @@ namespace QuaviRex.Pages.ExpensePages
         {
             base.AddDefaultContact(lContactID,sContactName,sMultiCategory,sLocation,sLocationName,sLocationCompany,sLocationStreet,sLocationCity,sLocationState,sLocationZip,sLocationCountry,lLocationMapType,sLocationMapFile,sLocationMapFileOther,dLocationLatitude,dLocationLongitude,bPrivate);
 
-            SetField((int)ExpenseFieldID.OtherContactIDs,			BaseTable.NormalizeList(lContactID.ToString()) );
-            SetField((int)ExpenseFieldID.OtherContactNames,			BaseTable.NormalizeList(sContactName) );
+            SetField(Expenses.Fields.COL_MULTICONTACTIDS,			BaseTable.NormalizeList(lContactID.ToString()) );
+            SetField(Expenses.Fields.COL_MULTICONTACTNAMES,			BaseTable.NormalizeList(sContactName) );
             // Category and FirstCategory are overwritten here with the contact's categories. This
             // replaces any default category that was set earlier.
-            SetField((int)ExpenseFieldID.Category,		BaseTable.NormalizeList(sMultiCategory));
-            SetField((int)ExpenseFieldID.FirstCategory,			BaseTable.FirstInList(sMultiCategory) );
+            SetField(Expenses.Fields.COL_MULTICATEGORY,		BaseTable.NormalizeList(sMultiCategory));
+            SetField(Expenses.Fields.COL_CATEGORY,			BaseTable.FirstInList(sMultiCategory) );
 
-            SetField((int)ExpenseFieldID.Location,sLocation);
-            SetField((int)ExpenseFieldID.LocationName,				sLocationName );
-            SetField((int)ExpenseFieldID.LocationCompany,				sLocationCompany );
-            SetField((int)ExpenseFieldID.LocationStreet,				sLocationStreet );
-            SetField((int)ExpenseFieldID.LocationCity, sLocationCity );
-            SetField((int)ExpenseFieldID.LocationState,sLocationState );
-            SetField((int)ExpenseFieldID.LocationZip, sLocationZip );
-            SetField((int)ExpenseFieldID.LocationCountry, sLocationCountry );
-            SetField((int)ExpenseFieldID.LocationMapType, lLocationMapType );
-            SetField((int)ExpenseFieldID.LocationMapFile, sLocationMapFile );
-            SetField((int)ExpenseFieldID.LocationMapFileOther, sLocationMapFileOther );
-            SetField((int)ExpenseFieldID.LocationLatitude, dLocationLatitude );
-            SetField((int)ExpenseFieldID.LocationLongitude, dLocationLongitude );
+            SetField(Expenses.Fields.COL_LOCATION,sLocation);
+            SetField(Expenses.Fields.COL_LOCATION_NAME,				sLocationName );
+            SetField(Expenses.Fields.COL_LOCATION_COMPANY,				sLocationCompany );
+            SetField(Expenses.Fields.COL_LOCATION_STREET,				sLocationStreet );
+            SetField(Expenses.Fields.COL_LOCATION_CITY, sLocationCity );
+            SetField(Expenses.Fields.COL_LOCATION_STATE,sLocationState );
+            SetField(Expenses.Fields.COL_LOCATION_ZIP, sLocationZip );
+            SetField(Expenses.Fields.COL_LOCATION_COUNTRY, sLocationCountry );
+            SetField(Expenses.Fields.COL_LOCATION_MAPTYPE, lLocationMapType );
+            SetField(Expenses.Fields.COL_LOCATION_MAPFILE, sLocationMapFile );
+            SetField(Expenses.Fields.COL_LOCATION_MAPFILE_OTHER, sLocationMapFileOther );
+            SetField(Expenses.Fields.COL_LOCATION_LATITUDE, dLocationLatitude );
+            SetField(Expenses.Fields.COL_LOCATION_LONGITUDE, dLocationLongitude );
 
             // Private is stored as a long, 1 or 0, to match the field type.
-            SetField((int)ExpenseFieldID.Private,(long)(bPrivate?1:0));
+            SetField(Expenses.Fields.COL_PRIVATE,(long)(bPrivate?1:0));
         }
 
         protected override void AddDefaultContacts(string sMultiContactIds, string sMultiContactNames,string sMultiCategory,String sLocation,String sLocationName,String sLocationCompany,String sLocationStreet,String sLocationCity,string sLocationState,string sLocationZip,string sLocationCountry,long lLocationMapType,string sLocationMapFile,string sLocationMapFileOther,double dLocationLatitude,double dLocationLongitude,bool bPrivate)
         {
             base.AddDefaultContacts(sMultiContactIds,sMultiContactNames,sMultiCategory,sLocation,sLocationName,sLocationCompany,sLocationStreet,sLocationCity,sLocationState,sLocationZip,sLocationCountry,lLocationMapType,sLocationMapFile,sLocationMapFileOther,dLocationLatitude,dLocationLongitude, bPrivate);
 
-            SetField((int)ExpenseFieldID.OtherContactIDs,			BaseTable.NormalizeList(sMultiContactIds) );
-            SetField((int)ExpenseFieldID.OtherContactNames,			BaseTable.NormalizeList(sMultiContactNames) );
-            SetField((int)ExpenseFieldID.Category,		BaseTable.NormalizeList(sMultiCategory));
-            SetField((int)ExpenseFieldID.FirstCategory,			BaseTable.FirstInList(sMultiCategory) );
+            SetField(Expenses.Fields.COL_MULTICONTACTIDS,			BaseTable.NormalizeList(sMultiContactIds) );
+            SetField(Expenses.Fields.COL_MULTICONTACTNAMES,			BaseTable.NormalizeList(sMultiContactNames) );
+            SetField(Expenses.Fields.COL_MULTICATEGORY,		BaseTable.NormalizeList(sMultiCategory));
+            SetField(Expenses.Fields.COL_CATEGORY,			BaseTable.FirstInList(sMultiCategory) );
 
-            SetField((int)ExpenseFieldID.Location,sLocation);
-            SetField((int)ExpenseFieldID.LocationName,				sLocationName );
-            SetField((int)ExpenseFieldID.LocationCompany,				sLocationCompany );
-            SetField((int)ExpenseFieldID.LocationStreet,				sLocationStreet );
-            SetField((int)ExpenseFieldID.LocationCity, sLocationCity );
-            SetField((int)ExpenseFieldID.LocationState,sLocationState );
-            SetField((int)ExpenseFieldID.LocationZip, sLocationZip );
-            SetField((int)ExpenseFieldID.LocationCountry, sLocationCountry );
-            SetField((int)ExpenseFieldID.LocationMapType, lLocationMapType );
-            SetField((int)ExpenseFieldID.LocationMapFile, sLocationMapFile );
-            SetField((int)ExpenseFieldID.LocationMapFileOther, sLocationMapFileOther );
-            SetField((int)ExpenseFieldID.LocationLatitude, dLocationLatitude );
-            SetField((int)ExpenseFieldID.LocationLongitude, dLocationLongitude );
+            SetField(Expenses.Fields.COL_LOCATION,sLocation);
+            SetField(Expenses.Fields.COL_LOCATION_NAME,				sLocationName );
+            SetField(Expenses.Fields.COL_LOCATION_COMPANY,				sLocationCompany );
+            SetField(Expenses.Fields.COL_LOCATION_STREET,				sLocationStreet );
+            SetField(Expenses.Fields.COL_LOCATION_CITY, sLocationCity );
+            SetField(Expenses.Fields.COL_LOCATION_STATE,sLocationState );
+            SetField(Expenses.Fields.COL_LOCATION_ZIP, sLocationZip );
+            SetField(Expenses.Fields.COL_LOCATION_COUNTRY, sLocationCountry );
+            SetField(Expenses.Fields.COL_LOCATION_MAPTYPE, lLocationMapType );
+            SetField(Expenses.Fields.COL_LOCATION_MAPFILE, sLocationMapFile );
+            SetField(Expenses.Fields.COL_LOCATION_MAPFILE_OTHER, sLocationMapFileOther );
+            SetField(Expenses.Fields.COL_LOCATION_LATITUDE, dLocationLatitude );
+            SetField(Expenses.Fields.COL_LOCATION_LONGITUDE, dLocationLongitude );
 
-            SetField((int)ExpenseFieldID.Private,(long)(bPrivate?1:0));
+            SetField(Expenses.Fields.COL_PRIVATE,(long)(bPrivate?1:0));
         }
         #endregion
         private void ButtonDateAndTime_Click(object sender,RoutedEventArgs e)

@@ -1181,9 +1181,9 @@ namespace QuaviRex.Pages.OtherPages
                 // The full list is normalized into the multi-category column, and its first entry
                 // is mirrored into the single category column so older single-category readers
                 // still see a value.
-                dictValues[MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
-                dictValues[CATEGORY_FIELD] = Database.BaseTable.FirstInList(sCategoryList);
-                dictValues[MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
+                dictValues[Database.BaseTable.MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
+                dictValues[Database.BaseTable.CATEGORY_FIELD] = Database.BaseTable.FirstInList(sCategoryList);
+                dictValues[Database.BaseTable.MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
                 App.DB.Contacts.UpdateRecord(lRecordID, dictValues);
                 ChangeLog.Update(Database.BaseTable.RecordType.Contact, lRecordID);
             }
@@ -1193,9 +1193,9 @@ namespace QuaviRex.Pages.OtherPages
             if (lRecordID != 0)
             {
                 Dictionary<string, object> dictValues = new Dictionary<string, object>();
-                dictValues[MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
-                dictValues[CATEGORY_FIELD] = Database.BaseTable.FirstInList(sCategoryList);
-                dictValues[MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
+                dictValues[Database.BaseTable.MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
+                dictValues[Database.BaseTable.CATEGORY_FIELD] = Database.BaseTable.FirstInList(sCategoryList);
+                dictValues[Database.BaseTable.MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
                 App.DB.Events.UpdateRecord(lRecordID, dictValues);
                 // delete any internal events generated
                 App.DB.DeleteInternalEventByEventID(lRecordID);
@@ -1207,9 +1207,9 @@ namespace QuaviRex.Pages.OtherPages
             if (lRecordID != 0)
             {
                 Dictionary<string, object> dictValues = new Dictionary<string, object>();
-                dictValues[MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
-                dictValues[CATEGORY_FIELD] = Database.BaseTable.FirstInList(sCategoryList);
-                dictValues[MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
+                dictValues[Database.BaseTable.MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
+                dictValues[Database.BaseTable.CATEGORY_FIELD] = Database.BaseTable.FirstInList(sCategoryList);
+                dictValues[Database.BaseTable.MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
                 App.DB.Tasks.UpdateRecord(lRecordID, dictValues);
                 ChangeLog.Update(Database.BaseTable.RecordType.Task, lRecordID);
             }
@@ -1219,9 +1219,9 @@ namespace QuaviRex.Pages.OtherPages
             if (lRecordID != 0)
             {
                 Dictionary<string, object> dictValues = new Dictionary<string, object>();
-                dictValues[MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
-                dictValues[CATEGORY_FIELD] = Database.BaseTable.FirstInList(sCategoryList);
-                dictValues[MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
+                dictValues[Database.BaseTable.MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
+                dictValues[Database.BaseTable.CATEGORY_FIELD] = Database.BaseTable.FirstInList(sCategoryList);
+                dictValues[Database.BaseTable.MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
                 App.DB.Memos.UpdateRecord(lRecordID, dictValues);
                 ChangeLog.Update(Database.BaseTable.RecordType.Memo, lRecordID);
             }
@@ -1231,11 +1231,11 @@ namespace QuaviRex.Pages.OtherPages
             if (lRecordID != 0)
             {
                 Dictionary<string, object> dictValues = new Dictionary<string, object>();
-                dictValues[MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
+                dictValues[Database.BaseTable.MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
                 // Histories use their own category column name instead of the shared
-                // CATEGORY_FIELD.
+                // Database.BaseTable.CATEGORY_FIELD.
                 dictValues[Database.Histories.Fields.CATEGORY] = Database.BaseTable.FirstInList(sCategoryList);
-                dictValues[MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
+                dictValues[Database.BaseTable.MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
                 App.DB.Histories.UpdateRecord(lRecordID, dictValues);
                 ChangeLog.Update(Database.BaseTable.RecordType.History, lRecordID);
             }
@@ -1245,9 +1245,9 @@ namespace QuaviRex.Pages.OtherPages
             if (lRecordID != 0)
             {
                 Dictionary<string, object> dictValues = new Dictionary<string, object>();
-                dictValues[MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
-                dictValues[CATEGORY_FIELD] = Database.BaseTable.FirstInList(sCategoryList);
-                dictValues[MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
+                dictValues[Database.BaseTable.MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
+                dictValues[Database.BaseTable.CATEGORY_FIELD] = Database.BaseTable.FirstInList(sCategoryList);
+                dictValues[Database.BaseTable.MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
                 App.DB.Expenses.UpdateRecord(lRecordID, dictValues);
                 ChangeLog.Update(Database.BaseTable.RecordType.Expense, lRecordID);
             }
@@ -1257,9 +1257,9 @@ namespace QuaviRex.Pages.OtherPages
             if (lRecordID != 0)
             {
                 Dictionary<string, object> dictValues = new Dictionary<string, object>();
-                dictValues[MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
-                dictValues[CATEGORY_FIELD] = Database.BaseTable.FirstInList(sCategoryList);
-                dictValues[MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
+                dictValues[Database.BaseTable.MULTI_CATEGORY_FIELD] = Database.BaseTable.NormalizeList(sCategoryList);
+                dictValues[Database.BaseTable.CATEGORY_FIELD] = Database.BaseTable.FirstInList(sCategoryList);
+                dictValues[Database.BaseTable.MODIFIED_HH_FIELD] = Database.BaseTable.ToDateTime(DateTime.UtcNow, true);
                 App.DB.Deals.UpdateRecord(lRecordID, dictValues);
                 ChangeLog.Update(Database.BaseTable.RecordType.Deal, lRecordID);
             }
