@@ -19,7 +19,7 @@ namespace QuaviRex.Helpers
     /// Keeps one-shot timers for upcoming alarms and the windows that show due alarms. Window work
     /// must happen on the thread that constructed this object.
     /// </summary>
-    public class AlarmHelper
+    public class AlarmHelper : BaseAlarmScheduler
     {
         const string TAG = "AlarmHelper";
         TaskScheduler TaskScheduler;
