@@ -522,40 +522,6 @@ namespace QuaviRex.Pages
             SearchText = e.Text;
         }
 
-        /// <summary>
-        /// Hooks the size change of the grid column or row a splitter resizes.
-        /// </summary>
-        private void AddRemoveGridSplitterEvent(GridSplitter splitter, bool bAdd, EventHandler columnHandler, EventHandler rowHandler)
-        {
-            Grid grid = splitter == null ? null : splitter.Parent as Grid;
-            if (grid == null)
-                return;
-            if (columnHandler != null)
-            {
-                int iColumn = Grid.GetColumn(splitter) - 1;
-                if (iColumn >= 0 && iColumn < grid.ColumnDefinitions.Count)
-                {
-                    DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(ColumnDefinition.WidthProperty, typeof(ColumnDefinition));
-                    if (bAdd)
-                        dpd.AddValueChanged(grid.ColumnDefinitions[iColumn], columnHandler);
-                    else
-                        dpd.RemoveValueChanged(grid.ColumnDefinitions[iColumn], columnHandler);
-                }
-            }
-            if (rowHandler != null)
-            {
-                int iRow = Grid.GetRow(splitter) - 1;
-                if (iRow >= 0 && iRow < grid.RowDefinitions.Count)
-                {
-                    DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(RowDefinition.HeightProperty, typeof(RowDefinition));
-                    if (bAdd)
-                        dpd.AddValueChanged(grid.RowDefinitions[iRow], rowHandler);
-                    else
-                        dpd.RemoveValueChanged(grid.RowDefinitions[iRow], rowHandler);
-                }
-            }
-        }
-
         private void OnActiveListPageChanged()
         {
             if (ActiveListPage && ListControl != null)
@@ -853,6 +819,23 @@ namespace QuaviRex.Pages
             }
         }
 
+        /// <summary>
+        /// True once the list has shown its records.
+        /// </summary>
+        protected bool IsRecordsLoaded { get { return _ListLoadedOnce && RecordTable != null; } }
+
+        /// <summary>
+        /// Whether an item's check box still shows "some" (ambiguous); null when the converter
+        /// doesn't know the item.
+        /// </summary>
+        protected bool? IsCheckBoxAmbiguousConverter(string sResourceName, long lID)
+        {
+            if (TryFindResource(sResourceName) is Converters.CheckBoxAmbiguousConverter converter
+                && converter.CurrentAmbiguousState != null && converter.CurrentAmbiguousState.ContainsKey(lID))
+                return converter.CurrentAmbiguousState[lID];
+            return null;
+        }
+
         private void OnEditSelected()
         {
             if (SelectedRecordID > 0)
@@ -947,24 +930,6 @@ namespace QuaviRex.Pages
             UpdateCategory(lRecordID, BaseTable.NormalizeList(string.Join(";", list)));
         }
 
-        /// <summary>
-        /// Puts a text first in a "|"-list of recent entries (at most 20); returns false when
-        /// nothing changed.
-        /// </summary>
-        public static bool UpdateAutoCompleteMRU(string sText, ref string sMRU)
-        {
-            if (string.IsNullOrWhiteSpace(sText))
-                return false;
-            List<string> list = string.IsNullOrEmpty(sMRU) ? new List<string>() : sMRU.Split('|').Where(s => s.Length > 0).ToList();
-            if (list.Count > 0 && list[0] == sText)
-                return false;
-            list.RemoveAll(s => s.Equals(sText, StringComparison.InvariantCultureIgnoreCase));
-            list.Insert(0, sText);
-            if (list.Count > 20)
-                list.RemoveRange(20, list.Count - 20);
-            sMRU = string.Join("|", list);
-            return true;
-        }
         #endregion
 
     }

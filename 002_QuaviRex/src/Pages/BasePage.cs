@@ -85,6 +85,26 @@ namespace QuaviRex.Pages
         #endregion
 
         /// <summary>
+        /// Most records a search returns.
+        /// </summary>
+        public const int SEARCH_LIMIT = Constants.DB.SEARCH_LIMIT_DEFAULT;
+
+        /// <summary>
+        /// Hands the id of a picked record to the caller of a picker.
+        /// </summary>
+        public class RecordIDArgs
+        {
+            public long ID;
+
+            public RecordIDArgs(long lID)
+            {
+                ID = lID;
+            }
+        }
+
+        public delegate void RecordIDHandler(object source, RecordIDArgs e);
+
+        /// <summary>
         /// Font size resources that follow the zoom in font-size zoom mode.
         /// </summary>
         public static readonly string[] ZoomFontNames = new string[] { "TopBarComboItemFontSizeTop", "TopBarComboItemFontSizeBottom" };
@@ -565,15 +585,34 @@ namespace QuaviRex.Pages
             BasePage target = (IsMouseOverPerChildPage ? MouseOverChildPage : null) ?? this;
             if (target != this)
                 return; // the child page gets the same notification itself
+            if (e.PropertyName == "Zoom-Increase")
+                ChangeZoom(true);
+            else if (e.PropertyName == "Zoom-Decrease")
+                ChangeZoom(false);
+            else if (e.PropertyName == "Zoom-Reset")
+                ResetZoom();
+        }
+
+        /// <summary>
+        /// Zooms the page in or out by 10 percent (50 to 300) and keeps it as the page's zoom
+        /// preference.
+        /// </summary>
+        public void ChangeZoom(bool bIncrease)
+        {
             string sPref = GetZoomPrefName();
             long lZoom = Prefs.App.GetZoomScale(sPref);
             if (lZoom <= 0) lZoom = 100;
-            if (e.PropertyName == "Zoom-Increase")
-                lZoom = Math.Min(300, lZoom + 10);
-            else if (e.PropertyName == "Zoom-Decrease")
-                lZoom = Math.Max(50, lZoom - 10);
-            else if (e.PropertyName == "Zoom-Reset")
-                lZoom = 100;
+            lZoom = bIncrease ? Math.Min(300, lZoom + 10) : Math.Max(50, lZoom - 10);
+            SetZoom(sPref, lZoom);
+        }
+
+        public void ResetZoom()
+        {
+            SetZoom(GetZoomPrefName(), 100);
+        }
+
+        private void SetZoom(string sPref, long lZoom)
+        {
             Prefs.App.SetZoomScale(sPref, lZoom);
             UpdateTransformLayout();
             foreach (BasePage child in ChildrenBasePages)
@@ -924,14 +963,32 @@ namespace QuaviRex.Pages
             info.PageUri = uri;
             info.PageDisplayName = PageDisplayName;
             info.Parameters = new PageParameters(Parameters);
-            info.Parameters.Add(PARAMETER_FLOATING, true);
-            info.Parameters.Add("floatingID", info.ID.ToString());
             info.WindowSizeName = GetFloatWindowSizeName(uri);
             info.WindowSize = new Rect(GetFloatDefaultSizeStatic());
             info.Enabled = true;
             Prefs.App.SetFloatingWindowInfo(info);
-            DialogWindow window = new DialogWindow(uri, PageDisplayName, info.Parameters, SizeToContent.Manual, GetFloatDefaultSizeStatic(), info.WindowSizeName);
+            CreateFloatingDialog(info);
+        }
+
+        /// <summary>
+        /// Opens the window of a floating (pinned) page where it was left.
+        /// </summary>
+        public static DialogWindow CreateFloatingDialog(FloatingWindowHelper info)
+        {
+            if (info == null || info.PageUri == null)
+                return null;
+            PageParameters parameters = new PageParameters(info.Parameters);
+            parameters.Add(PARAMETER_FLOATING, true);
+            parameters.Add("floatingID", info.ID.ToString());
+            Rect rect = info.WindowSize;
+            if (rect.IsEmpty || rect.Width <= 0 || rect.Height <= 0)
+                rect = new Rect(GetFloatDefaultSizeStatic());
+            DialogWindow window = (rect.Left == 0 && rect.Top == 0)
+                ? new DialogWindow(info.PageUri, info.PageDisplayName, parameters, SizeToContent.Manual, rect.Size, info.WindowSizeName)
+                : new DialogWindow(info.PageUri, info.PageDisplayName, parameters, SizeToContent.Manual, rect, info.WindowSizeName);
+            window.TitleBarMiniMode = info.TitleBarMiniMode;
             window.Show();
+            return window;
         }
         #endregion
 
@@ -1011,6 +1068,25 @@ namespace QuaviRex.Pages
         }
         #endregion
 
+        /// <summary>
+        /// Puts a text first in a "|"-list of recent entries (at most 20); returns false when
+        /// nothing changed.
+        /// </summary>
+        protected bool UpdateAutoCompleteMRU(string sText, ref string sMRU)
+        {
+            if (string.IsNullOrWhiteSpace(sText))
+                return false;
+            List<string> list = string.IsNullOrEmpty(sMRU) ? new List<string>() : sMRU.Split('|').Where(x => x.Length > 0).ToList();
+            if (list.Count > 0 && list[0] == sText)
+                return false;
+            list.RemoveAll(x => x.Equals(sText, StringComparison.InvariantCultureIgnoreCase));
+            list.Insert(0, sText);
+            if (list.Count > 20)
+                list.RemoveRange(20, list.Count - 20);
+            sMRU = string.Join("|", list);
+            return true;
+        }
+
         #region Action history
         /// <summary>
         /// Goes back to the last usable history entry.
@@ -1023,6 +1099,43 @@ namespace QuaviRex.Pages
             if (actionHistory != null)
                 GoActionHistory(actionHistory);
         }
+        #endregion
+
+        #region Layout
+        /// <summary>
+        /// Hooks the size change of the grid column or row a splitter resizes.
+        /// </summary>
+        protected static void AddRemoveGridSplitterEvent(GridSplitter splitter, bool bAdd, EventHandler columnHandler, EventHandler rowHandler)
+        {
+            Grid grid = splitter == null ? null : splitter.Parent as Grid;
+            if (grid == null)
+                return;
+            if (columnHandler != null)
+            {
+                int iColumn = Grid.GetColumn(splitter) - 1;
+                if (iColumn >= 0 && iColumn < grid.ColumnDefinitions.Count)
+                {
+                    DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(ColumnDefinition.WidthProperty, typeof(ColumnDefinition));
+                    if (bAdd)
+                        dpd.AddValueChanged(grid.ColumnDefinitions[iColumn], columnHandler);
+                    else
+                        dpd.RemoveValueChanged(grid.ColumnDefinitions[iColumn], columnHandler);
+                }
+            }
+            if (rowHandler != null)
+            {
+                int iRow = Grid.GetRow(splitter) - 1;
+                if (iRow >= 0 && iRow < grid.RowDefinitions.Count)
+                {
+                    DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(RowDefinition.HeightProperty, typeof(RowDefinition));
+                    if (bAdd)
+                        dpd.AddValueChanged(grid.RowDefinitions[iRow], rowHandler);
+                    else
+                        dpd.RemoveValueChanged(grid.RowDefinitions[iRow], rowHandler);
+                }
+            }
+        }
+
         #endregion
 
         #region Converter resources

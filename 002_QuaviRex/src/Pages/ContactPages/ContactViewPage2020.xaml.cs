@@ -325,7 +325,7 @@ namespace QuaviRex.Pages.ContactPages
             base.AddNoteTopBarOptions(topBarHelper);
             // The extra note top bar option is added only when timestamps are placed in the detail
             // panel.
-            if(Prefs.Contacts.NoteTimeStampLocation == Prefs.ContactsPrefs.NoteTimestampLocation.DetailPanel)
+            if(Prefs.Contacts.NoteTimeStampLocation == QuaviRex.Prefs.ContactsPrefs.NoteTimestampLocation.DetailPanel)
             {
                 topBarHelper.Add(48, 0);
             }

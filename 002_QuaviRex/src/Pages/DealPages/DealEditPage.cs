@@ -17,10 +17,10 @@ namespace QuaviRex.Pages.DealPages
 				System.Uri returnUri = null;
 				switch (App.Prefs.Deals.UIFormat)
 				{
-				case Prefs.BasePrefs.UIFormatMode.Format2019:
+				case QuaviRex.Prefs.BasePrefs.UIFormatMode.Format2019:
 					returnUri = DealEditPage2019.NAVIGATE_URI;
 					break;
-				case Prefs.BasePrefs.UIFormatMode.Format2020:
+				case QuaviRex.Prefs.BasePrefs.UIFormatMode.Format2020:
 					returnUri = DealEditPage2020.NAVIGATE_URI;
 					break;
 				}
@@ -40,10 +40,10 @@ namespace QuaviRex.Pages.DealPages
 				System.Windows.Size returnSize = System.Windows.Size.Empty;
 				switch (App.Prefs.Deals.UIFormat)
 				{
-				case Prefs.BasePrefs.UIFormatMode.Format2019:
+				case QuaviRex.Prefs.BasePrefs.UIFormatMode.Format2019:
 					returnSize = DealEditPage2019.DefaultSize;
 					break;
-				case Prefs.BasePrefs.UIFormatMode.Format2020:
+				case QuaviRex.Prefs.BasePrefs.UIFormatMode.Format2020:
 					returnSize = DealEditPage2020.DefaultSize;
 					break;
 				}
@@ -804,9 +804,9 @@ namespace QuaviRex.Pages.DealPages
 			// when it is set to Prompt.
 			if (e.Private)
 			{
-				bool doPrivate = (Prefs.Privacy.AutoPrivate == Prefs.PrivacyPrefs.AutoPrivateMode.On);
+				bool doPrivate = (Prefs.Privacy.AutoPrivate == QuaviRex.Prefs.PrivacyPrefs.AutoPrivateMode.On);
 
-				if (Prefs.Privacy.AutoPrivate == Prefs.PrivacyPrefs.AutoPrivateMode.Prompt)
+				if (Prefs.Privacy.AutoPrivate == QuaviRex.Prefs.PrivacyPrefs.AutoPrivateMode.Prompt)
 				{
 					doPrivate = ShowAutoPrivatePrompt();
 				}

@@ -248,7 +248,7 @@ namespace QuaviRex.Pages.HistoryPages {
 					// The last argument picks AND or OR matching across the selected categories,
 					// following the multi-category preference. The category args are appended to
 					// listArgs in the same order as their placeholders, after any private arg.
-					categorySelection = App.DB.Histories.GetSelectCategoryFilter("multiCategory", this.CategoryFilterList, out categoryArgs, (Prefs.Categories.MultiCategoryMode == Prefs.CategoryPrefs.MultiCategoryModeOption.And));
+					categorySelection = App.DB.Histories.GetSelectCategoryFilter("multiCategory", this.CategoryFilterList, out categoryArgs, (Prefs.Categories.MultiCategoryMode == QuaviRex.Prefs.CategoryPrefs.MultiCategoryModeOption.And));
 					if (!string.IsNullOrEmpty(categorySelection) && categoryArgs != null) {
 
 						// Wrap the existing clause before adding the category clause, so an OR
@@ -275,7 +275,7 @@ namespace QuaviRex.Pages.HistoryPages {
 				// Categories are handed to the search only when category search follows the
 				// category filter and the filter is not empty. Otherwise searchCategories stays
 				// null.
-				if (Prefs.Categories.CategorySearch == Prefs.CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0)
+				if (Prefs.Categories.CategorySearch == QuaviRex.Prefs.CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0)
 					searchCategories = CategoryFilterList.ToArray();
 				searchSelection = Histories.BuildSearchSelection(Prefs.Histories.SearchField, SearchText, out searchArgs, searchCategories);
 
@@ -418,7 +418,7 @@ namespace QuaviRex.Pages.HistoryPages {
 
 			// Called when List button is pressed
 
-			App.Prefs.Histories.LastListView = Prefs.BasePrefs.LastListViewOption.List;
+			App.Prefs.Histories.LastListView = QuaviRex.Prefs.BasePrefs.LastListViewOption.List;
 			base.OnGridListSwap(bAllowGridListSwapOnSizeChange, bLargerView);
 		}
 
@@ -507,7 +507,7 @@ namespace QuaviRex.Pages.HistoryPages {
 			fields.Add(new ImportExportHelper.FieldInfo("multiCategory", ImportExportHelper.FieldFormatType.String, "Categories", semicolonListConverter));
 			// Alpha style exports the text column. Other styles export the numeric column through
 			// the converter. Both use the "Priority" header, so only one is ever added.
-			if(Prefs.Tasks.PriorityStyle == Prefs.TasksPrefs.PriorityStyleOption.Alpha)
+			if(Prefs.Tasks.PriorityStyle == QuaviRex.Prefs.TasksPrefs.PriorityStyleOption.Alpha)
 				fields.Add(new ImportExportHelper.FieldInfo("priorityString", ImportExportHelper.FieldFormatType.String, "Priority", null));
 			else
 				fields.Add(new ImportExportHelper.FieldInfo("priority", ImportExportHelper.FieldFormatType.Number, "Priority", priorityConverter));
@@ -589,7 +589,7 @@ namespace QuaviRex.Pages.HistoryPages {
 		// SaveSort
 		// ******************************************************************
 
-		protected override void SaveSort(string sField, Prefs.BasePrefs.SortDirectionOption sortDirection) {
+		protected override void SaveSort(string sField, QuaviRex.Prefs.BasePrefs.SortDirectionOption sortDirection) {
 
 			// Saves the current sort setting for this page.
 
@@ -605,7 +605,7 @@ namespace QuaviRex.Pages.HistoryPages {
 		// LoadSort
 		// ******************************************************************
 
-		public override bool LoadSort(out string sField, out Prefs.BasePrefs.SortDirectionOption sortDirection) {
+		public override bool LoadSort(out string sField, out QuaviRex.Prefs.BasePrefs.SortDirectionOption sortDirection) {
 
 			// Load the saved sort setting for this page.
 

@@ -50,8 +50,8 @@ namespace QuaviRex.Pages.SettingPages
             this.Prefs.General.PropertyChanged += General_PropertyChanged;
         }
 
-        private List<Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>> _LanguageOptions = null;
-        public List<Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>> LanguageOptions
+        private List<Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>> _LanguageOptions = null;
+        public List<Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>> LanguageOptions
         {
             get
             {
@@ -63,26 +63,26 @@ namespace QuaviRex.Pages.SettingPages
             }
         }
 
-        public static List<Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>> GetAllLanguageOptions()
+        public static List<Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>> GetAllLanguageOptions()
         {
-            return new List<Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>>
+            return new List<Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>>
             {
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageEnglishUS"), Prefs.GeneralPrefs.LanguageOption.EnglishUS),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageCzech"), Prefs.GeneralPrefs.LanguageOption.Czech),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageGerman"), Prefs.GeneralPrefs.LanguageOption.German),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageEnglishUK"), Prefs.GeneralPrefs.LanguageOption.EnglishUK),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageSpanish"), Prefs.GeneralPrefs.LanguageOption.Spanish),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageFrench"), Prefs.GeneralPrefs.LanguageOption.French),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageItalian"), Prefs.GeneralPrefs.LanguageOption.Italian),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageJapanese"), Prefs.GeneralPrefs.LanguageOption.Japanese),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageKorean"), Prefs.GeneralPrefs.LanguageOption.Korean),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageDutch"), Prefs.GeneralPrefs.LanguageOption.Dutch),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguagePortuguese"), Prefs.GeneralPrefs.LanguageOption.Portuguese),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageChineseSimplified"), Prefs.GeneralPrefs.LanguageOption.ChineseSimplified),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageChineseTraditional"), Prefs.GeneralPrefs.LanguageOption.ChineseTraditional),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageSlovenian"), Prefs.GeneralPrefs.LanguageOption.Slovenian),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageSwedish"), Prefs.GeneralPrefs.LanguageOption.Swedish),
-                new Options.BaseOption<Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageSlovak"), Prefs.GeneralPrefs.LanguageOption.Slovak),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageEnglishUS"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.EnglishUS),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageCzech"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.Czech),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageGerman"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.German),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageEnglishUK"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.EnglishUK),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageSpanish"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.Spanish),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageFrench"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.French),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageItalian"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.Italian),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageJapanese"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.Japanese),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageKorean"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.Korean),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageDutch"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.Dutch),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguagePortuguese"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.Portuguese),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageChineseSimplified"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.ChineseSimplified),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageChineseTraditional"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.ChineseTraditional),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageSlovenian"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.Slovenian),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageSwedish"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.Swedish),
+                new Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>(App.GetString("LanguageSlovak"), QuaviRex.Prefs.GeneralPrefs.LanguageOption.Slovak),
             };
         }
 

@@ -304,7 +304,7 @@ namespace QuaviRex.Pages.SettingPages
             }
             // The dialog gets its own non-transparent theme resources before FindResource reads
             // the background brush below, which depends on them.
-            App.CurrentApp.LoadTheme(Prefs.GeneralPrefs.GetNonTransparentTheme(App.Prefs.General.Theme), App.Prefs.General.SideMenuColor, App.Prefs.General.DisplayStyle, dlg.Resources, false);
+            App.CurrentApp.LoadTheme(QuaviRex.Prefs.GeneralPrefs.GetNonTransparentTheme(App.Prefs.General.Theme), App.Prefs.General.SideMenuColor, App.Prefs.General.DisplayStyle, dlg.Resources, false);
 
             dlg.HideTitleBarOnDeactivate = false;
             dlg.CenterWindowIfNearEdge = true;

@@ -103,7 +103,7 @@ namespace QuaviRex.Pages.TemplatePages
 			// With the fixed 700x600 size this always comes out as Manual. The chain sizes any
 			// axis with no size to its content.
 			SizeToContent sizeToContent = (size.Width > 0) && (size.Height > 0) ? SizeToContent.Manual : (size.Width > 0) ? SizeToContent.Height : (size.Height > 0) ? SizeToContent.Width : SizeToContent.WidthAndHeight;
-			BasePage.PageParameters parameters = new BasePage.PageParameters();
+			PageParameters parameters = new PageParameters();
 			parameters[PARAMETER_IS_DIALOG] = (long)1;
 			parameters[PARAMETER_NAME] = sFileName;
 			DialogWindow dialog = new DialogWindow(NAVIGATE_URI, App.GetString("Templates"), parameters, sizeToContent, size, null);

@@ -186,7 +186,7 @@ namespace QuaviRex.Pages.UserPages
 			sSelectedIds = "";
 			sAmbiguousSelectedIds = "";
 			bool bShowOK = false;
-			BasePage.PageParameters parameters = new BasePage.PageParameters();
+			PageParameters parameters = new PageParameters();
 
 			parameters.Add(BaseListPage.PARAMETER_PICKER, (long)1);
 			// A null bPickerMultiSelected falls back to the contacts picker preference.

@@ -220,7 +220,7 @@ namespace QuaviRex.Pages.UserPages
 			out bool bExpenses, out bool bDeals)
 		{
 			bool bShowOK = false;
-			BasePage.PageParameters parameters = new BasePage.PageParameters();
+			PageParameters parameters = new PageParameters();
 
 			parameters.Add(BaseListPage.PARAMETER_ID, lSourceUserID);
 
