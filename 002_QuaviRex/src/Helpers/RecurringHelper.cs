@@ -400,11 +400,11 @@ namespace QuaviRex.Helpers
         {
             if (m_iRecurrenceType == RECUR_NONE) { return ""; }
 
+            // Parts left at 0 follow the start date, as in the stored rule, so they are not
+            // written; only the position of a by-day rule must be spelled out.
             DateTime dtStart = m_dtStart.Kind == DateTimeKind.Utc && !m_bAllday ? m_dtStart.ToLocalTime() : m_dtStart;
             int iWeek = m_iWeekOfMonth != 0 ? m_iWeekOfMonth : WeekOfMonth(dtStart);
             string sWeekday = iWeek.ToString(CultureInfo.InvariantCulture) + DAY_CODES[(int)FirstDay(DayMask(dtStart))];
-            int iMonth = m_iMonth != 0 ? m_iMonth : dtStart.Month;
-            int iDay = m_iByDay != 0 ? m_iByDay : dtStart.Day;
 
             StringBuilder sb = new StringBuilder(PREFIX);
             switch (m_iRecurrenceType)
@@ -424,26 +424,21 @@ namespace QuaviRex.Helpers
                     break;
             }
             sb.Append(";INTERVAL=").Append(m_iInterval.ToString(CultureInfo.InvariantCulture));
-            switch (m_iRecurrenceType)
+            if ((m_iRecurrenceType == RECUR_YEARLY_BY_DAY || m_iRecurrenceType == RECUR_YEARLY_BY_DATE) && m_iMonth != 0)
             {
-                case RECUR_DAILY:
-                    if (m_iDayOfWeek != 0) { sb.Append(";BYDAY=").Append(DayCodes(m_iDayOfWeek)); }
-                    break;
-                case RECUR_WEEKLY:
-                    sb.Append(";BYDAY=").Append(DayCodes(DayMask(dtStart)));
-                    break;
-                case RECUR_MONTHLY_BY_DAY:
-                    sb.Append(";BYDAY=").Append(sWeekday);
-                    break;
-                case RECUR_MONTHLY_BY_DATE:
-                    sb.Append(";BYMONTHDAY=").Append(iDay.ToString(CultureInfo.InvariantCulture));
-                    break;
-                case RECUR_YEARLY_BY_DAY:
-                    sb.Append(";BYMONTH=").Append(iMonth.ToString(CultureInfo.InvariantCulture)).Append(";BYDAY=").Append(sWeekday);
-                    break;
-                default:
-                    sb.Append(";BYMONTH=").Append(iMonth.ToString(CultureInfo.InvariantCulture)).Append(";BYMONTHDAY=").Append(iDay.ToString(CultureInfo.InvariantCulture));
-                    break;
+                sb.Append(";BYMONTH=").Append(m_iMonth.ToString(CultureInfo.InvariantCulture));
+            }
+            if (m_iRecurrenceType == RECUR_MONTHLY_BY_DAY || m_iRecurrenceType == RECUR_YEARLY_BY_DAY)
+            {
+                sb.Append(";BYDAY=").Append(sWeekday);
+            }
+            else if ((m_iRecurrenceType == RECUR_DAILY || m_iRecurrenceType == RECUR_WEEKLY) && m_iDayOfWeek != 0)
+            {
+                sb.Append(";BYDAY=").Append(DayCodes(m_iDayOfWeek));
+            }
+            else if ((m_iRecurrenceType == RECUR_MONTHLY_BY_DATE || m_iRecurrenceType == RECUR_YEARLY_BY_DATE) && m_iByDay != 0)
+            {
+                sb.Append(";BYMONTHDAY=").Append(m_iByDay.ToString(CultureInfo.InvariantCulture));
             }
             // A series cut at an end date keeps the end date; RRULE takes only one of the two.
             if (m_dtRecurrenceEndDate != DateTime.MaxValue) { sb.Append(";UNTIL=").Append(m_dtRecurrenceEndDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture)); }
@@ -492,8 +487,8 @@ namespace QuaviRex.Helpers
                     break;
             }
             if (m_bRegenerative) { sText += " after completion"; }
-            if (m_iOccurrences >= 0) { sText += "\r\n" + m_iOccurrences + " times"; }
-            else if (m_dtRecurrenceEndDate != DateTime.MaxValue) { sText += "\r\nUntil " + m_dtRecurrenceEndDate.ToString(dtfi.LongDatePattern, dtfi); }
+            if (m_dtRecurrenceEndDate != DateTime.MaxValue) { sText += "\r\nUntil " + m_dtRecurrenceEndDate.ToString(dtfi.LongDatePattern, dtfi); }
+            else if (m_iOccurrences >= 0) { sText += "\r\n" + m_iOccurrences + " times"; }
             return sText;
         }
     }
