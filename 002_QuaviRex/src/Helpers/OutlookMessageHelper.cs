@@ -266,8 +266,6 @@ namespace QuaviRex.Helpers
                                 ShowNewRecord(ToRecordType(message), MailToParameters(mail, ToRecordType(message)));
                             break;
                         case OutlookMessage.Contact:
-                            ShowEditor(BaseTable.RecordType.Contact, new PageParameters());
-                            break;
                         case OutlookMessage.Event:
                         case OutlookMessage.Task:
                         case OutlookMessage.Memo:
