@@ -9,6 +9,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Media;
 using Microsoft.Office;
+using UWPHelper = QuaviRex.Helpers.UWPHelper;
 
 namespace DraneBex
 {

@@ -10,6 +10,7 @@ using System.Windows.Forms.Integration;
 using Timer = System.Timers.Timer;
 using Exception = System.Exception;
 using Action = System.Action;
+using DropData = QuaviRex.Helpers.DropData;
 
 namespace DraneBex
 {

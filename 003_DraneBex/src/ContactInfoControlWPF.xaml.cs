@@ -1,8 +1,5 @@
 using DraneBex.WPF;
 using QuaviRex;
-using QuaviRex.ContactQuick;
-using QuaviRex.DPCService;
-using QuaviRex.DPCService.Entity;
 using QuaviRex.Helpers;
 using QuaviRex.Pages;
 using QuaviRex.Pages.ContactPages;
@@ -109,7 +106,7 @@ namespace DraneBex
         {
             get
             {
-                return App.Prefs;
+                return QuaviRex.App.Prefs;
             }
         }
         private ThisAddIn AddIn
@@ -157,9 +154,9 @@ namespace DraneBex
         private void UpdateDragDropButtons()
         {
             // A missing Prefs hides histories, deals and memos.
-            DragDropButtons.ShowHistories = App.Prefs != null && App.Prefs.Histories.UseHistories && Product.IncludeHistories;
-            DragDropButtons.ShowDeals = App.Prefs != null && App.Prefs.Deals.UseDeals && Product.IncludeDeals;
-            DragDropButtons.ShowMemos = App.Prefs != null && App.Prefs.Memos.UseMemos;
+            DragDropButtons.ShowHistories = QuaviRex.App.Prefs != null && QuaviRex.App.Prefs.Histories.UseHistories && Product.IncludeHistories;
+            DragDropButtons.ShowDeals = QuaviRex.App.Prefs != null && QuaviRex.App.Prefs.Deals.UseDeals && Product.IncludeDeals;
+            DragDropButtons.ShowMemos = QuaviRex.App.Prefs != null && QuaviRex.App.Prefs.Memos.UseMemos;
             // This must follow the lines above, because NordeRix overrides ShowMemos along with
             // the other buttons.
             if (Product.IsNordeRix)
@@ -260,7 +257,7 @@ namespace DraneBex
                 if (AddIn.CurrentItem != null)
                 {
                     // Reading MessageClass can throw. The value is only logged.
-                    try { sCurrentItemType = AddIn.CurrentItem.MessageClass; }
+                    try { sCurrentItemType = (String)AddIn.CurrentItem.GetType().InvokeMember("MessageClass", System.Reflection.BindingFlags.GetProperty, null, AddIn.CurrentItem, null); }
                     catch (Exception) { sCurrentItemType = "Unknown"; }
                 }
                 Log.d(TAG, "LoadCurrentItem() " + sCurrentItemType);
@@ -380,14 +377,14 @@ namespace DraneBex
             Prefs.Memos.OnPreferenceChanged += Memos_OnPreferenceChanged;
             Prefs.Deals.OnPreferenceChanged += Deals_OnPreferenceChanged;
             Prefs.Histories.OnPreferenceChanged += Histories_OnPreferenceChanged;
-            App.CurrentApp.DatabaseChanged += CurrentApp_DatabaseChanged;
+            QuaviRex.App.CurrentApp.DatabaseChanged += CurrentApp_DatabaseChanged;
         }
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             Prefs.Deals.OnPreferenceChanged -= Deals_OnPreferenceChanged;
             Prefs.Memos.OnPreferenceChanged -= Memos_OnPreferenceChanged;
             Prefs.Histories.OnPreferenceChanged -= Histories_OnPreferenceChanged;
-            App.CurrentApp.DatabaseChanged -= CurrentApp_DatabaseChanged;
+            QuaviRex.App.CurrentApp.DatabaseChanged -= CurrentApp_DatabaseChanged;
         }
         private void GetContactInfo(ContactItem contact, out String sName, out String sEmail)
         {

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using QuaviRex.Database;
+using QuaviRex.Helpers;
 
 namespace DraneBex
 {
@@ -86,7 +88,7 @@ namespace DraneBex
 
         private static void OutlookMessageHelper_OutlookMessageCompleted(object source, QuaviRex.Helpers.OutlookMessageHelper.OutlookMessageCompletedArgs e)
         {
-            RefreshDPCWindow(e.Message);
+            RefreshDPCWindow((OutlookMessage)e.Message);
         }
 
         public static void LaunchDPC()
@@ -601,7 +603,7 @@ namespace DraneBex
                 {
                     foreach (string sColor in lsColors)
                     {
-                        item.Colors.Add(BaseTable.ToColor(sColor));
+                        item.Colors.Add(Categories.ToColor(sColor));
                     }
                 }
                 item.Subject = lsResult.Count > index ? lsResult[index++] : null;
@@ -831,9 +833,9 @@ namespace DraneBex
         private static void OnRecordChanged(BaseTable.RecordType recordType)
         {
             Log.d(TAG, "OnRecordChanged(" + recordType.ToString() + ")");
-            // Only these record kinds trigger a refresh of the add-in; other kinds are logged and
-            // ignored.
-            if (recordType == BaseTable.RecordType.Contact || recordType == BaseTable.RecordType.Company ||
+            // Only these record kinds trigger a refresh of the add-in (companies are contact records);
+            // other kinds are logged and ignored.
+            if (recordType == BaseTable.RecordType.Contact ||
                 recordType == BaseTable.RecordType.Event || recordType == BaseTable.RecordType.Task ||
                 recordType == BaseTable.RecordType.History || recordType == BaseTable.RecordType.Deal)
             {

@@ -127,15 +127,15 @@ namespace DraneBex
             NavBarItems.Add(new NavigationBarOption(NAVBAR_ID_EXPENSE, App.GetString("Expense"), this.FindResource("ImageExpense") as ImageSource, this.FindResource("ImageExpense") as ImageSource, ExpenseListPage.NAVIGATE_URI));
             // The History item exists only while histories are in use;
             // Histories_OnPreferenceChanged rebuilds the bar when that setting changes.
-            if(App.Prefs != null && App.Prefs.Histories.UseHistories)
+            if(QuaviRex.App.Prefs != null && QuaviRex.App.Prefs.Histories.UseHistories)
                 NavBarItems.Add(new NavigationBarOption(NAVBAR_ID_HISTORY, App.GetString("History"), this.FindResource("ImageHistory") as ImageSource, this.FindResource("ImageHistory") as ImageSource, HistoryListPage.NAVIGATE_URI));
             NavBarItems.Add(new NavigationBarOption(NAVBAR_ID_CATEGORY, App.GetString("Categories"), this.FindResource("ImageCategories") as ImageSource, this.FindResource("ImageCategories") as ImageSource, CategoryListPage.NAVIGATE_URI));
             VerifyMultiUserOption();
             // Stays null when no sync profile is set, and the sync handlers check for null before
             // updating progress.
             SyncProgressOption = null;
-            if(App.Prefs != null && (App.Prefs.Sync.DeviceProfile != SyncPrefs.SyncProfileTarget.None ||
-                                     App.Prefs.Sync.SourceProfile != SyncPrefs.SyncProfileTarget.None)) {
+            if(QuaviRex.App.Prefs != null && (QuaviRex.App.Prefs.Sync.DeviceProfile != SyncPrefs.SyncProfileTarget.None ||
+                                     QuaviRex.App.Prefs.Sync.SourceProfile != SyncPrefs.SyncProfileTarget.None)) {
                 // Eight frames, SyncSpin0 to SyncSpin7, in playback order.
                 List<BitmapImage> animationImageList = new List<BitmapImage>();
                 animationImageList.Add((BitmapImage)this.FindResource("SyncSpin0"));
@@ -184,35 +184,35 @@ namespace DraneBex
                 // scheduler is what lets the timer callback post back to it.
                 ExpirationTimer = new Timer(new TimerCallback(ExpiredPrompt), TaskScheduler.FromCurrentSynchronizationContext(), 3000, Timeout.Infinite);
             }
-            if (App.Prefs.App.ShowSetupWizardOnLaunch) {
+            if (QuaviRex.App.Prefs.App.ShowSetupWizardOnLaunch) {
                 SetupWizardTimer = new Timer(new TimerCallback(SetupWizardDialog), TaskScheduler.FromCurrentSynchronizationContext(), 100, Timeout.Infinite);
             }
-            App.CurrentApp.PropertyChanged += new PropertyChangedEventHandler(CurrentApp_PropertyChanged);
-            App.Prefs.App.OnPreferenceChanged += new BasePrefs.PreferenceChangedHandler(App_OnPreferenceChanged);
-            App.Prefs.Histories.OnPreferenceChanged += new BasePrefs.PreferenceChangedHandler(Histories_OnPreferenceChanged);
-            App.Prefs.Sync.OnPreferenceChanged += new BasePrefs.PreferenceChangedHandler(Sync_OnPreferenceChanged);
-            App.CurrentApp.DatabaseDecrypted += new RoutedEventHandler(CurrentApp_DatabaseDecrypted);
-            App.CurrentApp.DatabaseEncryptionTimedOut += new RoutedEventHandler(CurrentApp_DatabaseEncryptionTimedOut);
+            QuaviRex.App.CurrentApp.PropertyChanged += new PropertyChangedEventHandler(CurrentApp_PropertyChanged);
+            QuaviRex.App.Prefs.App.OnPreferenceChanged += new BasePrefs.PreferenceChangedHandler(App_OnPreferenceChanged);
+            QuaviRex.App.Prefs.Histories.OnPreferenceChanged += new BasePrefs.PreferenceChangedHandler(Histories_OnPreferenceChanged);
+            QuaviRex.App.Prefs.Sync.OnPreferenceChanged += new BasePrefs.PreferenceChangedHandler(Sync_OnPreferenceChanged);
+            QuaviRex.App.CurrentApp.DatabaseDecrypted += new RoutedEventHandler(CurrentApp_DatabaseDecrypted);
+            QuaviRex.App.CurrentApp.DatabaseEncryptionTimedOut += new RoutedEventHandler(CurrentApp_DatabaseEncryptionTimedOut);
             // The decryption prompt is scheduled whenever the database is not open.
             // DecryptionPrompt itself decides whether it is encrypted.
-            if(App.DB == null || App.DB.IsOpen == false) {
+            if(QuaviRex.App.DB == null || QuaviRex.App.DB.IsOpen == false) {
                 DecryptionTimer = new Timer(new TimerCallback(DecryptionPrompt), TaskScheduler.FromCurrentSynchronizationContext(), 100, Timeout.Infinite);
             }
-            App.CurrentApp.SyncProgressChanged += new App.SyncProgressChangedHandler(CurrentApp_SyncProgressChanged);
-            App.CurrentApp.DJOWMessageReceived += new App.DJOWMessageReceivedHandler(CurrentApp_DJOWMessageReceived);
-            App.CurrentApp.DatabaseChanged += new App.DatabaseChangedHandler(CurrentApp_DatabaseChanged);
+            QuaviRex.App.CurrentApp.SyncProgressChanged += new QuaviRex.App.SyncProgressChangedHandler(CurrentApp_SyncProgressChanged);
+            QuaviRex.App.CurrentApp.DJOWMessageReceived += new QuaviRex.App.DJOWMessageReceivedHandler(CurrentApp_DJOWMessageReceived);
+            QuaviRex.App.CurrentApp.DatabaseChanged += new QuaviRex.App.DatabaseChangedHandler(CurrentApp_DatabaseChanged);
         }
         private void Page_Unloaded(object sender, RoutedEventArgs e)
         {
-            App.CurrentApp.PropertyChanged -= CurrentApp_PropertyChanged;
-            App.Prefs.Histories.OnPreferenceChanged -= Histories_OnPreferenceChanged;
-            App.Prefs.Sync.OnPreferenceChanged -= Sync_OnPreferenceChanged;
-            App.Prefs.App.OnPreferenceChanged -= App_OnPreferenceChanged;
-            App.CurrentApp.DatabaseDecrypted -= CurrentApp_DatabaseDecrypted;
-            App.CurrentApp.DatabaseEncryptionTimedOut -= CurrentApp_DatabaseEncryptionTimedOut;
-            App.CurrentApp.SyncProgressChanged -= CurrentApp_SyncProgressChanged;
-            App.CurrentApp.DJOWMessageReceived -= CurrentApp_DJOWMessageReceived;
-            App.CurrentApp.DatabaseChanged -= CurrentApp_DatabaseChanged;
+            QuaviRex.App.CurrentApp.PropertyChanged -= CurrentApp_PropertyChanged;
+            QuaviRex.App.Prefs.Histories.OnPreferenceChanged -= Histories_OnPreferenceChanged;
+            QuaviRex.App.Prefs.Sync.OnPreferenceChanged -= Sync_OnPreferenceChanged;
+            QuaviRex.App.Prefs.App.OnPreferenceChanged -= App_OnPreferenceChanged;
+            QuaviRex.App.CurrentApp.DatabaseDecrypted -= CurrentApp_DatabaseDecrypted;
+            QuaviRex.App.CurrentApp.DatabaseEncryptionTimedOut -= CurrentApp_DatabaseEncryptionTimedOut;
+            QuaviRex.App.CurrentApp.SyncProgressChanged -= CurrentApp_SyncProgressChanged;
+            QuaviRex.App.CurrentApp.DJOWMessageReceived -= CurrentApp_DJOWMessageReceived;
+            QuaviRex.App.CurrentApp.DatabaseChanged -= CurrentApp_DatabaseChanged;
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace DraneBex
             {
                 Log.d(TAG, "OnToggleLog() Logging Disabled");
                 Log.Enabled = false;
-                App.Prefs.App.LoggingEnabled = false;
+                QuaviRex.App.Prefs.App.LoggingEnabled = false;
                 SyncHelper.EnableLogging(false);
                 DialogPrompt.Show(App.GetString("LoggingDisabled"), App.GetString("AppName"), DialogPrompt.PromptType.Ok);
             }
@@ -244,7 +244,7 @@ namespace DraneBex
             {
                 // Enabling turns logging on for one day. The old log is cleared before Initialize,
                 // and the message is logged afterwards so it lands in the fresh log.
-                App.Prefs.App.LoggingUntil = DateTime.UtcNow.AddDays(1);
+                QuaviRex.App.Prefs.App.LoggingUntil = DateTime.UtcNow.AddDays(1);
                 Log.Enabled = true;
                 Log.Clear();
                 Log.Initialize();
@@ -263,7 +263,7 @@ namespace DraneBex
             Uri backgroundImageUri = null;
             RotateTransform backgroundImageTransform = null;
             List<string> samplePictureFiles = new List<string>();
-            samplePictureFiles.AddRange(App.CurrentApp.BackgroundPictureFiles);
+            samplePictureFiles.AddRange(QuaviRex.App.CurrentApp.BackgroundPictureFiles);
             // With no sample pictures, a background.jpg shipped beside the assembly is copied into
             // the picture folder and used as the sample.
             if (samplePictureFiles.Count == 0)
@@ -271,13 +271,13 @@ namespace DraneBex
                 string bg = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "background.jpg");
                 if (File.Exists(bg))
                 {
-                    File.Copy(bg, Path.Combine(App.BackgroundPicturePath, "background.jpg"));
-                    samplePictureFiles.Add(Path.Combine(App.BackgroundPicturePath, "background.jpg"));
+                    File.Copy(bg, Path.Combine(QuaviRex.App.BackgroundPicturePath, "background.jpg"));
+                    samplePictureFiles.Add(Path.Combine(QuaviRex.App.BackgroundPicturePath, "background.jpg"));
                 }
             }
-            if (string.IsNullOrEmpty(App.BackgroundPictureFile) == false)
+            if (string.IsNullOrEmpty(QuaviRex.App.BackgroundPictureFile) == false)
             {
-                string newPath = Path.Combine(App.AppDataPath, App.BackgroundPictureFile);
+                string newPath = Path.Combine(App.AppDataPath, QuaviRex.App.BackgroundPictureFile);
                 if (string.IsNullOrEmpty(newPath) == false && File.Exists(newPath))
                 {
                     // Removing it first keeps the chosen file from appearing twice once it is
@@ -302,7 +302,7 @@ namespace DraneBex
             //
             // Initilize the back image
             //
-            if (App.Prefs != null && App.Prefs.App.BackgroundPictureEnabled && samplePictureFiles.Count > 0)
+            if (QuaviRex.App.Prefs != null && QuaviRex.App.Prefs.App.BackgroundPictureEnabled && samplePictureFiles.Count > 0)
             {
                 Log.d(TAG, "InitializeBackgroundImage() Loading: " + samplePictureFiles[0]);
                 backgroundImageUri = new Uri(samplePictureFiles[0], UriKind.Absolute);
@@ -358,10 +358,10 @@ namespace DraneBex
                     // decides which page opens. For contacts, anything other than List or
                     // Grid opens the list-detail page.
                     if (e.Option.NavigationUri.Equals(ContactListPage.NAVIGATE_URI)) {
-                        if (App.Prefs.Contacts.LastListView == BasePrefs.LastListViewOption.List) {
+                        if (QuaviRex.App.Prefs.Contacts.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = ContactListPage.NAVIGATE_URI;
                         }
-                        else if(App.Prefs.Contacts.LastListView == BasePrefs.LastListViewOption.Grid) {
+                        else if(QuaviRex.App.Prefs.Contacts.LastListView == BasePrefs.LastListViewOption.Grid) {
                             e.NavigationUri = ContactDataGridPage.NAVIGATE_URI;
                         }
                         else {
@@ -371,10 +371,10 @@ namespace DraneBex
                     else if ((e.Option.NavigationUri.Equals(EventDayWeekPage.NAVIGATE_URI) && e.Option.ID == NAVBAR_ID_CALENDAR_DAYVIEW) ||
                         (e.Option.NavigationUri.Equals(EventDayWeekPage.NAVIGATE_URI_DAY) && e.Option.ID == NAVBAR_ID_CALENDAR_DAYVIEW) ||
                         (e.Option.NavigationUri.Equals(EventDayWeekPage.NAVIGATE_URI_WEEK) && e.Option.ID == NAVBAR_ID_CALENDAR_DAYVIEW)) {
-                        if (App.Prefs.Events.LastListView == BasePrefs.LastListViewOption.Other) {
+                        if (QuaviRex.App.Prefs.Events.LastListView == BasePrefs.LastListViewOption.Other) {
                             e.NavigationUri = EventDayWeekPage.NAVIGATE_URI;
                         }
-                        else if (App.Prefs.Events.LastListView == BasePrefs.LastListViewOption.List) {
+                        else if (QuaviRex.App.Prefs.Events.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = EventListPage.NAVIGATE_URI;
                         }
                         else {
@@ -382,7 +382,7 @@ namespace DraneBex
                         }
                     }
                     else if (e.Option.NavigationUri.Equals(TaskListPage.NAVIGATE_URI)) {
-                        if (App.Prefs.Tasks.LastListView == BasePrefs.LastListViewOption.List) {
+                        if (QuaviRex.App.Prefs.Tasks.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = TaskListPage.NAVIGATE_URI;
                         }
                         else {
@@ -390,7 +390,7 @@ namespace DraneBex
                         }
                     }
                     else if (e.Option.NavigationUri.Equals(MemoListPage.NAVIGATE_URI)) {
-                        if (App.Prefs.Memos.LastListView == BasePrefs.LastListViewOption.List) {
+                        if (QuaviRex.App.Prefs.Memos.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = MemoListPage.NAVIGATE_URI;
                         }
                         else {
@@ -398,7 +398,7 @@ namespace DraneBex
                         }
                     }
                     else if (e.Option.NavigationUri.Equals(HistoryListPage.NAVIGATE_URI)) {
-                        if (App.Prefs.Histories.LastListView == BasePrefs.LastListViewOption.List) {
+                        if (QuaviRex.App.Prefs.Histories.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = HistoryListPage.NAVIGATE_URI;
                         }
                         else {
@@ -406,7 +406,7 @@ namespace DraneBex
                         }
                     }
                     else if (e.Option.NavigationUri.Equals(DealListPage.NAVIGATE_URI)) {
-                        if (App.Prefs.Deals.LastListView == BasePrefs.LastListViewOption.List) {
+                        if (QuaviRex.App.Prefs.Deals.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = DealListPage.NAVIGATE_URI;
                         }
                         else {
@@ -414,7 +414,7 @@ namespace DraneBex
                         }
                     }
                     else if (e.Option.NavigationUri.Equals(ExpenseListPage.NAVIGATE_URI)) {
-                        if (App.Prefs.Expenses.LastListView == BasePrefs.LastListViewOption.List) {
+                        if (QuaviRex.App.Prefs.Expenses.LastListView == BasePrefs.LastListViewOption.List) {
                             e.NavigationUri = ExpenseListPage.NAVIGATE_URI;
                         }
                         else {
@@ -426,11 +426,11 @@ namespace DraneBex
                 // and the sync ID is never stored as LastMainViewID.
                 if (e.Option.ID == NAVBAR_ID_SYNC) {
                     bSaveLastMainViewID = false;
-                    NavigationBarControl.SelectedViewID = App.Prefs.App.LastMainViewID;
+                    NavigationBarControl.SelectedViewID = QuaviRex.App.Prefs.App.LastMainViewID;
                     OnSyncNow();
                 }
                 if (bSaveLastMainViewID) {
-                    App.Prefs.App.LastMainViewID = e.Option.ID;
+                    QuaviRex.App.Prefs.App.LastMainViewID = e.Option.ID;
                 }
             }
         }
@@ -589,7 +589,7 @@ namespace DraneBex
         private void CheckUpdateMessage(int iWaitMilliseconds = 0) {
             // Check for update message
             DateTime dtExpired = DateTime.UtcNow.AddDays(-1);
-            if (App.Prefs.App.UpdateLastCheckDPC < dtExpired || App.Prefs.App.UpdateLastCheckCL < dtExpired)
+            if (QuaviRex.App.Prefs.App.UpdateLastCheckDPC < dtExpired || QuaviRex.App.Prefs.App.UpdateLastCheckCL < dtExpired)
             {
                 Log.d(TAG, "CheckUpdateMessage() checking for updates");
                 Task.Run(() => {
@@ -608,19 +608,19 @@ namespace DraneBex
             // A newer DPC build with a message takes precedence over a CL one. With neither, the
             // current build number is shown instead. NavigationBarControl_UpdateMessageClicked
             // uses the same precedence, so keep the two in step.
-            if (App.Prefs.App.UpdateBuildDPC > App.BuildNumber &&
-                string.IsNullOrEmpty(App.Prefs.App.UpdateUMessageDPC) == false)
+            if (QuaviRex.App.Prefs.App.UpdateBuildDPC > QuaviRex.App.BuildNumber &&
+                string.IsNullOrEmpty(QuaviRex.App.Prefs.App.UpdateUMessageDPC) == false)
             {
-                sUpdateMessage += App.Prefs.App.UpdateUMessageDPC;
+                sUpdateMessage += QuaviRex.App.Prefs.App.UpdateUMessageDPC;
             }
-            else if (App.Prefs.App.UpdateBuildCL > App.BradaVexBuildNumber &&
-                string.IsNullOrEmpty(App.Prefs.App.UpdateUMessageCL) == false)
+            else if (QuaviRex.App.Prefs.App.UpdateBuildCL > QuaviRex.App.BradaVexBuildNumber &&
+                string.IsNullOrEmpty(QuaviRex.App.Prefs.App.UpdateUMessageCL) == false)
             {
-                sUpdateMessage += App.Prefs.App.UpdateUMessageCL;
+                sUpdateMessage += QuaviRex.App.Prefs.App.UpdateUMessageCL;
             }
             else
             {
-                sUpdateMessage += App.GetString("DPCVersion", App.BuildNumber.ToString());
+                sUpdateMessage += App.GetString("DPCVersion", QuaviRex.App.BuildNumber.ToString());
             }
 
             UpdateMessage = sUpdateMessage;
@@ -667,13 +667,13 @@ namespace DraneBex
         /// runs a full check and download.
         /// </summary>
         private void NavigationBarControl_UpdateMessageClicked(object sender, RoutedEventArgs e) {
-            if (App.Prefs.App.UpdateBuildDPC > App.BuildNumber &&
-                string.IsNullOrEmpty(App.Prefs.App.UpdateUMessageDPC) == false)
+            if (QuaviRex.App.Prefs.App.UpdateBuildDPC > QuaviRex.App.BuildNumber &&
+                string.IsNullOrEmpty(QuaviRex.App.Prefs.App.UpdateUMessageDPC) == false)
             {
                 Support.DownloadUpdateForDPC(Window.GetWindow(this));
             }
-            else if (App.Prefs.App.UpdateBuildCL > App.BradaVexBuildNumber &&
-                string.IsNullOrEmpty(App.Prefs.App.UpdateUMessageCL) == false)
+            else if (QuaviRex.App.Prefs.App.UpdateBuildCL > QuaviRex.App.BradaVexBuildNumber &&
+                string.IsNullOrEmpty(QuaviRex.App.Prefs.App.UpdateUMessageCL) == false)
             {
                 Support.DownloadUpdateForCL(Window.GetWindow(this));
             }
@@ -730,7 +730,7 @@ namespace DraneBex
                         // Stamped after the dialog closes; ShowExpirationPromptIfNeeded compares
                         // against this for its 60-minute limit. The prompt scheduled from
                         // Page_Loaded does not check the stamp.
-                        App.Prefs.App.LastExpirationMessage = DateTime.UtcNow;
+                        QuaviRex.App.Prefs.App.LastExpirationMessage = DateTime.UtcNow;
                         ShowingExpirationPrompt = false;
                     }
                 }, CancellationToken.None, TaskCreationOptions.None, (TaskScheduler)state);
@@ -738,7 +738,7 @@ namespace DraneBex
         }
         private void SetupWizardDialog(Object state) {
             // check for database
-            if (App.DB == null || App.DB.IsOpen == false)
+            if (QuaviRex.App.DB == null || QuaviRex.App.DB.IsOpen == false)
                 return;
 
             // Coming from a timer thread, need to get back into UI thread
@@ -756,7 +756,7 @@ namespace DraneBex
                     dialog.ShowDialog();
                     //
                     // Don't leave this enabled or we get annoyed to death!
-                    App.Prefs.App.ShowSetupWizardOnLaunch = false;
+                    QuaviRex.App.Prefs.App.ShowSetupWizardOnLaunch = false;
                 }, CancellationToken.None, TaskCreationOptions.None, (TaskScheduler)state);
             }
         }
@@ -769,7 +769,7 @@ namespace DraneBex
         public void ShowExpirationPromptIfNeeded() {
             if(Registration.IsExpired) {
                 // allow for one expiration prompt per 60 minutes per app.
-                if(DateTime.UtcNow > App.Prefs.App.LastExpirationMessage.AddMinutes(60)) {
+                if(DateTime.UtcNow > QuaviRex.App.Prefs.App.LastExpirationMessage.AddMinutes(60)) {
                     ExpirationTimer = new Timer(new TimerCallback(ExpiredPrompt), TaskScheduler.FromCurrentSynchronizationContext(), 3000, Timeout.Infinite);
                 }
             }
@@ -831,46 +831,46 @@ namespace DraneBex
         /// <summary>
         /// Multi-user day view and Sync have no AppWindow value and read back as None.
         /// </summary>
-        public App.AppWindow CurrentApp
+        public QuaviRex.App.AppWindow CurrentApp
         {
             get
             {
-                App.AppWindow eResult = App.AppWindow.None;
+                QuaviRex.App.AppWindow eResult = QuaviRex.App.AppWindow.None;
                 long sViewID = NavigationBarControl.SelectedViewID;
                 switch (sViewID)
                 {
                     case NAVBAR_ID_CONTACTS:
-                        eResult = App.AppWindow.Contacts;
+                        eResult = QuaviRex.App.AppWindow.Contacts;
                         break;
                     case NAVBAR_ID_CALENDAR_DAYVIEW:
-                        eResult = App.AppWindow.Calendar;
+                        eResult = QuaviRex.App.AppWindow.Calendar;
                         break;
                     case NAVBAR_ID_CALENDAR_WEEKVIEW:
-                        eResult = App.AppWindow.CalendarWeek;
+                        eResult = QuaviRex.App.AppWindow.CalendarWeek;
                         break;
                     case NAVBAR_ID_CALENDAR_MONTHVIEW:
-                        eResult = App.AppWindow.CalendarMonth;
+                        eResult = QuaviRex.App.AppWindow.CalendarMonth;
                         break;
                     case NAVBAR_ID_TASKS:
-                        eResult = App.AppWindow.Tasks;
+                        eResult = QuaviRex.App.AppWindow.Tasks;
                         break;
                     case NAVBAR_ID_MEMOS:
-                        eResult = App.AppWindow.Memos;
+                        eResult = QuaviRex.App.AppWindow.Memos;
                         break;
                     case NAVBAR_ID_DEALS:
-                        eResult = App.AppWindow.Deals;
+                        eResult = QuaviRex.App.AppWindow.Deals;
                         break;
                     case NAVBAR_ID_EXPENSE:
-                        eResult = App.AppWindow.Expenses;
+                        eResult = QuaviRex.App.AppWindow.Expenses;
                         break;
                     case NAVBAR_ID_HISTORY:
-                        eResult = App.AppWindow.Histories;
+                        eResult = QuaviRex.App.AppWindow.Histories;
                         break;
                     case NAVBAR_ID_CATEGORY:
-                        eResult = App.AppWindow.Categories;
+                        eResult = QuaviRex.App.AppWindow.Categories;
                         break;
                     case NAVBAR_ID_SETTINGS:
-                        eResult = App.AppWindow.Settings;
+                        eResult = QuaviRex.App.AppWindow.Settings;
                         break;
                 }
 
@@ -879,42 +879,42 @@ namespace DraneBex
             set
             {
                 // None and any value without a nav-bar item leave the current selection unchanged.
-                if (value == App.AppWindow.None)
+                if (value == QuaviRex.App.AppWindow.None)
                     return;
                 long sSelectedViewId = 0;
                 switch (value)
                 {
-                    case App.AppWindow.Contacts:
+                    case QuaviRex.App.AppWindow.Contacts:
                         sSelectedViewId = NAVBAR_ID_CONTACTS;
                         break;
-                    case App.AppWindow.Calendar:
+                    case QuaviRex.App.AppWindow.Calendar:
                         sSelectedViewId = NAVBAR_ID_CALENDAR_DAYVIEW;
                         break;
-                    case App.AppWindow.CalendarWeek:
+                    case QuaviRex.App.AppWindow.CalendarWeek:
                         sSelectedViewId = NAVBAR_ID_CALENDAR_WEEKVIEW;
                         break;
-                    case App.AppWindow.CalendarMonth:
+                    case QuaviRex.App.AppWindow.CalendarMonth:
                         sSelectedViewId = NAVBAR_ID_CALENDAR_MONTHVIEW;
                         break;
-                    case App.AppWindow.Tasks:
+                    case QuaviRex.App.AppWindow.Tasks:
                         sSelectedViewId = NAVBAR_ID_TASKS;
                         break;
-                    case App.AppWindow.Memos:
+                    case QuaviRex.App.AppWindow.Memos:
                         sSelectedViewId = NAVBAR_ID_MEMOS;
                         break;
-                    case App.AppWindow.Histories:
+                    case QuaviRex.App.AppWindow.Histories:
                         sSelectedViewId = NAVBAR_ID_HISTORY;
                         break;
-                    case App.AppWindow.Expenses:
+                    case QuaviRex.App.AppWindow.Expenses:
                         sSelectedViewId = NAVBAR_ID_EXPENSE;
                         break;
-                    case App.AppWindow.Deals:
+                    case QuaviRex.App.AppWindow.Deals:
                         sSelectedViewId = NAVBAR_ID_DEALS;
                         break;
-                    case App.AppWindow.Categories:
+                    case QuaviRex.App.AppWindow.Categories:
                         sSelectedViewId = NAVBAR_ID_CATEGORY;
                         break;
-                    case App.AppWindow.Settings:
+                    case QuaviRex.App.AppWindow.Settings:
                         sSelectedViewId = NAVBAR_ID_SETTINGS;
                         break;
                 }
@@ -933,10 +933,10 @@ namespace DraneBex
         /// </summary>
         private void DecryptionPrompt(Object state) {
             // is database encrypted and not open?
-            if ((App.DB == null || App.DB.IsOpen == false) && App.IsEncryptedDB) {
+            if ((QuaviRex.App.DB == null || QuaviRex.App.DB.IsOpen == false) && QuaviRex.App.IsEncryptedDB) {
                 if (state is TaskScheduler) {
                     Task.Factory.StartNew(() => {
-                        App.CurrentApp.ShowOpenEncryptedDatabasePrompt();
+                        QuaviRex.App.CurrentApp.ShowOpenEncryptedDatabasePrompt();
                     }, CancellationToken.None, TaskCreationOptions.None, (TaskScheduler)state);
                 }
             }
@@ -955,22 +955,22 @@ namespace DraneBex
         private void CurrentApp_DatabaseDecrypted(object sender, RoutedEventArgs e) {
             InitializeBackgroundImage();
             InitializeNavigationBar();
-            if (App.Prefs.App.LastMainViewID != 0 && App.DB != null && App.DB.IsOpen) {
-                NavigationBarControl.SelectedViewID = App.Prefs.App.LastMainViewID;
+            if (QuaviRex.App.Prefs.App.LastMainViewID != 0 && QuaviRex.App.DB != null && QuaviRex.App.DB.IsOpen) {
+                NavigationBarControl.SelectedViewID = QuaviRex.App.Prefs.App.LastMainViewID;
             }
         }
 
         private void CurrentApp_DatabaseEncryptionTimedOut(object sender, RoutedEventArgs e) {
             NavigationBarControl.ClearSelection();
         }
-        private void CurrentApp_DJOWMessageReceived(object source, App.DJOWMessageReceivedArgs e) {
-            // SyncStarting resets progress to 0 with the synchronizing text; SyncComplete sets 100
+        private void CurrentApp_DJOWMessageReceived(object source, QuaviRex.App.DJOWMessageReceivedArgs e) {
+            // SyncStart resets progress to 0 with the synchronizing text; SyncEnd sets 100
             // and clears Syncing. Other messages are ignored.
-            if (e.Message == App.DJOWMessage.SyncStarting ||
-                e.Message == App.DJOWMessage.SyncComplete) {
+            if (e.Message == QuaviRex.App.DJOWMessage.SyncStart ||
+                e.Message == QuaviRex.App.DJOWMessage.SyncEnd) {
                 if (SyncProgressOption != null) {
-                    SyncProgressOption.Syncing = (e.Message == App.DJOWMessage.SyncStarting);
-                    if (e.Message == App.DJOWMessage.SyncStarting) {
+                    SyncProgressOption.Syncing = (e.Message == QuaviRex.App.DJOWMessage.SyncStart);
+                    if (e.Message == QuaviRex.App.DJOWMessage.SyncStart) {
                         SyncProgressOption.SyncProgressText = App.GetString("Synchronizing");
                         SyncProgressOption.SyncProgressPercent = 0;
                     }
@@ -980,7 +980,7 @@ namespace DraneBex
                 }
             }
         }
-        private void CurrentApp_SyncProgressChanged(object source, App.SyncProgressChangedArgs e) {
+        private void CurrentApp_SyncProgressChanged(object source, QuaviRex.App.SyncProgressChangedArgs e) {
             if (SyncProgressOption != null) {
                 // Empty text keeps the previous text, and a negative percent leaves the bar where
                 // it is, so a sender can update just one of the two.
@@ -1037,10 +1037,10 @@ namespace DraneBex
 
         private void VerifyMultiUserOption() {
             bool blnValue = false;
-            // Short-circuits before App.DB is touched unless multi-user is supported and a user ID
+            // Short-circuits before QuaviRex.App.DB is touched unless multi-user is supported and a user ID
             // greater than 0 is set. The view is shown only when the database holds more than one
             // user.
-            if(Product.IsMultiUserSupported && App.CurrentUserID > 0 && App.DB.Users.GetRecordCount() > 1)
+            if(Product.IsMultiUserSupported && QuaviRex.App.CurrentUserID > 0 && QuaviRex.App.DB.Users.GetRecordCount() > 1)
                 blnValue = true;            
             NavigationBarOption option = GetNavigationBarOption(NAVBAR_ID_CALENDAR_DAYMULTIUSERVIEW);
             if (option != null) {
@@ -1064,7 +1064,7 @@ namespace DraneBex
         /// </summary>
         public Visibility NoBackgroundImageBackgroundVisibility {
             get {
-                if(App.Prefs != null && App.Prefs.App.BackgroundPictureEnabled == false) {
+                if(QuaviRex.App.Prefs != null && QuaviRex.App.Prefs.App.BackgroundPictureEnabled == false) {
                     return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
@@ -1132,7 +1132,7 @@ namespace DraneBex
         }
         private SyncProgressNavigationBarOption SyncProgressOption;
 
-        private void CurrentApp_DatabaseChanged(object o, App.DatabaseChangedArgs e) {
+        private void CurrentApp_DatabaseChanged(object o, QuaviRex.App.DatabaseChangedArgs e) {
             InitializeBackgroundImage();
         }
     }

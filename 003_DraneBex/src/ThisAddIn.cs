@@ -10,7 +10,6 @@ using DraneBex.Helpers;
 using QuaviRex;
 using QuaviRex.Helpers;
 using QuaviRex.Pages;
-using QuaviRex.Presenters;
 using Microsoft.Win32;
 using OD = Microsoft.Office;
 using OutlookInt = Microsoft.Office.Interop.Outlook;

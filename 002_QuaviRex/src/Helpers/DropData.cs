@@ -63,6 +63,32 @@ namespace QuaviRex.Helpers
         }
 
         /// <summary>
+        /// Reads a WinForms drop (the add-in's WinForms pane) the same way: its formats are copied
+        /// into a WPF data object first; a format that can't be read is left out.
+        /// </summary>
+        public DropData(System.Windows.Forms.IDataObject data) : this(ToDataObject(data))
+        {
+        }
+
+        private static IDataObject ToDataObject(System.Windows.Forms.IDataObject data)
+        {
+            if (data == null)
+                return null;
+            DataObject copy = new DataObject();
+            foreach (string sFormat in data.GetFormats())
+            {
+                try
+                {
+                    copy.SetData(sFormat, data.GetData(sFormat));
+                }
+                catch (System.Exception)
+                {
+                }
+            }
+            return copy;
+        }
+
+        /// <summary>
         /// Logs each available format; a format whose data throws on read is logged as an exception
         /// and skipped.
         /// </summary>

@@ -1,16 +1,11 @@
-using DejaOfficeDPCData;
-using DejaOfficeDPCData.DB;
 using DraneBex.WPF;
 using QuaviRex;
-using QuaviRex.App;
 using QuaviRex.Helpers;
-using QuaviRex.Navigation;
 using QuaviRex.Pages;
 using QuaviRex.Pages.DealPages;
 using QuaviRex.Pages.MemoPages;
 using QuaviRex.Pages.EventPages;
 using QuaviRex.Pages.HistoryPages;
-using QuaviRex.Pages.RequestPages;
 using QuaviRex.Pages.TaskPages;
 using System;
 using System.Collections.Generic;
@@ -157,7 +152,7 @@ namespace DraneBex.WPF
             try
             {
                 Log.d(TAG, "ButtonCalendar_Drop()");
-                Navigation.ContactInfoControlWPF.DropDataRecordType recordType = Navigation.ContactInfoControlWPF.DropDataRecordType.Unknown;
+                ContactInfoControlWPF.DropDataRecordType recordType = ContactInfoControlWPF.DropDataRecordType.Unknown;
                 string sEmailToEvent = ToDPCData(new DropData(e.Data), out recordType);
                 DPCHelper.SendPipeMessage(DPCHelper.OutlookMessage.EmailToEvent, sEmailToEvent);
                 // Runs only after the message is sent; if SendPipeMessage throws, the selection
@@ -211,7 +206,7 @@ namespace DraneBex.WPF
             try
             {
                 Log.d(TAG, "ButtonTask_Drop()");
-                Navigation.ContactInfoControlWPF.DropDataRecordType recordType = Navigation.ContactInfoControlWPF.DropDataRecordType.Unknown;
+                ContactInfoControlWPF.DropDataRecordType recordType = ContactInfoControlWPF.DropDataRecordType.Unknown;
                 string sEmailToTask = ToDPCData(new DropData(e.Data), out recordType);
                 DPCHelper.SendPipeMessage(DPCHelper.OutlookMessage.EmailToTask, sEmailToTask);
                 AddIn.ResetSelectionChange();
@@ -256,7 +251,7 @@ namespace DraneBex.WPF
             try
             {
                 Log.d(TAG, "ButtonMemo_Drop()");
-                Navigation.ContactInfoControlWPF.DropDataRecordType recordType = Navigation.ContactInfoControlWPF.DropDataRecordType.Unknown;
+                ContactInfoControlWPF.DropDataRecordType recordType = ContactInfoControlWPF.DropDataRecordType.Unknown;
                 string sEmailToMemo = ToDPCData(new DropData(e.Data), out recordType);
                 DPCHelper.SendPipeMessage(DPCHelper.OutlookMessage.EmailToMemo, sEmailToMemo);
                 AddIn.ResetSelectionChange();
@@ -301,7 +296,7 @@ namespace DraneBex.WPF
             try
             {
                 Log.d(TAG, "ButtonHistory_Drop()");
-                Navigation.ContactInfoControlWPF.DropDataRecordType recordType = Navigation.ContactInfoControlWPF.DropDataRecordType.Unknown;
+                ContactInfoControlWPF.DropDataRecordType recordType = ContactInfoControlWPF.DropDataRecordType.Unknown;
                 string sEmailToHistory = ToDPCData(new DropData(e.Data), out recordType);
                 DPCHelper.SendPipeMessage(DPCHelper.OutlookMessage.EmailToHistory, sEmailToHistory);
                 AddIn.ResetSelectionChange();
@@ -365,7 +360,7 @@ namespace DraneBex.WPF
             try
             {
                 Log.d(TAG, "ButtonPlanning_Drop()");
-                Navigation.ContactInfoControlWPF.DropDataRecordType recordType = Navigation.ContactInfoControlWPF.DropDataRecordType.Unknown;
+                ContactInfoControlWPF.DropDataRecordType recordType = ContactInfoControlWPF.DropDataRecordType.Unknown;
                 string sEmailToEvent = ToDPCData(new DropData(e.Data), out recordType);
                 DPCHelper.SendPipeMessage(DPCHelper.OutlookMessage.EmailToEvent, sEmailToEvent);
                 AddIn.ResetSelectionChange();
@@ -406,7 +401,7 @@ namespace DraneBex.WPF
         /// Forwards to the static ThisAddIn.ToDPCData, which builds the string sent over the pipe
         /// and reports the record type.
         /// </summary>
-        private string ToDPCData(DropData data, out Navigation.ContactInfoControlWPF.DropDataRecordType recordType)
+        private string ToDPCData(DropData data, out ContactInfoControlWPF.DropDataRecordType recordType)
         {
             return ThisAddIn.ToDPCData(data, out recordType);
         }
@@ -533,7 +528,7 @@ namespace DraneBex.WPF
             try
             {
                 Log.d(TAG, "ButtonDeals_Drop()");
-                Navigation.ContactInfoControlWPF.DropDataRecordType recordType = Navigation.ContactInfoControlWPF.DropDataRecordType.Unknown;
+                ContactInfoControlWPF.DropDataRecordType recordType = ContactInfoControlWPF.DropDataRecordType.Unknown;
                 string sEmailToDeal = ToDPCData(new DropData(e.Data), out recordType);
                 DPCHelper.SendPipeMessage(DPCHelper.OutlookMessage.EmailToDeal, sEmailToDeal);
                 AddIn.ResetSelectionChange();

@@ -184,7 +184,7 @@ namespace DraneBex.WPF
       PriorityConverter converter = (PriorityConverter)this.FindResource(sResourceName);
       if (converter != null)
       {
-        converter.PriorityStyle = DejaOffice.BaseTable.PriorityStyleOption.Basic;
+        converter.PriorityStyle = QuaviRex.Prefs.TasksPrefs.PriorityStyleOption.Numeric;
         converter.UseSymbol = bUseSymbol;
       }
       else
@@ -198,7 +198,7 @@ namespace DraneBex.WPF
       PriorityColorConverter colorConverter = (PriorityColorConverter)this.FindResource(sResourceName);
       if (colorConverter != null)
       {
-        colorConverter.PriorityStyle = DejaOffice.BaseTable.PriorityStyleOption.Basic;
+        colorConverter.PriorityStyle = QuaviRex.Prefs.TasksPrefs.PriorityStyleOption.Numeric;
         // The brush captures the theme color at the time of the call. A later theme change shows
         // only if this is called again.
         colorConverter.DefaultBrush = new SolidColorBrush(ThemeInfo.ConvertColor(Globals.ThisAddIn.Theme.ColorTextForeground));

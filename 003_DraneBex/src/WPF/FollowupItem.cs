@@ -1,8 +1,7 @@
 using QuaviRex.Pages.TaskPages;
 using QuaviRex.Pages.EventPages;
 using QuaviRex.Pages.HistoryPages;
-using QuaviRex.Windows.Database;
-using DejaOfficeDPCData.DB;
+using QuaviRex.Database;
 using System;
 using System.Collections.Generic;
 using System.Windows;

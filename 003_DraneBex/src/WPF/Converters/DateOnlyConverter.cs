@@ -3,6 +3,7 @@ using System.Text;
 using System.Windows.Data;
 
 using DraneBex.Helpers;
+using QuaviRex.Database;
 
 
 using AlraViaPC;

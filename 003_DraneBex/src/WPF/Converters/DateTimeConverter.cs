@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Data;
 
 using DraneBex.Helpers;
+using QuaviRex.Database;
 
 
 using AlraViaPC;

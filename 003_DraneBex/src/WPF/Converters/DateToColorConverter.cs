@@ -4,6 +4,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 
 using DraneBex.Helpers;
+using QuaviRex.Database;
 
 
 using AlraViaPC;

@@ -4,6 +4,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 
 using DraneBex.Helpers;
+using QuaviRex.Prefs;
 
 
 using AlraViaPC;
@@ -15,12 +16,12 @@ namespace DraneBex.WPF.Converters
         /// <summary>
         /// Priority uses either symbols or words for information that is displayed on screen.
         /// </summary>
-        public BaseTable.PriorityStyleOption PriorityStyle;
+        public TasksPrefs.PriorityStyleOption PriorityStyle;
         public Brush DefaultBrush;
 
 
         /// <summary>
-        /// Only the SymbolsAndColors style colours anything. Priority 1 is red and 3 is blue, and
+        /// Only the Basic style (symbols and colours) colours anything. Priority 1 is red and 3 is blue, and
         /// everything else keeps DefaultBrush or UnsetValue. values[0] must be a boxed long; an int
         /// is not matched.
         /// </summary>
@@ -34,7 +35,7 @@ namespace DraneBex.WPF.Converters
 
             if (values != null && values.Length > 0 && values[0] != null)
             {
-                if (PriorityStyle == BaseTable.PriorityStyleOption.SymbolsAndColors)
+                if (PriorityStyle == TasksPrefs.PriorityStyleOption.Basic)
                 {
                     if (values[0] is long)
                     {

@@ -3,6 +3,7 @@ using System.Text;
 using System.Windows.Data;
 
 using DraneBex.Helpers;
+using QuaviRex.Prefs;
 
 
 using AlraViaPC;
@@ -15,22 +16,22 @@ namespace DraneBex.WPF.Converters
         /// <summary>
         /// Priority uses either symbols or words for information that is displayed on screen.
         /// </summary>
-        public BaseTable.PriorityStyleOption PriorityStyle;
+        public TasksPrefs.PriorityStyleOption PriorityStyle;
         public bool UseSymbol = true;
 
         /// <summary>
         /// Alpha shows the text in values[1], so the binding must supply at least two values, and a
-        /// non-string gives null. SymbolsAndColors maps the long in values[0].
+        /// non-string gives null. Basic (symbols and colours) maps the long in values[0].
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             string sBinding = "";
 
-            if (PriorityStyle == BaseTable.PriorityStyleOption.Alpha)
+            if (PriorityStyle == TasksPrefs.PriorityStyleOption.Alpha)
             {
                 sBinding = values[1] as string;
             }
-            else if (PriorityStyle == BaseTable.PriorityStyleOption.SymbolsAndColors)
+            else if (PriorityStyle == TasksPrefs.PriorityStyleOption.Basic)
             {
                 //convert to string baseds on style 
                 if (UseSymbol)
