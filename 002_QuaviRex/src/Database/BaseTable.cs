@@ -407,6 +407,11 @@ namespace QuaviRex.Database
             return GetRecords(sFields, sSelection, sSelectionArgs, sSortOrder, sJoinStr, 0, 0);
         }
 
+        public DataTable GetRecords(String[] sFields, String sSelection, String[] sSelectionArgs, String sSortOrder, String sJoinStr, int iLimit)
+        {
+            return GetRecords(sFields, sSelection, sSelectionArgs, sSortOrder, sJoinStr, iLimit, 0);
+        }
+
         /// <summary>
         /// Central read path. It adds or applies the soft-delete filter, runs under the lock, and
         /// returns null on lock timeout, failure or cancellation.

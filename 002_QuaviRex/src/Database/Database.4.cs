@@ -15,7 +15,7 @@ namespace QuaviRex.Database
         //**************************************************************************
         // API
         //**************************************************************************
-        public void CompleteTask(long lTaskID, bool bCompleted)
+        public void CompleteTask(long lTaskID, bool bCompleted = true)
         {
             Dictionary<string, object>  recordValues  = new Dictionary<string, object>();
             DateTime                    dtCompleted   = DateTime.UtcNow;

@@ -1,5 +1,4 @@
 using QuaviRex.Database;
-using QuaviRex.Database.Properties;
 using QuaviRex.DataProviderMethods;
 using QuaviRex.Extensions;
 using QuaviRex.Models.EventArguments;

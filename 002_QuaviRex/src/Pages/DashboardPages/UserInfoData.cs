@@ -3,7 +3,6 @@ using System.Data;
 using System.Collections.Generic;
 using QuaviRex.Database;
 using QuaviRex.Extensions;
-using QuaviRex.Database.Tables;
 using QuaviRex.Helpers;
 
 namespace QuaviRex.Pages.DashboardPages

@@ -171,20 +171,18 @@ namespace QuaviRex.Pages.EventPages
         protected override void AddTopBarOptions(TopBarHelper topBarHelper)
         {
             base.AddTopBarOptions(topBarHelper);
-            topBarHelper.Add(TopBarOption.TypeOptionAdd);
-            topBarHelper.Add(TopBarOption.TypeOptionSearch);
-            topBarHelper.Add(TopBarOption.TypeMonthlyWeekly);
-            topBarHelper.Add(TopBarOption.TypeMonthlyHolidays);
-            topBarHelper.Add(TopBarOption.TypeMonthlyWeekNumbers);
-            topBarHelper.Add(TopBarOption.TypeToday);
-            topBarHelper.Add(TopBarOption.TypeRestoreDeleted);
-            topBarHelper.Add(TopBarOption.TypeOptionChangeSize);
-            topBarHelper.Add(TopBarOption.TypetimezoneShift);
-            topBarHelper.Add(TopBarOption.TypePrint);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_SEARCH);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_WEEKLY_RECURRING);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_HOLIDAYS);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_TODAY);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_RESTORE_DELETED);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_TIMEZONE_SHIFT);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_REPORT);
             TopBarToggleButtonOption option = null;
-            option = topBarHelper.GetOption(TopBarOption.TypeMonthlyWeekly) as TopBarToggleButtonOption;
+            option = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_SHOW_WEEKLY_RECURRING) as TopBarToggleButtonOption;
             if (option != null) option.SelectedValue = (Prefs.Events.ShowMonthlyWeeklyRecurring ? 1 : 2);
-            option = topBarHelper.GetOption(TopBarOption.TypeMonthlyHolidays) as TopBarToggleButtonOption;
+            option = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_SHOW_HOLIDAYS) as TopBarToggleButtonOption;
             if (option != null) option.SelectedValue = (Prefs.Events.ShowMonthlyHolidays ? 1 : 2);
             UpdateTimeZoneShiftMenuOption(topBarHelper);
         }
@@ -194,25 +192,25 @@ namespace QuaviRex.Pages.EventPages
             base.OnTopBarOption(item);
             switch (item.ID)
             {
-                case TopBarOption.TypeOptionAdd:
+                case TopBarHelper.TOPBAR_ID_ADD:
                     OnAddRecord();
                     break;
-                case TopBarOption.TypeMonthlyWeekly:
+                case TopBarHelper.TOPBAR_ID_SHOW_WEEKLY_RECURRING:
                     OnShowWeeklyRecurring((int)((TopBarToggleButtonOption)item).SelectedValue);
                     break;
-                case TopBarOption.TypeMonthlyHolidays:
+                case TopBarHelper.TOPBAR_ID_SHOW_HOLIDAYS:
                     OnShowHolidays((int)((TopBarToggleButtonOption)item).SelectedValue);
                     break;
-                case TopBarOption.TypeToday:
+                case TopBarHelper.TOPBAR_ID_TODAY:
                     OnToday();
                     break;
-                case TopBarOption.TypeOptionSearch:
+                case TopBarHelper.TOPBAR_ID_SEARCH:
                     OnSearch();
                     break;
-                case TopBarOption.TypeCategoryFilter:
+                case TopBarHelper.TOPBAR_ID_CATEGORY_FILTER:
                     OnCategoryFilter();
                     break;
-                case TopBarOption.TypeOptionTask:
+                case TopBarHelper.TOPBAR_ID_SHOW_TASKS:
                     OnShowTasks();
                     break;
             }
@@ -328,7 +326,7 @@ namespace QuaviRex.Pages.EventPages
             EventDayWeekPage pageTarget = source as EventDayWeekPage;
             // The owner is read before the rebuild because the record already names its new owner
             // once the move is done.
-            long lPreviousUserID = e.Record.GetLong(DbEvents.COL_OWNER_ID);
+            long lPreviousUserID = e.Record.GetLong(Database.InternalEvents.Fields.COL_USERID);
             BuildInternalEvents(DateSelected, DateSelected.AddDays(1),
                 delegate (bool bResult, bool bAdded)
                 {
