@@ -1,0 +1,329 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Windows.Controls;
+using System.Windows.Data;
+
+using QuaviRex.Controls;
+using QuaviRex.Database;
+using QuaviRex.Dialogs;
+using QuaviRex.Helpers;
+using QuaviRex.Prefs;
+
+namespace QuaviRex.Pages.ContactPages
+{
+    /// <summary>
+    /// The contacts in a grid: one row per contact with the columns the user picked, editable in
+    /// place, filtered like the contact list.
+    /// </summary>
+    public partial class ContactDataGridPage : BaseDataGridPage
+    {
+        public static readonly Uri NAVIGATE_URI = new Uri("/Pages/ContactPages/ContactDataGridPage.xaml", UriKind.Relative);
+
+        private const string TAG = "ContactDataGridPage";
+
+        protected override Uri SelfUri { get { return NAVIGATE_URI; } }
+        protected override DataGrid DataGridControl { get { return DataGridRecords; } }
+        protected override TopBarControl TopBarControlFull { get { return TopBarOptionControlFull; } }
+        protected override TopBarControl TopBarControlPartial { get { return TopBarOptionControl; } }
+        protected override Uri NavigationUriListPage { get { return ContactListPage.NAVIGATE_URI; } }
+        protected override Uri EditPageUri { get { return ContactEditPage.NAVIGATE_URI; } }
+        protected override Uri ViewPageUri { get { return ContactViewPage.NAVIGATE_URI; } }
+        protected override string IDField { get { return Contacts.Fields.ID; } }
+        protected override string UserField { get { return Contacts.Fields.USERID; } }
+        protected override string MultiUserField { get { return Contacts.Fields.MULTIUSERID; } }
+        protected override string CategoryField { get { return Contacts.Fields.CATEGORY; } }
+        protected override string MultiCategoryField { get { return Contacts.Fields.MULTICATEGORY; } }
+        protected override string NoteField { get { return Contacts.Fields.NOTES; } }
+        protected override string PageDisplayName { get { return App.GetString("DejaContacts"); } }
+        protected override ExpandShrinkControl ExpandShrinkControl { get { return ExpandShrinkButtons; } }
+        protected override SearchListControl SearchControl { get { return SearchListControl; } }
+        protected override CategoryFilterButton CategoryFilterButton { get { return CategoryFilterButtonControl; } }
+        protected override string ReportName { get { return App.GetString("ContactReport"); } }
+
+        protected override string GridSelectedFields
+        {
+            get { return Prefs.Contacts.GridFieldList; }
+            set { Prefs.Contacts.GridFieldList = value; }
+        }
+
+        public ContactDataGridPage()
+            : base()
+        {
+            InitializeComponent();
+            PageRecordType = BaseTable.RecordType.Contact;
+            AddDBTableMonitor(Contacts.TABLE_NAME);
+        }
+
+        private static void AddClause(ref string sSelection, string sClause)
+        {
+            sSelection = string.IsNullOrEmpty(sSelection) ? "(" + sClause + ")" : "(" + sSelection + ") AND (" + sClause + ")";
+        }
+
+        protected override DataTable LoadRecords()
+        {
+            string sSelection = "";
+            List<string> listArgs = new List<string>();
+            List<string> listArgsTemp;
+            int iLimit = 0;
+
+            if (App.CurrentApp.HidePrivateActive || App.CurrentApp.MaskPrivateActive)
+            {
+                AddClause(ref sSelection, Contacts.Fields.PRIVATE + "=?");
+                listArgs.Add("0");
+            }
+
+            if (!UseSearchInQuery && CategoryFilterList != null && CategoryFilterList.Count > 0)
+            {
+                string sCategory = App.DB.Contacts.GetSelectCategoryFilter(Contacts.Fields.MULTICATEGORY, CategoryFilterList, out listArgsTemp, Prefs.Categories.MultiCategoryMode == CategoryPrefs.MultiCategoryModeOption.And);
+                if (!string.IsNullOrEmpty(sCategory) && listArgsTemp != null)
+                {
+                    AddClause(ref sSelection, sCategory);
+                    listArgs.AddRange(listArgsTemp);
+                }
+            }
+
+            if (!string.IsNullOrEmpty(SearchText) && SearchText.Length > 1)
+            {
+                string[] arrCategories = (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0) ? CategoryFilterList.ToArray() : null;
+                string sSearch = Contacts.BuildSearchSelection(Prefs.Contacts.SearchField, SearchText, out listArgsTemp,
+                    Prefs.App.OptimizeLargeDBSearches && App.DB.Contacts.IsTableLarge, arrCategories, false, false,
+                    Prefs.Contacts.SearchBy == ContactsPrefs.SearchByOption.Partial);
+                if (!string.IsNullOrEmpty(sSearch))
+                {
+                    AddClause(ref sSelection, sSearch);
+                    listArgs.AddRange(listArgsTemp);
+                    iLimit = SEARCH_LIMIT;
+                }
+            }
+
+            if (Product.IsMultiUserSupported && Prefs.App.MultiUserEnabled)
+                Users.AddUserFilterToQuery(UserFilterIds, Contacts.Fields.USERID, Contacts.Fields.MULTIUSERID, Contacts.Fields.PRIVATE, App.CurrentUserID, Prefs.App.MultiUserMultipleOwners, ref sSelection, ref listArgs);
+
+            DataTable table = App.DB.Contacts.GetRecords(Contacts.Fields.ALL_FIELDS, sSelection, listArgs.ToArray(), null, null, iLimit, 0);
+            // The work, home and other address columns the grid offers are worked out from the
+            // labelled address slots.
+            if (table != null)
+                App.DB.Contacts.AddConvertedFields(table);
+            return table;
+        }
+
+        protected override void SaveRecord(long lID, Dictionary<string, object> values)
+        {
+            if (values.Count > 0)
+            {
+                App.DB.Contacts.UpdateConvertedFields(values);
+                values[Contacts.Fields.MODIFIED_HH] = BaseTable.ToDateTime(DateTime.UtcNow, true);
+            }
+            if (lID > 0)
+            {
+                App.DB.Contacts.UpdateRecord(lID, values);
+                OnRecordChanged(BaseTable.RecordType.Contact, lID);
+            }
+            else
+            {
+                lID = App.DB.Contacts.AddRecord(values);
+                OnRecordAdded(BaseTable.RecordType.Contact, lID);
+            }
+        }
+
+        protected override void OnDeleteRecord(long lID)
+        {
+            Log.d(TAG, "OnDeleteRecord(" + lID + ")");
+            App.DB.Contacts.DeleteRecord(lID);
+            RefreshList();
+            OnRecordDeleted(BaseTable.RecordType.Contact, lID);
+        }
+
+        protected override void OnDeleteRecords(List<long> listIds)
+        {
+            Log.d(TAG, "OnDeleteRecords(" + listIds.Count + " records)");
+            App.DB.BeginTransaction();
+            foreach (long lID in listIds)
+            {
+                App.DB.Contacts.DeleteRecord(lID);
+                OnRecordDeleted(BaseTable.RecordType.Contact, lID);
+            }
+            App.DB.CommitTransaction();
+            RefreshList();
+        }
+
+        protected override string GetRecordDisplayString(long lID)
+        {
+            using (DataTable table = App.DB.Contacts.GetRecord(lID, new string[] { Contacts.Fields.DISPLAYTEXT }))
+            {
+                if (table != null && table.Rows.Count > 0)
+                    return table.Rows[0][Contacts.Fields.DISPLAYTEXT] as string ?? "";
+            }
+            return "";
+        }
+
+        protected override void OnGridListSwap(bool bAllowGridListSwapOnSizeChange, bool bLargerView = false)
+        {
+            App.Prefs.Contacts.LastListView = BasePrefs.LastListViewOption.List;
+            base.OnGridListSwap(bAllowGridListSwapOnSizeChange, bLargerView);
+        }
+
+        protected override List<BaseDataGridPage.FieldInfo> GetFields()
+        {
+            List<BaseDataGridPage.FieldInfo> fields = base.GetFields() ?? new List<BaseDataGridPage.FieldInfo>();
+            IValueConverter semicolonList = this.TryFindResource("SemicolonListConverter") as IValueConverter;
+
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("FileAs"), Contacts.Fields.DISPLAYTEXT, true));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("FullName"), Contacts.Fields.FULLNAME, true));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("FirstName"), Contacts.Fields.FIRSTNAME));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("MiddleName"), Contacts.Fields.MIDDLENAME));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("LastName"), Contacts.Fields.LASTNAME));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Nickname"), Contacts.Fields.NICKNAME));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Company"), Contacts.Fields.COMPANYNAME));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("JobTitle"), Contacts.Fields.JOBTITLE));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Category"), Contacts.Fields.MULTICATEGORY, semicolonList, null, true));
+            for (int i = 1; i <= Contacts.Fields.PhoneCount; i++)
+                fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Phone") + " " + i, Contacts.Fields.GetPhoneValue(i)));
+            for (int i = 1; i <= Contacts.Fields.EmailCount; i++)
+                fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Email") + " " + i, Contacts.Fields.GetEmailValue(i)));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("AddressWork"), Contacts.ConvertedFields.AddressFreeformWork));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("AddressHome"), Contacts.ConvertedFields.AddressFreeformHome));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("AddressOther"), Contacts.ConvertedFields.AddressFreeformOther));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Web"), Contacts.Fields.URLURL1));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Birthday"), Contacts.Fields.BIRTHDAY));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Anniversary"), Contacts.Fields.ANNIVERSARY));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Spouse"), Contacts.Fields.SPOUSE));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Children"), Contacts.Fields.CHILDREN));
+            for (int i = 1; i <= 20; i++)
+                fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(CustomFieldName(i), Contacts.Fields.GetCustomValue(i)));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Note"), Contacts.Fields.NOTES, this.TryFindResource("StringLimitConverter") as IValueConverter, MaxNoteLength, true));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Contacts"), Contacts.Fields.MULTICONTACTNAMES, semicolonList, null, true));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoCheck(App.GetString("Private"), Contacts.Fields.PRIVATE));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoDateTime(App.GetString("Modified"), Contacts.Fields.MODIFIED_HH, true));
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoDateTime(App.GetString("Created"), Contacts.Fields.CREATEDATE, true));
+
+            BaseDataGridPage.FieldInfo fieldIndex = BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("UniqueID"), Contacts.Fields.ID, true);
+            fieldIndex.IsIDField = true;
+            fields.Add(fieldIndex);
+            fields.Add(BaseDataGridPage.FieldInfo.FieldInfoRowNumber());
+            return fields;
+        }
+
+        /// <summary>The name of custom field i as the user named it, or "Custom i".</summary>
+        private static string CustomFieldName(int i)
+        {
+            using (DataTable dt = App.DB.Userfields.GetRecords(Userfields.Fields.USERINDEX + "=?", new string[] { i.ToString() }))
+            {
+                if (dt != null && dt.Rows.Count > 0 && !string.IsNullOrWhiteSpace(dt.Rows[0][Userfields.Fields.NAME] as string))
+                    return (string)dt.Rows[0][Userfields.Fields.NAME];
+            }
+            return App.GetString("Custom") + " " + i;
+        }
+
+        protected override string GetDeleteConfirmationMessage(long lID)
+        {
+            return App.GetString("DeleteConfirmationContact", GetRecordDisplayString(lID));
+        }
+
+        protected override string GetDeleteConfirmationMultipleMessage(List<long> listIDs)
+        {
+            return App.GetString("DeleteConfirmationContactMultiple", listIDs.Count.ToString());
+        }
+
+        protected override void UpdateSearchingFieldText()
+        {
+            base.UpdateSearchingFieldText();
+            SearchingFieldText = App.GetString("SearchingField", App.GetString("SearchNameCompany"));
+        }
+
+        protected override void SaveSort(string sField, BasePrefs.SortDirectionOption sortDirection)
+        {
+            base.SaveSort(sField, sortDirection);
+            Prefs.Contacts.GridSortField = sField;
+            Prefs.Contacts.GridSortDirection = sortDirection;
+        }
+
+        public override bool LoadSort(out string sField, out BasePrefs.SortDirectionOption sortDirection)
+        {
+            base.LoadSort(out sField, out sortDirection);
+            sField = Prefs.Contacts.GridSortField;
+            sortDirection = Prefs.Contacts.GridSortDirection;
+            return true;
+        }
+
+        protected override void OnLoaded()
+        {
+            if (!string.IsNullOrWhiteSpace(Prefs.Contacts.UserFilter))
+                _UserFilterIds = Prefs.Contacts.UserFilter;
+            CategoryFilterList = CategoryFilterPrefToList(Prefs.Contacts.CategoryFilter);
+            base.OnLoaded();
+        }
+
+        protected override void OnUserFilterIdsChanged()
+        {
+            base.OnUserFilterIdsChanged();
+            Prefs.Contacts.UserFilter = UserFilterIds;
+        }
+
+        protected override void OnRecordsLoaded()
+        {
+            base.OnRecordsLoaded();
+            if (!RefreshingList && Prefs.Contacts.ListLastRecordID != 0 && !IsPicker && DataGridControl.SelectedItem == null && !IsFloating && string.IsNullOrEmpty(SearchText))
+            {
+                DataGridControl.SelectedValue = Prefs.Contacts.ListLastRecordID;
+                ScrollToSelectedIndex();
+            }
+        }
+
+        public override void SaveGridPageInfo()
+        {
+            base.SaveGridPageInfo();
+            if (!IsPicker && !IsFloating && string.IsNullOrEmpty(SearchText))
+                Prefs.Contacts.ListLastRecordID = SelectedRecordID;
+            Prefs.Contacts.GridColumnWidths = ColumnWidthsToPreference(ColumnWidths);
+        }
+
+        protected override void LoadFieldWidths()
+        {
+            base.LoadFieldWidths();
+            ColumnWidths = PreferenceToColumnWidths(Prefs.Contacts.GridColumnWidths);
+        }
+
+        protected override void OnCategoryFilterListChanged()
+        {
+            base.OnCategoryFilterListChanged();
+            Prefs.Contacts.CategoryFilter = CategoryFilterListToPref(CategoryFilterList);
+        }
+
+        protected override PageParameters GetAddRecordParameters()
+        {
+            PageParameters ppResult = base.GetAddRecordParameters() ?? new PageParameters();
+            if (CategoryFilterList != null && CategoryFilterList.Count > 0 && string.IsNullOrEmpty(Prefs.Contacts.DefaultCategory))
+            {
+                List<string> listCategories = new List<string>(CategoryFilterList);
+                listCategories.Remove(Constants.DB.CATEGORY_NO_FILTER);
+                ppResult[QuaviRex.Constants.IntentKeys.PARAMETER_CATEGORIES] = BaseTable.NormalizeList(listCategories);
+            }
+            return ppResult;
+        }
+
+        protected override void OnRestoreDeleted(DateTime dtRestoreSince, long lUserID, bool bIncludeUnassigned)
+        {
+            base.OnRestoreDeleted(dtRestoreSince, lUserID, bIncludeUnassigned);
+            DBMonitorRefreshNextImmediately = true;
+            int iRecordsRestored = App.DB.Contacts.RestoreDeletedRecords(dtRestoreSince, lUserID, bIncludeUnassigned);
+            DialogPrompt.Show(App.GetString("RestoredXRecords", iRecordsRestored.ToString()), DialogPrompt.PromptType.OK);
+        }
+
+        protected override void SetOwnersForRecord(long lID, List<long> listOwnerIds)
+        {
+            if (listOwnerIds.Count == 0)
+                return;
+            base.SetOwnersForRecord(lID, listOwnerIds);
+            List<MultiUserOwnerInfo> ownerInfos = listOwnerIds.Select(lUserID => new MultiUserOwnerInfo() { UserID = lUserID, Notify = false }).ToList();
+            Dictionary<string, object> values = new Dictionary<string, object>();
+            values[Contacts.Fields.USERID] = listOwnerIds[0];
+            values[Contacts.Fields.MULTIUSERID] = BaseTable.ToMultiUserID(ownerInfos);
+            values[Contacts.Fields.MODIFIED_HH] = BaseTable.ToDateTime(DateTime.UtcNow);
+            App.DB.Contacts.UpdateRecord(lID, values);
+            OnRecordChanged(BaseTable.RecordType.Contact, lID);
+        }
+    }
+}
