@@ -153,7 +153,11 @@ namespace QuaviRex.Controls
             basePage.RecordLoadComplete += FrameRecord_RecordLoadComplete;
             // The ids are read at navigation time, so a change made while navigating is the one
             // passed; "isTooltip" tells the page it is a preview.
-            basePage.Parameters = new Pages.PageParameters { { "id", this.RecordID }, { "internalid", this.RecordInternalID }, { "isTooltip", 1L } };
+            Pages.PageParameters parameters = new Pages.PageParameters();
+            parameters.Add("id", this.RecordID);
+            parameters.Add("internalid", this.RecordInternalID);
+            parameters.Add("isTooltip", 1L);
+            basePage.Parameters = parameters;
 
 
 

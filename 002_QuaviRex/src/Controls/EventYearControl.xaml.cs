@@ -1,6 +1,5 @@
 #pragma warning disable IDE1006 // Naming Styles
 using QuaviRex.Database;
-using QuaviRex.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

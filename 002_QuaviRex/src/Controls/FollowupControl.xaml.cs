@@ -357,26 +357,26 @@ namespace QuaviRex.Controls
         public void LoadTopBar()
         {
             TopBarHelper topBarHelper = new TopBarHelper(null);
-            topBarHelper.Add(TopBarControl.ACTION_NEW_EVENT, 0);
-            topBarHelper.Add(TopBarControl.ACTION_NEW_TASK, 0);
-            topBarHelper.Add(TopBarControl.ACTION_NEW_PHONE_CALL, 0);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD_FOLLOWUP_EVENT, 0);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD_FOLLOWUP_TASK, 0);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD_FOLLOWUP_CALL, 0);
             if (App.Prefs.Deals.UseDeals)
             {
-                topBarHelper.Add(TopBarControl.ACTION_NEW_DEAL, 0);
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD_FOLLOWUP_DEAL, 0);
             }
-            topBarHelper.Add(TopBarControl.ACTION_SHOW_COMPLETED, 0);
-            topBarHelper.Add(TopBarControl.ACTION_SELECT_MULTIPLE, 0);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_COMPLETED_TOGGLE, 0);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_SELECT_MULTIPLE, 0);
             SortByOptionsFollowup = GetSortByOptions();
             topBarHelper.AddSortBy(SortByOptionsFollowup, (Int32)SortByFollowup, 0);
 
-            TopBarToggleButtonOption option = topBarHelper.GetOption(TopBarControl.ACTION_SHOW_COMPLETED) as TopBarToggleButtonOption;
+            TopBarToggleButtonOption option = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_SHOW_COMPLETED_TOGGLE) as TopBarToggleButtonOption;
             if (option != null)
             {
                 option.IsChecked = ShowCompleted;
                 topBarHelper.Add(new TopBarSeparatorOption(0, option.Placement - 1));
             }
 
-            option = topBarHelper.GetOption(TopBarControl.ACTION_SORT_ASCENDING) as TopBarToggleButtonOption;
+            option = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_SORT_ORDER) as TopBarToggleButtonOption;
             if (option != null)
             {
                 option.IsChecked = SortAscending;
@@ -399,31 +399,31 @@ namespace QuaviRex.Controls
 
             switch (item.ID)
             {
-                case TopBarControl.ACTION_NEW_EVENT:
+                case TopBarHelper.TOPBAR_ID_ADD_FOLLOWUP_EVENT:
                     if (FollowupAddEvent != null) { FollowupAddEvent(this, new RoutedEventArgs()); }
                     break;
-                case TopBarControl.ACTION_NEW_TASK:
+                case TopBarHelper.TOPBAR_ID_ADD_FOLLOWUP_TASK:
                     if (FollowupAddTask != null) { FollowupAddTask(this, new RoutedEventArgs()); }
                     break;
-                case TopBarControl.ACTION_NEW_PHONE_CALL:
+                case TopBarHelper.TOPBAR_ID_ADD_FOLLOWUP_CALL:
                     if (FollowupAddCall != null) { FollowupAddCall(this, new RoutedEventArgs()); }
                     break;
-                case TopBarControl.ACTION_NEW_HISTORY:
+                case TopBarHelper.TOPBAR_ID_ADD_FOLLOWUP_HISTORY:
                     if (FollowupAddHistory != null) { FollowupAddHistory(this, new RoutedEventArgs()); }
                     break;
-                case TopBarControl.ACTION_NEW_DEAL:
+                case TopBarHelper.TOPBAR_ID_ADD_FOLLOWUP_DEAL:
                     if (FollowupAddDeal != null) { FollowupAddDeal(this, new RoutedEventArgs()); }
                     break;
-                case TopBarControl.ACTION_SHOW_COMPLETED:
+                case TopBarHelper.TOPBAR_ID_SHOW_COMPLETED_TOGGLE:
                     ShowCompleted = !ShowCompleted;
                     if (FollowupShowCompleted != null) { FollowupShowCompleted(this, new RoutedEventArgs()); }
                     break;
-                case TopBarControl.ACTION_SORT_ASCENDING:
+                case TopBarHelper.TOPBAR_ID_SORT_ORDER:
                     SortAscending = !SortAscending;
                     if (FollowupSortAscending != null) { FollowupSortAscending(this, new RoutedEventArgs()); }
                     UpdateSortByMenuOptions();
                     break;
-                case TopBarControl.ACTION_SELECT_MULTIPLE:
+                case TopBarHelper.TOPBAR_ID_SELECT_MULTIPLE:
                     OnTopBarSelectMultiple();
                     break;
             }
@@ -431,7 +431,7 @@ namespace QuaviRex.Controls
 
         private void OnTopBarComboOption(TopBarComboOption item)
         {
-            if (item.ID == TopBarControl.ACTION_SORT_BY)
+            if (item.ID == TopBarHelper.TOPBAR_ID_SORTBY)
             {
                 OnSortBy((QuaviRex.Prefs.ContactsPrefs.SortByFollowupOption)item.SelectedOption.ID);
             }
@@ -1483,7 +1483,7 @@ namespace QuaviRex.Controls
                 {
                     if (item.RecordType == BaseTable.RecordType.Event)
                     {
-                        App.DB.CompleteEvent(item.ID, item.ID2);
+                        App.DB.CompleteEvent(item.ID, item.ID2, true);
                     }
                     else if (item.RecordType == BaseTable.RecordType.Task)
                     {
@@ -1640,7 +1640,7 @@ namespace QuaviRex.Controls
             {
                 // Each task gets its own target date, worked out from the option relative to that
                 // task's current StartTime, at the local-noon hour.
-                DateTime date = CalendarHelper.GetDateFromStartDateOption(startDateOption, item.StartTime, MultiTimeZone.TimeZone.LOCAL_NOON, true);
+                DateTime date = CalendarHelper.GetDateFromStartDateOption(startDateOption, item.StartTime, 12, true);
 
                 if (item.RecordType == BaseTable.RecordType.Task)
                 {
@@ -1872,7 +1872,7 @@ namespace QuaviRex.Controls
 
                 if (TopBarFollowup != null)
                 {
-                    TopBarComboOption followupSortByOptions = TopBarFollowup.GetOptionByID(TopBarControl.ACTION_SORT_BY) as TopBarComboOption;
+                    TopBarComboOption followupSortByOptions = TopBarFollowup.GetOptionByID(TopBarHelper.TOPBAR_ID_SORTBY) as TopBarComboOption;
                     if (followupSortByOptions != null)
                     {
                         foreach (TopBarComboOption.Option option in followupSortByOptions.Options)
@@ -2046,7 +2046,7 @@ namespace QuaviRex.Controls
                         {
                             // The chosen day is stored at the LOCAL_NOON hour with Kind set to
                             // Utc, and that same value goes to both tasks and events.
-                            DateTime taskDateUtc = new DateTime(dialog.Date.Year, dialog.Date.Month, dialog.Date.Day, MultiTimeZone.TimeZone.LOCAL_NOON, 0, 0, 0, DateTimeKind.Utc);
+                            DateTime taskDateUtc = new DateTime(dialog.Date.Year, dialog.Date.Month, dialog.Date.Day, 12, 0, 0, 0, DateTimeKind.Utc);
                             MoveTasksToDate(listTasks, taskDateUtc);
                             MoveEvents(listEvents, CalendarHelper.StartDateOption.Date, taskDateUtc);
                         }

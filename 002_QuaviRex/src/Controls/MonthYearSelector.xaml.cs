@@ -4,7 +4,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using QuaviRex.Common;
 
 #endregion
 

@@ -48,7 +48,7 @@ namespace QuaviRex.Controls
 		{
 			get
 			{
-				return MultiUserIDs.FromMultiUserID();
+				return BaseTable.FromMultiUserID(MultiUserIDs);
 			}
 		}
 
@@ -135,7 +135,7 @@ namespace QuaviRex.Controls
 
 				// A null list, meaning none chosen, is stored through ToMultiUserID; the button
 				// then shows "Everyone".
-				MultiUserIDs = listSelectedUsers.ToMultiUserID();
+				MultiUserIDs = BaseTable.ToMultiUserID(listSelectedUsers);
 
 				// The single UserID is kept while it is still among the owners, matched by a ";"
 				// before and "-" after the ID; otherwise it becomes the first chosen owner, or 0
@@ -177,7 +177,7 @@ namespace QuaviRex.Controls
 				owner.UserID = UserID;
 				owner.Notify = Notify;
 				listOwners.Add(owner);
-				MultiUserIDs = listOwners.ToMultiUserID();
+				MultiUserIDs = BaseTable.ToMultiUserID(listOwners);
 			}
 		}
 

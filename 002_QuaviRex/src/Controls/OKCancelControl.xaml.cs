@@ -2,7 +2,6 @@
 
 using System.Windows.Controls;
 
-using QuaviRex.Common;
 
 #endregion
 

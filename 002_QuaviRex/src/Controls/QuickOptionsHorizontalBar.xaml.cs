@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Collections.ObjectModel;
 
-using QuaviRex.Common;
 
 #endregion
 

@@ -1,4 +1,3 @@
-using QuaviRex.Util;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -6,9 +6,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 using QuaviRex.Controls;
 using QuaviRex.Database;
-using QuaviRex.Downloader;
 using QuaviRex.Helpers;
-using QuaviRex.Syncing;
 
 namespace QuaviRex.Converters
 {

@@ -5,9 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using QuaviRex.Controls;
 using QuaviRex.Database;
-using QuaviRex.Downloader;
 using QuaviRex.Helpers;
-using QuaviRex.Syncing;
 
 namespace QuaviRex.Converters
 {

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using QuaviRex.Database;
 using QuaviRex.Prefs;
-using QuaviRex.DataModels;
 using System.Windows.Controls.Primitives;
 
 namespace QuaviRex.Converters

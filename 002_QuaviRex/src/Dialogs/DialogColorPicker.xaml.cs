@@ -1,5 +1,4 @@
 using QuaviRex.Controls;
-using QuaviRex.Data;
 using QuaviRex.Extensions;
 using System.Windows;
 using System.Windows.Input;

@@ -1,6 +1,5 @@
 namespace QuaviRex.Dialogs
 {
-    using QuaviRex.Data;
     using QuaviRex.Extensions;
     using System;
     using System.Windows;

@@ -99,7 +99,7 @@ namespace QuaviRex.Dialogs
         /// </summary>
         [ComImport, Guid("d57c7288-d4ad-4768-be02-9d969532d960"),
         InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-        private interface IFileOpenDialog : IFileDialog, IModalWindow
+        private interface IFileOpenDialog
         {
             /// <summary>
             /// PreserveSig returns the raw HRESULT instead of throwing, so a cancel comes back as

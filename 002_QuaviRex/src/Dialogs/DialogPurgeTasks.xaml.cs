@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Runtime.CompilerServices;
 
-using Deja;
 using QuaviRex.Options;
 using System.Data;
 

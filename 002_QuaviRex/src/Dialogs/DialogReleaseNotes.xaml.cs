@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using System.Windows.Shapes;
 using System.Drawing.Printing;
-using Deja;
 using QuaviRex.Prefs;
 
 

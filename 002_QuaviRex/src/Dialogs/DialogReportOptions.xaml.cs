@@ -15,7 +15,6 @@ using QuaviRex.Extensions;
 using QuaviRex.Prefs;
 using QuaviRex.Pages.ContactPages;
 using System.Collections.ObjectModel;
-using QuaviRex.Cards;
 using QuaviRex.Controls;
 using System.Printing;
 using RecordType = QuaviRex.Database.BaseTable.RecordType;

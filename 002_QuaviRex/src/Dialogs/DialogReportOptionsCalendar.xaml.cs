@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.IO;
 
-using Deja;
 using QuaviRex.Database;
 using QuaviRex.Prefs;
 using QuaviRex.Options;

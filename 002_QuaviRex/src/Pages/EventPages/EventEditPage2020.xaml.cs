@@ -19,7 +19,7 @@ using QuaviRex.Pages.Common;
 using QuaviRex.Pages.ListPages;
 using OutlookCommunicator;
 using static QuaviRex.Pages.EventPages.EventEditPage;
-using QuaviRex.Controls.QuickOptionsHorizontalBar;
+using static QuaviRex.Controls.QuickOptionsHorizontalBar;
 using QuaviRex.Dialogs;
 using QuaviRex.Controls.ListControls;
 

@@ -278,25 +278,24 @@ namespace QuaviRex.Pages.EventPages
         protected override void AddTopBarOptions(TopBarHelper topBarHelper)
         {
             base.AddTopBarOptions(topBarHelper);
-            topBarHelper.Add(TopBarOption.TopBarOptionId.NEW, 0);
-            topBarHelper.Add(TopBarOption.TopBarOptionId.REFRESH, 0);
-            topBarHelper.Add(TopBarOption.TopBarOptionId.SEARCH, 0);
-            topBarHelper.Add(TopBarOption.TopBarOptionId.REPORT, 0);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD, 0);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_SEARCH, 0);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_REPORT, 0);
 
             if (!IsOptionManager)
             {
                 if (CategoryFilterButton != null)
-                    topBarHelper.Add(TopBarOption.TopBarOptionId.FILTER_CATEGORY, 0);
+                    topBarHelper.Add(TopBarHelper.TOPBAR_ID_CATEGORY_FILTER, 0);
             }
 
             AddShowPrivateOption(topBarHelper);
 
             if (App.Prefs.Events.ShowCompleteOptions)
-                topBarHelper.Add(TopBarOption.TopBarOptionId.SHOW_COMPLETED, 0);
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_COMPLETED_TOGGLE, 0);
 
             // Syncs the toggle with the stored preference. The option may not exist when
             // ShowCompleteOptions is off, hence the null check.
-            TopBarToggleButtonOption showCompleted = topBarHelper.GetOption(TopBarOption.TopBarOptionId.SHOW_COMPLETED) as TopBarToggleButtonOption;
+            TopBarToggleButtonOption showCompleted = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_SHOW_COMPLETED_TOGGLE) as TopBarToggleButtonOption;
             if (showCompleted != null)
                 showCompleted.IsChecked = ShowCompleted;
         }
@@ -402,29 +401,29 @@ namespace QuaviRex.Pages.EventPages
 
             switch (item.ID)
             {
-                case TopBarOption.TopBarOptionId.NEW:
+                case TopBarHelper.TOPBAR_ID_ADD:
                     OnAddRecord();
                     break;
 
-                case TopBarOption.TopBarOptionId.SHOW_HOLIDAYS:
+                case TopBarHelper.TOPBAR_ID_SHOW_HOLIDAYS:
                     // SelectedValue is expected to be an int. 1 turns monthly holidays on, 2 turns
                     // them off, and any other value only refreshes.
                     OnShowHolidays((int)(item as TopBarToggleButtonOption).SelectedValue);
                     break;
 
-                case TopBarOption.TopBarOptionId.TODAY:
+                case TopBarHelper.TOPBAR_ID_TODAY:
                     OnToday();
                     break;
 
-                case TopBarOption.TopBarOptionId.FILTER_CATEGORY:
+                case TopBarHelper.TOPBAR_ID_CATEGORY_FILTER:
                     OnCategoryFilter();
                     break;
 
-                case TopBarOption.TopBarOptionId.SEARCH:
+                case TopBarHelper.TOPBAR_ID_SEARCH:
                     OnSearch();
                     break;
 
-                case TopBarOption.TopBarOptionId.SHOW_COMPLETED:
+                case TopBarHelper.TOPBAR_ID_SHOW_COMPLETED_TOGGLE:
                     ShowCompleted = !ShowCompleted;
                     break;
             }

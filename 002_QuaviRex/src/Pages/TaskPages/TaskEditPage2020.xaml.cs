@@ -1,5 +1,5 @@
 using QuaviRex.Controls;
-using QuaviRex.Controls.QuickOptionsHorizontalBar;
+using static QuaviRex.Controls.QuickOptionsHorizontalBar;
 using QuaviRex.Database;
 using QuaviRex.Options;
 using QuaviRex.Prefs;

@@ -229,13 +229,13 @@ namespace QuaviRex.Pages.TemplatePages
             }
 
             // Remove options we don't need
-            topBarHelper.Remove(TopBarHelper.OPTION_NEW);
-            topBarHelper.Remove(TopBarHelper.OPTION_CHOOSE_RECORDS);
-            topBarHelper.Remove(TopBarHelper.OPTION_MERGE);
-            topBarHelper.Remove(TopBarHelper.OPTION_SORT_DESCENDING);
+            topBarHelper.Remove(TopBarHelper.TOPBAR_ID_ADD);
+            topBarHelper.Remove(TopBarHelper.TOPBAR_ID_SELECT_MULTIPLE);
+            topBarHelper.Remove(TopBarHelper.TOPBAR_ID_CREATE_TEMPLATE_DOCUMENT);
+            topBarHelper.Remove(TopBarHelper.TOPBAR_ID_SORT_ORDER);
 
             // Add new options
-            topBarHelper.Add(TopBarHelper.OPTION_NEW_RECORD_TYPE, listNewRecords, 0L, (System.Windows.Media.Imaging.BitmapImage)FindResource("ImageAdd"));
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD_BY_TYPE, listNewRecords, 0L, (System.Windows.Media.Imaging.BitmapImage)FindResource("ImageAdd"));
 
         }
 
@@ -252,7 +252,7 @@ namespace QuaviRex.Pages.TemplatePages
         {
             base.OnTopBarOptionChanged(item);
 
-            if (item.ID == TopBarHelper.OPTION_NEW_RECORD_TYPE)
+            if (item.ID == TopBarHelper.TOPBAR_ID_ADD_BY_TYPE)
             {
                 // SelectedID is unboxed to long first, then cast to the enum. This matches the
                 // long values given to BaseOption above.
