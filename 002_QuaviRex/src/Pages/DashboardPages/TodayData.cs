@@ -1,13 +1,10 @@
 using QuaviRex.Database;
 using QuaviRex.Extensions;
-using Deja.Office.DatabaseHelper;
-using Deja.Office.TCP.Base;
 using QuaviRex.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using QuaviRex.Images;
 
 
 namespace QuaviRex.Pages.DashboardPages
@@ -474,7 +471,7 @@ namespace QuaviRex.Pages.DashboardPages
             rowToday[Fields.ACTUAL_ID] = (long)rowTask["autoid"];
             rowToday[Fields.ACTUAL_ID2] = (long)0;
             // Tasks are always stored as all-day rows.
-            rowToday[Fields.RECORD_TYPE] = (long)OfficeRecordType.TASK;
+            rowToday[Fields.RECORD_TYPE] = (long)BaseTable.RecordType.Task;
             rowToday[Fields.NAME] = rowTask["subject"] as string;
             rowToday[Fields.NAME_ALT] = "";
             // The two timestamps come from different task columns: startDate2 supplies the start
@@ -537,7 +534,7 @@ namespace QuaviRex.Pages.DashboardPages
             // Contacts have no times, so start and end are 0 and the row is marked all-day.
             rowToday[Fields.ACTUAL_ID] = (long)rowContact["autoid"];
             rowToday[Fields.ACTUAL_ID2] = (long)0;
-            rowToday[Fields.RECORD_TYPE] = (long)OfficeRecordType.CONTACT;
+            rowToday[Fields.RECORD_TYPE] = (long)BaseTable.RecordType.Contact;
             rowToday[Fields.NAME] = rowContact["fullName"] as string;
             rowToday[Fields.NAME_ALT] = "";
             rowToday[Fields.STARTTIME] = (long)0;
@@ -617,7 +614,7 @@ namespace QuaviRex.Pages.DashboardPages
 
             rowToday[Fields.ACTUAL_ID] = (long)rowMemo["autoid"];
             rowToday[Fields.ACTUAL_ID2] = (long)0;
-            rowToday[Fields.RECORD_TYPE] = (long)OfficeRecordType.MEMO;
+            rowToday[Fields.RECORD_TYPE] = (long)BaseTable.RecordType.Memo;
             rowToday[Fields.NAME] = rowMemo["subject"] as string;
             rowToday[Fields.NAME_ALT] = "";
             // Memos carry a single date. End is 0 and the row is not all-day.
@@ -677,7 +674,7 @@ namespace QuaviRex.Pages.DashboardPages
             // History rows are keyed by _id, while every other record type here uses autoid.
             rowToday[Fields.ACTUAL_ID] = (long)rowHistory["_id"];
             rowToday[Fields.ACTUAL_ID2] = (long)0;
-            rowToday[Fields.RECORD_TYPE] = (long)OfficeRecordType.HISTORY;
+            rowToday[Fields.RECORD_TYPE] = (long)BaseTable.RecordType.History;
             rowToday[Fields.NAME] = rowHistory["subject"] as string;
             rowToday[Fields.NAME_ALT] = "";
             rowToday[Fields.STARTTIME] = (long)rowHistory["timeStamp"];
@@ -752,7 +749,7 @@ namespace QuaviRex.Pages.DashboardPages
             // payment, currency and amount, and they also carry a type.
             rowToday[Fields.ACTUAL_ID] = (long)rowExpense["autoid"];
             rowToday[Fields.ACTUAL_ID2] = (long)0;
-            rowToday[Fields.RECORD_TYPE] = (long)OfficeRecordType.EXPENSE;
+            rowToday[Fields.RECORD_TYPE] = (long)BaseTable.RecordType.Expense;
             rowToday[Fields.NAME] = rowExpense["vendor"] as string;
             rowToday[Fields.NAME_ALT] = "";
             rowToday[Fields.STARTTIME] = (long)rowExpense["datetime"];
@@ -811,7 +808,7 @@ namespace QuaviRex.Pages.DashboardPages
             // Deals span from openDate to estCloseDate, stored in the start and end columns.
             rowToday[Fields.ACTUAL_ID] = (long)rowDeal["autoid"];
             rowToday[Fields.ACTUAL_ID2] = (long)0;
-            rowToday[Fields.RECORD_TYPE] = (long)OfficeRecordType.DEAL;
+            rowToday[Fields.RECORD_TYPE] = (long)BaseTable.RecordType.Deal;
             rowToday[Fields.NAME] = rowDeal["subject"] as string;
             rowToday[Fields.NAME_ALT] = "";
             rowToday[Fields.STARTTIME] = (long)rowDeal["openDate"];
