@@ -136,7 +136,10 @@ namespace QuaviRex.Pages
         private long _SelectedRecordID;
         private bool _Wired;
         private bool _Loaded;
-        private List<FieldInfo> _Fields;
+        /// <summary>
+        /// The fields the page offers as columns (from GetFields unless set).
+        /// </summary>
+        protected List<FieldInfo> Fields { get; set; }
 
         public DataTable RecordTable { get; set; }
         public List<long> SelectedRecordIDs { get; } = new List<long>();
@@ -541,7 +544,7 @@ namespace QuaviRex.Pages
         {
             get
             {
-                List<FieldInfo> listAll = _Fields ?? (_Fields = GetFields() ?? new List<FieldInfo>());
+                List<FieldInfo> listAll = Fields ?? (Fields = GetFields()) ?? new List<FieldInfo>();
                 List<string> listSelected = BaseTable.ToList<string>(GridSelectedFields);
                 if (listSelected == null || listSelected.Count == 0)
                     return listAll;
@@ -1012,7 +1015,7 @@ namespace QuaviRex.Pages
         {
             ContextMenu menu = new ContextMenu();
             List<string> listSelected = SelectedFields.Select(f => f.Field).ToList();
-            foreach (FieldInfo field in _Fields ?? GetFields())
+            foreach (FieldInfo field in Fields ?? GetFields() ?? new List<FieldInfo>())
             {
                 MenuItem item = new MenuItem() { Header = field.Name, IsCheckable = true, IsChecked = listSelected.Contains(field.Field), Tag = field.Field };
                 item.Click += (s, a) =>

@@ -29,6 +29,17 @@ namespace QuaviRex.Pages
         /// </summary>
         public const long OPTION_MANAGE = -1000;
 
+        /// <summary>
+        /// What an edit of a repeating record changes: the whole series (Base), this occurrence,
+        /// or this and the following occurrences.
+        /// </summary>
+        public enum EditMode
+        {
+            Base,
+            Instance,
+            Future,
+        }
+
         private DataTable _RecordTable;
         private DataRow _Record;
         private bool _LoadingRecord;
@@ -45,6 +56,16 @@ namespace QuaviRex.Pages
         public bool CloseOnSave { get; set; } = true;
         public bool FocusTextBoxAtEnd { get; set; } = true;
         public bool IsCopiedRecord { get { return RecordCopiedID != 0; } }
+
+        /// <summary>
+        /// The record's table (one row) as loaded.
+        /// </summary>
+        public DataTable RecordTable { get { return _RecordTable; } }
+
+        /// <summary>
+        /// The page was opened to move the record to another time.
+        /// </summary>
+        public bool IsRescheduled { get { return Parameters.GetBool("rescheduled", false); } }
         public bool IsRecordNew { get { return RecordID == 0; } }
         public ObservableCollection<AttachmentEditButton.AttachmentItem> AttachmentList { get; private set; } = new ObservableCollection<AttachmentEditButton.AttachmentItem>();
 
@@ -550,6 +571,14 @@ namespace QuaviRex.Pages
         }
 
         private void SaveCancelMore_Cancel(object sender, RoutedEventArgs e)
+        {
+            CloseParent(false);
+        }
+
+        /// <summary>
+        /// Closes the page without saving.
+        /// </summary>
+        protected void Close()
         {
             CloseParent(false);
         }

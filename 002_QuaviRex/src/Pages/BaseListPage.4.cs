@@ -325,10 +325,6 @@ namespace QuaviRex.Pages
         protected virtual bool UseCRLFPropertyGroupDescription { get { return false; } }
         protected virtual bool ShowListItemHoverView { get { return false; } }
         protected virtual bool IsSearchTextSupported { get { return true; } }
-
-        protected virtual void UpdateConverters()
-        {
-        }
         #endregion
     }
 }

@@ -54,6 +54,20 @@ namespace QuaviRex.Pages
         public bool IsDashboard { get; set; }
         public bool IsPickerMultiSelect { get; set; }
         public bool NoViewRecord { get; set; }
+
+        /// <summary>
+        /// Preference key under which the list's group expanders keep their open state, one per
+        /// page and grouping; null (no state kept) in pickers and the dashboard.
+        /// </summary>
+        public string ExpandedStatePreferenceKey
+        {
+            get { return (IsPicker || IsDashboard) ? null : GetType().Name + "_GroupBy" + SelectedGroupByID; }
+        }
+
+        /// <summary>
+        /// A picker of contact groups only (no single contacts).
+        /// </summary>
+        public bool PickerGroupsOnly { get { return Parameters.GetBool(PARAMETER_GROUPS_ONLY, false); } }
         public bool ShowListOnly { get; set; }
         public bool UsePartialListLoading { get; set; }
         public bool ClearPartialListNextLoad { get; set; }
@@ -834,6 +848,18 @@ namespace QuaviRex.Pages
                 && converter.CurrentAmbiguousState != null && converter.CurrentAmbiguousState.ContainsKey(lID))
                 return converter.CurrentAmbiguousState[lID];
             return null;
+        }
+
+        /// <summary>
+        /// Shows the viewed record again, e.g. after the list changed it.
+        /// </summary>
+        protected void RefreshViewPage()
+        {
+            if (ViewPage != null)
+            {
+                ViewPage.DBMonitorRefreshNextImmediately = true;
+                ViewPage.Refresh();
+            }
         }
 
         private void OnEditSelected()

@@ -339,6 +339,13 @@ namespace QuaviRex.Pages
             ReportHelper.Show(new ReportHelper.ReportParameters() { Owner = ParentWindow, Option = result.Option, RecordType = PageRecordType, Scale = result.ScaleValue, StartTime = result.StartDate });
         }
 
+        /// <summary>
+        /// Points the page's converter resources at the current preferences.
+        /// </summary>
+        protected virtual void UpdateConverters()
+        {
+        }
+
         protected virtual void OnLanguageChanged()
         {
             OnPropertyChanged(null);
@@ -436,6 +443,11 @@ namespace QuaviRex.Pages
         public bool IsReportReady { get; set; }
         public long ReportScale { get; set; } = 100;
         public bool IsFloatingPersistenceAllowed { get; set; }
+
+        /// <summary>
+        /// A floating page opened to add or edit one record, which closes when that is done.
+        /// </summary>
+        public bool IsCloseOnAddEdit { get { return Parameters.GetBool("closeOnAddEdit", false); } }
         public bool LoadingFromCache { get; set; }
         public int CacheRefreshTimeMS { get; set; } = 1000;
         public bool DBMonitorRefreshNextImmediately { get; set; }
@@ -470,6 +482,17 @@ namespace QuaviRex.Pages
         }
 
         public bool IsUserReadOnly { get { return App.IsUserReadOnly; } }
+        public bool IsUserMaster { get { return App.IsUserMaster; } }
+
+        /// <summary>
+        /// The program's main window (also when this page runs in a dialog).
+        /// </summary>
+        public Window MainWindow { get { return App.CurrentApp?.MainWindow; } }
+
+        protected static Window GetWindow(DependencyObject d)
+        {
+            return Window.GetWindow(d);
+        }
         public bool IsUserLimited { get { return App.IsUserLimited; } }
 
         public long ZoomScale

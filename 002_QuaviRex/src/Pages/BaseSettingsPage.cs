@@ -20,6 +20,15 @@ namespace QuaviRex.Pages {
 		private String _SearchText;
 		#endregion
 
+		/// <summary>
+		/// The main window's navigation bar; null when the page is not hosted in MainWindow.
+		/// </summary>
+		protected Controls.NavigationBar NavigationBarControl {
+			get {
+				return (ParentWindow as MainWindow ?? App.CurrentApp?.MainWindow as MainWindow)?.NavigationBarControl;
+			}
+		}
+
 		protected SettingPages.SettingsPage SettingsPage {
 			get {
 				// Non-null only when hosted in MainWindow with a SettingsPage in its content
@@ -115,6 +124,36 @@ namespace QuaviRex.Pages {
 		}
 
 		private void General_OnPreferenceChanged(object source, BasePrefs.PreferenceChangedArgs e) {
+		}
+
+		/// <summary>
+		/// Backs the database up into a new "Backup &lt;time&gt;.zip" of the folder while a
+		/// cancellable progress box shows; completed runs on the UI thread afterwards.
+		/// </summary>
+		protected void CreateBackup(bool bIncludePicturesAndAttachments, EventHandler completed, string sFolder) {
+			bool bCancel = false;
+			Dialogs.DialogDelayBox delayBox = new Dialogs.DialogDelayBox(App.GetString("CreatingBackup"), ParentWindow);
+			delayBox.ShowCancelButton = true;
+			delayBox.CancelClick += (o, e) => { bCancel = true; };
+			Helpers.BackupHelper.BackupProgressHandler progress = (o, p) => {
+				Dispatcher.BeginInvoke((Action)(() => {
+					delayBox.Message = App.GetString("BackupProgress", p.OnFile.ToString(), p.FileCount.ToString(), p.DisplayName);
+				}));
+			};
+			string sFile = System.IO.Path.Combine(sFolder, "Backup " + DateTimeFormatter.DateTimeCL(DateTime.UtcNow).Replace(":", "_") + ".zip");
+			bool bResult = false;
+			System.Threading.Tasks.Task.Run(() => {
+				string sNewBackup;
+				bResult = Helpers.BackupHelper.BackupDatabase(sFile, bIncludePicturesAndAttachments, out sNewBackup, ref bCancel, progress);
+			}).ContinueWith(t => {
+				delayBox.Close();
+				if (t.IsFaulted)
+					Log.e(TAG, "CreateBackup()", t.Exception);
+				if (!bResult && !bCancel)
+					Dialogs.DialogPrompt.Show(App.GetString("BackupFailed"), Dialogs.DialogPrompt.PromptType.OK);
+				completed?.Invoke(this, EventArgs.Empty);
+			}, TaskSchedulerUI);
+			delayBox.ShowDialog();
 		}
 	}
 }

@@ -33,6 +33,11 @@ namespace QuaviRex.Pages
 
         public DataTable RecordTable { get; set; }
         public bool IsTooltip { get; private set; }
+
+        /// <summary>
+        /// True when the record was found.
+        /// </summary>
+        public bool IsRecordValid { get { return RecordTable != null && RecordTable.Rows.Count > 0; } }
         public bool IsNotify { get; private set; }
 
         public long RecordID
@@ -239,7 +244,10 @@ namespace QuaviRex.Pages
         #endregion
 
         #region Fields
-        private DataRow Record
+        /// <summary>
+        /// The record's row; null before it is loaded or when it wasn't found.
+        /// </summary>
+        protected DataRow Record
         {
             get { return RecordTable != null && RecordTable.Rows.Count > 0 ? RecordTable.Rows[0] : null; }
         }
@@ -361,12 +369,39 @@ namespace QuaviRex.Pages
         }
 
         /// <summary>
+        /// Stores a category list that names a category twice once with each category once.
+        /// </summary>
+        protected void CheckAndRemoteDuplicateCategories(string sMultiCategory)
+        {
+            if (string.IsNullOrEmpty(sMultiCategory) || RecordID == 0 || IsUserReadOnly)
+                return;
+            List<string> list = BaseTable.ToList<string>(sMultiCategory) ?? new List<string>();
+            List<string> listDistinct = list.Distinct(StringComparer.InvariantCultureIgnoreCase).ToList();
+            if (listDistinct.Count == list.Count)
+                return;
+            Log.d(TAG, "CheckAndRemoteDuplicateCategories() removing duplicates from " + sMultiCategory);
+            UpdateCategory(BaseTable.NormalizeList(string.Join(";", listDistinct)));
+        }
+
+        /// <summary>
         /// Shows the full note again after it was shown shortened.
         /// </summary>
         protected void ResetStringLimitConverter(string sResourceName)
         {
             if (TryFindResource(sResourceName) is StringLimitConverter converter)
                 converter.IsEnabled = true;
+        }
+
+        /// <summary>
+        /// Calls a phone number of the record, through the Windows dialer.
+        /// </summary>
+        public void CallPhone(string sPhone, string sName, Options.PhoneCallType callType)
+        {
+            if (string.IsNullOrWhiteSpace(sPhone))
+                return;
+            Log.d(TAG, "CallPhone(" + sPhone + ", " + callType + ")");
+            if (callType == Options.PhoneCallType.WindowsDialer)
+                DialerHelper.Call(sPhone);
         }
 
         /// <summary>
