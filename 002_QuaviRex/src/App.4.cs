@@ -506,7 +506,11 @@ namespace QuaviRex
                     if (string.IsNullOrEmpty(sPath) || !Directory.Exists(sPath))
                         return null;
                     foreach (string sFile in Directory.GetFiles(sPath, "*Resources.dll"))
-                        return sFile;
+                    {
+                        // "NordeRixResources.dll", not a satellite such as "X.Resources.dll".
+                        if (Path.GetFileNameWithoutExtension(sFile).IndexOf('.') < 0)
+                            return sFile;
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -1240,6 +1244,7 @@ namespace QuaviRex
         private SellazaPipeHelper PipeListenerSync = null;
         private SellazaPipeHelper PipeListenerOutlookAddin = null;
         private bool PipeListenerCancel = false;
+        private int PipeListenerGeneration = 0;
 
         /// <summary>
         /// The base pipe name both sides read from the app's registry key (made once, here or in
@@ -1315,6 +1320,7 @@ namespace QuaviRex
         public void StopPipeListener()
         {
             PipeListenerCancel = true;
+            PipeListenerGeneration++;
             foreach (SellazaPipeHelper pipe in new SellazaPipeHelper[] { PipeListenerSync, PipeListenerOutlookAddin })
             {
                 if (pipe == null)
@@ -1335,6 +1341,8 @@ namespace QuaviRex
 
         private void StartPipeListener(SellazaPipeHelper pipe, string sName)
         {
+            int iGeneration = PipeListenerGeneration;
+            Func<bool> stopped = () => PipeListenerCancel || iGeneration != PipeListenerGeneration;
             Thread thread = new Thread(() =>
             {
                 try
@@ -1344,21 +1352,28 @@ namespace QuaviRex
                         Log.d(TAG, "StartPipeListener() could not create " + sName);
                         return;
                     }
-                    while (!PipeListenerCancel)
+                    // The server end waits for each client; after a message the pipe is made
+                    // again for the next one (ReconnectPipes waits for it).
+                    bool bConnected = pipe.ConnectPipes();
+                    while (!stopped())
                     {
-                        if (!pipe.ConnectPipes(10000))
+                        if (!bConnected)
+                        {
+                            Thread.Sleep(1000);
+                            if (!stopped())
+                                bConnected = pipe.ReconnectPipes();
                             continue;
-                        if (PipeListenerCancel)
-                            break;
+                        }
                         SellazaPipeHelper.SellazaPipeParameters parameters = pipe.ReadFromPipe2();
-                        if (parameters != null)
+                        if (parameters != null && !stopped())
                             OnPipeMessage(pipe, parameters);
-                        pipe.ReconnectPipes(10000);
+                        if (!stopped())
+                            bConnected = pipe.ReconnectPipes();
                     }
                 }
                 catch (Exception ex)
                 {
-                    if (!PipeListenerCancel)
+                    if (!stopped())
                         Log.e(TAG, "StartPipeListener(" + sName + ")", ex);
                 }
             });
