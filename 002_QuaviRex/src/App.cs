@@ -415,6 +415,9 @@ namespace QuaviRex
             // Fire the alarms
             App.CurrentApp?.AlarmManager?.ScheduleNotifications(true, 5000);
 
+            // The version of the last run, read before the release notes below store this one.
+            long lVersionOfLastRun = Prefs.App.LastAppVersion;
+
             // Show release notes
             if (App.CurrentApp != null)
             {
@@ -450,7 +453,7 @@ namespace QuaviRex
                 DB.Users.UpdateRecord(CurrentUserID, fields);
             }
 
-            App.CurrentApp?.CheckIfUpdatedVersionSinceLastRun(Prefs.App.LastAppVersion);
+            App.CurrentApp?.CheckIfUpdatedVersionSinceLastRun(lVersionOfLastRun);
 
             App.CurrentApp?.LaunchSyncIfSetup();
 
