@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using QuaviRex.Extensions;
 using QuaviRex.Database;
 using QuaviRex.Helpers;
-using QuaviRex.Data;
 using QuaviRex.Controls;
 using QuaviRex.Dialogs;
 

@@ -1,6 +1,4 @@
 using QuaviRex.Assistant;
-using QuaviRex.Data;
-using QuaviRex.Data.ContactData;
 using QuaviRex.Pages.AddressBookPages;
 using QuaviRex.Properties;
 using QuaviRex.Widgets;

@@ -9,7 +9,6 @@ using QuaviRex.Prefs;
 using QuaviRex.Options;
 using QuaviRex.Controls;
 using QuaviRex.Helpers;
-using QuaviRex.Data;
 using QuaviRex.Extensions;
 using System.Runtime;
 

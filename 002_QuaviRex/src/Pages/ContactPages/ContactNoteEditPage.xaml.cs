@@ -5,12 +5,10 @@ using System.Windows.Controls;
 using System.Linq;
 
 using QuaviRex.Database;
-using QuaviRex.Data;
 using QuaviRex.Prefs;
 using QuaviRex.Controls;
 using QuaviRex.Helpers;
 using QuaviRex.Extensions;
-using QuaviRex.Data.RecordProcessor;
 using QuaviRex.Dialogs;
 
 namespace QuaviRex.Pages.ContactPages

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using QuaviRex.Controls;
-using QuaviRex.Data;
 using QuaviRex.Database;
 using QuaviRex.Dialogs;
 using QuaviRex.Search;

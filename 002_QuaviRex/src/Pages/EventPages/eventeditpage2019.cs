@@ -2,7 +2,6 @@ using DejaAccess;
 using QuaviRex.Collections;
 using QuaviRex.Controls;
 using QuaviRex.Helpers;
-using QuaviRex.Tables;
 using QuaviRex.Windows;
 using QuaviRex.Windows.Dialogs;
 using System;

@@ -292,7 +292,7 @@ namespace QuaviRex.Pages.ExpensePages
                     using(DataTable dt=App.DB.ExpenseCurrency.GetRecord(currencyID)) {
                         DataRow c=dt.Rows.Count>0?dt.Rows[0]:null;
                         if(c!=null) {
-                            amountPrecision=(long)c[(int)ExpenseCurrencyFieldID.AmountPrecision];
+                            amountPrecision=(long)c[ExpenseCurrency.Fields.COL_DIGITS];
                         }
                     }
                 }
@@ -311,7 +311,7 @@ namespace QuaviRex.Pages.ExpensePages
                         using(DataTable dt=App.DB.ExpenseCurrency.GetRecord(currencyID)) {
                             DataRow c=dt.Rows.Count>0?dt.Rows[0]:null;
                             if(c!=null) {
-                                amountPrecision=(long)c[(int)ExpenseCurrencyFieldID.AmountPrecision];
+                                amountPrecision=(long)c[ExpenseCurrency.Fields.COL_DIGITS];
                             }
                         }
                     }

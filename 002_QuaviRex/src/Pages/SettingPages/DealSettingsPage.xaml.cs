@@ -1,5 +1,4 @@
 using QuaviRex.Controls;
-using QuaviRex.Data;
 using QuaviRex.Helpers;
 using QuaviRex.Managers;
 using QuaviRex.Options;
