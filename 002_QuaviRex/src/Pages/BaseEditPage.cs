@@ -42,6 +42,8 @@ namespace QuaviRex.Pages
 
         private DataTable _RecordTable;
         private DataRow _Record;
+        private long _LoadedRecordID = -1;
+        private long _LoadedRecordCopiedID = -1;
         private bool _LoadingRecord;
         private SaveCancelMoreControl _SaveCancelMoreHooked;
 
@@ -231,12 +233,31 @@ namespace QuaviRex.Pages
             base.OnUnloaded();
         }
 
+        /// <summary>
+        /// New parameters for a loaded page (e.g. set by the dialog after loading) load the record
+        /// they name.
+        /// </summary>
+        protected override void OnParametersChanged()
+        {
+            base.OnParametersChanged();
+            if (IsRecordLoaded && (RecordID != _LoadedRecordID || RecordCopiedID != _LoadedRecordCopiedID))
+                LoadRecordData();
+        }
+
+        private void SaveCancelMore_MoreModeChanged(object sender, EventArgs e)
+        {
+            _MoreMode = SaveCancelMore.MoreMode;
+            OnMore();
+        }
+
         private void HookSaveCancelMore(bool bHook)
         {
+            System.ComponentModel.DependencyPropertyDescriptor dpdMoreMode = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(SaveCancelMoreBaseControl.MoreModeProperty, typeof(SaveCancelMoreBaseControl));
             if (_SaveCancelMoreHooked != null)
             {
                 _SaveCancelMoreHooked.OK -= SaveCancelMore_OK;
                 _SaveCancelMoreHooked.Cancel -= SaveCancelMore_Cancel;
+                dpdMoreMode.RemoveValueChanged(_SaveCancelMoreHooked, SaveCancelMore_MoreModeChanged);
                 _SaveCancelMoreHooked = null;
             }
             if (bHook && SaveCancelMore != null)
@@ -245,8 +266,7 @@ namespace QuaviRex.Pages
                 _SaveCancelMoreHooked.OK += SaveCancelMore_OK;
                 _SaveCancelMoreHooked.Cancel += SaveCancelMore_Cancel;
                 _SaveCancelMoreHooked.MoreMode = _MoreMode;
-                System.ComponentModel.DependencyPropertyDescriptor.FromProperty(SaveCancelMoreBaseControl.MoreModeProperty, typeof(SaveCancelMoreBaseControl))
-                    .AddValueChanged(_SaveCancelMoreHooked, (s, e) => OnMore());
+                dpdMoreMode.AddValueChanged(_SaveCancelMoreHooked, SaveCancelMore_MoreModeChanged);
             }
         }
 
@@ -264,6 +284,8 @@ namespace QuaviRex.Pages
                 IsChanged = false;
 
                 long lLoadID = RecordID;
+                _LoadedRecordID = RecordID;
+                _LoadedRecordCopiedID = RecordCopiedID;
                 if (IsCopiedRecord)
                     RecordID = RecordCopiedID;
                 DataTable table = LoadRecord();

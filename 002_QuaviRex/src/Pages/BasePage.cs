@@ -132,7 +132,9 @@ namespace QuaviRex.Pages
 
         protected BasePage()
         {
-            this.TaskSchedulerUI = TaskScheduler.Current;
+            // Continuations that touch the page run on the thread that made it (the UI thread).
+            this.TaskSchedulerUI = System.Threading.SynchronizationContext.Current != null
+                ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Default;
             this.Loaded += BasePage_Loaded;
             this.Unloaded += BasePage_Unloaded;
         }
@@ -546,6 +548,8 @@ namespace QuaviRex.Pages
         {
             bool bFirst = !_IsPageLoaded;
             _IsPageLoaded = true;
+            if (TaskSchedulerUI == TaskScheduler.Default && System.Threading.SynchronizationContext.Current != null)
+                TaskSchedulerUI = TaskScheduler.FromCurrentSynchronizationContext();
             if (bFirst || !_ParametersLoaded)
             {
                 LoadParameters();
