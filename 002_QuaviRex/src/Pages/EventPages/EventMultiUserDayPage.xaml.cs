@@ -417,7 +417,7 @@ namespace QuaviRex.Pages.EventPages
 
         private void UpdateFrame(Frame frame, string sUserID)
         {
-            PageParameters parameters = new PageParameters("dayWeekMode", (long)EventDayWeekPage.Mode.DayMultiUser);
+            PageParameters parameters = new PageParameters("dayWeekMode", (long)EventDayWeekPage.DayWeekMode.DayMultiUser);
             parameters[PARAMETER_USER_ID] = sUserID;
             parameters[PARAMETER_SHOW_TOP_BAR] = (long)0;
             if (IsFloating)
