@@ -322,7 +322,7 @@ namespace QuaviRex.Database
         /// The event row is looked up through its internal (expanded) instance, which holds that
         /// occurrence's times and record type.
         /// </summary>
-        public void CompleteEvent(long lEventID, long lInternalEventID, bool bComplete, string sCompletionCode = null)
+        public void CompleteEvent(long lEventID, long lInternalEventID, bool bComplete = true, string sCompletionCode = null)
         {
             DateTime    dtStartTime = DateTime.MinValue;
             DateTime    dtEndTime   = DateTime.MinValue;

@@ -1,5 +1,4 @@
 using QuaviRex.Controllers;
-using QuaviRex.DataAccess;
 using QuaviRex.Database;
 using QuaviRex.Dialogs;
 using System;
@@ -120,7 +119,7 @@ namespace QuaviRex.Pages.EventPages {
                 bool bSupported = false;
                 if (RecordInternalEvent != null)
                 {
-                    QuaviRex.Database.BaseTable.RecordType eType = (QuaviRex.Database.BaseTable.RecordType)((long)RecordInternalEvent[(int)QuaviRex.Database.InternalEvents.Fields.RECORD_TYPE]);
+                    QuaviRex.Database.BaseTable.RecordType eType = (QuaviRex.Database.BaseTable.RecordType)((long)RecordInternalEvent[QuaviRex.Database.InternalEvents.Fields.COL_RECORD_TYPE]);
                     bSupported = (eType != QuaviRex.Database.BaseTable.RecordType.Birthday
                         && eType != QuaviRex.Database.BaseTable.RecordType.Anniversary
                         && eType != QuaviRex.Database.BaseTable.RecordType.Holiday);
@@ -269,9 +268,9 @@ namespace QuaviRex.Pages.EventPages {
             // the row holds the first start, not the start of this occurrence.
             if (RecordInternalEvent != null) { // internal record in preference
                 if (IsRecordValid || !IsEventRecordSupported) {
-                    StartTimeMilliseconds = RecordInternalEvent.GetLong((int)Database.InternalEvents.Fields.START_TIME_UTC);
-                    EndTimeMilliseconds = RecordInternalEvent.GetLong((int)Database.InternalEvents.Fields.END_TIME_UTC);
-                    Allday = RecordInternalEvent.GetLong((int)Database.InternalEvents.Fields.ALL_DAY) == 1;
+                    StartTimeMilliseconds = RecordInternalEvent.GetLong(Database.InternalEvents.Fields.COL_START_TIME_UTC);
+                    EndTimeMilliseconds = RecordInternalEvent.GetLong(Database.InternalEvents.Fields.COL_END_TIME_UTC);
+                    Allday = RecordInternalEvent.GetLong(Database.InternalEvents.Fields.COL_ALL_DAY) == 1;
                 }
             }
         }

@@ -313,10 +313,10 @@ namespace QuaviRex.Pages.SettingPages
       {
         // Any other case, including turning it off or the product not supporting it, empties the
         // notes table and resets every contact's build mark to 0.
-        App.DB.ContactNotes.DeleteRecords();
+        App.DB.ContactNotes.DeleteAllRecords();
         Dictionary<string, object> updates = new Dictionary<string, object>();
         updates["lastNoteTableBuild"] = 0L;
-        App.DB.Contacts.UpdateRecords(updates: updates);
+        App.DB.Contacts.UpdateRecords(null, null, updates);
       }
     }
 
@@ -343,10 +343,10 @@ namespace QuaviRex.Pages.SettingPages
       // from an empty table.
       Task.Run(() =>
       {
-        App.DB.ContactNotes.DeleteRecords();
+        App.DB.ContactNotes.DeleteAllRecords();
         Dictionary<string, object> updates = new Dictionary<string, object>();
         updates["lastNoteTableBuild"] = 0L;
-        App.DB.Contacts.UpdateRecords(updates: updates);
+        App.DB.Contacts.UpdateRecords(null, null, updates);
 
         App.DB.UpdateContactNoteTable(progressCallback);
 

@@ -950,7 +950,7 @@ namespace QuaviRex.Pages.SettingPages
             String where = "rrule NOT NULL AND length(rrule)>0";
             // Every recurring event is loaded and its rule parsed here, so the cost grows with the
             // number of recurring events in the table.
-            using (DataTable records = App.DB.Events.GetRecords(where))
+            using (DataTable records = App.DB.Events.GetRecords(where, null))
             {
                 if (records != null && records.Rows.Count > 0)
                 {
