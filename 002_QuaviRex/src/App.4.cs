@@ -710,7 +710,11 @@ namespace QuaviRex
             Product.Initialize();
             Log.d(TAG, "StartApplication() build " + BuildNumber + ", library=" + IsLibrary + ", data=" + AppDataPath);
 
-            VerifyCreateDatabaseFolder();
+            // The prompts of a missing folder may end the process: not as a library in a host.
+            if (!IsLibrary)
+                VerifyCreateDatabaseFolder();
+            else
+                ValidateDirectory(AppDataPath);
             Log.InitializePath();
 
             if (InitializeDB(SettingEncryptionPassword))

@@ -349,7 +349,16 @@ namespace QuaviRex
                 if (!bDone)
                 {
                     Log.d(TAG, "ShowLoginPrompt() Failed to login, closing app");
-                    App.CurrentApp?.CloseApplication();
+                    // As a library the host program keeps running: only the database is closed.
+                    if (IsLibrary)
+                    {
+                        DB.CloseDatabase();
+                        DB = null;
+                    }
+                    else
+                    {
+                        App.CurrentApp?.CloseApplication();
+                    }
                 }
             }
             catch (Exception ex)
