@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using QuaviRex.Activation;
 using QuaviRex.Controls;
+using static QuaviRex.Controls.SaveCancelMoreBaseControl;
 using QuaviRex.Dialogs;
 using QuaviRex.Utilities;
 using QuaviRex.Messages;
