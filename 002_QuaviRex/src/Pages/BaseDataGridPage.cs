@@ -486,6 +486,9 @@ namespace QuaviRex.Pages
             if (_Wired == bWire)
                 return;
             _Wired = bWire;
+            SizeChanged -= BaseDataGridPage_SizeChanged;
+            if (bWire)
+                SizeChanged += BaseDataGridPage_SizeChanged;
             if (DataGridControl != null)
             {
                 DataGridControl.SelectionChanged -= DataGridControl_SelectionChanged;
@@ -521,6 +524,18 @@ namespace QuaviRex.Pages
         private void SearchControl_SearchTextChanged(object source, SearchListControl.SearchTextChangedArgs e)
         {
             SearchText = e.Text;
+        }
+
+        /// <summary>
+        /// A grid opened from a list that got wide enough swaps back to the list once the page is
+        /// narrower than a grid needs (the WidthDataGrid resource).
+        /// </summary>
+        private void BaseDataGridPage_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            if (!Parameters.GetBool(PARAMETER_GRID_LIST_SWAP_ON_SIZECHANGE, false) || NavigationUriListPage == null)
+                return;
+            if (TryFindResource("WidthDataGrid") is double dWidthGrid && e.PreviousSize.Width >= dWidthGrid && e.NewSize.Width < dWidthGrid)
+                OnGridListSwap(true, false);
         }
 
         private void ExpandShrinkControl_Shrink(object sender, RoutedEventArgs e)

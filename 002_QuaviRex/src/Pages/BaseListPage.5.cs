@@ -543,18 +543,16 @@ namespace QuaviRex.Pages
         }
 
         /// <summary>
-        /// Swaps between list and grid when the page gets wider than the swap width, if the page
-        /// was opened with that option.
+        /// A list opened from a grid that got too narrow swaps back to the grid once the page is
+        /// wider than a grid needs (the WidthDataGrid resource) again.
         /// </summary>
         protected virtual void OnSizeChanged(Size sizePrevious, Size sizeNew)
         {
             UpdateRightSidePercent();
-            if (Parameters.GetBool(PARAMETER_GRID_LIST_SWAP_ON_SIZECHANGE, false))
-            {
-                long lSwapSize = Parameters.GetLong(PARAMETER_GRID_LIST_SWAP_SIZE, 0);
-                if (lSwapSize > 0 && sizePrevious.Width > 0 && sizePrevious.Width <= lSwapSize && sizeNew.Width > lSwapSize)
-                    OnGridListSwap(true);
-            }
+            if (!Parameters.GetBool(PARAMETER_GRID_LIST_SWAP_ON_SIZECHANGE, false) || NavigationUriDataGridPage == null)
+                return;
+            if (TryFindResource("WidthDataGrid") is double dWidthGrid && sizePrevious.Width > 0 && sizePrevious.Width < dWidthGrid && sizeNew.Width >= dWidthGrid)
+                OnGridListSwap(true);
         }
 
         private void OnExpand()

@@ -55,7 +55,9 @@ namespace QuaviRex.Pages.TaskPages
 				switch (App.Prefs.Tasks.UIFormat)
 				{
 					case BasePrefs.UIFormatMode.Format2019:
-						size = TaskEditPage2019.DefaultSize;
+						// The 2019 layout has no size of its own (TaskEditPage2019.DefaultSize would be
+						// this property again): fixed width, height sized to content.
+						size = new Size(600, 0);
 						break;
 					case BasePrefs.UIFormatMode.Format2020:
 						size = TaskEditPage2020.DefaultSize;
