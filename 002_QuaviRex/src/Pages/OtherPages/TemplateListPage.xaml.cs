@@ -125,7 +125,7 @@ namespace QuaviRex.Pages.OtherPages
 					break;
 			}
 
-			// Only templates of the page's record type are listed; with RecordType.Null this
+			// Only templates of the page's record type are listed; with RecordType.Unknown this
 			// clause is skipped and every record type shows.
 			if (CurrentRecordType != BaseTable.RecordType.Unknown)
 			{
@@ -146,7 +146,7 @@ namespace QuaviRex.Pages.OtherPages
 			}
 			// Only single templates are listed, whatever the record type.
 			sFilter += "(" + Templates.Fields.TEMPLATE_TYPE + "=?)";
-			selectionArgs.Add(((long)Template.TemplateType.Single).ToString());
+			selectionArgs.Add(((long)Templates.TemplateType.GridSettings).ToString());
 
             AddSortFieldToFieldList(fields, SortDataField);
 

@@ -97,7 +97,7 @@ namespace QuaviRex.Pages.TemplatePages
             // Only templates of the record kind are listed; the matching argument is added to
             // sqlArgs in the same order as its placeholder.
             sqlSelection += Database.Templates.Fields.TEMPLATE_TYPE + "=?";
-            sqlArgs.Add(DOCUMENT_TEMPLATE_TYPE_RECORD.ToString());
+            sqlArgs.Add(((long)Database.Templates.TemplateType.RecordData).ToString());
 
             // If we're a picker, make sure we limit them to only certain record types if
             // that was specified
