@@ -922,13 +922,15 @@ namespace QuaviRex
             if (IsLibrary)
                 return;
 
-            if (MainWindow == null || MainWindowClosed)
+            // WPF makes the first window MainWindow, which may be a prompt shown before this
+            // one: the window of the program is kept apart.
+            if (AppMainWindow == null || MainWindowClosed)
             {
                 MainWindowClosed = false;
-                Window main = Product.IsLiveDeskCal ? (Window)new DialogLiveDeskCal() : new Pages.MainWindow();
-                main.Closed += (s, e) => { MainWindowClosed = true; };
-                MainWindow = main;
+                AppMainWindow = Product.IsLiveDeskCal ? (Window)new DialogLiveDeskCal() : new Pages.MainWindow();
+                AppMainWindow.Closed += (s, e) => { MainWindowClosed = true; };
             }
+            MainWindow = AppMainWindow;
 
             if (!MainWindow.IsVisible)
                 MainWindow.Show();
@@ -940,6 +942,7 @@ namespace QuaviRex
             if (mainWindow != null && window != AppWindow.None)
                 mainWindow.ShowAppWindow(window, lParam);
         }
+        private Window AppMainWindow = null;
         private bool MainWindowClosed = false;
 
         public void ChangeZoom(GeneralPrefs.DisplaySizeOption size)
