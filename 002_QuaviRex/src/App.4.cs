@@ -1146,8 +1146,9 @@ namespace QuaviRex
         #region Timers
 
         /// <summary>
-        /// Moves the open tasks of yesterday to today once a day, at the new-day time, when the
-        /// task settings ask for it.
+        /// With automatic rollover on, moves the open tasks (and the calls, as the settings say)
+        /// to today once a day at the new-day time (minutes after midnight), the way the Today
+        /// screen's rollover does; Prefs.Tasks.RolloverDate keeps the day done (yyyyMMdd).
         /// </summary>
         public static void StartRolloverTimer()
         {
@@ -1156,25 +1157,40 @@ namespace QuaviRex
                 RolloverTimer.Dispose();
                 RolloverTimer = null;
             }
-            if (Prefs == null)
+            if (Prefs == null || !Prefs.Tasks.RolloverAuto)
                 return;
 
             DateTime dtNow = DateTime.Now;
-            DateTime dtNext = dtNow.Date.AddDays(1);
-            long lDueMS = (long)(dtNext - dtNow).TotalMilliseconds + 1000;
+            DateTime dtToday = dtNow.Date.AddMinutes(Prefs.Tasks.RolloverTime);
+            long lToday = long.Parse(dtNow.ToString("yyyyMMdd"));
+            DateTime dtNext = (dtNow >= dtToday && Prefs.Tasks.RolloverDate != lToday) ? dtNow : (dtNow < dtToday ? dtToday : dtToday.AddDays(1));
+            long lDueMS = Math.Max(0, (long)(dtNext - dtNow).TotalMilliseconds);
+            Log.d(TAG, "StartRolloverTimer() next at " + dtNext);
+
             RolloverTimer = new System.Threading.Timer((state) =>
             {
-                Log.d(TAG, "RolloverTimer triggered");
                 Application app = Current;
-                if (app != null)
+                if (app == null)
+                    return;
+                app.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    app.Dispatcher.BeginInvoke(new Action(() =>
+                    try
                     {
-                        if (CurrentApp != null && CurrentApp.AlarmManager != null)
-                            CurrentApp.AlarmManager.ScheduleNotifications(true);
-                        StartRolloverTimer();
-                    }));
-                }
+                        if (DB != null && DB.IsOpen && Prefs != null && Prefs.Tasks.RolloverAuto)
+                        {
+                            Log.d(TAG, "RolloverTimer rolling over tasks");
+                            DB.RolloverTasks(QuaviRex.Database.Database.RolloverType.All, Prefs.Tasks.ClearAlarmOnRollover);
+                            if (Prefs.Events.RolloverCalls)
+                                DB.RolloverCalls(Prefs.Tasks.ClearAlarmOnRollover, Prefs.Events.RolloverCalls, Prefs.Tasks.RolloverCalls);
+                            Prefs.Tasks.RolloverDate = long.Parse(DateTime.Now.ToString("yyyyMMdd"));
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.e(TAG, "RolloverTimer", ex);
+                    }
+                    StartRolloverTimer();
+                }));
             }, null, lDueMS, Timeout.Infinite);
         }
 
