@@ -283,13 +283,16 @@ namespace QuaviRex.Pages
                 ChangedFields = new Dictionary<string, object>();
                 IsChanged = false;
 
-                long lLoadID = RecordID;
+                // A template page edits the template RecordID names; its fields come from the
+                // template's data on an empty row of the record table.
+                long lSaveID = RecordID;
+                long lTemplateID = IsTemplate ? RecordID : Parameters.GetLong("templateID", 0);
+                long lLoadID = IsTemplate ? 0 : (IsCopiedRecord ? RecordCopiedID : RecordID);
                 _LoadedRecordID = RecordID;
                 _LoadedRecordCopiedID = RecordCopiedID;
-                if (IsCopiedRecord)
-                    RecordID = RecordCopiedID;
-                DataTable table = LoadRecord();
                 RecordID = lLoadID;
+                DataTable table = LoadRecord();
+                RecordID = lSaveID;
 
                 if (table == null)
                 {
@@ -297,7 +300,7 @@ namespace QuaviRex.Pages
                     return;
                 }
                 DataRow row;
-                if (table.Rows.Count > 0 && !IsRecordNew)
+                if (table.Rows.Count > 0 && lLoadID != 0 && !IsCopiedRecord)
                 {
                     row = table.Rows[0];
                 }
@@ -334,9 +337,9 @@ namespace QuaviRex.Pages
                             ChangedFields[column.ColumnName] = row[column];
                     }
                 }
-                if (IsRecordNew)
+                if (IsRecordNew || IsTemplate)
                 {
-                    if (Parameters.Contains(PARAMETER_CREATE_COPY_TYPE) && Parameters.GetLong(PARAMETER_ID, 0) != 0)
+                    if (IsRecordNew && Parameters.Contains(PARAMETER_CREATE_COPY_TYPE) && Parameters.GetLong(PARAMETER_ID, 0) != 0)
                     {
                         Dictionary<string, object> converted = ConvertToRecordType(Parameters.GetLong(PARAMETER_ID, 0), (BaseTable.RecordType)Parameters.GetLong(PARAMETER_CREATE_COPY_TYPE, 0));
                         if (converted != null)
@@ -345,11 +348,17 @@ namespace QuaviRex.Pages
                                 SetField(entry.Key, entry.Value);
                         }
                     }
-                    InitializeDefaultValues();
-                    InitializeImportedFields();
-                    LoadTemplateData();
+                    if (IsRecordNew)
+                    {
+                        InitializeDefaultValues();
+                        InitializeImportedFields();
+                    }
+                    if (lTemplateID > 0)
+                        LoadTemplateData(lTemplateID);
                 }
                 LoadAttachments();
+                if (TemplateNameControl != null)
+                    TemplateNameControl.Visibility = IsTemplate ? Visibility.Visible : Visibility.Collapsed;
                 DataContext = table.DefaultView[0];
                 if (NoteFieldControl != null && !string.IsNullOrEmpty(NoteField))
                     NoteFieldControl.Text = GetFieldString(NoteField, "");
@@ -377,17 +386,17 @@ namespace QuaviRex.Pages
         }
 
         /// <summary>
-        /// A new record made from a template takes the template's stored fields.
+        /// A new record made from a template (or the template being edited) takes the template's
+        /// stored fields; they count as changed, so saving keeps all of them.
         /// </summary>
-        private void LoadTemplateData()
+        private void LoadTemplateData(long lTemplateID)
         {
-            long lTemplateID = Parameters.GetLong("templateID", 0);
-            if (lTemplateID <= 0)
-                return;
             using (DataTable table = App.DB.Templates.GetRecord(lTemplateID))
             {
                 if (table == null || table.Rows.Count == 0)
                     return;
+                if (IsTemplate && TemplateNameControl != null)
+                    TemplateNameControl.Text = table.Rows[0][Templates.Fields.NAME] as string;
                 string sData = table.Rows[0][Templates.Fields.DATA] as string;
                 if (string.IsNullOrWhiteSpace(sData))
                     return;
@@ -570,6 +579,47 @@ namespace QuaviRex.Pages
         }
         #endregion
 
+        #region Top bar
+        protected override void AddTopBarOptions(Helpers.TopBarHelper topBarHelper)
+        {
+            base.AddTopBarOptions(topBarHelper);
+            if (IsUserReadOnly)
+                return;
+            topBarHelper.Add(Helpers.TopBarHelper.TOPBAR_ID_SAVE);
+            if (!IsRecordNew && !IsTemplate)
+                topBarHelper.Add(Helpers.TopBarHelper.TOPBAR_ID_DELETE);
+        }
+
+        protected override void OnTopBarOption(TopBarOption item)
+        {
+            base.OnTopBarOption(item);
+            if (item == null)
+                return;
+            switch (item.ID)
+            {
+                case Helpers.TopBarHelper.TOPBAR_ID_SAVE:
+                    SaveCancelMore_OK(this, new RoutedEventArgs());
+                    break;
+                case Helpers.TopBarHelper.TOPBAR_ID_DELETE:
+                    OnDelete();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Asks, then deletes the record and closes the page.
+        /// </summary>
+        private void OnDelete()
+        {
+            if (IsRecordNew || IsUserReadOnly)
+                return;
+            if (DialogPrompt.Show(ParentWindow, GetDeleteConfirmationMessage(RecordID), PageDisplayName, DialogPrompt.PromptType.YesNo) != DialogPrompt.PromptResult.Yes)
+                return;
+            DeleteRecord();
+            CloseParent(true);
+        }
+        #endregion
+
         #region Saving
         /// <summary>
         /// Saves without asking, e.g. before a child page needs the record's id.
@@ -655,7 +705,7 @@ namespace QuaviRex.Pages
         {
             AttachmentList.Clear();
             long lID = IsCopiedRecord ? RecordCopiedID : RecordID;
-            if (lID == 0 || App.DB.Attachments == null)
+            if (lID == 0 || IsTemplate || App.DB.Attachments == null)
                 return;
             using (DataTable table = App.DB.Attachments.GetRecords(Attachments.Fields.RECORD_TYPE + "=? AND " + Attachments.Fields.RECORDID + "=?",
                 new string[] { ((long)PageRecordType).ToString(), lID.ToString() }, null))

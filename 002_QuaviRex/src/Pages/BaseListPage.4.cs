@@ -312,10 +312,6 @@ namespace QuaviRex.Pages
             SearchingFieldText = option != null ? App.GetString("SearchingField", option.Name) : null;
         }
 
-        protected virtual void OnLoadedUriChanged()
-        {
-        }
-
         public virtual string MRUSearch { get; set; }
 
         public virtual long ListViewWidthPercent { get; set; }

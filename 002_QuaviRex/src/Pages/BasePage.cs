@@ -433,7 +433,25 @@ namespace QuaviRex.Pages
             }
         }
 
-        public Uri LoadedUri { get; set; }
+        /// <summary>
+        /// The address the page was loaded from (its query names options, e.g. "?tracking=1").
+        /// </summary>
+        public Uri LoadedUri
+        {
+            get { return _LoadedUri; }
+            set
+            {
+                if (Equals(_LoadedUri, value))
+                    return;
+                _LoadedUri = value;
+                OnLoadedUriChanged();
+            }
+        }
+        private Uri _LoadedUri;
+
+        protected virtual void OnLoadedUriChanged()
+        {
+        }
         public Guid FloatingID { get; set; } = Guid.Empty;
         public Size ExtraSizeForCenter { get; set; } = new Size(0, 0);
         public BaseTable.RecordType PageRecordType { get; set; }
