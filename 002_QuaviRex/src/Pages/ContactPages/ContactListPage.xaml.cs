@@ -79,9 +79,10 @@ namespace QuaviRex.Pages.ContactPages
 
 		private bool IsUriFlagSet(string sName)
 		{
-			if (LoadedUri == null)
+			Uri uri = LoadedUri ?? NavigationService?.CurrentSource;
+			if (uri == null)
 				return false;
-			string sUri = LoadedUri.OriginalString;
+			string sUri = uri.OriginalString;
 			int iQuery = sUri.IndexOf('?');
 			if (iQuery < 0)
 				return false;

@@ -185,6 +185,9 @@ namespace QuaviRex.Pages.EventPages
         #region Loading
         protected override void OnLoaded()
         {
+            // Opened by URI alone, the page takes its mode from the URI.
+            if (Parameters == null || !Parameters.Contains("dayWeekMode"))
+                ViewMode = ModeFromUri(LoadedUri ?? NavigationService?.CurrentSource);
             if (ViewMode != DayWeekMode.DayMultiUser)
             {
                 CategoryFilterList = CategoryFilterPrefToList(Prefs.Events.CategoryFilter, "*", "-");
@@ -214,8 +217,9 @@ namespace QuaviRex.Pages.EventPages
             {
                 DayWeekControl.Visibility = Visibility.Collapsed;
                 FrameWeekGrid.Visibility = Visibility.Visible;
+                // The week grid takes its week from a start time.
                 PageParameters parameters = new PageParameters();
-                parameters[PARAMETER_DATE] = BaseTable.ToDateTime(DateRangeStart, true);
+                parameters[PARAMETER_STARTTIME] = BaseTable.ToDateTime(DateRangeStart, true);
                 if (FrameWeekGrid.Content == null)
                     FrameWeekGrid.Navigate(EventWeekGridPage.NAVIGATE_URI, parameters);
                 else if (FrameWeekGrid.Content is EventWeekGridPage weekGrid)
