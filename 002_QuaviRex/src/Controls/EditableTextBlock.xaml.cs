@@ -4,13 +4,14 @@ using System.Windows.Controls;
 namespace QuaviRex.Controls
 {
     /// <summary>
-    /// The note field of the view pages: the text of TextView, edited in place; a change is handed
-    /// back through the TextView binding when the box loses focus. Pages with HTML notes show
+    /// The note field of the view pages: shows the text of TextView read-only, since it may be a
+    /// shortened form of the note and must not be stored back. The pages change the note through
+    /// TextBoxControl (date stamps) and store it themselves. Pages with HTML notes show
     /// RichTextBoxControl instead of TextBoxControl.
     /// </summary>
     public partial class EditableTextBlock : UserControl
     {
-        public static readonly DependencyProperty TextViewProperty = DependencyProperty.Register("TextView", typeof(string), typeof(EditableTextBlock), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public static readonly DependencyProperty TextViewProperty = DependencyProperty.Register("TextView", typeof(string), typeof(EditableTextBlock), new PropertyMetadata(null));
         public string TextView
         {
             get { return (string)GetValue(TextViewProperty); }
