@@ -446,14 +446,24 @@ namespace QuaviRex
         }
 
         public static string AttachmentPath { get { return Path.Combine(AppDataPath, "Attachments"); } }
-        public static string DeletedAttachmentPath { get { return Path.Combine(AttachmentPath, "Deleted"); } }
+        public static string DeletedAttachmentPath { get { return Path.Combine(AppDataPath, "Deleted Attachments"); } }
         public static string ContactPictureFolderName { get { return "Contact Pictures"; } }
         public static string ContactPicturePath { get { return Path.Combine(AppDataPath, ContactPictureFolderName); } }
         public static string LocationPicturePath { get { return Path.Combine(AppDataPath, "Location Pictures"); } }
         public static string DefaultBackupPath { get { return Path.Combine(AppDataPath, "Backups"); } }
         public static string BackgroundPicturePath { get { return Path.Combine(AppDataPath, "Backgrounds"); } }
         public static string DownloadedUpdatesPath { get { return Path.Combine(AppDataPath, "Updates"); } }
-        public static string TemplatesPath { get { return Path.Combine(AppDataPath, "Templates"); } }
+        /// <summary>
+        /// The document templates folder chosen in the settings, else the one in the data folder.
+        /// </summary>
+        public static string TemplatesPath
+        {
+            get
+            {
+                string sFolder = Prefs != null ? Prefs.Templates.TemplatesPath : null;
+                return string.IsNullOrWhiteSpace(sFolder) ? Path.Combine(AppDataPath, "Templates") : sFolder;
+            }
+        }
         public static string ReportPath { get { return Path.Combine(AppDataPath, "Reports"); } }
         public static string ReportAppPath { get { return Path.Combine(AppPath, "Reports"); } }
         public static string PreferencesPath { get { return Path.Combine(AppDataPath, "Preferences"); } }
@@ -475,7 +485,8 @@ namespace QuaviRex
         }
 
         /// <summary>
-        /// The picture shown behind the lists; stored as a file name inside BackgroundPicturePath.
+        /// The picture shown behind the lists: stored as a file name when it sits in
+        /// BackgroundPicturePath, else as the full path of a picture used in place.
         /// </summary>
         public static string BackgroundPictureFile
         {
@@ -484,12 +495,16 @@ namespace QuaviRex
                 string sFile = Prefs != null ? Prefs.App.BackgroundCurrentFile : null;
                 if (string.IsNullOrWhiteSpace(sFile))
                     return null;
-                return Path.Combine(BackgroundPicturePath, Path.GetFileName(sFile));
+                return Path.IsPathRooted(sFile) ? sFile : Path.Combine(BackgroundPicturePath, sFile);
             }
             set
             {
-                if (Prefs != null)
-                    Prefs.App.BackgroundCurrentFile = string.IsNullOrWhiteSpace(value) ? null : Path.GetFileName(value);
+                if (Prefs == null)
+                    return;
+                string sFile = value;
+                if (!string.IsNullOrWhiteSpace(sFile) && string.Equals(Path.GetDirectoryName(Path.GetFullPath(sFile)).TrimEnd('\\'), Path.GetFullPath(BackgroundPicturePath).TrimEnd('\\'), StringComparison.InvariantCultureIgnoreCase))
+                    sFile = Path.GetFileName(sFile);
+                Prefs.App.BackgroundCurrentFile = string.IsNullOrWhiteSpace(sFile) ? null : sFile;
             }
         }
 
