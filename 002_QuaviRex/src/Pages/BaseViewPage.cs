@@ -388,7 +388,7 @@ namespace QuaviRex.Pages
         /// </summary>
         protected void ResetStringLimitConverter(string sResourceName)
         {
-            if (TryFindResource(sResourceName) is StringLimitConverter converter)
+            if (TryFindResource(sResourceName) is Converters.StringLimitConverter converter)
                 converter.IsEnabled = true;
         }
 
