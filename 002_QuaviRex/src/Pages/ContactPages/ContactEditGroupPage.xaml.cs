@@ -1,6 +1,5 @@
 using QuaviRex.Database;
 using QuaviRex.Dialogs;
-using QuaviRex.Tasks;
 using System;
 using System.Data;
 using System.Windows;
