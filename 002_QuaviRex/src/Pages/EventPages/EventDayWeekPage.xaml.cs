@@ -125,6 +125,8 @@ namespace QuaviRex.Pages.EventPages
             get { return _Records == null ? 0 : _Records.Rows.Count; }
         }
 
+        private bool _Shown;
+
         protected override void LoadParameters()
         {
             base.LoadParameters();
@@ -132,7 +134,7 @@ namespace QuaviRex.Pages.EventPages
             if (p.Contains("dayWeekMode"))
                 ViewMode = (DayWeekMode)p.GetLong("dayWeekMode", 0);
             else
-                ViewMode = ModeFromUri(LoadedUri);
+                ViewMode = ModeFromUri(LoadedUri ?? NavigationService?.CurrentSource);
             _DaysShownParameter = (int)p.GetLong(PARAMETER_DAYS_SHOWN, 0);
             if (p.Contains(PARAMETER_DATE) && p.GetLong(PARAMETER_DATE, 0) != 0)
                 _CurrentDate = BaseTable.ToDateTime(p.GetLong(PARAMETER_DATE, 0)).ToLocalTime().Date;
@@ -140,7 +142,8 @@ namespace QuaviRex.Pages.EventPages
                 _CurrentDate = BaseTable.ToDateTime(p.GetLong(PARAMETER_STARTTIME, 0)).ToLocalTime().Date;
             if (ViewMode == DayWeekMode.DayMultiUser && p.Contains(PARAMETER_USER_ID))
                 _UserFilterIds = BaseTable.NormalizeList(p.GetString(PARAMETER_USER_ID, null));
-            if (IsLoaded)
+            // New parameters of a page already shown (a frame reused) show at once.
+            if (_Shown)
                 RefreshList();
         }
 
@@ -199,6 +202,7 @@ namespace QuaviRex.Pages.EventPages
             CategoryFilterButtonControl.Click -= CategoryFilterButton_Click;
             CategoryFilterButtonControl.Click += CategoryFilterButton_Click;
             RefreshList();
+            _Shown = true;
             // The day opens at the hour the working day starts.
             DayWeekControl.ScrollToHour(Prefs.Events.StartOfDayHour);
         }

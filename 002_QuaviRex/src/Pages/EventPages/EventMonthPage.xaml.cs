@@ -91,6 +91,8 @@ namespace QuaviRex.Pages.EventPages
             }
         }
 
+        private bool _Shown;
+
         protected override void LoadParameters()
         {
             base.LoadParameters();
@@ -99,7 +101,8 @@ namespace QuaviRex.Pages.EventPages
                 _SelectedDay = BaseTable.ToDateTime(Parameters.GetLong(PARAMETER_DATE, 0)).ToLocalTime().Date;
                 _Month = new DateTime(_SelectedDay.Year, _SelectedDay.Month, 1, 0, 0, 0, DateTimeKind.Local);
             }
-            if (IsLoaded)
+            // New parameters of a page already shown (a frame reused) show at once.
+            if (_Shown)
                 RefreshList();
         }
 
@@ -112,6 +115,7 @@ namespace QuaviRex.Pages.EventPages
             CategoryFilterButtonControl.Click -= CategoryFilterButton_Click;
             CategoryFilterButtonControl.Click += CategoryFilterButton_Click;
             RefreshList();
+            _Shown = true;
         }
 
         protected override void OnUnloaded()

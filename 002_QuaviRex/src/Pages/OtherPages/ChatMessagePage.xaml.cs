@@ -53,11 +53,14 @@ namespace QuaviRex.Pages.OtherPages
             dialog.Show();
         }
 
+        private bool _Shown;
+
         protected override void LoadParameters()
         {
             base.LoadParameters();
             ConversationID = Parameters.GetLong(PARAMETER_ID, 0);
-            if (IsLoaded)
+            // New parameters of a page already shown (a frame reused) show at once.
+            if (_Shown)
                 LoadMessages();
         }
 
@@ -65,6 +68,7 @@ namespace QuaviRex.Pages.OtherPages
         {
             base.OnLoaded();
             LoadMessages();
+            _Shown = true;
             TextBoxMessage.Focus();
         }
 
