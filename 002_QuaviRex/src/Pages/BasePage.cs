@@ -697,12 +697,13 @@ namespace QuaviRex.Pages
         }
 
         /// <summary>
-        /// Restores state kept by the navigation cache: the page is shown again with new parameters.
+        /// Takes back the state the navigation bar kept over a refresh: kept parameters are
+        /// merged into the page's own.
         /// </summary>
-        public void LoadFrameState(bool bSaveState)
+        public void LoadFrameState(object saveState)
         {
-            if (bSaveState)
-                LoadingFromCache = true;
+            if (saveState is PageParameters parameters)
+                Parameters.Add(parameters, false);
         }
 
         /// <summary>
