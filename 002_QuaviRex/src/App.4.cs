@@ -796,9 +796,33 @@ namespace QuaviRex
                 StartRolloverTimer();
             }
             TouchEncryptionTimeout(true);
+            RegisterUserActivityHandlers();
 
             OnDatabaseChanged();
             StartupCompleted?.Invoke(this, EventArgs.Empty);
+        }
+
+        private static bool UserActivityHandlersRegistered = false;
+
+        /// <summary>
+        /// A key or a click in any window of the program counts as activity: it pushes back the
+        /// relock of an encrypted database and the hiding of private records.
+        /// </summary>
+        private void RegisterUserActivityHandlers()
+        {
+            if (UserActivityHandlersRegistered)
+                return;
+            UserActivityHandlersRegistered = true;
+            EventManager.RegisterClassHandler(typeof(Window), UIElement.PreviewKeyDownEvent, new System.Windows.Input.KeyEventHandler((s, e) => OnUserActivity()), true);
+            EventManager.RegisterClassHandler(typeof(Window), UIElement.PreviewMouseDownEvent, new System.Windows.Input.MouseButtonEventHandler((s, e) => OnUserActivity()), true);
+        }
+
+        private void OnUserActivity()
+        {
+            if (DB == null || !DB.IsOpen || Prefs == null)
+                return;
+            TouchEncryptionTimeout();
+            TouchPrivacyTimeout();
         }
 
         /// <summary>
