@@ -111,6 +111,8 @@ namespace QuaviRex.Pages.ContactPages
 
 			MiniViewTitle = App.GetString("Contacts");
 			PrivateField = Contacts.Fields.PRIVATE;
+			// While private records are masked, they show the masked template.
+			PrivateDataTemplteSelector = new MaskPrivateDataTemplateSelector() { DefaultTemplate = (DataTemplate)FindResource("ListItemTemplate"), PrivateTemplate = (DataTemplate)FindResource("ListItemTemplatePrivate"), PrivateField = Contacts.Fields.PRIVATE };
 			PageRecordType = BaseTable.RecordType.Contact;
 			GroupFilterSupported = true;
 			AddDBTableMonitor(Contacts.TABLE_NAME);

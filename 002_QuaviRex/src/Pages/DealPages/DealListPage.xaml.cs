@@ -74,6 +74,8 @@ namespace QuaviRex.Pages.DealPages
 
 			MiniViewTitle = App.GetString("Deals");
 			PrivateField = Deals.Fields.PRIVATE;
+			// While private records are masked, they show the masked template.
+			PrivateDataTemplteSelector = new MaskPrivateDataTemplateSelector() { DefaultTemplate = (DataTemplate)FindResource("ListItemTemplate"), PrivateTemplate = (DataTemplate)FindResource("ListItemTemplatePrivate"), PrivateField = Deals.Fields.PRIVATE };
 			PageRecordType = BaseTable.RecordType.Deal;
 			AddDBTableMonitor(Deals.TABLE_NAME);
 		}

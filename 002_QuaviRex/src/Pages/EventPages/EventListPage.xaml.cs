@@ -106,6 +106,8 @@ namespace QuaviRex.Pages.EventPages
 
 			MiniViewTitle = App.GetString("Calendar");
 			PrivateField = InternalEvents.Fields.PRIVATE;
+			// While private records are masked, they show the masked template.
+			PrivateDataTemplteSelector = new MaskPrivateDataTemplateSelector() { DefaultTemplate = (DataTemplate)FindResource("ListItemTemplate"), PrivateTemplate = (DataTemplate)FindResource("ListItemTemplatePrivate"), PrivateField = InternalEvents.Fields.PRIVATE };
 			PageRecordType = BaseTable.RecordType.Event;
 			AddDBTableMonitor(Events.TABLE_NAME);
 			AddDBTableMonitor(InternalEvents.TABLE_NAME);

@@ -74,6 +74,8 @@ namespace QuaviRex.Pages.TaskPages
 
 			MiniViewTitle = App.GetString("Tasks");
 			PrivateField = Tasks.Fields.PRIVATE;
+			// While private records are masked, they show the masked template.
+			PrivateDataTemplteSelector = new MaskPrivateDataTemplateSelector() { DefaultTemplate = (DataTemplate)FindResource("ListItemTemplate"), PrivateTemplate = (DataTemplate)FindResource("ListItemTemplatePrivate"), PrivateField = Tasks.Fields.PRIVATE };
 			PageRecordType = BaseTable.RecordType.Task;
 			AddDBTableMonitor(Tasks.TABLE_NAME);
 		}
