@@ -430,6 +430,8 @@ namespace QuaviRex.Pages
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_IMPORT);
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_EXPORT);
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_REPORT);
+                if (!IsUserReadOnly)
+                    topBarHelper.Add(TopBarHelper.TOPBAR_ID_RESTORE_DELETED);
             }
             if (NavigationUriListPage != null && !IsPicker && !IsFloating)
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_SWAP_TO_LIST);

@@ -318,6 +318,8 @@ namespace QuaviRex.Pages
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_SWAP_TO_GRID);
             if (!IsPicker && !IsFloating)
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_REPORT);
+            if (!IsPicker && !IsFloating && !IsUserReadOnly)
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_RESTORE_DELETED);
             if (IsPicker && IsPickerMultiSelect)
             {
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_SELECT_ALL);

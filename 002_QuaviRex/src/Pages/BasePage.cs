@@ -284,6 +284,9 @@ namespace QuaviRex.Pages
                 case TopBarHelper.TOPBAR_ID_REPORT:
                     OnReport();
                     break;
+                case TopBarHelper.TOPBAR_ID_RESTORE_DELETED:
+                    OnRestoreDeleted();
+                    break;
                 case TopBarHelper.TOPBAR_ID_BACK:
                     GoBackActionHistory();
                     break;
@@ -322,8 +325,27 @@ namespace QuaviRex.Pages
         {
         }
 
+        /// <summary>
+        /// Asks how far back (and whose) deleted records to bring back, then restores them.
+        /// </summary>
         protected virtual void OnRestoreDeleted()
         {
+            if (IsUserReadOnly)
+            {
+                DialogPrompt.Show(App.GetString("InsufficientUserPermission"), DialogPrompt.PromptType.OK);
+                return;
+            }
+            DialogRestoreDeletes dlg = new DialogRestoreDeletes();
+            if (ParentWindow != null)
+                dlg.Owner = ParentWindow;
+            if (App.CurrentUserID > 0)
+                dlg.ShowUsers = true;
+            dlg.ShowRecordType = false;
+            dlg.OwnerID = App.CurrentUserID;
+            dlg.RecordTypeValue = PageRecordType;
+            dlg.ShowDialog();
+            if (dlg.Result)
+                OnRestoreDeleted(dlg.DateSelected, dlg.OwnerID, dlg.IncludeUnassigned);
         }
 
         /// <summary>
