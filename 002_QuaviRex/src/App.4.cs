@@ -907,6 +907,11 @@ namespace QuaviRex
             ChangeZoom(Prefs.General.DisplaySize);
             LoadLanguage();
 
+            // Private records start masked or hidden as the privacy settings say (as when the
+            // settings page is left).
+            MaskPrivateActive = Prefs.Privacy.MaskPrivate;
+            HidePrivateActive = Prefs.Privacy.HidePrivate;
+
             if (AlarmManager == null)
                 AlarmManager = new AlarmHelper();
         }
