@@ -19,7 +19,7 @@ namespace QuaviRex.Pages.LiveDeskCal
     {
         private const string TAG = "LiveDeskCalMainPage";
 
-        public static readonly Uri NAVIGATE_URI = new Uri("/Pages/LiveDeskCalPages/LiveDeskCalMainPage.xaml", UriKind.Relative);
+        public static readonly Uri NAVIGATE_URI = new Uri("/Pages/LiveDeskCal/LiveDeskCalMainPage.xaml", UriKind.Relative);
 
         protected override Uri SelfUri { get { return NAVIGATE_URI; } }
 
