@@ -44,7 +44,6 @@ namespace QuaviRex.Pages.ContactPages
             TabItemAddress.Header = App.GetString("Addresses");
             TabItemCustomFields.Header = App.GetString("CustomFields");
             TabItemNote.Header = App.GetString("Note");
-            TabItemCustomFields.Visibility = Product.IsUser10_20Supported || App.DB.Userfields.GetRecordCount() > 0 ? Visibility.Visible : Visibility.Collapsed;
         }
 
         #region Tabs
