@@ -505,7 +505,7 @@ namespace QuaviRex.Controls
 				// The current IDs are passed on so the picker can show them as already selected.
 				if (!String.IsNullOrEmpty(contactIDString))
 				{
-					pParams.Add("selectedIds", contactIDString);
+					pParams.Add(BasePage.PARAMETER_SELECTED_IDS, contactIDString);
 				}
 
 				Uri pPickerUri = ContactListPage.NAVIGATE_URI;
