@@ -432,6 +432,8 @@ namespace QuaviRex.Pages
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_REPORT);
                 if (!IsUserReadOnly)
                     topBarHelper.Add(TopBarHelper.TOPBAR_ID_RESTORE_DELETED);
+                if (Prefs.App.MultiUserEnabled && !string.IsNullOrEmpty(UserField))
+                    topBarHelper.Add(TopBarHelper.TOPBAR_ID_USER_FILTER);
             }
             if (NavigationUriListPage != null && !IsPicker && !IsFloating)
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_SWAP_TO_LIST);

@@ -320,6 +320,8 @@ namespace QuaviRex.Pages
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_REPORT);
             if (!IsPicker && !IsFloating && !IsUserReadOnly)
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_RESTORE_DELETED);
+            if (Prefs.App.MultiUserEnabled && !string.IsNullOrEmpty(UserField) && !IsPicker)
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_USER_FILTER);
             if (IsPicker && IsPickerMultiSelect)
             {
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_SELECT_ALL);

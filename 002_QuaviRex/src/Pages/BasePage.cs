@@ -287,6 +287,11 @@ namespace QuaviRex.Pages
                 case TopBarHelper.TOPBAR_ID_RESTORE_DELETED:
                     OnRestoreDeleted();
                     break;
+                case TopBarHelper.TOPBAR_ID_USER_FILTER:
+                    string sSelected;
+                    if (UserPages.UserListPage.ShowPickerDialog(ParentWindow, UserFilterIds, out sSelected, true))
+                        UserFilterIds = sSelected;
+                    break;
                 case TopBarHelper.TOPBAR_ID_BACK:
                     GoBackActionHistory();
                     break;
