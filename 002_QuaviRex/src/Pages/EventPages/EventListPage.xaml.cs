@@ -116,6 +116,21 @@ namespace QuaviRex.Pages.EventPages
 		protected override void LoadParameters()
 		{
 			base.LoadParameters();
+			ReadDayParameters();
+		}
+
+		/// <summary>
+		/// A week grid hands its records over as soon as it has set the parameters, before the
+		/// page is shown, so the day is taken from them at once.
+		/// </summary>
+		protected override void OnParametersChanged()
+		{
+			base.OnParametersChanged();
+			ReadDayParameters();
+		}
+
+		private void ReadDayParameters()
+		{
 			IsOnWeekGrid = Parameters.GetBool(PARAMETER_EVENTLIST_ON_WEEKGRIDVIEW, false);
 			if (Parameters.Contains(PARAMETER_DATE) && Parameters.GetLong(PARAMETER_DATE, 0) != 0)
 				ListDate = BaseTable.ToDateTime(Parameters.GetLong(PARAMETER_DATE, 0)).ToLocalTime();
