@@ -299,9 +299,6 @@ namespace QuaviRex.Pages
                 RefreshList();
         }
 
-        protected virtual void SetOwnersForRecord(long lID, List<long> listOwnerIds)
-        {
-        }
 
         protected virtual void UpdateSearchingFieldText()
         {

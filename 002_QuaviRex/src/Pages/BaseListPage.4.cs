@@ -90,9 +90,6 @@ namespace QuaviRex.Pages
         {
         }
 
-        protected virtual void SetOwnersForRecord(long lID, List<long> listOwnerIds)
-        {
-        }
         #endregion
 
         #region Record actions

@@ -49,6 +49,12 @@ namespace QuaviRex.Pages
         protected bool IsListReady { get { return IsLoaded && _ListLoadedOnce; } }
 
         public string PrivateField { get; set; }
+
+        private ICommand _SetOwnersCommand;
+        public ICommand SetOwnersCommand
+        {
+            get { return _SetOwnersCommand ?? (_SetOwnersCommand = new FunctionCommand(() => { OnSetOwners(); })); }
+        }
         public bool RefreshingList { get; private set; }
         public bool IsMiniMode { get; set; }
         public bool IsDashboard { get; set; }

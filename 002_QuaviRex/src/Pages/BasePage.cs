@@ -435,6 +435,49 @@ namespace QuaviRex.Pages
             return new List<long>();
         }
 
+        /// <summary>
+        /// Stores the owners of a record (the first is its main owner).
+        /// </summary>
+        protected virtual void SetOwnersForRecord(long lID, List<long> listOwnerIds)
+        {
+        }
+
+        /// <summary>
+        /// Lets the user pick the owners of the selected records: owners all of them share start
+        /// picked, owners only some have start "some". Each record keeps its own "some" owners that
+        /// stay so; a record left without owners is unassigned.
+        /// </summary>
+        protected void OnSetOwners()
+        {
+            List<long> listIds = GetSelectedRecords();
+            if (listIds == null || listIds.Count == 0)
+                return;
+            if (IsUserReadOnly)
+            {
+                DialogPrompt.Show(App.GetString("InsufficientUserPermission"), DialogPrompt.PromptType.OK);
+                return;
+            }
+            Dictionary<long, List<long>> owners = new Dictionary<long, List<long>>();
+            foreach (long lID in listIds)
+                owners[lID] = GetOwnerIdsForRecord(lID) ?? new List<long>();
+            List<long> listAll = owners.Values.SelectMany(l => l).Distinct().ToList();
+            List<long> listCommon = listAll.Where(u => owners.Values.All(l => l.Contains(u))).ToList();
+            List<long> listSome = listAll.Except(listCommon).ToList();
+            string sSelected, sAmbiguous;
+            if (!UserPages.UserListPage.ShowPickerDialog(ParentWindow, string.Join(";", listCommon), out sSelected, true, string.Join(";", listSome), out sAmbiguous))
+                return;
+            List<long> listSelected = BaseTable.ToList<long>(sSelected) ?? new List<long>();
+            List<long> listAmbiguous = BaseTable.ToList<long>(sAmbiguous) ?? new List<long>();
+            foreach (long lID in listIds)
+            {
+                List<long> listNew = new List<long>(listSelected);
+                listNew.AddRange(listAmbiguous.Where(u => owners[lID].Contains(u) && !listNew.Contains(u)));
+                if (listNew.Count == 0)
+                    listNew.Add(Constants.UNASSIGNED_ID);
+                SetOwnersForRecord(lID, listNew);
+            }
+        }
+
         protected virtual void Window_ShowTitlebarChanged(object source, SourceChord.FluentWPF.AcrylicWindow.ShowTitlebarChangedChangedArgs e)
         {
         }
