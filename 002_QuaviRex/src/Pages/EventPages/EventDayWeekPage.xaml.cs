@@ -316,6 +316,66 @@ namespace QuaviRex.Pages.EventPages
         }
         #endregion
 
+        #region Top bar
+        protected override void AddTopBarOptions(TopBarHelper topBarHelper)
+        {
+            base.AddTopBarOptions(topBarHelper);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD);
+            if (ViewMode == DayWeekMode.DayMultiUser)
+                return;
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_SEARCH);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_TODAY);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_TASKS);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_REPORT);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_RESTORE_DELETED);
+            if (Product.IsMultiUserSupported && Prefs.App.MultiUserEnabled)
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_USER_FILTER);
+        }
+
+        protected override void OnTopBarOption(TopBarOption item)
+        {
+            base.OnTopBarOption(item);
+            if (item == null)
+                return;
+            switch (item.ID)
+            {
+                case TopBarHelper.TOPBAR_ID_ADD:
+                    OnAddRecord();
+                    break;
+                case TopBarHelper.TOPBAR_ID_SEARCH:
+                    OnSearch();
+                    break;
+                case TopBarHelper.TOPBAR_ID_TODAY:
+                    ChangeDate(DateTime.Today);
+                    break;
+                case TopBarHelper.TOPBAR_ID_SHOW_TASKS:
+                    Prefs.Tasks.ShowTasksOnWeek = !Prefs.Tasks.ShowTasksOnWeek;
+                    ShowTasks(Prefs.Tasks.ShowTasksOnWeek);
+                    break;
+            }
+        }
+
+        protected override void OnReport()
+        {
+            ReportHelper.Show(new ReportHelper.ReportParameters()
+            {
+                Owner = ParentWindow,
+                Option = ViewMode == DayWeekMode.Week ? (IsWeekGridShown ? ReportHelper.ReportOption.EventWeekGridView : ReportHelper.ReportOption.EventWeekView) : ReportHelper.ReportOption.EventDayView,
+                StartTime = DateRangeStart,
+                RecordType = PageRecordType,
+                Scale = ReportScale,
+            });
+        }
+
+        protected override void OnRestoreDeleted(DateTime dtRestoreSince, long lUserID, bool bIncludeUnassigned)
+        {
+            base.OnRestoreDeleted(dtRestoreSince, lUserID, bIncludeUnassigned);
+            DBMonitorRefreshNextImmediately = true;
+            int iRecordsRestored = App.DB.Events.RestoreDeletedRecords(dtRestoreSince, lUserID, bIncludeUnassigned);
+            DialogPrompt.Show(App.GetString("RestoredXRecords", iRecordsRestored.ToString()), DialogPrompt.PromptType.OK);
+        }
+        #endregion
+
         #region Actions
         private void ButtonPrevious_Click(object sender, RoutedEventArgs e)
         {

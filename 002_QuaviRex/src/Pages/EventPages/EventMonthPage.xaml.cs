@@ -316,6 +316,82 @@ namespace QuaviRex.Pages.EventPages
         }
         #endregion
 
+        #region Top bar
+        protected override void AddTopBarOptions(TopBarHelper topBarHelper)
+        {
+            base.AddTopBarOptions(topBarHelper);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_TODAY);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_DATA);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_WINGS);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_WEEKLY_RECURRING);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_REPORT);
+            if (Product.IsMultiUserSupported && Prefs.App.MultiUserEnabled)
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_USER_FILTER);
+            SetToggle(topBarHelper, TopBarHelper.TOPBAR_ID_SHOW_DATA, Prefs.Events.ShowMonthlyData);
+            SetToggle(topBarHelper, TopBarHelper.TOPBAR_ID_SHOW_WINGS, ShowWing);
+            SetToggle(topBarHelper, TopBarHelper.TOPBAR_ID_SHOW_WEEKLY_RECURRING, Prefs.Events.ShowMonthlyWeeklyRecurring);
+        }
+
+        private static void SetToggle(TopBarHelper topBarHelper, int iTopBarID, bool bShown)
+        {
+            TopBarToggleButtonOption option = topBarHelper.GetOption(iTopBarID) as TopBarToggleButtonOption;
+            if (option != null)
+                option.SelectedValue = bShown ? TopBarHelper.TOPBAR_TOGGLE_ID_SHOW : TopBarHelper.TOPBAR_TOGGLE_ID_HIDE;
+        }
+
+        private static bool IsToggleShown(TopBarOption item)
+        {
+            TopBarToggleButtonOption option = item as TopBarToggleButtonOption;
+            return option != null && Equals(option.SelectedValue, TopBarHelper.TOPBAR_TOGGLE_ID_SHOW);
+        }
+
+        protected override void OnTopBarOption(TopBarOption item)
+        {
+            base.OnTopBarOption(item);
+            if (item == null)
+                return;
+            switch (item.ID)
+            {
+                case TopBarHelper.TOPBAR_ID_ADD:
+                    if (IsUserReadOnly)
+                    {
+                        DialogPrompt.Show(App.GetString("InsufficientUserPermission"), DialogPrompt.PromptType.OK);
+                        break;
+                    }
+                    // A new event starts on the chosen day, at the next full hour.
+                    PageParameters parameters = new PageParameters();
+                    parameters[PARAMETER_STARTTIME] = BaseTable.ToDateTime(_SelectedDay.Date.AddHours(Math.Min(23, DateTime.Now.Hour + 1)), true);
+                    DBMonitorRefreshNextImmediately = true;
+                    EventEditPage.Show(ParentWindow, 0, 0, parameters);
+                    break;
+                case TopBarHelper.TOPBAR_ID_TODAY:
+                    ButtonToday_Click(this, null);
+                    break;
+                case TopBarHelper.TOPBAR_ID_SHOW_DATA:
+                    Prefs.Events.ShowMonthlyData = IsToggleShown(item);
+                    RefreshList();
+                    break;
+                case TopBarHelper.TOPBAR_ID_SHOW_WINGS:
+                    if (IsFloating)
+                        Prefs.Events.ShowMonthlyWingsFloating = IsToggleShown(item);
+                    else
+                        Prefs.Events.ShowMonthlyWings = IsToggleShown(item);
+                    RefreshList();
+                    break;
+                case TopBarHelper.TOPBAR_ID_SHOW_WEEKLY_RECURRING:
+                    Prefs.Events.ShowMonthlyWeeklyRecurring = IsToggleShown(item);
+                    RefreshList();
+                    break;
+            }
+        }
+
+        protected override void OnReport()
+        {
+            ReportHelper.Show(new ReportHelper.ReportParameters() { Owner = ParentWindow, Option = ReportHelper.ReportOption.EventMonthView, StartTime = _Month, RecordType = PageRecordType, Scale = ReportScale });
+        }
+        #endregion
+
         #region Navigation and filters
         private void ButtonPrevious_Click(object sender, RoutedEventArgs e)
         {
