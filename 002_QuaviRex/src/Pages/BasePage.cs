@@ -651,8 +651,15 @@ namespace QuaviRex.Pages
                 App.DB.RecordChanged += DB_RecordChanged;
             }
             if (Prefs != null)
+            {
+                Prefs.General.OnPreferenceChanged -= BasePage_GeneralPreferenceChanged;
                 Prefs.General.OnPreferenceChanged += BasePage_GeneralPreferenceChanged;
-            App.CurrentApp.SyncCompleted += CurrentApp_SyncCompleted;
+            }
+            if (App.CurrentApp != null)
+            {
+                App.CurrentApp.SyncCompleted -= CurrentApp_SyncCompleted;
+                App.CurrentApp.SyncCompleted += CurrentApp_SyncCompleted;
+            }
 
             UpdateTransformLayout();
             OnLoaded();
@@ -666,7 +673,8 @@ namespace QuaviRex.Pages
                 App.DB.RecordChanged -= DB_RecordChanged;
             if (Prefs != null)
                 Prefs.General.OnPreferenceChanged -= BasePage_GeneralPreferenceChanged;
-            App.CurrentApp.SyncCompleted -= CurrentApp_SyncCompleted;
+            if (App.CurrentApp != null)
+                App.CurrentApp.SyncCompleted -= CurrentApp_SyncCompleted;
             HookParentWindow(false);
             UnhookTopBar();
             _DBMonitorTimer?.Stop();
