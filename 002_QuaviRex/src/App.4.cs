@@ -1419,21 +1419,26 @@ namespace QuaviRex
                         Log.d(TAG, "StartPipeListener() could not create " + sName);
                         return;
                     }
-                    // The server end waits for each client; after a message the pipe is made
-                    // again for the next one (ReconnectPipes waits for it).
+                    // The server end waits for a client and reads its messages (answering the
+                    // queries on the same pipe) until it hangs up; then the pipe is made again for
+                    // the next client (ReconnectPipes waits for it).
                     bool bConnected = pipe.ConnectPipes();
                     while (!stopped())
                     {
-                        if (!bConnected)
+                        if (bConnected)
+                        {
+                            SellazaPipeHelper.SellazaPipeParameters parameters = pipe.ReadFromPipe2();
+                            if (parameters != null)
+                            {
+                                if (!stopped())
+                                    OnPipeMessage(pipe, parameters);
+                                continue;
+                            }
+                        }
+                        else
                         {
                             Thread.Sleep(1000);
-                            if (!stopped())
-                                bConnected = pipe.ReconnectPipes();
-                            continue;
                         }
-                        SellazaPipeHelper.SellazaPipeParameters parameters = pipe.ReadFromPipe2();
-                        if (parameters != null && !stopped())
-                            OnPipeMessage(pipe, parameters);
                         if (!stopped())
                             bConnected = pipe.ReconnectPipes();
                     }
