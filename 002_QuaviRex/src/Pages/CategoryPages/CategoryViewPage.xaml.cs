@@ -1,12 +1,10 @@
 using QuaviRex.Dialogs;
-using QuaviRex.Settings;
 using System;
 using System.Data;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using static QuaviRex.Database.BaseTable;
-using static QuaviRex.Global.Structures;
 
 namespace QuaviRex.Pages.CategoryPages
 {

@@ -1,11 +1,5 @@
-using QuaviRex.Assistant;
-using QuaviRex.Pages.AddressBookPages;
-using QuaviRex.Properties;
-using QuaviRex.Widgets;
-using QuaviRex.Windows;
 using System;
 using System.Windows;
-using static QuaviRex.Widgets.CommonDialog;
 
 namespace QuaviRex.Pages.ContactPages
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Controls;
 using System.Windows.Automation;
 using QuaviRex.Helpers;
-using QuaviRex.Helpers.MAPI;
 using QuaviRex.Database;
 using QuaviRex.Dialogs;
 

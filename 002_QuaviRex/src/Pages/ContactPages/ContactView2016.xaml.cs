@@ -1,11 +1,6 @@
 using QuaviRex.Database;
-using QuaviRex.DataProviderMethods;
 using QuaviRex.Extensions;
-using QuaviRex.Models.EventArguments;
-using QuaviRex.Popups;
 using QuaviRex.Prefs;
-using QuaviRex.SyncFramework;
-using QuaviRex.Utilities;
 using System;
 using System.Data;
 using System.Windows;

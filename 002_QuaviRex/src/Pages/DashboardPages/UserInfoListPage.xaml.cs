@@ -8,11 +8,8 @@ using System.Windows.Input;
 using QuaviRex.Controls;
 using QuaviRex.Database;
 using QuaviRex.Dialogs;
-using QuaviRex.Search;
-using QuaviRex.Settings;
 
 using System.Data;
-using QuaviRex.General;
 using QuaviRex.Helpers;
 
 using Microsoft.Win32;

@@ -1,4 +1,3 @@
-using QuaviRex.General;
 
 using System;
 using System.Data;

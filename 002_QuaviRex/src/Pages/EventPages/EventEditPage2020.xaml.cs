@@ -9,19 +9,13 @@ using System.Text;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 
-using QuaviRex.Application;
-using QuaviRex.Args;
 using QuaviRex.Helpers;
 using QuaviRex.Options;
 using QuaviRex.Controls;
-using QuaviRex.DataLib;
-using QuaviRex.Pages.Common;
-using QuaviRex.Pages.ListPages;
 using OutlookCommunicator;
 using static QuaviRex.Pages.EventPages.EventEditPage;
 using static QuaviRex.Controls.QuickOptionsHorizontalBar;
 using QuaviRex.Dialogs;
-using QuaviRex.Controls.ListControls;
 
 namespace QuaviRex.Pages.EventPages
 {

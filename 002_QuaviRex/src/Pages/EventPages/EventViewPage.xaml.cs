@@ -1,4 +1,3 @@
-using QuaviRex.Controllers;
 using QuaviRex.Database;
 using QuaviRex.Dialogs;
 using System;

@@ -1,9 +1,6 @@
 using DejaAccess;
-using QuaviRex.Collections;
 using QuaviRex.Controls;
 using QuaviRex.Helpers;
-using QuaviRex.Windows;
-using QuaviRex.Windows.Dialogs;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using QuaviRex.Communication;
-using QuaviRex.Configuration;
 using QuaviRex.Controls;
 using QuaviRex.Database;
 using QuaviRex.Dialogs;

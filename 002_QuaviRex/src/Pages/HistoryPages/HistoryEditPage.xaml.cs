@@ -4,17 +4,13 @@ using System.Collections.ObjectModel;
 using System.Data;
 using System.Windows;
 using System.Windows.Controls;
-using QuaviRex.Application;
 using QuaviRex.Controls;
 using QuaviRex.Database;
 using static QuaviRex.Database.Histories;
 using QuaviRex.Dialogs;
 using QuaviRex.Options;
 using QuaviRex.Prefs;
-using QuaviRex.Util;
-using QuaviRex.Widgets.UpcomingWidget;
 using QuaviRex.Pages.ContactPages;
-using QuaviRex.Controls.DetailControls;
 using System.Linq;
 
 namespace QuaviRex.Pages.HistoryPages

@@ -4,15 +4,11 @@ using System.Linq;
 using System.Data;
 using System.Windows;
 using System.Windows.Controls;
-using QuaviRex.Activation;
 using QuaviRex.Controls;
 using static QuaviRex.Controls.SaveCancelMoreBaseControl;
 using QuaviRex.Dialogs;
-using QuaviRex.Utilities;
-using QuaviRex.Messages;
 using QuaviRex.Prefs;
 using QuaviRex.Database;
-using QuaviRex.Personal;
 
 namespace QuaviRex.Pages.MemoPages
 {

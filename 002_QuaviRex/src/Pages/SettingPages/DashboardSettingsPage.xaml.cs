@@ -1,7 +1,6 @@
 using QuaviRex.Controls;
 using QuaviRex.Dialogs;
 using QuaviRex.Prefs;
-using QuaviRex.Security;
 using System;
 using System.Windows;
 

@@ -1,8 +1,6 @@
 using QuaviRex.Controls;
 using QuaviRex.Helpers;
-using QuaviRex.Managers;
 using QuaviRex.Options;
-using QuaviRex.Pages.Editor;
 using QuaviRex.Prefs;
 using Microsoft.Win32;
 using QuoteWerksHelper;

@@ -1,7 +1,5 @@
 using QuaviRex.Controls;
 using QuaviRex.Helpers;
-using QuaviRex.Logic.Repairs;
-using QuaviRex.Managers;
 using QuaviRex.Options;
 using QuaviRex.Prefs;
 using Microsoft.Win32;

@@ -4,7 +4,6 @@ using QuaviRex.Extensions;
 using QuaviRex.Helpers;
 using QuaviRex.Options;
 using QuaviRex.Prefs;
-using QuaviRex.Shared.Resources;
 using System;
 using System.Collections.Generic;
 using System.Data;

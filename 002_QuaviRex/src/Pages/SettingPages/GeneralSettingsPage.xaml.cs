@@ -1,7 +1,5 @@
 using QuaviRex.Dialogs;
-using QuaviRex.Dialogs.Export;
 using QuaviRex.Helpers;
-using QuaviRex.Items;
 using QuaviRex.Prefs;
 using System;
 using System.Collections.Generic;

@@ -6,8 +6,6 @@ using QuaviRex.Helpers;
 using QuaviRex.Prefs;
 using static QuaviRex.Prefs.SyncPrefs;
 using static QuaviRex.Dialogs.DialogPrompt;
-using static QuaviRex.GlobalDefs;
-using static QuaviRex.Net.Sync4d;
 using static QuaviRex.Helpers.SyncHelper;
 
 namespace QuaviRex.Pages.SettingPages

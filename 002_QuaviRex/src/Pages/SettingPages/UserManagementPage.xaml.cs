@@ -5,7 +5,6 @@ using QuaviRex.Extensions;
 using QuaviRex.Helpers;
 using QuaviRex.Options;
 using QuaviRex.Pages.UserPages;
-using QuaviRex.Reports;
 using System;
 using System.Collections.Generic;
 using System.Data;

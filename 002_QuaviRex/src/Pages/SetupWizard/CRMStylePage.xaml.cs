@@ -1,5 +1,4 @@
 using QuaviRex.Options;
-using QuaviRex.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Windows.Navigation;

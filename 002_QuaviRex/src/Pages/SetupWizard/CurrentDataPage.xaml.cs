@@ -1,6 +1,5 @@
 using QuaviRex.Dialogs;
 using QuaviRex.Pages.SettingPages;
-using QuaviRex.Pages.SyncPages;
 using System;
 using System.Collections.Generic;
 using System.Windows;

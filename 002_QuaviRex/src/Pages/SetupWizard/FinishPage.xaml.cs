@@ -1,8 +1,6 @@
-using QuaviRex.DejaDesktop;
 using QuaviRex.Dialogs;
 using QuaviRex.Helpers;
 using QuaviRex.Pages.SettingPages;
-using QuaviRex.Pages.SyncPages;
 using System;
 using System.Windows;
 using System.Windows.Navigation;

@@ -1,9 +1,7 @@
 using QuaviRex.Converters;
-using QuaviRex.DejaDesktop;
 using QuaviRex.Extensions;
 using QuaviRex.Helpers;
 using QuaviRex.Pages.SettingPages;
-using QuaviRex.Pages.SyncPages;
 using SourceChord.FluentWPF;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using static QuaviRex.Controls.QuickOptionsHorizontalBar;
 using QuaviRex.Database;
 using QuaviRex.Options;
 using QuaviRex.Prefs;
-using QuaviRex.Support;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -4,7 +4,6 @@ using QuaviRex.Dialogs;
 using QuaviRex.Pages.ContactPages;
 using QuaviRex.Pages.HistoryPages;
 using QuaviRex.Prefs;
-using QuaviRex.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using M = QuaviRex.Properties.Resources;
 using QuaviRex.Helpers;
 using QuaviRex.Dialogs;
 using QuaviRex.Options;
