@@ -113,7 +113,18 @@ namespace QuaviRex.Pages.ContactPages
         {
             if (values.Count > 0)
             {
-                App.DB.Contacts.UpdateConvertedFields(values);
+                // An edited work, home or other address or phone goes back into the slot that
+                // holds it in the stored record.
+                using (DataTable table = lID > 0 ? App.DB.Contacts.GetRecord(lID) : null)
+                {
+                    if (table != null && table.Rows.Count > 0)
+                    {
+                        App.DB.Contacts.AddConvertedFields(table);
+                        App.DB.Contacts.UpdateConvertedFields(values, table.Rows[0]);
+                    }
+                    else
+                        App.DB.Contacts.UpdateConvertedFields(values);
+                }
                 values[Contacts.Fields.MODIFIED_HH] = BaseTable.ToDateTime(DateTime.UtcNow, true);
             }
             if (lID > 0)
