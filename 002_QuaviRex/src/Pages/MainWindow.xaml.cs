@@ -357,6 +357,18 @@ namespace QuaviRex.Pages
             }
             SubscribePreferences(true);
             ShowLastView();
+
+            // The setup wizard opens once, on the first start with a database (as in the add-in).
+            if (App.DB != null && App.DB.IsOpen && Prefs != null && Prefs.App.ShowSetupWizardOnLaunch)
+            {
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    SetupWizard.SetupWizardDialog dialog = new SetupWizard.SetupWizardDialog();
+                    dialog.Owner = this;
+                    dialog.ShowDialog();
+                    Prefs.App.ShowSetupWizardOnLaunch = false;
+                }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
+            }
         }
 
         private void Window_Closed(object sender, EventArgs e)
