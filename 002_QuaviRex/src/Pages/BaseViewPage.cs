@@ -30,6 +30,7 @@ namespace QuaviRex.Pages
         private long _RecordID;
         private long _RecordInternalEventID;
         private string _SearchText;
+        private bool _OnLoadedDone;
 
         public DataTable RecordTable { get; set; }
         public bool IsTooltip { get; private set; }
@@ -170,7 +171,7 @@ namespace QuaviRex.Pages
             bool bChanged = lID != RecordID || lID2 != RecordInternalEventID;
             RecordID = lID;
             _RecordInternalEventID = lID2;
-            if (bChanged && IsLoaded && RecordID != 0)
+            if (bChanged && _OnLoadedDone && RecordID != 0)
                 LoadRecordAndNotify();
         }
 
@@ -186,6 +187,7 @@ namespace QuaviRex.Pages
             }
             if (RecordID != 0)
                 LoadRecordAndNotify();
+            _OnLoadedDone = true;
         }
 
         protected override void OnUnloaded()
