@@ -358,17 +358,28 @@ namespace QuaviRex.Pages
             SubscribePreferences(true);
             ShowLastView();
 
-            // The setup wizard opens once, on the first start with a database (as in the add-in).
-            if (App.DB != null && App.DB.IsOpen && Prefs != null && Prefs.App.ShowSetupWizardOnLaunch)
+            ShowSetupWizardIfNeeded();
+        }
+
+        private bool ShowingSetupWizard = false;
+
+        /// <summary>
+        /// The setup wizard opens once, on the first start with a database, after the login
+        /// (as in the add-in).
+        /// </summary>
+        private void ShowSetupWizardIfNeeded()
+        {
+            if (ShowingSetupWizard || !App.IsLoggedIn || App.DB == null || !App.DB.IsOpen || Prefs == null || !Prefs.App.ShowSetupWizardOnLaunch)
+                return;
+            ShowingSetupWizard = true;
+            Dispatcher.BeginInvoke(new Action(() =>
             {
-                Dispatcher.BeginInvoke(new Action(() =>
-                {
-                    SetupWizard.SetupWizardDialog dialog = new SetupWizard.SetupWizardDialog();
-                    dialog.Owner = this;
-                    dialog.ShowDialog();
-                    Prefs.App.ShowSetupWizardOnLaunch = false;
-                }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
-            }
+                SetupWizard.SetupWizardDialog dialog = new SetupWizard.SetupWizardDialog();
+                dialog.Owner = this;
+                dialog.ShowDialog();
+                Prefs.App.ShowSetupWizardOnLaunch = false;
+                ShowingSetupWizard = false;
+            }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
         }
 
         private void Window_Closed(object sender, EventArgs e)
@@ -464,6 +475,7 @@ namespace QuaviRex.Pages
         {
             VerifyMultiUserOption();
             UpdateLoggedInUser();
+            ShowSetupWizardIfNeeded();
         }
 
         private void CurrentApp_DJOWMessageReceived(object source, App.DJOWMessageReceivedArgs e)
