@@ -21,7 +21,7 @@ namespace QuaviRex.Helpers
         internal const byte SELLAZA_PIM_OUTLOOK = 79;
         internal const byte SELLAZA_PIM_THUNDERBIRD = 145;
 
-        public enum SyncModeOption { BradaVex, DejaOffice };
+        public enum SyncModeOption { BradaVex, DejaOffice, None };
         public enum ProfileType { Source, Device, Outlook, All };
         public enum SettingsType { Main, EmailToHistory };
 

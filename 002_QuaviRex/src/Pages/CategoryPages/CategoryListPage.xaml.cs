@@ -616,7 +616,7 @@ namespace QuaviRex.Pages.CategoryPages
 			string sCategoriesNew = null;
 
 			string sCategoriesExisting = null;
-			List<string> listCategories = Utility.StringToList(sMultiCategoriesExisting);
+			List<string> listCategories = Utility.StringToList(sMultiCategoriesExisting, ";");
 
 			// The query list opens first only when queries are allowed and some already exist. The
 			// group list opens only when there is no query filter but groups exist. Otherwise the
@@ -975,7 +975,7 @@ namespace QuaviRex.Pages.CategoryPages
 						sCategories = sMultiCategoriesExisting;
 					}
 
-					listCategories = Utility.StringToList(sCategories);
+					listCategories = Utility.StringToList(sCategories, ";");
 					int num = 0;
 					if (categoryManager.AllCategories != null)
 					{

@@ -12,7 +12,6 @@ using System.Windows.Documents;
 using QuaviRex.Helpers;
 using QuaviRex.Options;
 using QuaviRex.Controls;
-using OutlookCommunicator;
 using static QuaviRex.Pages.EventPages.EventEditPage;
 using static QuaviRex.Controls.QuickOptionsHorizontalBar;
 using QuaviRex.Dialogs;
@@ -54,7 +53,7 @@ namespace QuaviRex.Pages.EventPages
 					_StartDateQuickOptionItems = new ObservableCollection<QuickOptionItem>
 					{
 						new QuickOptionItem(App.GetString("TodayWithShortcut"), (long)CalendarHelper.StartDateOption.Today),
-						new QuickOptionItem(App.GetString("TomorrowWithShortcut"), (long)CalendarHelper.StartDateOption.Tmomorrow),
+						new QuickOptionItem(App.GetString("TomorrowWithShortcut"), (long)CalendarHelper.StartDateOption.Tomorrow),
 						new QuickOptionItem(DateTimeFormatter.DayOfWeekNameSingleLetter(DayOfWeek.Monday), (long)CalendarHelper.StartDateOption.Monday),
 						new QuickOptionItem(DateTimeFormatter.DayOfWeekNameSingleLetter(DayOfWeek.Tuesday), (long)CalendarHelper.StartDateOption.Tuesday),
 						new QuickOptionItem(DateTimeFormatter.DayOfWeekNameSingleLetter(DayOfWeek.Wednesday), (long)CalendarHelper.StartDateOption.Wednesday),

@@ -1,12 +1,9 @@
-using DejaAccess;
 using QuaviRex.Controls;
 using QuaviRex.Helpers;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using static DejaAccess.DejaDatabase;
-using static DejaAccess.DejaPreferences;
 using static QuaviRex.App;
 using Control = System.Windows.Controls.Control;
 

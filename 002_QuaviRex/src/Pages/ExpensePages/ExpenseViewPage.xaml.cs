@@ -43,7 +43,7 @@ namespace QuaviRex.Pages.ExpensePages
             {
                 string sPayee = GetFieldString("vendor");
                 DateTime dateTime = BaseTable.ToDateTime(GetFieldLong("datetime"));
-                string sDate = DateTimeFormatter.GetRelativeDateRange(dateTime, dateTime);
+                string sDate = DateTimeFormatter.GetRelativeDateRange(dateTime, dateTime, false);
                 if (string.IsNullOrWhiteSpace(sPayee))
                     sPayee = "";
 

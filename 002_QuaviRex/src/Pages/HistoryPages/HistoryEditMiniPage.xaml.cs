@@ -439,7 +439,7 @@ namespace QuaviRex.Pages.HistoryPages
                     // The private flag is passed on only when the source is private and
                     // auto-private is not set to None. With None, the history entry keeps its
                     // default privacy.
-                    if (((long)dict["private"] == 1) && ((int)App.Prefs.Privacy.AutoPrivate != (int)PreferencesPrivacy.AutoPrivateOption.None))
+                    if (((long)dict["private"] == 1) && ((int)App.Prefs.Privacy.AutoPrivate != (int)QuaviRex.Prefs.PrivacyPrefs.AutoPrivateMode.Off))
                     {
                         parameters[PARAMETER_PRIVATE_AUTO] = dict["private"];
                     }
@@ -491,7 +491,7 @@ namespace QuaviRex.Pages.HistoryPages
 
                     parameters[PARAMETER_CATEGORIES] = dict["multiCategory"];
 
-                    if (((long)dict["private"] == 1) && ((int)App.Prefs.Privacy.AutoPrivate != (int)PreferencesPrivacy.AutoPrivateOption.None))
+                    if (((long)dict["private"] == 1) && ((int)App.Prefs.Privacy.AutoPrivate != (int)QuaviRex.Prefs.PrivacyPrefs.AutoPrivateMode.Off))
                     {
                         parameters[PARAMETER_PRIVATE_AUTO] = dict["private"];
                     }
@@ -538,7 +538,7 @@ namespace QuaviRex.Pages.HistoryPages
 
                     parameters[PARAMETER_CATEGORIES] = dict["multiCategory"];
 
-                    if (((long)dict["private"] == 1) && ((int)App.Prefs.Privacy.AutoPrivate != (int)PreferencesPrivacy.AutoPrivateOption.None))
+                    if (((long)dict["private"] == 1) && ((int)App.Prefs.Privacy.AutoPrivate != (int)QuaviRex.Prefs.PrivacyPrefs.AutoPrivateMode.Off))
                     {
                         parameters[PARAMETER_PRIVATE_AUTO] = dict["private"];
                     }

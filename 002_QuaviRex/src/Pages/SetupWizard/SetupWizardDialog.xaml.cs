@@ -204,8 +204,8 @@ namespace QuaviRex.Pages.SetupWizard
         {
             // Close the wizard
             // Syncnow
-            if (App.Prefs.Sync.SourceProfile != Profile.SyncProfileType.None
-                || App.Prefs.Sync.DeviceProfile != Profile.SyncProfileType.None)
+            if (App.Prefs.Sync.SourceProfile != QuaviRex.Prefs.SyncPrefs.SyncProfileTarget.None
+                || App.Prefs.Sync.DeviceProfile != QuaviRex.Prefs.SyncPrefs.SyncProfileTarget.None)
             {
                 SyncHelper.ReadyForSyncPrompt();
             }
