@@ -202,6 +202,7 @@ namespace QuaviRex
                 IsLoggedIn = true;
                 LastUserID = CurrentUserID;
                 LastUserPassword = "";
+                OnLoginComplete(DateTime.MinValue);
                 return;
             }
 
@@ -211,6 +212,7 @@ namespace QuaviRex
                 IsLoggedIn = true;
                 LastUserID = CurrentUserID;
                 LastUserPassword = "";
+                OnLoginComplete(DateTime.MinValue);
                 return;
             }
 
@@ -220,6 +222,7 @@ namespace QuaviRex
                 IsLoggedIn = true;
                 LastUserID = CurrentUserID;
                 LastUserPassword = "";
+                OnLoginComplete(DateTime.MinValue);
                 return;
             }
 
