@@ -296,17 +296,17 @@ namespace QuaviRex.Pages.OtherPages
 
 		protected override void AddTopBarOptions(TopBarHelper topBarHelper)
 		{
-			topBarHelper.Add((int)TopBarOption.ID.AddRecord,			TopBarOption.Priority.Low);
-			topBarHelper.Add((int)TopBarOption.ID.SearchList,			TopBarOption.Priority.Low);
-			topBarHelper.Add((int)TopBarOption.ID.Delete,				TopBarOption.Priority.Low);
+			topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD);
+			topBarHelper.Add(TopBarHelper.TOPBAR_ID_SEARCH);
+			topBarHelper.Add(TopBarHelper.TOPBAR_ID_DELETE);
 
 			SortByOptions = GetSortByOptions();
-			topBarHelper.AddSortBy(SortByOptions, SelectedSortByID, TopBarOption.Priority.Low);
+			topBarHelper.AddSortBy(SortByOptions, SelectedSortByID);
 		}
 
 		protected override void AddRecord(Uri uri, string sTitle)
 		{
-            DialogTextInput.DialogTextInputResult result = DialogTextInput.Show(ParentWindow, App.GetString("Name"));
+            DialogTextInput.DialogTextInputResult result = DialogTextInput.Show(ParentWindow, App.GetString("Name"), null);
 
             if (result != null && result.Result)
             {
