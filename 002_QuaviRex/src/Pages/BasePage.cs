@@ -20,7 +20,8 @@ namespace QuaviRex.Pages
     /// Base of every screen: page parameters, the top bar, database change monitoring, zoom,
     /// floating window state, filters shared by the record pages and the action history.
     /// </summary>
-    public abstract partial class BasePage : Page, INotifyPropertyChanged
+    /// <remarks>Not abstract: XAML pages name their BasePage root (x:Name), which needs a creatable type.</remarks>
+    public partial class BasePage : Page, INotifyPropertyChanged
     {
         private const string TAG = "BasePage";
 
@@ -130,7 +131,7 @@ namespace QuaviRex.Pages
         protected string _UserFilterIds;
         private List<string> _CategoryFilterList = new List<string>();
 
-        protected BasePage()
+        public BasePage()
         {
             // Continuations that touch the page run on the thread that made it (the UI thread).
             this.TaskSchedulerUI = System.Threading.SynchronizationContext.Current != null
@@ -140,8 +141,8 @@ namespace QuaviRex.Pages
         }
 
         #region Abstract and virtual members
-        protected abstract Uri SelfUri { get; }
-        protected abstract string PageDisplayName { get; }
+        protected virtual Uri SelfUri { get { return null; } }
+        protected virtual string PageDisplayName { get { return GetType().Name; } }
 
         /// <summary>
         /// The top bar shown by the page: the full one in the main window, the partial one when the
