@@ -55,6 +55,13 @@ namespace QuaviRex.Pages.OtherPages
 
         private bool _Shown;
 
+        /// <summary>The conversation is known as soon as the window hands over the parameters.</summary>
+        protected override void OnParametersChanged()
+        {
+            base.OnParametersChanged();
+            ConversationID = Parameters.GetLong(PARAMETER_ID, 0);
+        }
+
         protected override void LoadParameters()
         {
             base.LoadParameters();
