@@ -31,12 +31,12 @@ namespace QuaviRex.Pages {
 
 		protected SettingPages.SettingsPage SettingsPage {
 			get {
-				// Non-null only when hosted in MainWindow with a SettingsPage in its content
-				// frame.
+				// In MainWindow the SettingsPage is the content of its frame; elsewhere (the
+				// add-in's settings pane) it is the host that set ParentBasePage.
 				if (this.ParentWindow != null && this.ParentWindow is MainWindow) {
 					return ((MainWindow)ParentWindow).NavigationBarControl.ContentFrame.Content as SettingPages.SettingsPage;
 				}
-				return null;
+				return ParentBasePage as SettingPages.SettingsPage;
 			}
 		}
 
