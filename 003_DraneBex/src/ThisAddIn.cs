@@ -43,6 +43,8 @@ namespace DraneBex
                     QuaviRex.App.Prefs.General.OutlookAddinShowPane = value;
                     if (value)
                         ShowPaneForType(FolderItemType);
+                    else
+                        HidePanes();
                 }
             }
         }
