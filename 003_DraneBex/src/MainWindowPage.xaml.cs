@@ -1019,6 +1019,11 @@ namespace DraneBex
         /// Raised after every content-frame navigation, not only the first.
         /// </summary>
         private void NavBar_FrameNavigated(object sender, NavigationEventArgs e) {
+            // A list page hands its dropped or pasted data up through this page's converter.
+            if (e.Content is BaseListPage listPage) {
+                listPage.DropDataConverter -= Page_DropDataConverter;
+                listPage.DropDataConverter += Page_DropDataConverter;
+            }
             if(MainPageLoaded != null) {
                 MainPageLoaded.Invoke(this, new RoutedEventArgs());
             }
