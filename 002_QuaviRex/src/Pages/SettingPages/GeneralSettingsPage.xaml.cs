@@ -501,10 +501,11 @@ namespace QuaviRex.Pages.SettingPages
         protected void OnDisplaySizeChanged()
         {
             // The stored zoom scale is cleared before the zoom changes, and the navigation bar
-            // cache is dropped after it, so nothing keeps sizes from the old display size.
+            // cache is dropped after it, so nothing keeps sizes from the old display size (the
+            // add-in's settings pane has no MainWindow bar).
             this.Prefs.App.ClearZoomScale();
             App.CurrentApp.ChangeZoom(this.Prefs.General.DisplaySize);
-            NavigationBarControl.ClearCache();
+            NavigationBarControl?.ClearCache();
         }
 
         //-*************************************************-
