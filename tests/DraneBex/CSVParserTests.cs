@@ -1,0 +1,47 @@
+using DraneBex;
+using Xunit;
+
+using ProgramCSVParser = QuaviRex.Helpers.CSVParser;
+
+namespace Tests.DraneBexTests
+{
+	/// <summary>
+	/// A mail dragged onto the add-in's pane: its tab-separated text gets the sender's columns
+	/// (ContactInfoControl.ToDPCData) and goes to the program, which reads it with its own parser
+	/// (OutlookMessageHelper).
+	/// </summary>
+	public class CSVParserTests
+	{
+		[Fact]
+		public void DroppedMailGetsColumnsAndReachesTheProgram()
+		{
+			CSVParser csv = new CSVParser();
+			Assert.True(csv.ParseData("From\tSubject\r\nAnne Smith\t\"Budget\tQ1\"\r\n", null, '\t'));
+			csv.MakeFirstRowHeaders();
+			Assert.Equal(1, csv.IndexOfHeader("subject"));
+			int iFromEmail = csv.AddHeader("FromEmail", "");
+			int iBody = csv.AddHeader("Body", "");
+			csv.GetRow(0)[iFromEmail] = "anne@example.com";
+			csv.GetRow(0)[iBody] = "Hello\r\nAnne";
+
+			string sText = csv.ToTableString('\t', "\r\n");
+			Assert.Equal("From\tSubject\tFromEmail\tBody\r\nAnne Smith\tBudget\\tQ1\tanne@example.com\tHello\\nAnne", sText);
+
+			ProgramCSVParser program = new ProgramCSVParser();
+			Assert.True(program.ParseData(sText, null, '\t'));
+			program.MakeFirstRowHeaders();
+			Assert.Equal("Anne Smith", program.GetRow(0)[program.IndexOfHeader("From")]);
+			Assert.Equal("anne@example.com", program.GetRow(0)[program.IndexOfHeader("FromEmail")]);
+		}
+
+		// Rows of another width than the first fail the parse; the rows read stay.
+		[Fact]
+		public void RowOfAnotherWidthFails()
+		{
+			CSVParser csv = new CSVParser();
+
+			Assert.False(csv.ParseData("From\tSubject\r\nAnne\tHi\tthere\r\n", null, '\t'));
+			Assert.Equal(2, csv.Count);
+		}
+	}
+}

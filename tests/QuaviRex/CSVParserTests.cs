@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+
+using QuaviRex.Helpers;
+using Xunit;
+
+namespace Tests.QuaviRexTests
+{
+	/// <summary>
+	/// CSV export and import the way ImportExportHelper and OutlookMessageHelper use CSVParser.
+	/// </summary>
+	public class CSVParserTests
+	{
+		// Export writes quoted values (ToTableString(",", "\r\n", true)); import reads them back with
+		// the first row as headers. Commas, quotes and line breaks survive; blank values stay blank.
+		[Fact]
+		public void ExportedTableImportsUnchanged()
+		{
+			CSVParser export = new CSVParser();
+			Assert.Equal(0, export.AddHeader("Name"));
+			Assert.Equal(1, export.AddHeader("Note"));
+			Assert.Equal(-1, export.AddHeader("Name"));  // Export renames a duplicate column
+			export.AddHeader("Phone");
+			export.AddRow(new List<string> { "Smith, Anne", "She said \"hi\"\r\nthen left", "" });
+			export.AddRow(new List<string> { "Bob", "", "555-1234" });
+
+			CSVParser import = new CSVParser();
+			Assert.True(import.ParseData(export.ToTableString(",", "\r\n", true)));
+			import.MakeFirstRowHeaders();
+
+			Assert.Equal(new[] { "Name", "Note", "Phone" }, import.Headers);
+			Assert.Equal(2, import.Count);
+			Assert.Equal(new[] { "Smith, Anne", "She said \"hi\"\nthen left", "" }, import.GetRow(0));
+			Assert.Equal(new[] { "Bob", "", "555-1234" }, import.GetRow(1));
+			Assert.Equal(1, import.IndexOfHeader("note"));
+		}
+
+		// Tabs are taken when the first line has no comma; one blank field past the first row's width is
+		// dropped; blank lines give no row.
+		[Theory]
+		[InlineData("From\tSubject\nAnne\tHello, there\n", ',')]
+		[InlineData("From,Subject\nAnne,\"Hello, there\",\n", ',')]
+		[InlineData("From|Subject\r\n\r\nAnne|Hello, there\r\n", '|')]
+		public void RowsKeepTheirWidth(string sData, char cDelimiter)
+		{
+			CSVParser csv = new CSVParser();
+
+			Assert.True(csv.ParseData(sData, null, cDelimiter));
+			csv.MakeFirstRowHeaders();
+			Assert.Equal(new[] { "From", "Subject" }, csv.Headers);
+			Assert.Equal(new[] { "Anne", "Hello, there" }, csv.GetRow(0));
+			Assert.Equal(1, csv.Count);
+		}
+	}
+}
