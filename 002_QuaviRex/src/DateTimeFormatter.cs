@@ -282,8 +282,8 @@ namespace QuaviRex {
 			iDayInWeek += 1;
 
 			// Days before the first full week when Jan 1 was late in the week are treated as the
-			// previous year's last week. That week is 53 when Jan 1 or Dec 31 is a Thursday of the
-			// current year, and 52 otherwise.
+			// previous year's last week. That week is 53 when Jan 1 or Dec 31 of the previous year
+			// is a Thursday, and 52 otherwise.
 			if (iWeekNumber == 0) {
 				if (bStartsInPreviousYear) {
 					iWeekNumber = 1;
@@ -293,12 +293,12 @@ namespace QuaviRex {
 					//		- If Dec 31 ends on a Thursday
 					iWeekNumber = 52;
 
-					dateTemp = new DateTime(dtValue.Year, 1, 1, 0, 0, 0, 0);
+					dateTemp = new DateTime(dtValue.Year - 1, 1, 1, 0, 0, 0, 0);
 					if (dateTemp.DayOfWeek == DayOfWeek.Thursday) {
 						iWeekNumber = 53;
 					}
 
-					dateTemp = new DateTime(dtValue.Year, 12, 31, 0, 0, 0, 0);
+					dateTemp = new DateTime(dtValue.Year - 1, 12, 31, 0, 0, 0, 0);
 					if (dateTemp.DayOfWeek == DayOfWeek.Thursday) {
 						iWeekNumber = 53;
 					}

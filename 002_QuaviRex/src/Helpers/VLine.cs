@@ -159,7 +159,8 @@ namespace QuaviRex.Helpers
 							// separates this quoted param from the next one.
 							if (iSemi >= 0 && iSemi < iColon) // found a comma?
 							{
-								iSemi++;
+								iAt = iSemi + 1;
+								iSemi = sLine.IndexOf("=", iAt);
 							}
 							else
 							{
@@ -173,7 +174,7 @@ namespace QuaviRex.Helpers
 							iColon = sLine.IndexOf(":", iSemi);
 							int iTemp = sLine.IndexOf(";", iSemi);
 							// Whichever of ',' or ';' comes first ends this param value.
-							if (iTemp >= 0 && iTemp < iEnd)
+							if (iTemp >= 0 && (iTemp < iEnd || iEnd < 0))
 								iEnd = iTemp;
 
 							if (iEnd >= 0 && iEnd < iColon)
@@ -267,8 +268,9 @@ namespace QuaviRex.Helpers
 						sParam = iOutput.Substring(iStart, iRead);
 
 						// Shrinks the chunk in steps of 5 chars until it fits, and never ends a
-						// chunk on a backslash, so an escape like "\n" is not split across a fold.
-						while ((System.Text.Encoding.UTF8.GetBytes(sParam)).Length > maxLineLength || sParam.EndsWith("\\"))
+						// chunk on a backslash, so an escape like "\n" is not split across a fold
+						// (the last chunk may: nothing follows it).
+						while ((System.Text.Encoding.UTF8.GetBytes(sParam)).Length > maxLineLength || (sParam.EndsWith("\\") && iStart + iRead < iLen))
 						{
 							if (sParam.EndsWith("\\")) // don't cut off the \ and leave it in there by itself
 								iRead--;
