@@ -365,7 +365,8 @@ namespace QuaviRex.Helpers
             for (int i = 0; i < csv.Count; i++)
             {
                 List<string> row = csv.GetRow(i);
-                Func<int, string> cell = (index) => (index >= 0 && row != null && index < row.Count) ? row[index] : null;
+                // The add-in writes its cells with \t and \n escaped (its CSVParser.Encode).
+                Func<int, string> cell = (index) => (index >= 0 && row != null && index < row.Count) ? CSVParser.Decode(row[index]) : null;
 
                 MailData mail = new MailData();
                 mail.FromName = cell(iFrom)?.Trim();
