@@ -650,6 +650,10 @@ namespace AWeberHelper
 
 							sResult = Inet.GetString(sURL, sPostData, headers);
 
+							// an empty answer to the retry is a successful add, as the first answer
+							if (string.IsNullOrWhiteSpace(sResult))
+								return sResult != null;
+
 							json = JObject.Parse(sResult);
 						}
 

@@ -102,6 +102,11 @@ namespace Tests.AWeber
 
 			Assert.Equal(new[] { _AccountID }, accounts.Select(a => a.ID));
 			Assert.NotEqual(oldAccessToken, aweber.AccessToken);
+
+			// an add refused for the token is sent again; the empty answer of the retry is a success
+			_Server.ExpireAccessTokens();
+			Assert.True(aweber.AddSubscriber(NewSubscriber("ann@example.com", "Ann")));
+			Assert.Equal(new[] { "ann@example.com" }, aweber.GetSubscribers(_AccountID, _ListID, DateTime.MinValue).Select(s => s.Email));
 		}
 
 		[Fact]

@@ -205,9 +205,16 @@ namespace Tests.QuoteWerks
             Assert.Equal(200m, Record.CurrencyToDecimal(saved[1].Data[Record.Fields.SubTotal] as string));
             Assert.Single((List<Dictionary<string, object>>)saved[1].Data[Record.Fields.LineItems]);
 
+            // the program is closed and launched again: the registration still holds
+            QuoteProgram.Exit();
+            Assert.True(Helper.Launch());
+            Assert.True(Helper.OpenDocument(sDocNo));
+            Assert.Equal("", UserSaves());
+            Assert.Equal(3, saved.Count);
+
             events.UnregisterForEvents();
             UserSaves();
-            Assert.Equal(2, saved.Count);
+            Assert.Equal(3, saved.Count);
         }
 
         [Fact]

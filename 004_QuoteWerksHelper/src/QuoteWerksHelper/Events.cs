@@ -16,10 +16,10 @@ namespace QuoteWerksHelper
         private QuoteWerks.Application App;
 
         /// <summary>
-        /// Instances registered while the program was not running; Helper.Launch connects them
-        /// once it runs.
+        /// Registered instances; Helper.Launch connects those registered while the program was not
+        /// running, and all of them again when it starts the program anew.
         /// </summary>
-        private static readonly List<Events> Pending = new List<Events>();
+        private static readonly List<Events> Registered = new List<Events>();
 
         #endregion
 
@@ -31,8 +31,11 @@ namespace QuoteWerksHelper
         /// </summary>
         public void RegisterForEvents()
         {
-            lock (Pending)
+            lock (Registered)
             {
+                if (!Registered.Contains(this))
+                    Registered.Add(this);
+
                 if (App != null)
                     return;
 
@@ -41,20 +44,15 @@ namespace QuoteWerksHelper
                 {
                     App.AfterSaveDocument += App_AfterSaveDocument;
                     App.AfterOpenDocument += App_AfterOpenDocument;
-                    Pending.Remove(this);
-                }
-                else if (!Pending.Contains(this))
-                {
-                    Pending.Add(this);
                 }
             }
         }
 
         public void UnregisterForEvents()
         {
-            lock (Pending)
+            lock (Registered)
             {
-                Pending.Remove(this);
+                Registered.Remove(this);
                 if (App != null)
                 {
                     App.AfterSaveDocument -= App_AfterSaveDocument;
@@ -64,12 +62,19 @@ namespace QuoteWerksHelper
             }
         }
 
-        internal static void RegisterPending()
+        /// <summary>
+        /// bStarted: the program was just started, so the connections to a closed one are dropped.
+        /// </summary>
+        internal static void RegisterPending(bool bStarted)
         {
-            lock (Pending)
+            lock (Registered)
             {
-                foreach (Events events in Pending.ToArray())
+                foreach (Events events in Registered.ToArray())
+                {
+                    if (bStarted)
+                        events.App = null;
                     events.RegisterForEvents();
+                }
             }
         }
 

@@ -107,8 +107,9 @@ namespace QuoteWerksHelper
             try
             {
                 QuoteWerks.Application App = Helper.App;
+                bool bStarted = (App == null);
 
-                if (App == null)
+                if (bStarted)
                 {
                     Log.Debug(TAG, "Launch() Launching QuoteWerks");
 
@@ -138,7 +139,7 @@ namespace QuoteWerksHelper
 
                 bSuccess = (App != null);
                 if (bSuccess)
-                    Events.RegisterPending();
+                    Events.RegisterPending(bStarted);
             }
             catch (Exception ex)
             {
