@@ -372,10 +372,11 @@ namespace QuaviRex.Database
 
                         this.Tables.Clear();
 
-                        // Pooled connections keep the file open; clearing the pools and collecting
-                        // lets the file be deleted or reopened right after close, as
+                        // Pooled connections keep the file open; clearing both providers' pools and
+                        // collecting lets the file be deleted or reopened right after close, as
                         // DeleteDatabase does.
                         SQLiteConnection.ClearAllPools();
+                        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
 
                         /* And let's run garbage collection */
                         GC.Collect();

@@ -791,10 +791,8 @@ Log.d(TAG, "RolloverTaskCalls()");
 
 				new SqliteCommand("PRAGMA cipher = 'sqlcipher'; PRAGMA legacy = 4;", oConnection).ExecuteNonQuery();
 
-				SqliteCommand oCommand = new SqliteCommand("SELECT quote($password);", oConnection);
-				oCommand.Parameters.AddWithValue("$password", sPassword);
-				string hexPassword = (string)oCommand.ExecuteScalar();
-				new SqliteCommand("PRAGMA key = " + hexPassword, oConnection).ExecuteNonQuery();
+				// Quoted here ('' for '), since any statement run on the database before the key reads the file.
+				new SqliteCommand("PRAGMA key = '" + sPassword.Replace("'", "''") + "'", oConnection).ExecuteNonQuery();
 			}
 			catch (Exception oEx)
 			{

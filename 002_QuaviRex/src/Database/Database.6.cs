@@ -231,11 +231,11 @@ namespace QuaviRex.Database
 			{
 				Log.e(TAG, "EncryptDecrypt() failed", ex);
                 
-				// This checks sNewDBFile, the bare file name, relative to the working directory,
-				// not the combined path sNewDB.
-				if (File.Exists(sNewDBFile))
+				// The half-made copy is closed (so its file can go on Windows) and removed.
+				NewDB.CloseDatabase();
+				if (File.Exists(sNewDB))
 				{
-					File.Delete(sNewDBFile);
+					File.Delete(sNewDB);
 				}
 			}
 
@@ -747,7 +747,7 @@ namespace QuaviRex.Database
 					if (tList.Rows.Count > 0)
                     {
 						lCurrentValue = (long)tList.Rows[0]["value_int"];
-						lAutoID = (long)tList.Rows[0]["autoid"];
+						lAutoID = (long)tList.Rows[0][Preferences.Fields.ID];
 					}
                 }
 

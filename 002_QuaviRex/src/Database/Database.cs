@@ -153,7 +153,7 @@ namespace QuaviRex.Database
         }
 
         /// <summary>
-        /// Opens the connection and creates every table that is not there yet (the statements are
+        /// Opens the connection and, unless opened for cloning, creates every table that is not there yet (the statements are
         /// all "IF NOT EXISTS", so an existing store is left as it is), then binds the UNICODE
         /// collation. Indexes and later columns are added by VerifyIndexes and VerifyFields when
         /// the tables are opened. Returns true: the store is ready for its first use.
@@ -178,10 +178,11 @@ namespace QuaviRex.Database
                 ChatConversations.CREATE_TABLE, ChatMessages.CREATE_TABLE, ContactNotes.CREATE_TABLE,
                 Templates.CREATE_TABLE,
             };
-            foreach (string sCreateTable in createTables)
-            {
-                CreateTable(sCreateTable);
-            }
+            if (!OpeningForCloning)
+                foreach (string sCreateTable in createTables)
+                {
+                    CreateTable(sCreateTable);
+                }
 
             CreateCollations();
             return true;

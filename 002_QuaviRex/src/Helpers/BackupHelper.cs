@@ -191,6 +191,8 @@ namespace QuaviRex.Helpers
                 }
             }
 
+            // Commits still in the -wal file are written into the database file before it is zipped.
+            App.DB?.WALCheckpoint(true);
             bool bSuccess = false;
             try
             {
