@@ -340,8 +340,9 @@ namespace QuaviRex.Helpers
         {
             get
             {
-                SyncModeOption syncModeOption = SyncModeOption.BradaVex;
                 string sDPCSyncMode = RegistryHelper.GetString(Microsoft.Win32.Registry.CurrentUser, App.RegistryAppPathCL, "DPCSyncMode");
+                // No mode stored yet: no sync program has been set up.
+                SyncModeOption syncModeOption = string.IsNullOrEmpty(sDPCSyncMode) ? SyncModeOption.None : SyncModeOption.BradaVex;
                 if (!string.IsNullOrEmpty(sDPCSyncMode))
                 {
                     if (sDPCSyncMode.Equals("DPC", StringComparison.InvariantCultureIgnoreCase) || sDPCSyncMode.Equals("DPCSync", StringComparison.InvariantCultureIgnoreCase))
@@ -846,7 +847,7 @@ namespace QuaviRex.Helpers
                 string[] sIniFiles = null;
 
                 string sSyncProfileDirs = null;
-                if (SyncMode == SyncModeOption.BradaVex)
+                if (SyncMode != SyncModeOption.DejaOffice)
                 {
                     sSyncProfileDirs = App.BradaVexAppDataPath;
                 }
@@ -1029,7 +1030,7 @@ namespace QuaviRex.Helpers
                 string[] sIniFiles = null;
                 string sSyncProfileDir = null;
                 string sSyncProfile = null;
-                if (SyncMode == SyncModeOption.BradaVex)
+                if (SyncMode != SyncModeOption.DejaOffice)
                 {
                     sSyncProfileDir = App.BradaVexAppDataPath;
                 }

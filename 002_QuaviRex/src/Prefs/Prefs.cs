@@ -97,6 +97,8 @@ namespace QuaviRex.Prefs
             this.Privacy.OnPreferenceChanged += OnPreferenceChanged;
             this.Templates.OnPreferenceChanged += OnPreferenceChanged;
             this.Dashboard.OnPreferenceChanged += OnPreferenceChanged;
+
+            InitSpecial();
         }
 
         /******************************************************************************/
@@ -120,6 +122,8 @@ namespace QuaviRex.Prefs
             this.Privacy.Load(this.PrefValues, this.UserPrefValues);
             this.Templates.Load(this.PrefValues, this.UserPrefValues);
             this.Dashboard.Load(this.PrefValues, this.UserPrefValues);
+
+            InitSpecial();
         }
 
         /******************************************************************************/

@@ -436,7 +436,7 @@ namespace QuaviRex.Pages.SettingPages
         {
             Log.d(TAG, "OnSourceProfileChanged()");
             // Choosing None while the other sync tool is the sync mode needs nothing done.
-            if (this.Prefs.Sync.SourceProfile == SyncPrefs.SyncProfileTarget.None && SyncHelper.SyncMode == SyncHelper.SyncModeOption.BradaVex)
+            if (this.Prefs.Sync.SourceProfile == SyncPrefs.SyncProfileTarget.None && SyncHelper.SyncMode != SyncHelper.SyncModeOption.DejaOffice)
             {
                 return;
             }
@@ -447,7 +447,7 @@ namespace QuaviRex.Pages.SettingPages
 
             // if sync already configured in BradaVex, and user changes selection to something besides none
             if (this.Prefs.Sync.SourceProfile != SyncPrefs.SyncProfileTarget.None &&
-                SyncHelper.SyncMode == SyncHelper.SyncModeOption.BradaVex && 
+                SyncHelper.SyncMode != SyncHelper.SyncModeOption.DejaOffice && 
                 SyncHelper.SyncProfileCount > 0 && !SyncHelper.ShowModeChangePrompt(this.ParentWindow))
             {
                 // user declined offer to make DejaOffice Sync the prime sync solution, revert selection
@@ -460,7 +460,7 @@ namespace QuaviRex.Pages.SettingPages
                 return;
             }
 
-            if (SyncHelper.SyncMode == SyncHelper.SyncModeOption.BradaVex)
+            if (SyncHelper.SyncMode != SyncHelper.SyncModeOption.DejaOffice)
             {
                 // The sync process is stopped, with a 5000 ms wait, before reconfiguring when
                 // leaving BradaVex mode, or in DejaOffice mode on DPC version 2 or later when both
@@ -490,7 +490,7 @@ namespace QuaviRex.Pages.SettingPages
         private void OnDeviceProfileChanged()
         {
             Log.d(TAG, "OnDeviceProfileChanged()");
-            if (this.Prefs.Sync.DeviceProfile == SyncPrefs.SyncProfileTarget.None && SyncHelper.SyncMode == SyncHelper.SyncModeOption.BradaVex)
+            if (this.Prefs.Sync.DeviceProfile == SyncPrefs.SyncProfileTarget.None && SyncHelper.SyncMode != SyncHelper.SyncModeOption.DejaOffice)
             {
                 return;
             }
@@ -501,7 +501,7 @@ namespace QuaviRex.Pages.SettingPages
 
             // if sync already configured in BradaVex, and user changes selection to something besides none
             if (this.Prefs.Sync.DeviceProfile != SyncPrefs.SyncProfileTarget.None &&
-                SyncHelper.SyncMode == SyncHelper.SyncModeOption.BradaVex &&
+                SyncHelper.SyncMode != SyncHelper.SyncModeOption.DejaOffice &&
                 SyncHelper.SyncProfileCount > 0 && !SyncHelper.ShowModeChangePrompt(this.ParentWindow))
             {
                 // user declined offer to make DejaOffice Sync the prime sync solution, revert selection
@@ -514,7 +514,7 @@ namespace QuaviRex.Pages.SettingPages
                 return;
             }
 
-            if (SyncHelper.SyncMode == SyncHelper.SyncModeOption.BradaVex)
+            if (SyncHelper.SyncMode != SyncHelper.SyncModeOption.DejaOffice)
             {
                 SyncHelper.ExitSync(5000);
             }
