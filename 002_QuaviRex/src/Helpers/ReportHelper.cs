@@ -16,6 +16,7 @@ using QuaviRex.Database;
 using QuaviRex.Dialogs;
 using QuaviRex.Pages;
 using QuaviRex.Pages.EventPages;
+using QuaviRex.Pages.ReportPages;
 
 namespace QuaviRex.Helpers
 {
@@ -76,6 +77,12 @@ namespace QuaviRex.Helpers
             public PageMediaSizeName EnvelopeSize = PageMediaSizeName.ISOC6Envelope;
             public object Misc1;
             public MiscAction Misc1Action = MiscAction.None;
+            /// <summary>Title of a grid report.</summary>
+            public string ReportName;
+            /// <summary>A grid report's fields, the ones its page shows and that page.</summary>
+            public List<BaseDataGridPage.FieldInfo> GridFields;
+            public string GridSelectedFields;
+            public BaseDataGridPage GridSource;
 
             public ReportParameters()
             {
@@ -359,44 +366,71 @@ namespace QuaviRex.Helpers
         }
 
         /// <summary>
-        /// The records as a table, one column per record column, headed by the column names.
+        /// The records on a ReportGridPage the size of the printable area, hidden in a window of
+        /// its own: UpdatePosition fills each page with the rows that fit, and every page is
+        /// written to one print job.
         /// </summary>
         private static void PrintGrid(ReportParameters parameters)
         {
-            if (parameters.Records == null)
+            if (parameters.Records == null || parameters.GridFields == null)
                 return;
             PrintDialog printDialog = AskForPrinter(parameters);
             if (printDialog == null)
                 return;
 
             double dScale = parameters.Scale > 0 ? parameters.Scale / 100.0 : 1.0;
-            FlowDocument document = new FlowDocument()
+            ReportGridPage page = new ReportGridPage(dScale)
             {
-                PageWidth = printDialog.PrintableAreaWidth,
-                PageHeight = printDialog.PrintableAreaHeight,
-                ColumnWidth = printDialog.PrintableAreaWidth,
-                FontSize = 11 * dScale,
+                ReportTitle = parameters.ReportName ?? Title(parameters),
+                Width = printDialog.PrintableAreaWidth / dScale,
+                Height = printDialog.PrintableAreaHeight / dScale,
             };
-            Table table = new Table() { CellSpacing = 0 };
-            DataTable records = parameters.Records;
-            foreach (DataColumn column in records.Columns)
-                table.Columns.Add(new TableColumn());
-
-            TableRowGroup group = new TableRowGroup();
-            TableRow header = new TableRow() { FontWeight = FontWeights.Bold };
-            foreach (DataColumn column in records.Columns)
-                header.Cells.Add(new TableCell(new Paragraph(new Run(column.Caption))));
-            group.Rows.Add(header);
-            foreach (DataRowView row in records.DefaultView)
+            page.SetupReport(parameters.GridFields, parameters.Records, parameters.GridSelectedFields, parameters.GridSource);
+            Window host = new Window()
             {
-                TableRow tableRow = new TableRow();
-                foreach (DataColumn column in records.Columns)
-                    tableRow.Cells.Add(new TableCell(new Paragraph(new Run(Convert.ToString(row[column.ColumnName])))));
-                group.Rows.Add(tableRow);
-            }
-            table.RowGroups.Add(group);
-            document.Blocks.Add(table);
-            printDialog.PrintDocument(((IDocumentPaginatorSource)document).DocumentPaginator, Title(parameters));
+                Content = page,
+                WindowStyle = WindowStyle.None,
+                ShowInTaskbar = false,
+                ShowActivated = false,
+                SizeToContent = SizeToContent.WidthAndHeight,
+                Left = -printDialog.PrintableAreaWidth - 10000,
+                Top = -printDialog.PrintableAreaHeight - 10000,
+            };
+            page.Loaded += (sender, e) => host.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                try
+                {
+                    // The first pass finds where each page starts; the second prints them, now
+                    // that the page count is known.
+                    List<ReportGridPage.ReportGridPositionInfo> listStarts = new List<ReportGridPage.ReportGridPositionInfo>();
+                    ReportGridPage.ReportGridPositionInfo position = new ReportGridPage.ReportGridPositionInfo();
+                    do
+                    {
+                        listStarts.Add(position);
+                        position = page.UpdatePosition(position);
+                    }
+                    while (position.More);
+                    page.PageCount = listStarts.Count;
+
+                    System.Windows.Xps.XpsDocumentWriter writer = PrintQueue.CreateXpsDocumentWriter(printDialog.PrintQueue);
+                    System.Windows.Documents.Serialization.SerializerWriterCollator collator = writer.CreateVisualsCollator(printDialog.PrintTicket, printDialog.PrintTicket);
+                    collator.BeginBatchWrite();
+                    for (int i = 0; i < listStarts.Count; i++)
+                    {
+                        page.PageCurrent = i + 1;
+                        page.UpdatePosition(listStarts[i]);
+                        page.UpdateLayout();
+                        collator.Write(page);
+                    }
+                    collator.EndBatchWrite();
+                }
+                catch (Exception ex)
+                {
+                    Log.e(TAG, "PrintGrid()", ex);
+                }
+                host.Close();
+            }), DispatcherPriority.ApplicationIdle);
+            host.Show();
         }
 
         #endregion

@@ -144,7 +144,10 @@ namespace QuaviRex.Pages
         public DataTable RecordTable { get; set; }
         public List<long> SelectedRecordIDs { get; } = new List<long>();
         public bool RefreshingList { get; private set; }
-        public bool UseSearchInQuery { get; set; } = true;
+        /// <summary>
+        /// A search of two or more characters is running.
+        /// </summary>
+        public bool UseSearchInQuery { get { return !string.IsNullOrEmpty(SearchText) && SearchText.Length > 1; } }
         public bool IsPickerMultiSelect { get; set; }
         public Dictionary<string, double> ColumnWidths { get; set; } = new Dictionary<string, double>();
         public int MaxNoteLength { get; set; } = 100;
@@ -478,6 +481,33 @@ namespace QuaviRex.Pages
                 parameters.AllowSelectionType = SelectedRecordIDs.Count > 0;
                 return parameters;
             }
+        }
+
+        /// <summary>
+        /// Prints the grid as shown: its rows in the grid's order (or the selected ones) with the
+        /// columns the user picked, page by page under the page's report name.
+        /// </summary>
+        protected override void OnReport()
+        {
+            DialogReportOptions.DialogReportOptionsParameters parameters = ReportDialogParameters;
+            parameters.Owner = ParentWindow;
+            DialogReportOptions.DialogReportOptionsResult result = DialogReportOptions.ShowDialog(parameters);
+            if (result == null || !result.Result || RecordTable == null)
+                return;
+            DataTable records = RecordTable.Clone();
+            foreach (DataRowView row in RecordTable.DefaultView)
+            {
+                if (result.SelectionType != DialogReportOptions.PrintSelectionType.Selection || (row[IDField] is long lID && SelectedRecordIDs.Contains(lID)))
+                    records.ImportRow(row.Row);
+            }
+            ReportHelper.Show(new ReportHelper.ReportParameters(result, ParentWindow, PageRecordType)
+            {
+                Records = records,
+                ReportName = ReportName,
+                GridFields = Fields ?? (Fields = GetFields()),
+                GridSelectedFields = GridSelectedFields,
+                GridSource = this,
+            });
         }
         #endregion
 

@@ -78,12 +78,12 @@ namespace QuaviRex.Pages
 
         public SaveCancelMoreBaseControl.MoreModeOption MoreMode
         {
-            get { return SaveCancelMore != null ? SaveCancelMore.MoreMode : _MoreMode; }
+            get { return SaveCancelMorePage != null ? SaveCancelMorePage.MoreMode : _MoreMode; }
             set
             {
                 _MoreMode = value;
-                if (SaveCancelMore != null)
-                    SaveCancelMore.MoreMode = value;
+                if (SaveCancelMorePage != null)
+                    SaveCancelMorePage.MoreMode = value;
                 OnPropertyChanged("MoreMode");
             }
         }
@@ -91,6 +91,15 @@ namespace QuaviRex.Pages
 
         #region Overridable members
         protected abstract SaveCancelMoreControl SaveCancelMore { get; }
+
+        /// <summary>
+        /// The page's save/cancel bar: the one it returns, else the one its XAML names
+        /// SaveCancelMoreControl.
+        /// </summary>
+        private SaveCancelMoreControl SaveCancelMorePage
+        {
+            get { return SaveCancelMore ?? FindName("SaveCancelMoreControl") as SaveCancelMoreControl; }
+        }
         protected abstract Control FocusInitial { get; }
         protected abstract TextBox TemplateNameControl { get; }
         protected virtual TextBox NoteFieldControl { get { return null; } }
@@ -246,7 +255,7 @@ namespace QuaviRex.Pages
 
         private void SaveCancelMore_MoreModeChanged(object sender, EventArgs e)
         {
-            _MoreMode = SaveCancelMore.MoreMode;
+            _MoreMode = _SaveCancelMoreHooked.MoreMode;
             OnMore();
         }
 
@@ -260,9 +269,9 @@ namespace QuaviRex.Pages
                 dpdMoreMode.RemoveValueChanged(_SaveCancelMoreHooked, SaveCancelMore_MoreModeChanged);
                 _SaveCancelMoreHooked = null;
             }
-            if (bHook && SaveCancelMore != null)
+            if (bHook && SaveCancelMorePage != null)
             {
-                _SaveCancelMoreHooked = SaveCancelMore;
+                _SaveCancelMoreHooked = SaveCancelMorePage;
                 _SaveCancelMoreHooked.OK += SaveCancelMore_OK;
                 _SaveCancelMoreHooked.Cancel += SaveCancelMore_Cancel;
                 _SaveCancelMoreHooked.MoreMode = _MoreMode;

@@ -253,6 +253,12 @@ namespace QuaviRex.Pages {
         /// for search field cycling instead of moving focus.
         /// </summary>
         private void BaseListPage_PreviewKeyDown(object sender, KeyEventArgs e) {
+            // Delete in the list (not in a text box) deletes the selection where an edit page exists.
+            if (e.Key == Key.Delete && EditPageUri != null && ListControl != null && ListControl.IsKeyboardFocusWithin && !(Keyboard.FocusedElement is TextBox)) {
+                OnDeleteSelection();
+                e.Handled = true;
+                return;
+            }
             if (SearchControl != null) {
                 if (SearchControl.IsFocusedSearchText && e.Key == Key.Tab && IsMiniMode == false) { //Tab for Search Target
                     if (e.KeyboardDevice.Modifiers == ModifierKeys.Shift) {

@@ -59,7 +59,7 @@ namespace QuaviRex.Pages
             return "";
         }
 
-        public virtual DataTable LoadRecordsForReport(DialogReportOptions.DialogReportOptionsResult options)
+        public override DataTable LoadRecordsForReport(DialogReportOptions.DialogReportOptionsResult options)
         {
             if (options != null && options.SelectionType == DialogReportOptions.PrintSelectionType.Selection)
             {

@@ -89,7 +89,10 @@ namespace QuaviRex.Pages
         protected bool ManualSearchActivated { get; set; }
         protected bool SearchingForJumpTo { get; set; }
         protected string JumpToSearchField { get; set; }
-        public bool UseSearchInQuery { get; set; } = true;
+        /// <summary>
+        /// A search of two or more characters is running (a single character only jumps).
+        /// </summary>
+        public bool UseSearchInQuery { get { return !string.IsNullOrEmpty(SearchText) && SearchText.Length > 1; } }
         public bool UseSearchInMiniMode { get; set; }
         public bool UseSearchInTitlebar { get; set; }
         public bool UseScrollPositionForList { get; set; }
@@ -132,6 +135,7 @@ namespace QuaviRex.Pages
                 _SearchText = value;
                 OnPropertyChanged("SearchText");
                 OnPropertyChanged("HighlightText");
+                OnPropertyChanged("CategoryFilterListVisibility");
                 OnSearchTextChanged();
             }
         }
@@ -185,7 +189,12 @@ namespace QuaviRex.Pages
             {
                 _CurrentIndex = value;
                 if (RecordTable != null && value >= 0 && value < RecordTable.Rows.Count && RecordTable.Columns.Contains(IDField))
+                {
                     SelectedRecordID = (long)RecordTable.Rows[(int)value][IDField];
+                    // A page without a list shows the record at the index.
+                    if (ListControl == null)
+                        OnSelectionChanged();
+                }
                 OnPropertyChanged("CurrentIndex");
                 OnPropertyChanged("CurrentIndexID");
             }
@@ -310,10 +319,17 @@ namespace QuaviRex.Pages
             base.AddTopBarOptions(topBarHelper);
             if (IsMiniMode)
                 return;
-            if (EditPageUri != null && !IsUserReadOnly && !IsPicker)
+            if (EditPageUri != null && !IsUserReadOnly)
+            {
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD);
+                if (ListControl != null)
+                    topBarHelper.Add(TopBarHelper.TOPBAR_ID_DELETE);
+            }
             if (SearchControl != null)
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_SEARCH);
+            List<BaseOption<long>> listSearchOptions = GetSearchOptions();
+            if (listSearchOptions != null && listSearchOptions.Count > 0)
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_SEARCH_FIELD, listSearchOptions, SelectedSearchID, (System.Windows.Media.Imaging.BitmapImage)FindResource("ImageSearch"));
             SortByOptions = GetSortByOptions();
             if (SortByOptions != null && SortByOptions.Count > 0 && !topBarHelper.IsOption(TopBarHelper.TOPBAR_ID_SORTBY))
                 topBarHelper.AddSortBy(SortByOptions, SelectedSortByID);
@@ -352,12 +368,15 @@ namespace QuaviRex.Pages
                     OnEditSelected();
                     break;
                 case TopBarHelper.TOPBAR_ID_DELETE:
-                    OnDeleteSelection();
+                    // A page without a list (a card page) deletes its shown record itself.
+                    if (ListControl != null)
+                        OnDeleteSelection();
                     break;
                 case TopBarHelper.TOPBAR_ID_SEARCH:
                     OnSearch();
                     break;
                 case TopBarHelper.TOPBAR_ID_SWAP_TO_GRID:
+                case TopBarHelper.TOPBAR_ID_SWAP_TO_LIST:
                     OnGridListSwap(false);
                     break;
                 case TopBarHelper.TOPBAR_ID_CATEGORY_FILTER:
@@ -416,13 +435,8 @@ namespace QuaviRex.Pages
             DialogReportOptions.DialogReportOptionsResult result = DialogReportOptions.ShowDialog(parameters);
             if (result == null || !result.Result)
                 return;
-            ReportHelper.ReportParameters reportParameters = new ReportHelper.ReportParameters()
+            ReportHelper.ReportParameters reportParameters = new ReportHelper.ReportParameters(result, ParentWindow, PageRecordType)
             {
-                Owner = ParentWindow,
-                Option = result.Option,
-                RecordType = PageRecordType,
-                Scale = result.ScaleValue,
-                StartTime = result.StartDate,
                 Records = LoadRecordsForReport(result),
             };
             OnReportParameters(reportParameters);
@@ -700,7 +714,9 @@ namespace QuaviRex.Pages
                 UpdateListControlTemplateForMaskPrivate();
                 ShowNoRecords(RecordCount == 0);
                 OnRecordsLoaded();
-                OnSearchCompleted();
+                // After a search, or while a page without a list shows no record yet.
+                if (UseSearchInQuery || (ListControl == null && CurrentIndex < 0))
+                    OnSearchCompleted();
             }
             finally
             {

@@ -179,7 +179,15 @@ namespace QuaviRex.Pages
 
         protected virtual DialogReportOptions.DialogReportOptionsParameters ReportDialogParameters
         {
-            get { return new DialogReportOptions.DialogReportOptionsParameters(); }
+            get { return new DialogReportOptions.DialogReportOptionsParameters() { RecordType = PageRecordType }; }
+        }
+
+        /// <summary>
+        /// The records a report file prints for the options picked; none by default.
+        /// </summary>
+        public virtual System.Data.DataTable LoadRecordsForReport(DialogReportOptions.DialogReportOptionsResult options)
+        {
+            return null;
         }
 
         protected virtual void OnLoaded()
@@ -366,7 +374,7 @@ namespace QuaviRex.Pages
             DialogReportOptions.DialogReportOptionsResult result = DialogReportOptions.ShowDialog(parameters);
             if (result == null || !result.Result)
                 return;
-            ReportHelper.Show(new ReportHelper.ReportParameters() { Owner = ParentWindow, Option = result.Option, RecordType = PageRecordType, Scale = result.ScaleValue, StartTime = result.StartDate });
+            ReportHelper.Show(new ReportHelper.ReportParameters(result, ParentWindow, PageRecordType) { Records = LoadRecordsForReport(result) });
         }
 
         /// <summary>
@@ -406,24 +414,41 @@ namespace QuaviRex.Pages
         {
             ChangeLog.Delete(recordType, lID);
             SyncHelper.RecordChanged(recordType);
+            SendRecordChangedToAddin(recordType);
         }
 
         protected void OnRecordDeleted(BaseTable.RecordType recordType, long lID, string sRecordDisplay)
         {
             ChangeLog.Delete(recordType, lID, sRecordDisplay);
             SyncHelper.RecordChanged(recordType);
+            SendRecordChangedToAddin(recordType);
         }
 
         protected void OnRecordAdded(BaseTable.RecordType recordType, long lID)
         {
             ChangeLog.Add(recordType, lID);
             SyncHelper.RecordChanged(recordType);
+            SendRecordChangedToAddin(recordType);
         }
 
         protected void OnRecordChanged(BaseTable.RecordType recordType, long lID)
         {
             ChangeLog.Update(recordType, lID);
             SyncHelper.RecordChanged(recordType);
+            SendRecordChangedToAddin(recordType);
+        }
+
+        /// <summary>
+        /// Tells the mail add-in which kind of record changed, so it refreshes its pane; not when
+        /// this program runs inside the add-in. Sent off the UI thread, as the pipe may wait to
+        /// connect.
+        /// </summary>
+        private static void SendRecordChangedToAddin(BaseTable.RecordType recordType)
+        {
+            if (App.IsLibrary || App.CurrentApp == null)
+                return;
+            App app = App.CurrentApp;
+            Task.Run(() => app.SendMessageToOutlookAddin(App.DJOWMessage.RecordChanged, ((int)recordType).ToString()));
         }
 
         protected virtual List<long> GetSelectedRecords()

@@ -82,6 +82,7 @@ namespace QuaviRex.Pages.ContactPages
         protected override GridSplitter GridSplitterRightSideControl { get { return null; } }
 
         protected override bool LaunchListInSearchMode { get { return this.Prefs.Contacts.LaunchListInSearchMode; } }
+        protected override bool QueryFilterSupported { get { return true; } }
 
         /// <summary>
         /// True only when the loaded URI has accounts=1 exactly. A missing parameter, or any other
@@ -225,8 +226,24 @@ namespace QuaviRex.Pages.ContactPages
             string sWhere = "";
             List<string> Args = new List<string>();
 
-            // sWhere starts empty. The AND branch below only matters if another clause is added
-            // ahead of the search.
+            // Outside a search the category filter is a clause of its own; the query filters
+            // always apply.
+            if (!this.UseSearchInQuery && this.CategoryFilterList != null && this.CategoryFilterList.Count > 0)
+            {
+                List<string> ArgsCategory = null;
+                string sCategory = App.DB.Contacts.GetSelectCategoryFilter(Database.Contacts.Fields.MULTICATEGORY, this.CategoryFilterList, out ArgsCategory,
+                                                                           this.Prefs.Categories.MultiCategoryMode == CategoryPrefs.MultiCategoryModeOption.And);
+                if (!String.IsNullOrEmpty(sCategory) && ArgsCategory != null)
+                {
+                    sWhere = "(" + sCategory + ")";
+                    Args.AddRange(ArgsCategory);
+                }
+            }
+            if (this.QueryFilterList != null && this.QueryFilterList.Count > 0)
+            {
+                sWhere = AddQueriesToSelection(sWhere, GetQueriesForSelection());
+            }
+
             if (this.UseSearchInQuery)
             {
                 // Add search filter
@@ -444,6 +461,14 @@ namespace QuaviRex.Pages.ContactPages
                 // Deletes the record shown at the current index, not one picked from a list.
                 this.OnDeleteRecord(this.CurrentIndexID);
             }
+        }
+
+        protected override void OnRestoreDeleted(DateTime dtRestoreSince, long lUserID, bool bIncludeUnassigned)
+        {
+            base.OnRestoreDeleted(dtRestoreSince, lUserID, bIncludeUnassigned);
+            this.DBMonitorRefreshNextImmediately = true;
+            int iRecordsRestored = App.DB.Contacts.RestoreDeletedRecords(dtRestoreSince, lUserID, bIncludeUnassigned);
+            Dialogs.DialogPrompt.Show(App.GetString("RestoredXRecords", iRecordsRestored.ToString()), Dialogs.DialogPrompt.PromptType.OK);
         }
 
         protected override void OnDeleteRecord(long lID)

@@ -49,6 +49,8 @@ namespace QuaviRex.Pages.FilterPages
 		{
 			InitializeComponent();
 			PageRecordType = Database.BaseTable.RecordType.Filter;
+			// A filter added or changed in the editor shows up in the list.
+			AddDBTableMonitor(Database.Filters.TABLE_NAME);
 		}
 
 		/// <summary>
