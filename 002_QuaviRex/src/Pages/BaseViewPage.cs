@@ -321,14 +321,11 @@ namespace QuaviRex.Pages
         }
 
         /// <summary>
-        /// The e-mail addresses of the linked contacts.
+        /// The e-mail addresses of the linked contacts, with addresses typed in among the names.
         /// </summary>
         protected List<string> GetEmailsFromContacts(string sMultiContactIds, string sMultiContactNames)
         {
-            List<long> listIds = BaseTable.ToList<long>(sMultiContactIds) ?? new List<long>();
-            if (listIds.Count == 0)
-                return new List<string>();
-            return App.DB.Contacts.GetEmailsFromContacts(listIds, false, true) ?? new List<string>();
+            return App.DB.Contacts.GetEmailsFromContacts(sMultiContactIds, sMultiContactNames) ?? new List<string>();
         }
 
         /// <summary>
@@ -395,15 +392,35 @@ namespace QuaviRex.Pages
         }
 
         /// <summary>
-        /// Calls a phone number of the record, through the Windows dialer.
+        /// Calls a phone number of the record: on the user's phone (a message to its FCM ID) when
+        /// that is set up, else through the Windows dialer or the program the dialer prefix opens.
         /// </summary>
         public void CallPhone(string sPhone, string sName, Options.PhoneCallType callType)
         {
-            if (string.IsNullOrWhiteSpace(sPhone))
+            if (string.IsNullOrWhiteSpace(sPhone) || callType == Options.PhoneCallType.None)
                 return;
             Log.d(TAG, "CallPhone(" + sPhone + ", " + callType + ")");
-            if (callType == Options.PhoneCallType.WindowsDialer)
+            // The number link asks for the phone; other links go there unless the Windows dialer is chosen.
+            if (Prefs.General.UseFCMDialer && (callType == Options.PhoneCallType.FCM || !Prefs.General.UseWindowsDialer))
+            {
+                string sError;
+                if (!FirebaseCloudMessagingHelper.SendCallPhoneMessage(Prefs.General.FCMID, sPhone, sName, out sError) && !string.IsNullOrEmpty(sError))
+                    DialogPrompt.Show(ParentWindow, sError, PageDisplayName, DialogPrompt.PromptType.OK);
+                return;
+            }
+            if (Prefs.General.UseWindowsDialer)
                 DialerHelper.Call(sPhone);
+            else
+            {
+                try
+                {
+                    System.Diagnostics.Process.Start(Prefs.General.WindowsDialerPrefix + sPhone);
+                }
+                catch (Exception ex)
+                {
+                    Log.e(TAG, "CallPhone()", ex);
+                }
+            }
         }
 
         /// <summary>

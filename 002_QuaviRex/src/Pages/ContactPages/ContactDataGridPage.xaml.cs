@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 
@@ -143,6 +145,8 @@ namespace QuaviRex.Pages.ContactPages
         {
             Log.d(TAG, "OnDeleteRecord(" + lID + ")");
             App.DB.Contacts.DeleteRecord(lID);
+            App.DB.DeleteContactBirthdayAnnviersaryInternalEvent(lID, BaseTable.RecordType.Anniversary);
+            App.DB.DeleteContactBirthdayAnnviersaryInternalEvent(lID, BaseTable.RecordType.Birthday);
             RefreshList();
             OnRecordDeleted(BaseTable.RecordType.Contact, lID);
         }
@@ -154,6 +158,8 @@ namespace QuaviRex.Pages.ContactPages
             foreach (long lID in listIds)
             {
                 App.DB.Contacts.DeleteRecord(lID);
+                App.DB.DeleteContactBirthdayAnnviersaryInternalEvent(lID, BaseTable.RecordType.Anniversary);
+                App.DB.DeleteContactBirthdayAnnviersaryInternalEvent(lID, BaseTable.RecordType.Birthday);
                 OnRecordDeleted(BaseTable.RecordType.Contact, lID);
             }
             App.DB.CommitTransaction();
@@ -226,6 +232,150 @@ namespace QuaviRex.Pages.ContactPages
                     return (string)dt.Rows[0][Userfields.Fields.NAME];
             }
             return App.GetString("Custom") + " " + i;
+        }
+
+        protected override List<ImportExportHelper.FieldInfo> GetImportExportFieldList()
+        {
+            List<ImportExportHelper.FieldInfo> fields = base.GetImportExportFieldList() ?? new List<ImportExportHelper.FieldInfo>();
+            Converters.SemicolonListConverter semicolonList = new Converters.SemicolonListConverter();
+
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.DISPLAYTEXT, ImportExportHelper.FieldFormatType.String, "File As"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.FULLNAME, ImportExportHelper.FieldFormatType.String, "Full Name"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.PREFIX, ImportExportHelper.FieldFormatType.String, "Title"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.FIRSTNAME, ImportExportHelper.FieldFormatType.String, "First Name"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.MIDDLENAME, ImportExportHelper.FieldFormatType.String, "Middle Name"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.LASTNAME, ImportExportHelper.FieldFormatType.String, "Last Name"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.SUFFIX, ImportExportHelper.FieldFormatType.String, "Suffix"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.NICKNAME, ImportExportHelper.FieldFormatType.String, "Nickname"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.COMPANYNAME, ImportExportHelper.FieldFormatType.String, "Company"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.DEPARTMENT, ImportExportHelper.FieldFormatType.String, "Department"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.JOBTITLE, ImportExportHelper.FieldFormatType.String, "Job Title"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.MULTICATEGORY, ImportExportHelper.FieldFormatType.String, "Categories", semicolonList));
+            // The labelled phones and the work, home and other addresses as the grid shows them;
+            // an import puts them back into the numbered slots.
+            foreach (string sPhone in Contacts.ConvertedFields.AllPhoneFields)
+                fields.Add(new ImportExportHelper.FieldInfo(sPhone, ImportExportHelper.FieldFormatType.String, App.GetString(sPhone), null, new string[] { sPhone }));
+            for (int i = 1; i <= Contacts.Fields.EmailCount; i++)
+                fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.GetEmailValue(i), ImportExportHelper.FieldFormatType.String, i == 1 ? "E-mail Address" : "E-mail " + i + " Address"));
+            foreach (Contacts.AddressLabel label in new Contacts.AddressLabel[] { Contacts.AddressLabel.Work, Contacts.AddressLabel.Home, Contacts.AddressLabel.Other })
+            {
+                string sLabel = label == Contacts.AddressLabel.Work ? "Business" : label.ToString();
+                fields.Add(new ImportExportHelper.FieldInfo(Contacts.ConvertedFields.GetAddressStreet(label), ImportExportHelper.FieldFormatType.String, sLabel + " Street"));
+                fields.Add(new ImportExportHelper.FieldInfo(Contacts.ConvertedFields.GetAddressCity(label), ImportExportHelper.FieldFormatType.String, sLabel + " City"));
+                fields.Add(new ImportExportHelper.FieldInfo(Contacts.ConvertedFields.GetAddressState(label), ImportExportHelper.FieldFormatType.String, sLabel + " State"));
+                fields.Add(new ImportExportHelper.FieldInfo(Contacts.ConvertedFields.GetAddressZipCode(label), ImportExportHelper.FieldFormatType.String, sLabel + " Postal Code"));
+                fields.Add(new ImportExportHelper.FieldInfo(Contacts.ConvertedFields.GetAddressCountry(label), ImportExportHelper.FieldFormatType.String, sLabel + " Country"));
+            }
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.URLURL1, ImportExportHelper.FieldFormatType.String, "Web Page"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.BIRTHDAY, ImportExportHelper.FieldFormatType.DateContact, "Birthday"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.ANNIVERSARY, ImportExportHelper.FieldFormatType.DateContact, "Anniversary"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.SPOUSE, ImportExportHelper.FieldFormatType.String, "Spouse"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.CHILDREN, ImportExportHelper.FieldFormatType.String, "Children"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.ASSISTANT_NAME, ImportExportHelper.FieldFormatType.String, "Assistant's Name"));
+            for (int i = 1; i <= Userfields.Fields.USERFIELD_MAX; i++)
+                fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.GetCustomValue(i), ImportExportHelper.FieldFormatType.String, CustomFieldName(i), null, new string[] { "Custom " + i }));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.NOTES, ImportExportHelper.FieldFormatType.String, "Notes"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.MULTICONTACTNAMES, ImportExportHelper.FieldFormatType.String, "Contacts", semicolonList));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.PRIVATE, ImportExportHelper.FieldFormatType.TrueFalse, "Private"));
+            fields.Add(new ImportExportHelper.FieldInfo(Contacts.Fields.ID, ImportExportHelper.FieldFormatType.String, "Unique ID", null, new string[] { App.GetString("UniqueID") }, true, true));
+            return fields;
+        }
+
+        /// <summary>
+        /// Adds an imported contact, or updates the one its unique ID names.
+        /// </summary>
+        protected override bool ImportRecord(Dictionary<string, object> record)
+        {
+            if (record == null)
+                return false;
+            if (Prefs.App.MultiUserEnabled && Prefs.App.MultiUserDefaultOwnerToUser && !record.ContainsKey(Contacts.Fields.USERID))
+                record[Contacts.Fields.USERID] = App.CurrentUserID;
+            record[Contacts.Fields.MODIFIED_HH] = BaseTable.ToDateTime(DateTime.UtcNow, true);
+
+            if (record.ContainsKey(Contacts.Fields.MULTICATEGORY) && !record.ContainsKey(Contacts.Fields.CATEGORY))
+                record[Contacts.Fields.CATEGORY] = BaseTable.FirstInList(record[Contacts.Fields.MULTICATEGORY] as string);
+
+            // As the edit page does: the full name and file-as follow the name parts when not given.
+            string sFirst = record.ContainsKey(Contacts.Fields.FIRSTNAME) ? record[Contacts.Fields.FIRSTNAME] as string : null;
+            string sMiddle = record.ContainsKey(Contacts.Fields.MIDDLENAME) ? record[Contacts.Fields.MIDDLENAME] as string : null;
+            string sLast = record.ContainsKey(Contacts.Fields.LASTNAME) ? record[Contacts.Fields.LASTNAME] as string : null;
+            if (!record.ContainsKey(Contacts.Fields.FULLNAME) || string.IsNullOrWhiteSpace(record[Contacts.Fields.FULLNAME] as string))
+                record[Contacts.Fields.FULLNAME] = Contacts.CreateFullName(sFirst, sMiddle, sLast,
+                    record.ContainsKey(Contacts.Fields.PREFIX) ? record[Contacts.Fields.PREFIX] as string : null,
+                    record.ContainsKey(Contacts.Fields.SUFFIX) ? record[Contacts.Fields.SUFFIX] as string : null);
+            if (!record.ContainsKey(Contacts.Fields.DISPLAYTEXT) || string.IsNullOrWhiteSpace(record[Contacts.Fields.DISPLAYTEXT] as string))
+                record[Contacts.Fields.DISPLAYTEXT] = Contacts.CreateFileAs(sFirst, sMiddle, sLast,
+                    record.ContainsKey(Contacts.Fields.COMPANYNAME) ? record[Contacts.Fields.COMPANYNAME] as string : null);
+
+            string sContactIDs = record.ContainsKey(Contacts.Fields.MULTICONTACTIDS) ? record[Contacts.Fields.MULTICONTACTIDS] as string : "";
+            string sContactNames = record.ContainsKey(Contacts.Fields.MULTICONTACTNAMES) ? record[Contacts.Fields.MULTICONTACTNAMES] as string : "";
+            App.DB.ResolveContacts(sContactNames, sContactIDs, out sContactNames, out sContactIDs);
+            record[Contacts.Fields.MULTICONTACTIDS] = sContactIDs;
+
+            long lID = GetIDFromImportFields(record, true);
+            // The labelled phones and addresses go into the slots (of the existing contact).
+            using (DataTable table = lID >= 0 ? App.DB.Contacts.GetRecord(lID) : null)
+            {
+                if (table != null && table.Rows.Count > 0)
+                {
+                    App.DB.Contacts.AddConvertedFields(table);
+                    App.DB.Contacts.UpdateConvertedFields(record, table.Rows[0]);
+                }
+                else
+                    App.DB.Contacts.UpdateConvertedFields(record);
+            }
+
+            if (lID >= 0)
+            {
+                record[Contacts.Fields.SELLAZA_DELETED] = 0L;
+                if (!App.DB.Contacts.IsChanged(lID, record))
+                {
+                    Log.d(TAG, "ImportRecord() Record not changed, ignoring");
+                    return true;
+                }
+                if (App.DB.Contacts.UpdateRecord(lID, record))
+                    return true;
+            }
+            record[Contacts.Fields.CREATEDATE] = record[Contacts.Fields.MODIFIED_HH];
+            return App.DB.Contacts.AddRecord(record) > 0;
+        }
+
+        /// <summary>
+        /// Dropped vCards (.vcf files or vCard text) are imported as contacts.
+        /// </summary>
+        private void DataGridRecords_Drop(object sender, DragEventArgs e)
+        {
+            List<string> listVCard = new List<string>();
+            if (e.Data.GetDataPresent(DataFormats.FileDrop) && e.Data.GetData(DataFormats.FileDrop) is string[] files)
+            {
+                foreach (string sFile in files)
+                {
+                    if (Path.GetExtension(sFile).Equals(".vcf", StringComparison.InvariantCultureIgnoreCase) && File.Exists(sFile))
+                        listVCard.Add(File.ReadAllText(sFile));
+                }
+            }
+            string sText = new DropData(e.Data).Data;
+            if (listVCard.Count == 0 && sText != null && sText.TrimStart().StartsWith("BEGIN:VCARD", StringComparison.InvariantCultureIgnoreCase))
+                listVCard.Add(sText);
+            if (listVCard.Count == 0)
+                return;
+            App.DB.BeginTransaction();
+            try
+            {
+                foreach (string sVCard in listVCard)
+                {
+                    List<Dictionary<string, object>> listRecords = VCardParser.Parse(sVCard);
+                    if (listRecords != null)
+                        foreach (Dictionary<string, object> record in listRecords)
+                            ImportRecord(record);
+                }
+            }
+            finally
+            {
+                App.DB.CommitTransaction();
+            }
+            RefreshList();
+            e.Handled = true;
         }
 
         protected override string GetDeleteConfirmationMessage(long lID)

@@ -22,6 +22,9 @@ namespace QuaviRex.Pages.ContactPages
     {
         public static readonly Uri NAVIGATE_URI = new Uri("/Pages/ContactPages/ContactEditPage.xaml", UriKind.Relative);
         private const string TAG = "ContactEditPage";
+        // Set by the view pages when the address or custom-field area was clicked.
+        public const string PARAMETER_SHOW_ADDRESS = "contactEditShowAddress";
+        public const string PARAMETER_SHOW_USERFIELDS = "contactEditShowUserfields";
 
         public static new Size DefaultSize { get { return new Size(900, 650); } }
 
@@ -34,6 +37,12 @@ namespace QuaviRex.Pages.ContactPages
         protected override string UserIDField { get { return Contacts.Fields.USERID; } }
         protected override string PrivateField { get { return Contacts.Fields.PRIVATE; } }
         protected override bool SupportsRecordTemplates { get { return true; } }
+        protected override string NoteField { get { return Contacts.Fields.NOTES; } }
+        // The note is edited on the note tab; the base loads and saves it through the tab's control.
+        private ContactEditNotePage NotePage { get { return FrameNote.Content as ContactEditNotePage; } }
+        protected override TextBox NoteFieldControl { get { return NotePage?.NoteFieldControl; } }
+        protected override RichTextBox RichNoteFieldControl { get { return NotePage?.RichNoteFieldControl; } }
+        protected override HtmlEditControls RichNoteFieldEditControl { get { return NotePage?.RichNoteFieldEditControl; } }
 
         public ContactEditPage()
         {
@@ -77,12 +86,19 @@ namespace QuaviRex.Pages.ContactPages
             }
             if (Parameters != null && Parameters.GetBool(PARAMETER_OPEN_TO_NOTE, false))
                 TabControlContact.SelectedItem = TabItemNote;
+            else if (Parameters != null && Parameters.GetBool(PARAMETER_SHOW_ADDRESS, false))
+                TabControlContact.SelectedItem = TabItemAddress;
+            else if (Parameters != null && Parameters.GetBool(PARAMETER_SHOW_USERFIELDS, false))
+                TabControlContact.SelectedItem = TabItemCustomFields;
         }
 
         private void FrameTab_LoadCompleted(object sender, NavigationEventArgs e)
         {
             if (e.Content is BaseEditTabPage tabPage && IsRecordLoaded)
                 tabPage.ParentEditPage = this;
+            // The note tab loads after the record: it shows the note the base could not hand it.
+            if (e.Content is ContactEditNotePage notePage && IsRecordLoaded)
+                notePage.NoteFieldControl.Text = GetFieldString(NoteField, "");
         }
         #endregion
 
@@ -229,7 +245,11 @@ namespace QuaviRex.Pages.ContactPages
         protected override void DeleteRecord()
         {
             if (RecordID != 0)
+            {
                 App.DB.Contacts.DeleteRecord(RecordID);
+                App.DB.DeleteContactBirthdayAnnviersaryInternalEvent(RecordID, BaseTable.RecordType.Anniversary);
+                App.DB.DeleteContactBirthdayAnnviersaryInternalEvent(RecordID, BaseTable.RecordType.Birthday);
+            }
             OnRecordDeleted(BaseTable.RecordType.Contact, RecordID);
         }
 

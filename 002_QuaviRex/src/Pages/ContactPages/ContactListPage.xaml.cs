@@ -316,6 +316,8 @@ namespace QuaviRex.Pages.ContactPages
 			base.OnDeleteRecord(lID);
 			Log.d(TAG, "OnDeleteRecord(" + lID + ")");
 			App.DB.Contacts.DeleteRecord(lID);
+			App.DB.DeleteContactBirthdayAnnviersaryInternalEvent(lID, BaseTable.RecordType.Anniversary);
+			App.DB.DeleteContactBirthdayAnnviersaryInternalEvent(lID, BaseTable.RecordType.Birthday);
 			Prefs.Contacts.ListLastRecordID = 0;
 			RefreshList();
 			OnRecordDeleted(BaseTable.RecordType.Contact, lID);
@@ -329,6 +331,8 @@ namespace QuaviRex.Pages.ContactPages
 			foreach (long lID in listIds)
 			{
 				App.DB.Contacts.DeleteRecord(lID);
+				App.DB.DeleteContactBirthdayAnnviersaryInternalEvent(lID, BaseTable.RecordType.Anniversary);
+				App.DB.DeleteContactBirthdayAnnviersaryInternalEvent(lID, BaseTable.RecordType.Birthday);
 				OnRecordDeleted(BaseTable.RecordType.Contact, lID);
 			}
 			App.DB.CommitTransaction();

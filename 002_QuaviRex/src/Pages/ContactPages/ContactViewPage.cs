@@ -287,6 +287,7 @@ namespace QuaviRex.Pages.ContactPages
         {
             Dictionary<string, object> values = new Dictionary<string, object>();
             values[Contacts.Fields.MULTICATEGORY] = BaseTable.NormalizeList(sCategoryList);
+            values[Contacts.Fields.CATEGORY] = BaseTable.FirstInList(sCategoryList);
             UpdateRecord(RecordID, values);
         }
 
