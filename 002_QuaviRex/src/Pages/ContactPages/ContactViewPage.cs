@@ -183,6 +183,24 @@ namespace QuaviRex.Pages.ContactPages
             get { return GetFieldString(Contacts.Fields.NOTES, null); }
         }
 
+        /// <summary>
+        /// The contact's phone numbers (label, number) that the phone links show.
+        /// </summary>
+        public List<KeyValuePair<string, string>> Phones
+        {
+            get
+            {
+                List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
+                for (int i = 1; i <= Contacts.Fields.PhoneCount; i++)
+                {
+                    string sPhone = GetFieldString(Contacts.Fields.GetPhoneValue(i), null);
+                    if (!string.IsNullOrWhiteSpace(sPhone))
+                        list.Add(new KeyValuePair<string, string>(Converters.PhoneLabelConverter.LabelToString((Contacts.PhoneLabel)GetFieldLong(Contacts.Fields.GetPhoneLabel(i), 0), false), sPhone));
+                }
+                return list;
+            }
+        }
+
         public string NoteSearchText
         {
             get { return _NoteSearchText; }
@@ -262,6 +280,7 @@ namespace QuaviRex.Pages.ContactPages
         {
             base.OnRecordLoaded();
             OnPropertyChanged("Notes");
+            OnPropertyChanged("Phones");
             OnPropertyChanged("ShowNotesField");
             OnPropertyChanged("FollowupVisibility");
         }
@@ -281,6 +300,14 @@ namespace QuaviRex.Pages.ContactPages
                 else
                     NoteTableFrameControl.Navigate(ContactNoteListPage.NAVIGATE_URI, parameters);
             }
+        }
+
+        /// <summary>
+        /// A phone link: the number is called (on the phone or through the dialer).
+        /// </summary>
+        protected void PhoneViewControl_PhoneValueClicked(object sender, PhoneViewControl.PhoneValueClickedArgs e)
+        {
+            CallPhone(e.PhoneValue, RecordDisplayName, e.PhoneClickedType);
         }
 
         protected override void UpdateCategory(string sCategoryList)
