@@ -26,12 +26,13 @@ namespace QuaviRex.Dialogs
         public bool Result { get; set; }
 
         /// <summary>
-        /// The form binds straight to this window's properties.
+        /// The form binds straight to this window's properties, once shown: the caller sets them
+        /// before showing the dialog.
         /// </summary>
         public DialogContactEditNameParts()
         {
             InitializeComponent();
-            DataContext = this;
+            Loaded += (sender, e) => DataContext = this;
         }
 
         private void ButtonCancel_Click(object sender, RoutedEventArgs e)

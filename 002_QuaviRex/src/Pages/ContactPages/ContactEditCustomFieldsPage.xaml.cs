@@ -57,12 +57,15 @@ namespace QuaviRex.Pages.ContactPages
 
         private ContactEditPage ContactPage => (ContactEditPage)this.ParentEditPage;
 
-        public List<FieldType> FieldTypes { get { return ContactPage.FieldTypes; } }
-        public List<List<string>> FieldValues { get { return ContactPage.FieldValues; } }
+        public List<FieldType> FieldTypes { get { return ContactPage?.FieldTypes; } }
+        public List<List<string>> FieldValues { get { return ContactPage?.FieldValues; } }
 
 
         public ContactEditCustomFieldsPage()
         {
+            // The labels are the contact custom-field names (set up in the settings) unless the
+            // contact has its own.
+            Resources["CustomLabelConverter"] = new Converters.CustomLabelConverter() { RecordType = BaseTable.RecordType.Contact };
             InitializeComponent();
             // Runs once at construction, so the layout follows the product setting in effect when
             // the page is created.
@@ -103,6 +106,16 @@ namespace QuaviRex.Pages.ContactPages
                 // columns.
                 Grid.SetColumn(grid, 2);
             }
+        }
+
+        /// <summary>
+        /// The field types and choices come from the edit page, known once it hands over the record.
+        /// </summary>
+        protected override void OnRecordLoaded()
+        {
+            base.OnRecordLoaded();
+            OnPropertyChanged("FieldValues");
+            OnPropertyChanged("FieldTypes");
         }
 
         /// <summary>

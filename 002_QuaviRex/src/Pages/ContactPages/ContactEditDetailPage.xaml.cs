@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using QuaviRex.Controls;
 using QuaviRex.Database;
+using QuaviRex.Dialogs;
 using QuaviRex.Options;
 using Microsoft.Win32;
 
@@ -63,6 +64,36 @@ namespace QuaviRex.Pages.ContactPages
                 }
             }
         }
+        /// <summary>
+        /// The name in its parts (and nickname, file-as); the full name follows them.
+        /// </summary>
+        private void ButtonNameParts_Click(object sender, RoutedEventArgs e)
+        {
+            DialogContactEditNameParts dialog = new DialogContactEditNameParts()
+            {
+                Prefix = GetFieldString(Contacts.Fields.PREFIX),
+                FirstName = GetFieldString(Contacts.Fields.FIRSTNAME),
+                MiddleName = GetFieldString(Contacts.Fields.MIDDLENAME),
+                LastName = GetFieldString(Contacts.Fields.LASTNAME),
+                Suffix = GetFieldString(Contacts.Fields.SUFFIX),
+                Nickname = GetFieldString(Contacts.Fields.NICKNAME),
+                FileAs = GetFieldString(Contacts.Fields.DISPLAYTEXT),
+                FullName = GetFieldString(Contacts.Fields.FULLNAME),
+            };
+            dialog.Owner = ParentWindow;
+            dialog.ShowDialog();
+            if (!dialog.Result)
+                return;
+            SetFieldString(Contacts.Fields.PREFIX, dialog.Prefix);
+            SetFieldString(Contacts.Fields.FIRSTNAME, dialog.FirstName);
+            SetFieldString(Contacts.Fields.MIDDLENAME, dialog.MiddleName);
+            SetFieldString(Contacts.Fields.LASTNAME, dialog.LastName);
+            SetFieldString(Contacts.Fields.SUFFIX, dialog.Suffix);
+            SetFieldString(Contacts.Fields.NICKNAME, dialog.Nickname);
+            SetFieldString(Contacts.Fields.DISPLAYTEXT, dialog.FileAs);
+            SetFieldString(Contacts.Fields.FULLNAME, dialog.FullName);
+        }
+
         private void ButtonRemovePicture_Click(object sender, RoutedEventArgs e)
         {
             SetFieldString("pictureFile", "");
