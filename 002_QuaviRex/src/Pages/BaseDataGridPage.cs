@@ -258,6 +258,12 @@ namespace QuaviRex.Pages
             return new List<ImportExportHelper.FieldInfo>();
         }
 
+        /// <summary>Formats the export offers besides CSV, as file-dialog filter entries; null for CSV only.</summary>
+        protected virtual string ExportFileFilter { get { return null; } }
+
+        /// <summary>Writes the records in a format of ExportFileFilter (picked by the extension); false leaves it to CSV.</summary>
+        protected virtual bool ExportRecords(string sFileName, List<long> listIds) { return false; }
+
         protected virtual bool ImportRecord(Dictionary<string, object> record)
         {
             return false;
@@ -1006,7 +1012,7 @@ namespace QuaviRex.Pages
 
         private void OnExport()
         {
-            SaveFileDialog dialog = new SaveFileDialog() { Filter = "CSV (*.csv)|*.csv", FileName = PageDisplayName + ".csv" };
+            SaveFileDialog dialog = new SaveFileDialog() { Filter = "CSV (*.csv)|*.csv" + (string.IsNullOrEmpty(ExportFileFilter) ? "" : "|" + ExportFileFilter), FileName = PageDisplayName + ".csv" };
             if (dialog.ShowDialog(ParentWindow) != true)
                 return;
             DataTable table = RecordTable;
@@ -1019,6 +1025,9 @@ namespace QuaviRex.Pages
                         table.ImportRow(row);
                 }
             }
+            if (table != null && !Path.GetExtension(dialog.FileName).Equals(".csv", StringComparison.InvariantCultureIgnoreCase)
+                && ExportRecords(dialog.FileName, table.Rows.Cast<DataRow>().Where(r => r[IDField] is long).Select(r => (long)r[IDField]).ToList()))
+                return;
             File.WriteAllText(dialog.FileName, ImportExportHelper.Export(table, GetImportExportFieldList()), System.Text.Encoding.UTF8);
         }
 

@@ -234,6 +234,16 @@ namespace QuaviRex.Pages.ContactPages
             return App.GetString("Custom") + " " + i;
         }
 
+        protected override string ExportFileFilter { get { return "vCard (*.vcf)|*.vcf"; } }
+
+        protected override bool ExportRecords(string sFileName, List<long> listIds)
+        {
+            if (!Path.GetExtension(sFileName).Equals(".vcf", StringComparison.InvariantCultureIgnoreCase))
+                return false;
+            File.WriteAllText(sFileName, VCardParser.CreateVCard(listIds) ?? "", System.Text.Encoding.UTF8);
+            return true;
+        }
+
         protected override List<ImportExportHelper.FieldInfo> GetImportExportFieldList()
         {
             List<ImportExportHelper.FieldInfo> fields = base.GetImportExportFieldList() ?? new List<ImportExportHelper.FieldInfo>();

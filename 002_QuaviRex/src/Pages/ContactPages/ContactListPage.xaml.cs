@@ -57,6 +57,7 @@ namespace QuaviRex.Pages.ContactPages
 		protected override Button ButtonPrivateViewControl { get { return ButtonPrivateView; } }
 		protected override Grid GridPrivateViewControl { get { return GridPrivateView; } }
 		protected override bool LaunchListInSearchMode { get { return Prefs.Contacts.LaunchListInSearchMode; } }
+		protected override bool QueryFilterSupported { get { return !GroupsOnly; } }
 
 		public override string MRUSearch
 		{
@@ -210,6 +211,9 @@ namespace QuaviRex.Pages.ContactPages
 				}
 			}
 
+			if (!GroupsOnly && this.QueryFilterList != null && this.QueryFilterList.Count > 0)
+				sSelection = AddQueriesToSelection(sSelection, GetQueriesForSelection());
+
 			if (App.CurrentApp.HidePrivateActive)
 			{
 				AddClause(ref sSelection, Contacts.Fields.PRIVATE + "=?");
@@ -303,7 +307,10 @@ namespace QuaviRex.Pages.ContactPages
 			{
 				this.CategoryFilterList = CategoryFilterPrefToList(Prefs.Contacts.CategoryFilter);
 				if (this.CategoryFilterList == null || this.CategoryFilterList.Count == 0)
+				{
+					this.QueryFilterList = BaseTable.ToList<long>(Prefs.Contacts.QueryFilter);
 					UpdateContactLinkFilter();
+				}
 			}
 			if (!string.IsNullOrWhiteSpace(Prefs.Contacts.UserFilter))
 				this._UserFilterIds = Prefs.Contacts.UserFilter;
@@ -411,6 +418,13 @@ namespace QuaviRex.Pages.ContactPages
 			base.OnCategoryFilterListChanged();
 			if (!GroupsOnly)
 				Prefs.Contacts.CategoryFilter = CategoryFilterListToPref(CategoryFilterList);
+		}
+
+		protected override void OnQueryFilterListChanged()
+		{
+			if (!GroupsOnly)
+				Prefs.Contacts.QueryFilter = BaseTable.NormalizeList(QueryFilterList);
+			base.OnQueryFilterListChanged();
 		}
 
 		protected override List<GroupByOption> GetGroupByOptions()
