@@ -23,9 +23,9 @@ namespace DraneBexHost
             // The mailbox: inbox, sent items and contacts of one store, one account.
             var outlook = new Application();
             var store = new Store();
-            var inbox = new Folder("Inbox", OlItemType.olMailItem, store);
-            var sentItems = new Folder("Sent Items", OlItemType.olMailItem, store);
-            var contacts = new Folder("Contacts", OlItemType.olContactItem, store);
+            var inbox = new Folder(OlItemType.olMailItem, store);
+            var sentItems = new Folder(OlItemType.olMailItem, store);
+            var contacts = new Folder(OlItemType.olContactItem, store);
             store.DefaultFolders[OlDefaultFolders.olFolderSentMail] = sentItems;
             outlook.Session.Folders.Add(inbox);
             outlook.Session.Folders.Add(sentItems);

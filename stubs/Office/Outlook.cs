@@ -149,15 +149,13 @@ namespace Microsoft.Office.Interop.Outlook
 
     public class Folder
     {
-        public Folder(string name, OlItemType defaultItemType, Store store)
+        public Folder(OlItemType defaultItemType, Store store)
         {
-            Name = name;
             DefaultItemType = defaultItemType;
             Store = store;
             EntryID = OutlookItem.NewEntryID();
         }
 
-        public string Name { get; }
         public string EntryID { get; }
         public OlItemType DefaultItemType { get; }
         public Store Store { get; }
@@ -205,13 +203,11 @@ namespace Microsoft.Office.Interop.Outlook
         public AddressEntry Sender { get; set; }
         public DateTime ReceivedTime { get; set; }
         public Recipients Recipients { get; } = new Recipients();
-        public bool Displayed { get; private set; }
 
         /// <summary>Opens the mail in its own window: an inspector of the application.</summary>
         public void Display(object Modal)
         {
-            Displayed = true;
-            Application?.Inspectors.Open(this);
+            Application?.Inspectors.Open();
         }
     }
 
@@ -262,8 +258,6 @@ namespace Microsoft.Office.Interop.Outlook
     public class AddressEntry
     {
         public string ID { get; set; } = OutlookItem.NewEntryID();
-        public string Name { get; set; }
-        public string Address { get; set; }
 
         /// <summary>The Exchange user behind this entry, or null for other address types.</summary>
         public ExchangeUser GetExchangeUser()
@@ -279,21 +273,15 @@ namespace Microsoft.Office.Interop.Outlook
 
     public class Inspector
     {
-        public Inspector(object currentItem) { CurrentItem = currentItem; }
-        public object CurrentItem { get; }
     }
 
     public class Inspectors
     {
-        private readonly List<Inspector> _Items = new List<Inspector>();
         public event InspectorsEvents_NewInspectorEventHandler NewInspector;
-        public int Count => _Items.Count;
 
-        internal void Open(object item)
+        internal void Open()
         {
-            var inspector = new Inspector(item);
-            _Items.Add(inspector);
-            NewInspector?.Invoke(inspector);
+            NewInspector?.Invoke(new Inspector());
         }
     }
 }

@@ -12,11 +12,7 @@ namespace Microsoft.Office.Tools.Ribbon
     public delegate void RibbonControlEventHandler(object sender, RibbonControlEventArgs e);
     public delegate void RibbonUIEventHandler(object sender, RibbonUIEventArgs e);
 
-    public class RibbonControlEventArgs : EventArgs
-    {
-        public RibbonControlEventArgs(RibbonControl control) { Control = control; }
-        public RibbonControl Control { get; }
-    }
+    public class RibbonControlEventArgs : EventArgs { }
 
     public class RibbonUIEventArgs : EventArgs { }
 
@@ -30,14 +26,11 @@ namespace Microsoft.Office.Tools.Ribbon
 
     public abstract class RibbonComponent : Component
     {
-        private int _LayoutSuspended;
-
         public string Name { get; set; }
         public string Label { get; set; }
-        public bool IsLayoutSuspended => _LayoutSuspended > 0;
 
-        public void SuspendLayout() { _LayoutSuspended++; }
-        public void ResumeLayout(bool performLayout) { if (_LayoutSuspended > 0) _LayoutSuspended--; }
+        public void SuspendLayout() { }
+        public void ResumeLayout(bool performLayout) { }
         public void PerformLayout() { }
     }
 
@@ -77,7 +70,7 @@ namespace Microsoft.Office.Tools.Ribbon
         public event RibbonControlEventHandler Click;
 
         /// <summary>What the host does when the user clicks the button.</summary>
-        public virtual void PerformClick() { Click?.Invoke(this, new RibbonControlEventArgs(this)); }
+        public virtual void PerformClick() { Click?.Invoke(this, new RibbonControlEventArgs()); }
     }
 
     public class RibbonToggleButton : RibbonButton

@@ -25,16 +25,11 @@ namespace Microsoft.Office.Tools
 
     public abstract class AddInBase : IEntryPoint
     {
-        private int _InitCount;
-
         public event EventHandler Startup;
         public event EventHandler Shutdown;
 
-        /// <summary>True between BeginInit and EndInit.</summary>
-        public bool IsInitializing => _InitCount > 0;
-
-        public void BeginInit() { _InitCount++; }
-        public void EndInit() { if (_InitCount > 0) _InitCount--; }
+        public void BeginInit() { }
+        public void EndInit() { }
 
         protected virtual void Initialize() { }
         protected virtual void InitializeDataBindings() { }
@@ -53,10 +48,6 @@ namespace Microsoft.Office.Tools
     public class CustomTaskPaneCollection : IEnumerable<CustomTaskPane>, IDisposable
     {
         private readonly List<CustomTaskPane> _Panes = new List<CustomTaskPane>();
-        private int _InitCount;
-
-        public int Count => _Panes.Count;
-        public CustomTaskPane this[int index] => _Panes[index];
 
         public CustomTaskPane Add(UserControl control, string title)
         {
@@ -65,8 +56,8 @@ namespace Microsoft.Office.Tools
             return pane;
         }
 
-        public void BeginInit() { _InitCount++; }
-        public void EndInit() { if (_InitCount > 0) _InitCount--; }
+        public void BeginInit() { }
+        public void EndInit() { }
 
         public void Dispose()
         {
@@ -174,12 +165,7 @@ namespace Microsoft.Office.Tools.Outlook
         {
             _Factory = factory;
             _ServiceProvider = serviceProvider;
-            PrimaryCookie = primaryCookie;
-            Identifier = identifier;
         }
-
-        public string PrimaryCookie { get; }
-        public string Identifier { get; }
 
         protected IDataHost DataHost => _ServiceProvider?.GetService(typeof(IDataHost)) as IDataHost;
 
