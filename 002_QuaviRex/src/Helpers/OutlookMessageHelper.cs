@@ -253,7 +253,7 @@ namespace QuaviRex.Helpers
                             break;
                         case OutlookMessage.EditContact:
                             {
-                                List<string> lines = Utility.StringToList(sData, "\n") ?? new List<string>();
+                                List<string> lines = Utility.StringToArray(sData, "\n", false)?.ToList() ?? new List<string>();
                                 EditContact(lines.Count > 0 ? lines[0] : null, lines.Count > 1 ? lines[1] : null, null);
                                 break;
                             }
@@ -638,7 +638,7 @@ namespace QuaviRex.Helpers
         /// </summary>
         private static string QueryContactInfo(string sData)
         {
-            List<string> lines = Utility.StringToList(sData, "\n") ?? new List<string>();
+            List<string> lines = Utility.StringToArray(sData, "\n", false)?.ToList() ?? new List<string>();
             long lContactID = FindContact(lines.Count > 0 ? lines[0] : null, lines.Count > 1 ? lines[1] : null);
             DataRow row = GetContact(lContactID);
             if (row == null)
@@ -680,9 +680,19 @@ namespace QuaviRex.Helpers
                     Func<string, object> value = (name) => action.Table.Columns.Contains(name) ? action[name] : null;
                     Func<string, long> number = (name) => { object o = value(name); return (o == null || o is DBNull) ? 0 : Convert.ToInt64(o); };
 
+                    // Priority, status, history type and note are not columns of internal_events:
+                    // they are read from the record the entry belongs to (none for birthdays).
+                    BaseTable.RecordType recordType = (BaseTable.RecordType)number(InternalEvents.Fields.RECORD_TYPE);
+                    DataRow master = null;
+                    using (DataTable masterRecords = App.DB.GetTable(recordType)?.GetRecord(number(InternalEvents.Fields.MASTER_ID)))
+                        if (masterRecords != null && masterRecords.Rows.Count > 0)
+                            master = masterRecords.Rows[0];
+                    Func<string, object> masterValue = (name) => (master != null && master.Table.Columns.Contains(name)) ? master[name] : null;
+                    Func<string, long> masterNumber = (name) => { object o = masterValue(name); return (o == null || o is DBNull) ? 0 : Convert.ToInt64(o); };
+
                     CategoryManager categories = new CategoryManager();
                     List<Color> colors = categories.GetColors(value(InternalEvents.Fields.MULTICATEGORY) as string);
-                    string sNoteLine = value("note") as string;
+                    string sNoteLine = masterValue("note") as string;
                     if (HtmlHelper.IsHTML(sNoteLine))
                         sNoteLine = HtmlHelper.StripHTML(sNoteLine);
                     sNoteLine = Utility.StringToList(sNoteLine, "\n")?.FirstOrDefault(s => !string.IsNullOrWhiteSpace(s))?.Trim();
@@ -695,10 +705,10 @@ namespace QuaviRex.Helpers
                     reply.Add((value(InternalEvents.Fields.LOCATION) as string ?? "").Replace("\n", " "));
                     reply.Add(value(InternalEvents.Fields.EMOJI) as string ?? "");
                     reply.Add(number(InternalEvents.Fields.START_TIME_UTC).ToString());
-                    reply.Add(number("priority").ToString());
-                    reply.Add((value("priorityString") as string ?? "").Replace("\n", " "));
-                    reply.Add((value("status") as string ?? "").Replace("\n", " "));
-                    reply.Add(number("historyType").ToString());
+                    reply.Add(masterNumber("priority").ToString());
+                    reply.Add((masterValue("priorityString") as string ?? "").Replace("\n", " "));
+                    reply.Add((masterValue("status") as string ?? "").Replace("\n", " "));
+                    reply.Add((recordType == BaseTable.RecordType.History ? masterNumber(Histories.Fields.TYPE) : 0).ToString());
                     reply.Add(sNoteLine ?? "");
                 }
             }
