@@ -567,6 +567,7 @@ namespace DraneBex
                     mailItem = AddIn.CurrentItem as MailItem;
                     dropData = new DropData();
                     dropData.EntryID = mailItem.EntryID;
+                    dropData.EntryIDs.Add(mailItem.EntryID);
                     dropData.Data = "From\n" + mailItem.SenderName;
 
                     DropDataRecordType recordType = DropDataRecordType.Unknown;

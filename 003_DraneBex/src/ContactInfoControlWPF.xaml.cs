@@ -488,8 +488,10 @@ namespace DraneBex
                 {
                     data = new DropData();
                     data.EntryID = sEntryID;
-                    // Only a "From" header and the name are sent, together with the entry ID. The
-                    // email found above is used only to decide whether to send at all.
+                    data.EntryIDs.Add(sEntryID);
+                    // Only a "From" header and the name are sent, together with the entry ID, from
+                    // which ToDPCData adds the mail's addresses. The email found above is used only
+                    // to decide whether to send at all.
                     data.Data = "From\n" + sInitialContactName;
                     DropDataRecordType recordType = DropDataRecordType.Unknown;
                     String dpcData = ToDPCData(data, out recordType);

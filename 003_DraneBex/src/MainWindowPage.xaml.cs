@@ -1029,12 +1029,12 @@ namespace DraneBex
             }
         }
         /// <summary>
-        /// Returns false when no converter is attached.
+        /// Hands on the list page the data came from. Returns false when no converter is attached.
         /// </summary>
         private bool Page_DropDataConverter(object source, DropData data) {
             bool bResult = false;
             if (DropDataConverter != null) {
-                bResult = DropDataConverter(this, data);
+                bResult = DropDataConverter(source, data);
             }
             return bResult;
         }

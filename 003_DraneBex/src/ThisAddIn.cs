@@ -398,6 +398,7 @@ namespace DraneBex
             if (WPFHostPaneContact != null)
             {
                 WPFHostPaneContact.Visible = showContact;
+                Globals.Ribbons.RibbonMain.toggleButtonShowPanel.Checked = showContact;
 
                 if (showContact && WPFHostControlContact.IsLoaded == false)
                     WPFHostControlContact.OpenContactDetailControl();

@@ -4,6 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Forms.Integration;
 using System.Windows.Navigation;
 using DraneBex.WPF;
+using QuaviRex.Database;
+using QuaviRex.Helpers;
 using QuaviRex.Pages;
 using OutlookInt = Microsoft.Office.Interop.Outlook;
 
@@ -109,12 +111,36 @@ namespace DraneBex
             {
                 Log.d(TAG, "Navigate() loading MainWindowPage");
                 MainPage = new MainWindowPage();
+                MainPage.DropDataConverter += MainPage_DropDataConverter;
                 Frame frame = new Frame { NavigationUIVisibility = NavigationUIVisibility.Hidden };
                 frame.Navigate(MainPage);
                 SetContent(frame);
                 IsLoaded = true;
             }
             MainPage.NavigateToUri(uri, parameters);
+        }
+
+        /// <summary>
+        /// Mails pasted into a list page of the program become new records of the page's kind, as
+        /// mails dropped on the drag-and-drop buttons do; false for other data and other pages.
+        /// </summary>
+        private bool MainPage_DropDataConverter(object source, DropData data)
+        {
+            ContactInfoControlWPF.DropDataRecordType recordType;
+            string sData = ThisAddIn.ToDPCData(data, out recordType);
+            DPCHelper.OutlookMessage message = DPCHelper.OutlookMessage.None;
+            switch ((source as BasePage)?.PageRecordType)
+            {
+                case BaseTable.RecordType.Contact: message = DPCHelper.OutlookMessage.EmailToContact; break;
+                case BaseTable.RecordType.Event: message = DPCHelper.OutlookMessage.EmailToEvent; break;
+                case BaseTable.RecordType.Task: message = DPCHelper.OutlookMessage.EmailToTask; break;
+                case BaseTable.RecordType.Memo: message = DPCHelper.OutlookMessage.EmailToMemo; break;
+                case BaseTable.RecordType.History: message = DPCHelper.OutlookMessage.EmailToHistory; break;
+                case BaseTable.RecordType.Deal: message = DPCHelper.OutlookMessage.EmailToDeal; break;
+            }
+            if (recordType != ContactInfoControlWPF.DropDataRecordType.Email || message == DPCHelper.OutlookMessage.None)
+                return false;
+            return DPCHelper.SendPipeMessage(message, sData);
         }
 
         /// <summary>
