@@ -213,7 +213,8 @@ namespace QuaviRex
         }
 
         /// <summary>
-        /// Builds are numbered major*1000+build, e.g. 2.0.15 gives 2015 (as for the sync tool).
+        /// The build is the second part of the version, which starts with the major one: 2.2002.x
+        /// is build 2002 (as the version steps of CheckIfUpdatedVersionSinceLastRun count).
         /// </summary>
         public static int BuildNumber
         {
@@ -222,7 +223,7 @@ namespace QuaviRex
                 Version version = typeof(App).Assembly.GetName().Version;
                 if (version == null)
                     return 0;
-                return (version.Major * 1000) + Math.Max(version.Build, 0);
+                return version.Minor;
             }
         }
 
@@ -725,6 +726,14 @@ namespace QuaviRex
             Product.Initialize();
             Log.d(TAG, "StartApplication() build " + BuildNumber + ", library=" + IsLibrary + ", data=" + AppDataPath);
 
+            // A second start of the program hands over to the copy that runs (it shows its main
+            // window) and ends.
+            if (!IsLibrary && SendMessageToRunningCopy(DJOWMessage.LaunchedMultipleInstance))
+            {
+                Shutdown();
+                return;
+            }
+
             // The prompts of a missing folder may end the process: not as a library in a host.
             if (!IsLibrary)
                 VerifyCreateDatabaseFolder();
@@ -749,7 +758,6 @@ namespace QuaviRex
             {
                 if (!ShowTrayOnLaunch && !ShowPinnedOnLaunch)
                     ShowMainWindow(AppWindow.None);
-                UpdateShutdownMode();
                 CreateSystemTrayIcon();
                 CreatePipeListener();
                 SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
@@ -765,6 +773,9 @@ namespace QuaviRex
 
             if (!IsLibrary)
             {
+                // Only now: the login dialog may be the only window, and the pinned windows open
+                // after it.
+                UpdateShutdownMode();
                 CheckOutlookAddinTrial();
                 UpdateLaunchOnStartup();
 
@@ -788,11 +799,17 @@ namespace QuaviRex
                         dialog.EvalCheck();
                         dialog.CheckForExpiration();
                     }
+                    else
+                    {
+                        // Started without the main window (-tray, -showpinnedonly): the prompt
+                        // comes all the same.
+                        AppDialog.CheckForExpiration(null);
+                    }
                 }, TaskScheduler.FromCurrentSynchronizationContext());
 
                 UpdateBackgroundsFromWeb(3000);
                 ScheduleNextAutoBackupCheck(60 * 1000);
-                Support.CheckForUpdatesAuto(5000);
+                Support.CheckForUpdatesAuto(5000, () => (AppMainWindow as AppDialog)?.CheckUpdateMessage(0));
                 StartRolloverTimer();
             }
             TouchEncryptionTimeout(true);
@@ -1329,6 +1346,39 @@ namespace QuaviRex
                 }
                 return sPipeName;
             }
+        }
+
+        /// <summary>
+        /// Sends a message without text to a copy of the program that runs already for this user,
+        /// over the base pipe it listens on; false when there is none.
+        /// </summary>
+        private static bool SendMessageToRunningCopy(DJOWMessage message)
+        {
+            System.Diagnostics.Process current = System.Diagnostics.Process.GetCurrentProcess();
+            if (System.Diagnostics.Process.GetProcessesByName(current.ProcessName).Length < 2)
+                return false;
+
+            bool bSent = false;
+            SellazaPipeHelper pipe = new SellazaPipeHelper();
+            try
+            {
+                if (pipe.OpenPipes(PipeName, PipeName) && pipe.ConnectPipes(1000))
+                {
+                    SellazaPipeHelper.SellazaPipeParameters parameters = new SellazaPipeHelper.SellazaPipeParameters();
+                    parameters.WriteParameterInt((int)message);
+                    bSent = pipe.WriteToPipe(parameters);
+                }
+                Log.d(TAG, "SendMessageToRunningCopy(" + message + ") " + (bSent ? "sent" : "not sent"));
+            }
+            catch (Exception ex)
+            {
+                Log.e(TAG, "SendMessageToRunningCopy(" + message + ")", ex);
+            }
+            finally
+            {
+                pipe.ClosePipes();
+            }
+            return bSent;
         }
 
         /// <summary>

@@ -360,7 +360,10 @@ namespace QuaviRex
                     }
                     else
                     {
+                        // At the start the shutdown mode is still explicit: closing the windows alone
+                        // would not end the program.
                         App.CurrentApp?.CloseApplication();
+                        App.CurrentApp?.Shutdown();
                     }
                 }
             }

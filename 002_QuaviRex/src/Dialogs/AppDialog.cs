@@ -45,14 +45,19 @@ namespace QuaviRex.Dialogs
         }
 
         /// <summary>
-        /// One-shot timers are kept in fields so they live until their callback runs.
+        /// One-shot timers are kept in fields so they live until their callback runs. One for the
+        /// program: the start and the main window both check, and one prompt comes.
         /// </summary>
-        private Timer ExpirationTimer;
-        private bool ShowingExpirationPrompt = false;
+        private static Timer ExpirationTimer;
+        private static bool ShowingExpirationPrompt = false;
 
         public AppDialog()
         {
-            Loaded += (s, e) => EvalCheck();
+            Loaded += (s, e) =>
+            {
+                EvalCheck();
+                CheckForExpiration();
+            };
         }
 
         /// <summary>
@@ -84,11 +89,17 @@ namespace QuaviRex.Dialogs
             EvalMessage = sEvalMessage ?? "";
         }
 
+        public void CheckForExpiration()
+        {
+            CheckForExpiration(this);
+        }
+
         /// <summary>
-        /// With the trial over, asks to register 3 seconds later, at most once an hour.
+        /// With the trial over, asks to register 3 seconds later, at most once an hour; the prompt
+        /// belongs to the window given, or to none when the program started without one.
         /// Must run on the UI thread.
         /// </summary>
-        public void CheckForExpiration()
+        public static void CheckForExpiration(AppDialog owner)
         {
             if (!Registration.IsExpired)
                 return;
@@ -97,15 +108,12 @@ namespace QuaviRex.Dialogs
 
             if (ExpirationTimer != null)
                 ExpirationTimer.Dispose();
-            ExpirationTimer = new Timer(new TimerCallback(ExpiredPrompt), TaskScheduler.FromCurrentSynchronizationContext(), 3000, Timeout.Infinite);
+            TaskScheduler scheduler = TaskScheduler.FromCurrentSynchronizationContext();
+            ExpirationTimer = new Timer(state => ExpiredPrompt(scheduler, owner), null, 3000, Timeout.Infinite);
         }
 
-        private void ExpiredPrompt(object state)
+        private static void ExpiredPrompt(TaskScheduler scheduler, AppDialog owner)
         {
-            TaskScheduler scheduler = state as TaskScheduler;
-            if (scheduler == null)
-                return;
-
             Task.Factory.StartNew(() =>
             {
                 if (ShowingExpirationPrompt || !Registration.IsExpired)
@@ -117,7 +125,7 @@ namespace QuaviRex.Dialogs
                 try
                 {
                     DialogPrompt.ShowParameters parameters = new DialogPrompt.ShowParameters();
-                    parameters.ParentWindow = this;
+                    parameters.ParentWindow = owner;
                     parameters.Prompt = DialogPrompt.PromptType.OkCancelUrl;
                     parameters.Message = App.GetString("EvaluationExpired") + "\r\n\r\n" + App.GetString("RegisterNow");
                     if (Registration.IsDPCFree)
@@ -128,7 +136,10 @@ namespace QuaviRex.Dialogs
                     }
                     if (DialogPrompt.Show(parameters) == DialogPrompt.PromptResult.OK)
                     {
-                        ShowRegistration();
+                        if (owner != null)
+                            owner.ShowRegistration();
+                        else
+                            RegistrationSettingsPage.ShowAsDialog(null, true);
                     }
                     if (App.Prefs != null)
                         App.Prefs.App.LastExpirationMessage = DateTime.UtcNow;
@@ -182,7 +193,7 @@ namespace QuaviRex.Dialogs
         /// the wait and then runs again; the notice names the newer build of the program, else
         /// of the sync tool.
         /// </summary>
-        private void CheckUpdateMessage(int iWaitMilliseconds)
+        public void CheckUpdateMessage(int iWaitMilliseconds)
         {
             if (App.Prefs == null)
                 return;

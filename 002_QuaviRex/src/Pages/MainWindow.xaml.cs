@@ -196,6 +196,7 @@ namespace QuaviRex.Pages
                 NavBarItems.Add(CreateOption(NAVBAR_ID_CATEGORY, "Categories", "ImageCategories", CategoryListPage.NAVIGATE_URI));
             NavBarItems.Add(CreateOption(NAVBAR_ID_SEARCH, "Search", "ImageSearch", SearchListPage.NAVIGATE_URI));
             VerifyMultiUserOption();
+            NavBarItems.RemoveAll(option => !option.IsVisible);
 
             SyncProgressOption = null;
             if (Prefs != null && (Prefs.Sync.DeviceProfile != SyncPrefs.SyncProfileTarget.None || Prefs.Sync.SourceProfile != SyncPrefs.SyncProfileTarget.None))
@@ -420,11 +421,12 @@ namespace QuaviRex.Pages
         }
 
         /// <summary>
-        /// The screen of the last session, else the contacts, once the database is open.
+        /// The screen of the last session, else the contacts, once the database is open and a
+        /// user is logged in.
         /// </summary>
         private void ShowLastView()
         {
-            if (App.DB == null || !App.DB.IsOpen || Prefs == null)
+            if (App.DB == null || !App.DB.IsOpen || Prefs == null || !App.IsLoggedIn)
                 return;
             long lViewID = Prefs.App.LastMainViewID;
             if (lViewID == NAVBAR_ID_NONE || lViewID == NAVBAR_ID_SYNC || GetNavigationBarOption(lViewID) == null)
@@ -471,10 +473,16 @@ namespace QuaviRex.Pages
                 ShowLastView();
         }
 
+        /// <summary>
+        /// The screens hold the records of the user before: they are made again for the one
+        /// logged in (and none is shown while no one is).
+        /// </summary>
         private void CurrentApp_LoginChanged(object sender, EventArgs e)
         {
-            VerifyMultiUserOption();
-            UpdateLoggedInUser();
+            NavigationBarControl.ClearSelection();
+            NavigationBarControl.ClearCache();
+            RebuildNavigationBar();
+            ShowLastView();
             ShowSetupWizardIfNeeded();
         }
 
