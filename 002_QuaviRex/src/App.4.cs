@@ -406,7 +406,8 @@ namespace QuaviRex
 
         public static string GetAppDataPathFromRegistry()
         {
-            return RegistryHelper.GetString(Registry.CurrentUser, RegistryAppPath, "DataPath", null);
+            string sPath = RegistryHelper.GetString(Registry.CurrentUser, RegistryAppPath, "DataPath", null);
+            return string.IsNullOrWhiteSpace(sPath) ? Product.AppDataPathDefault : sPath;
         }
 
         public static string AppPath { get { return Product.AppPath; } }
@@ -747,8 +748,7 @@ namespace QuaviRex
             }
             else if (File.Exists(Path.Combine(AppDataPath, DatabaseEncryptedFile)))
             {
-                if (!IsLibrary)
-                    ShowOpenEncryptedDatabasePrompt();
+                ShowOpenEncryptedDatabasePrompt();
             }
 
             if (Prefs != null)
@@ -1387,7 +1387,8 @@ namespace QuaviRex
         /// </summary>
         public bool SendMessageToOutlookAddin(DJOWMessage message, string sData = null)
         {
-            if (IsLibrary)
+            // In the add-in's process only OpenEmail goes to its listener; DatabaseChanged would loop back.
+            if (IsLibrary && message != DJOWMessage.OpenEmail)
                 return false;
             if (!OutlookMessageHelper.IsOutlookRunning)
                 return false;
@@ -1403,6 +1404,8 @@ namespace QuaviRex
                     parameters.WriteParameterInt((int)message);
                     if (message == DJOWMessage.OpenEmail || message == DJOWMessage.DatabaseChanged)
                         parameters.WriteParameterString(sData ?? "");
+                    else if (message == DJOWMessage.RecordChanged)
+                        parameters.WriteParameterInt(Convert.ToInt32(sData));
                     bSent = pipe.WriteToPipe(parameters);
                 }
                 Log.d(TAG, "SendMessageToOutlookAddin(" + message + ") " + (bSent ? "sent" : "not sent"));
@@ -1523,13 +1526,17 @@ namespace QuaviRex
                     if (message == DJOWMessage.OutlookData)
                         parameters.ReadParameterString(out sData);
                     OutlookMessageHelper.OutlookMessage outlookMessage = (OutlookMessageHelper.OutlookMessage)iOutlookMessage;
-                    string sResult = (string)Dispatcher.Invoke(new Func<string>(() => OutlookMessageHelper.OnOutlookMessage(outlookMessage, sData)));
+                    Func<string> handle = () => OutlookMessageHelper.OnOutlookMessage(outlookMessage, sData);
+                    // Only the queries wait for their answer; the rest (which may open a dialog)
+                    // are queued, so the listener reads the add-in's next request meanwhile.
                     if (outlookMessage == OutlookMessageHelper.OutlookMessage.QueryContactInfo || outlookMessage == OutlookMessageHelper.OutlookMessage.QuerySettingsInfo)
                     {
                         SellazaPipeHelper.SellazaPipeParameters reply = new SellazaPipeHelper.SellazaPipeParameters();
-                        reply.WriteParameterString(sResult ?? "");
+                        reply.WriteParameterString((string)Dispatcher.Invoke(handle) ?? "");
                         pipe.WriteToPipe(reply);
                     }
+                    else
+                        Dispatcher.BeginInvoke(handle);
                     return;
                 }
                 case DJOWMessage.SyncProgress:

@@ -305,7 +305,9 @@ namespace QuaviRex.Pages
                     GoBackActionHistory();
                     break;
                 case TopBarHelper.TOPBAR_ID_SHOW_PRIVATE:
-                    Prefs.Privacy.HidePrivate = !Prefs.Privacy.HidePrivate;
+                    App.CurrentApp.ShowPrivate(App.CurrentApp.HidePrivateActive || App.CurrentApp.MaskPrivateActive, ParentWindow);
+                    if (TopBarHelper.GetOption(TopBarHelper.TOPBAR_ID_SHOW_PRIVATE) is TopBarToggleButtonOption privateOption)
+                        privateOption.IsChecked = !App.CurrentApp.HidePrivateActive && !App.CurrentApp.MaskPrivateActive;
                     DBMonitorRefreshNextImmediately = true;
                     MonitorForDBCallback(new List<string>(_DBTableMonitors));
                     break;
@@ -906,7 +908,7 @@ namespace QuaviRex.Pages
                 return;
             topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_PRIVATE);
             if (topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_SHOW_PRIVATE) is TopBarToggleButtonOption option)
-                option.IsChecked = !Prefs.Privacy.HidePrivate;
+                option.IsChecked = !App.CurrentApp.HidePrivateActive && !App.CurrentApp.MaskPrivateActive;
         }
 
         /// <summary>
