@@ -232,6 +232,9 @@ namespace QuaviRex.Pages.EventPages
 				if (bChangeTZ)
 				{
 					Allday = true;
+					// An all-day event's stored duration is one day shorter than its label: the
+					// 1440 "All day" pick starts and ends on the same day.
+					this.DurationMinutes = e.Item.Value - 1440;
 
 					if (e.Item.Value != this.DurationMinutes || bAllday != this.Allday)
 					{
@@ -241,6 +244,7 @@ namespace QuaviRex.Pages.EventPages
 				else
 				{
 					Allday = false;
+					this.DurationMinutes = e.Item.Value;
 
 					// When leaving all-day on an event stored in UTC, a start at 12:00 UTC is read
 					// as an all-day placeholder rather than a real time. The event then moves to

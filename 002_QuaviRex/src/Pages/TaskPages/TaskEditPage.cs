@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using QuaviRex.Controls;
 using QuaviRex.Database;
 using QuaviRex.Dialogs;
+using QuaviRex.Helpers;
 using QuaviRex.Options;
 using QuaviRex.Pages.SettingPages;
 using QuaviRex.Prefs;
@@ -156,6 +157,30 @@ namespace QuaviRex.Pages.TaskPages
 		public List<EmojiOption> EmojiOptions
 		{
 			get { return EmojiOption.All; }
+		}
+
+		/// <summary>
+		/// The recurrence type read from and written into rrule, anchored on the recurrence start
+		/// (or the due date while that is unset) as CompleteTask anchors it.
+		/// </summary>
+		public long RecurrenceType
+		{
+			get { return new RecurringHelper(GetFieldString(Tasks.Fields.RRULE, null), RecurrenceStart).m_iRecurrenceType; }
+			set
+			{
+				RecurringHelper rHelper = new RecurringHelper(GetFieldString(Tasks.Fields.RRULE, null), RecurrenceStart);
+				rHelper.m_iRecurrenceType = (int)value;
+				SetFieldString(Tasks.Fields.RRULE, rHelper.toRRule());
+			}
+		}
+
+		private DateTime RecurrenceStart
+		{
+			get
+			{
+				long lStart = GetFieldLong(Tasks.Fields.RECURRENCE_START_DATE, 0);
+				return BaseTable.ToDateTime(lStart != 0 ? lStart : GetFieldLong(Tasks.Fields.DUE_TIME, 0));
+			}
 		}
 
 		public TaskEditPage()

@@ -98,6 +98,7 @@ namespace QuaviRex.Pages.TaskPages
             // elsewhere show in the two bars.
             if (e.Column.ColumnName.Equals("completed"))                OnCompletedChanged();
             else if (e.Column.ColumnName.Equals("priorityString"))      LoadPriorityAlphaQuickOptions();
+            else if (e.Column.ColumnName.Equals("rrule"))               OnPropertyChanged(nameof(RecurrenceType));
 
         }
 
