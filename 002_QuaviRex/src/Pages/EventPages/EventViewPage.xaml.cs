@@ -272,6 +272,7 @@ namespace QuaviRex.Pages.EventPages {
                     Allday = RecordInternalEvent.GetLong(Database.InternalEvents.Fields.COL_ALL_DAY) == 1;
                 }
             }
+            OnPropertyChanged("AlarmText");
         }
 
         DateTime _StartTime = DateTime.MinValue;
@@ -393,6 +394,21 @@ namespace QuaviRex.Pages.EventPages {
                 }
 
                 return sTimeText;
+            }
+        }
+
+        /// <summary>
+        /// The reminder: minutes before a timed start, or the time of day of an all-day event's
+        /// alarm (alarmMins counts back from midnight of its day); null when there is none.
+        /// </summary>
+        public string AlarmText {
+            get {
+                long lAlarmMins = GetFieldLong(Database.Events.Fields.ALARM_MINS, -1);
+                if (this.DataContext == null || lAlarmMins == -1)
+                    return null;
+                return Allday
+                    ? DateTimeFormatter.Time(DateTime.Today.AddMinutes(-lAlarmMins))
+                    : DateTimeFormatter.Duration((int)lAlarmMins);
             }
         }
 
