@@ -119,13 +119,13 @@ namespace QuaviRex.Pages.EventPages
             return value is long ? BaseTable.ToDateTime((long)value).ToLocalTime() : DateTime.MinValue;
         }
 
-        /// <summary>The day an all-day instance stands on (all-day times are kept at noon UTC).</summary>
-        private static DateTime AllDayDate(object value)
+        /// <summary>
+        /// The day an instance row stands on: its displayDay (local midnight). An all-day or
+        /// multi-day event has one row per day, each holding the whole event's start and end.
+        /// </summary>
+        private static DateTime DisplayDay(DataRow row)
         {
-            if (!(value is long))
-                return DateTime.MinValue;
-            DateTime dt = BaseTable.ToDateTime((long)value);
-            return new DateTime(dt.Year, dt.Month, dt.Day);
+            return ToLocal(row[InternalEvents.Fields.DISPLAY_DAY]).Date;
         }
 
         private static bool IsAllDay(DataRow row)
@@ -182,15 +182,8 @@ namespace QuaviRex.Pages.EventPages
                 allDay.MouseLeftButtonDown += AllDay_MouseLeftButtonDown;
                 Grid.SetColumn(allDay, iDay + 1);
                 _GridAllDay.Children.Add(allDay);
-                foreach (DataRow row in rows.Where(r => IsAllDay(r)))
-                {
-                    DateTime dtFirst = AllDayDate(row[InternalEvents.Fields.START_TIME_UTC]);
-                    DateTime dtLast = AllDayDate(row[InternalEvents.Fields.END_TIME_UTC]);
-                    if (dtLast < dtFirst)
-                        dtLast = dtFirst;
-                    if (dtDay >= dtFirst && dtDay <= dtLast)
-                        allDay.Children.Add(CreateEventBlock(row, row[InternalEvents.Fields.SUBJECT] as string));
-                }
+                foreach (DataRow row in rows.Where(r => IsAllDay(r) && DisplayDay(r) == dtDay))
+                    allDay.Children.Add(CreateEventBlock(row, row[InternalEvents.Fields.SUBJECT] as string));
                 if (Tasks != null)
                 {
                     foreach (DataRow task in Tasks.Rows)
@@ -203,7 +196,7 @@ namespace QuaviRex.Pages.EventPages
 
                 // The timed events of the day, cut to the day, in lanes where they overlap.
                 List<Tuple<DataRow, DateTime, DateTime>> segments = new List<Tuple<DataRow, DateTime, DateTime>>();
-                foreach (DataRow row in rows.Where(r => !IsAllDay(r)))
+                foreach (DataRow row in rows.Where(r => !IsAllDay(r) && DisplayDay(r) == dtDay))
                 {
                     DateTime dtStart = ToLocal(row[InternalEvents.Fields.START_TIME_UTC]);
                     DateTime dtEnd = ToLocal(row[InternalEvents.Fields.END_TIME_UTC]);

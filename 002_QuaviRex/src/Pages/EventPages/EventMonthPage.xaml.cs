@@ -136,16 +136,16 @@ namespace QuaviRex.Pages.EventPages
             RefreshList();
         }
 
+        /// <summary>
+        /// The day an instance row stands on, its displayDay (local midnight): an all-day or
+        /// multi-day event has one row per day, each holding the whole event's start and end.
+        /// </summary>
         private static DateTime DayOf(DataRow row)
         {
-            object value = row[InternalEvents.Fields.START_TIME_UTC];
+            object value = row[InternalEvents.Fields.DISPLAY_DAY];
             if (!(value is long))
                 return DateTime.MinValue;
-            DateTime dt = BaseTable.ToDateTime((long)value);
-            // All-day instances are kept at noon UTC of their day.
-            if (row[InternalEvents.Fields.ALL_DAY] is long && (long)row[InternalEvents.Fields.ALL_DAY] == 1)
-                return new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0, DateTimeKind.Local);
-            return dt.ToLocalTime().Date;
+            return BaseTable.ToDateTime((long)value).ToLocalTime().Date;
         }
 
         private static string ItemText(DataRow row)
