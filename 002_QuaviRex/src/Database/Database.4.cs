@@ -17,6 +17,13 @@ namespace QuaviRex.Database
         //**************************************************************************
         public void CompleteTask(long lTaskID, bool bCompleted = true)
         {
+            CompleteTaskRecord(lTaskID, bCompleted);
+            // A recurring task moved on to its next alarm, a finished one has none.
+            UpdateAlarms(BaseTable.RecordType.Task, lTaskID);
+        }
+
+        private void CompleteTaskRecord(long lTaskID, bool bCompleted)
+        {
             Dictionary<string, object>  recordValues  = new Dictionary<string, object>();
             DateTime                    dtCompleted   = DateTime.UtcNow;
             DateTime                    dtNow         = DateTime.Now;
@@ -882,6 +889,24 @@ namespace QuaviRex.Database
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Rebuilds the alarm rows of events or tasks just saved, moved or completed and schedules
+        /// the alarm timers again; the alarm table is otherwise built only at login.
+        /// </summary>
+        public void UpdateAlarms(BaseTable.RecordType recordType, params long[] arrIDs)
+        {
+            foreach (long lID in arrIDs)
+            {
+                if (lID == 0)
+                    continue;
+                if (recordType == BaseTable.RecordType.Task)
+                    AddTaskAlarm(lID);
+                else
+                    AddEventAlarm(lID);
+            }
+            App.CurrentApp?.AlarmManager?.ScheduleNotifications(false);
         }
 
         //*********************************

@@ -522,6 +522,8 @@ namespace QuaviRex.Pages.EventPages
             long lOldUserID = e.Record.GetLong(InternalEvents.Fields.USERID);
             DBMonitorRefreshNextImmediately = true;
             long lMovedID = App.DB.MoveEvent(lEventID, lInstanceID, dtStart, DateTime.MinValue, e.AllDay, lUserID, lOldUserID);
+            // A moved instance of a series becomes an event of its own.
+            App.DB.UpdateAlarms(BaseTable.RecordType.Event, lEventID, lMovedID);
             OnRecordChanged(BaseTable.RecordType.Event, lMovedID);
             RefreshList();
             MoveRecord?.Invoke(this, e);

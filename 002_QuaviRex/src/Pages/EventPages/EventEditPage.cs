@@ -1180,6 +1180,8 @@ namespace QuaviRex.Pages.EventPages
 
 				Log.d(TAG, "SaveRecord() OnRecordChanged END");
 
+				// An instance or future edit also rewrote its series.
+				App.DB.UpdateAlarms(BaseTable.RecordType.Event, RecordID, lMasterParentID);
 			}
 
 			// Save any attachments

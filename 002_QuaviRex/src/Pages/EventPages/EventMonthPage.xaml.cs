@@ -298,6 +298,7 @@ namespace QuaviRex.Pages.EventPages
             long lEventID = (long)row[InternalEvents.Fields.MASTER_ID];
             DBMonitorRefreshNextImmediately = true;
             long lMovedID = App.DB.MoveEvent(lEventID, (long)row[InternalEvents.Fields.ID], dtStart, bAllDay);
+            App.DB.UpdateAlarms(BaseTable.RecordType.Event, lEventID, lMovedID);
             OnRecordChanged(BaseTable.RecordType.Event, lMovedID);
             RefreshList();
         }

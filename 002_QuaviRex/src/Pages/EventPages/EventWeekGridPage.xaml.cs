@@ -609,7 +609,8 @@ namespace QuaviRex.Pages.EventPages
 						}
 
 						// The move is keyed on master_id plus the instance _id.
-						App.DB.MoveEvent(id_master, id, listDate, isAllDay, -1);
+						long lMovedID = App.DB.MoveEvent(id_master, id, listDate, isAllDay, -1);
+						App.DB.UpdateAlarms(BaseTable.RecordType.Event, id_master, lMovedID);
 						OnRecordChanged(BaseTable.RecordType.Event, id_master);
 						RefreshList(true);
 					}

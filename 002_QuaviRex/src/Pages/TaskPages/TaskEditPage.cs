@@ -307,6 +307,7 @@ namespace QuaviRex.Pages.TaskPages
 					App.DB.Tasks.UpdateRecord(RecordID, ChangedFields);
 					OnRecordChanged(BaseTable.RecordType.Task, RecordID);
 				}
+				App.DB.UpdateAlarms(BaseTable.RecordType.Task, RecordID);
 			}
 			if (SaveAttachmentItems(PageRecordType, RecordID, AttachmentList.ToList()))
 				App.DB.Tasks.TouchRecord(RecordID);

@@ -127,15 +127,17 @@ namespace QuaviRex.Pages.TaskPages
 			if (lID == 0 || IsUserReadOnly)
 				return;
 			bool bCompleted = ((CheckBox)sender).IsChecked == true;
-			Dictionary<string, object> values = new Dictionary<string, object>();
-			DateTime dtNow = DateTime.UtcNow;
-			values[Tasks.Fields.COMPLETED] = bCompleted ? 1L : 0L;
-			values[Tasks.Fields.COMPLETED_DATE] = bCompleted ? BaseTable.ToDateTime(dtNow, true) : 0L;
-			values[Tasks.Fields.PERCENT_COMPLETE] = bCompleted ? 100L : 0L;
-			values[Tasks.Fields.MODIFIED_HH] = BaseTable.ToDateTime(dtNow, true);
 			DBMonitorRefreshNextImmediately = true;
-			App.DB.Tasks.UpdateRecord(lID, values);
-			OnRecordChanged(BaseTable.RecordType.Task, lID);
+			// Completing moves a recurring task on and clears or moves its alarm. Checking saves
+			// when the completion dialog is off or confirmed; otherwise the list shows the task
+			// as it was.
+			if (!bCompleted || !Prefs.Histories.UseCompletionDialog || HistoryPages.HistoryEditMiniPage.ShowCompletionDialog(BaseTable.RecordType.Task, lID))
+			{
+				App.DB.CompleteTask(lID, bCompleted);
+				OnRecordChanged(BaseTable.RecordType.Task, lID);
+			}
+			else
+				RefreshList();
 		}
 		#endregion
 
