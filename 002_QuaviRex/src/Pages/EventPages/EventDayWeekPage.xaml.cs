@@ -330,6 +330,24 @@ namespace QuaviRex.Pages.EventPages
             topBarHelper.Add(TopBarHelper.TOPBAR_ID_RESTORE_DELETED);
             if (Product.IsMultiUserSupported && Prefs.App.MultiUserEnabled)
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_USER_FILTER);
+            // The way back to the event grid (and its drop import) and to the event list.
+            if (!IsFloating)
+            {
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_SWAP_TO_GRID);
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_CALENDAR_LIST);
+            }
+            // The day shows 1 or 3 days, the week 5 or 7.
+            int iDaysShownID = ViewMode == DayWeekMode.Week ? TopBarHelper.TOPBAR_ID_DAYS_SHOWN_WEEK : TopBarHelper.TOPBAR_ID_DAYS_SHOWN_DAY;
+            topBarHelper.Add(iDaysShownID);
+            TopBarToggleButtonOption daysShownOption = topBarHelper.GetOption(iDaysShownID) as TopBarToggleButtonOption;
+            if (daysShownOption != null)
+                daysShownOption.SelectedValue = DaysShown > (ViewMode == DayWeekMode.Week ? 5 : 1) ? TopBarHelper.TOPBAR_TOGGLE_ID_MORE : TopBarHelper.TOPBAR_TOGGLE_ID_LESS;
+        }
+
+        private static bool IsToggleMore(TopBarOption item)
+        {
+            TopBarToggleButtonOption option = item as TopBarToggleButtonOption;
+            return option != null && Equals(option.SelectedValue, TopBarHelper.TOPBAR_TOGGLE_ID_MORE);
         }
 
         protected override void OnTopBarOption(TopBarOption item)
@@ -351,6 +369,23 @@ namespace QuaviRex.Pages.EventPages
                 case TopBarHelper.TOPBAR_ID_SHOW_TASKS:
                     Prefs.Tasks.ShowTasksOnWeek = !Prefs.Tasks.ShowTasksOnWeek;
                     ShowTasks(Prefs.Tasks.ShowTasksOnWeek);
+                    break;
+                case TopBarHelper.TOPBAR_ID_SWAP_TO_GRID:
+                    Prefs.Events.LastListView = BasePrefs.LastListViewOption.Grid;
+                    ChangeCurrentPage(EventDataGridPage.NAVIGATE_URI, new PageParameters());
+                    break;
+                case TopBarHelper.TOPBAR_ID_CALENDAR_LIST:
+                    Prefs.Events.LastListView = BasePrefs.LastListViewOption.List;
+                    ChangeCurrentPage(EventListPage.NAVIGATE_URI, new PageParameters());
+                    break;
+                case TopBarHelper.TOPBAR_ID_DAYS_SHOWN_DAY:
+                    Prefs.Events.DaysShownDay = IsToggleMore(item) ? 3 : 1;
+                    _DaysShownParameter = 0;
+                    RefreshList();
+                    break;
+                case TopBarHelper.TOPBAR_ID_DAYS_SHOWN_WEEK:
+                    Prefs.Events.DaysShownWeek = IsToggleMore(item) ? 7 : 5;
+                    RefreshList();
                     break;
             }
         }
