@@ -10,10 +10,13 @@ namespace QuaviRex.Pages
 
         public enum WingMode
         {
+            /// <summary>
+            /// The calendar alone, e.g. in a floating desktop calendar or on the dashboard, which
+            /// passes 0.
+            /// </summary>
+            CalendarOnly = 0,
             /// <summary>Wings as the calendar preferences say.</summary>
-            Default = 0,
-            /// <summary>The calendar alone, e.g. in a floating desktop calendar.</summary>
-            CalendarOnly = 1,
+            Default = 1,
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace QuaviRex.Pages.EventPages
         public static readonly Uri NAVIGATE_URI = new Uri("/Pages/EventPages/EventMonthPage.xaml", UriKind.Relative);
 
         /// <summary>The "wingMode" parameter value that shows the month without the day list.</summary>
-        public const long WING_MODE_CALENDAR_ONLY = 0;
+        public const long WING_MODE_CALENDAR_ONLY = (long)BaseEventPage.WingMode.CalendarOnly;
 
         protected override Uri SelfUri { get { return NAVIGATE_URI; } }
         protected override TopBarControl TopBarControl { get { return TopBarOptionControl; } }
@@ -75,7 +75,7 @@ namespace QuaviRex.Pages.EventPages
         {
             get
             {
-                if (Parameters != null && Parameters.Contains("wingMode") && Parameters.GetLong("wingMode", 1) == WING_MODE_CALENDAR_ONLY)
+                if (Parameters != null && Parameters.Contains("wingMode") && Parameters.GetLong(BaseEventPage.PARAMETER_WING_MODE, (long)BaseEventPage.WingMode.Default) == WING_MODE_CALENDAR_ONLY)
                     return false;
                 return IsFloating ? Prefs.Events.ShowMonthlyWingsFloating : Prefs.Events.ShowMonthlyWings;
             }
