@@ -240,6 +240,13 @@ namespace QuaviRex.Pages.EventPages
 				listArgs.Add("0");
 			}
 
+			// Holidays are left out while the holiday toggle is off.
+			if (!prefs.Events.ShowMonthlyHolidays)
+			{
+				addClause(InternalEvents.Fields.RECORD_TYPE + "<>?");
+				listArgs.Add(((long)BaseTable.RecordType.Holiday).ToString());
+			}
+
 			if (string.IsNullOrEmpty(sSelection))
 				sSelection = null;
 			if (Product.IsMultiUserSupported && prefs.App.MultiUserEnabled)

@@ -547,6 +547,11 @@ namespace QuaviRex.Pages.EventPages
                     sSelection += " AND private=?";
                     listArgs.Add("0");
                 }
+                if (!Prefs.Events.ShowMonthlyHolidays)
+                {
+                    sSelection += " AND " + InternalEvents.Fields.RECORD_TYPE + "<>?";
+                    listArgs.Add(((long)BaseTable.RecordType.Holiday).ToString());
+                }
                 if (CategoryFilterList != null && CategoryFilterList.Count > 0)
                 {
                     string sCatSelection = null;
