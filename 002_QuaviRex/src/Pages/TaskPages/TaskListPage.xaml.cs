@@ -194,7 +194,7 @@ namespace QuaviRex.Pages.TaskPages
 				case TasksPrefs.GroupByOption.Priority: SelectedGroupField = Tasks.Fields.PRIORITY; break;
 				case TasksPrefs.GroupByOption.Status: SelectedGroupField = Tasks.Fields.STATUS; break;
 				case TasksPrefs.GroupByOption.Contacts: SelectedGroupField = Tasks.Fields.MULTICONTACTNAMES; break;
-				case TasksPrefs.GroupByOption.GTDStatus: SelectedGroupField = Tasks.Fields.GTDSTATUS; listFields.Add(Tasks.Fields.GTDSTATUS); break;
+				case TasksPrefs.GroupByOption.GTDStatus: SelectedGroupField = Tasks.Fields.GTDSTATUS; listFields.Add(Tasks.GtdStatusField); break;
 				case TasksPrefs.GroupByOption.Project: SelectedGroupField = Tasks.Fields.PROJECT; break;
 				case TasksPrefs.GroupByOption.DueDate:
 					SelectedGroupField = Tasks.Fields.DUE_TIME;
