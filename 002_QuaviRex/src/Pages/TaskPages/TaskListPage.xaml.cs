@@ -4,6 +4,7 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media.Imaging;
 
 using QuaviRex.Controls;
 using QuaviRex.Database;
@@ -167,6 +168,34 @@ namespace QuaviRex.Pages.TaskPages
 			return DateTime.MaxValue;
 		}
 
+		/// <summary>Days ahead the active filter shows (0 today only), or -1 for every later task.</summary>
+		private static int ShowActiveDays(TasksPrefs.ShowActiveOption option)
+		{
+			switch (option)
+			{
+				case TasksPrefs.ShowActiveOption.Today: return 0;
+				case TasksPrefs.ShowActiveOption.Next3Days: return 3;
+				case TasksPrefs.ShowActiveOption.Next7Days: return 7;
+				case TasksPrefs.ShowActiveOption.Next30Days: return 30;
+				case TasksPrefs.ShowActiveOption.Next90Days: return 90;
+			}
+			return -1;
+		}
+
+		/// <summary>Days back the past-due filter shows, 0 for none, or -1 for every past-due task.</summary>
+		private static int ShowPastDueDays(TasksPrefs.ShowPastDueOption option)
+		{
+			switch (option)
+			{
+				case TasksPrefs.ShowPastDueOption.None: return 0;
+				case TasksPrefs.ShowPastDueOption.Past1Day: return 1;
+				case TasksPrefs.ShowPastDueOption.Past2Days: return 2;
+				case TasksPrefs.ShowPastDueOption.Past7Days: return 7;
+				case TasksPrefs.ShowPastDueOption.Past30Days: return 30;
+			}
+			return -1;
+		}
+
 		protected override DataTable LoadRecords(bool bAllFields = false)
 		{
 			List<string> listFields = new List<string>();
@@ -223,6 +252,9 @@ namespace QuaviRex.Pages.TaskPages
 				case TasksPrefs.SortByOption.CreateDate: SelectedSortField = Tasks.Fields.CREATEDATE + " " + sDirection + ", " + sSubject; break;
 				default: SelectedSortField = sSubject; break;
 			}
+			// Completed tasks go below the open ones of each group when that is chosen.
+			string sSortCompleted = Prefs.Tasks.ShowCompletedAtBottom ? Tasks.Fields.COMPLETED + " ASC" : null;
+			string sSortOrder = BaseTable.AddGroupByToSort(BaseTable.AddGroupByToSort(SelectedSortField, sSortCompleted), SelectedGroupField);
 			SelectedSortField = BaseTable.AddGroupByToSort(SelectedSortField, SelectedGroupField);
 
 			if (!this.UseSearchInQuery && this.CategoryFilterList != null && this.CategoryFilterList.Count > 0)
@@ -254,6 +286,32 @@ namespace QuaviRex.Pages.TaskPages
 				listArgs.Add(BaseTable.ToDateTime(dtCompletedSince, true).ToString());
 			}
 
+			// Open tasks show when due in the active window, past due within the past-due window,
+			// or without a due date; task dates are untimed (noon UTC of their day).
+			DateTime dtToday = Tasks.ToUntimed(DateTime.Today);
+			string sOpen = Tasks.Fields.COMPLETED + "<>? OR " + Tasks.Fields.DUE_TIME + ">=?";
+			listArgs.Add("0");
+			listArgs.Add(BaseTable.ToDateTime(dtToday, true).ToString());
+			int iActiveDays = ShowActiveDays(Prefs.Tasks.ShowActive);
+			if (iActiveDays >= 0)
+			{
+				sOpen = Tasks.Fields.COMPLETED + "<>? OR (" + Tasks.Fields.DUE_TIME + ">=? AND " + Tasks.Fields.DUE_TIME + "<=?)";
+				listArgs.Add(BaseTable.ToDateTime(dtToday.AddDays(iActiveDays), true).ToString());
+			}
+			int iPastDueDays = ShowPastDueDays(Prefs.Tasks.ShowPastDue);
+			if (iPastDueDays != 0)
+			{
+				sOpen += " OR (" + Tasks.Fields.DUE_TIME + ">=? AND " + Tasks.Fields.DUE_TIME + "<?)";
+				listArgs.Add(iPastDueDays < 0 ? "1" : BaseTable.ToDateTime(dtToday.AddDays(-iPastDueDays), true).ToString());
+				listArgs.Add(BaseTable.ToDateTime(dtToday, true).ToString());
+			}
+			if (Prefs.Tasks.ShowNoDueDate)
+			{
+				sOpen += " OR " + Tasks.Fields.DUE_TIME + "=?";
+				listArgs.Add("0");
+			}
+			AddClause(ref sSelection, sOpen);
+
 			if (!string.IsNullOrEmpty(this.SearchText) && this.SearchText.Length > 1)
 			{
 				string[] arrCategories = (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0) ? CategoryFilterList.ToArray() : null;
@@ -271,7 +329,7 @@ namespace QuaviRex.Pages.TaskPages
 			if (Product.IsMultiUserSupported && Prefs.App.MultiUserEnabled)
 				Database.Users.AddUserFilterToQuery(this.UserFilterIds, Tasks.Fields.USERID, Tasks.Fields.MULTIUSERID, Tasks.Fields.PRIVATE, App.CurrentUserID, Prefs.App.MultiUserMultipleOwners, ref sSelection, ref listArgs);
 
-			return App.DB.Tasks.GetRecords(listFields.ToArray(), string.IsNullOrEmpty(sSelection) ? null : sSelection, listArgs.ToArray(), SelectedSortField, null, iLimit, 0);
+			return App.DB.Tasks.GetRecords(listFields.ToArray(), string.IsNullOrEmpty(sSelection) ? null : sSelection, listArgs.ToArray(), sSortOrder, null, iLimit, 0);
 		}
 
 		protected override string GetRecordDisplayString(long lID)
@@ -286,6 +344,86 @@ namespace QuaviRex.Pages.TaskPages
 		#endregion
 
 		#region Base Methods
+		protected override void AddTopBarOptions(TopBarHelper topBarHelper)
+		{
+			base.AddTopBarOptions(topBarHelper);
+			if (IsPicker)
+				return;
+			topBarHelper.AddShowActive(new List<BaseOption<long>>
+			{
+				new BaseOption<long>(App.GetString("Today"), (long)TasksPrefs.ShowActiveOption.Today),
+				new BaseOption<long>(App.GetString("Days3"), (long)TasksPrefs.ShowActiveOption.Next3Days),
+				new BaseOption<long>(App.GetString("Days7"), (long)TasksPrefs.ShowActiveOption.Next7Days),
+				new BaseOption<long>(App.GetString("Days30"), (long)TasksPrefs.ShowActiveOption.Next30Days),
+				new BaseOption<long>(App.GetString("Days90"), (long)TasksPrefs.ShowActiveOption.Next90Days),
+				new BaseOption<long>(App.GetString("All"), (long)TasksPrefs.ShowActiveOption.All),
+			}, (long)Prefs.Tasks.ShowActive, Prefs.Tasks.ShowNoDueDate, (BitmapImage)FindResource("ImageShowActive"));
+			topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_PAST_DUE, new List<BaseOption<long>>
+			{
+				new BaseOption<long>(App.GetString("None"), (long)TasksPrefs.ShowPastDueOption.None),
+				new BaseOption<long>(App.GetString("Days1"), (long)TasksPrefs.ShowPastDueOption.Past1Day),
+				new BaseOption<long>(App.GetString("Days2"), (long)TasksPrefs.ShowPastDueOption.Past2Days),
+				new BaseOption<long>(App.GetString("Days7"), (long)TasksPrefs.ShowPastDueOption.Past7Days),
+				new BaseOption<long>(App.GetString("Days30"), (long)TasksPrefs.ShowPastDueOption.Past30Days),
+				new BaseOption<long>(App.GetString("All"), (long)TasksPrefs.ShowPastDueOption.All),
+			}, (long)Prefs.Tasks.ShowPastDue, (BitmapImage)FindResource("ImageShowPastDue"));
+			topBarHelper.AddShowCompleted(new List<BaseOption<long>>
+			{
+				new BaseOption<long>(App.GetString("None"), (long)TasksPrefs.ShowCompletedOption.None),
+				new BaseOption<long>(App.GetString("Today"), (long)TasksPrefs.ShowCompletedOption.Today),
+				new BaseOption<long>(App.GetString("Days1"), (long)TasksPrefs.ShowCompletedOption.Days1),
+				new BaseOption<long>(App.GetString("Days2"), (long)TasksPrefs.ShowCompletedOption.Days2),
+				new BaseOption<long>(App.GetString("Days5"), (long)TasksPrefs.ShowCompletedOption.Days5),
+				new BaseOption<long>(App.GetString("Days10"), (long)TasksPrefs.ShowCompletedOption.Days10),
+				new BaseOption<long>(App.GetString("Days30"), (long)TasksPrefs.ShowCompletedOption.Days30),
+				new BaseOption<long>(App.GetString("All"), (long)TasksPrefs.ShowCompletedOption.All),
+			}, (long)Prefs.Tasks.ShowCompleted, Prefs.Tasks.ShowCompletedAtBottom, (BitmapImage)FindResource("ImageShowCompleted"));
+			if (!IsUserReadOnly)
+				topBarHelper.Add(TopBarHelper.TOPBAR_ID_ROLLOVER_TASKS);
+		}
+
+		protected override void OnTopBarOption(TopBarOption item)
+		{
+			base.OnTopBarOption(item);
+			if (item != null && item.ID == TopBarHelper.TOPBAR_ID_ROLLOVER_TASKS)
+			{
+				// As the today list rolls them over: overdue tasks, and calls when the events
+				// preference says so.
+				App.DB.RolloverTasks(Database.Database.RolloverType.All, Prefs.Tasks.ClearAlarmOnRollover);
+				if (Prefs.Events.RolloverCalls)
+					App.DB.RolloverCalls(Prefs.Tasks.ClearAlarmOnRollover, Prefs.Events.RolloverCalls, Prefs.Tasks.RolloverCalls);
+				RefreshList();
+			}
+		}
+
+		protected override void OnTopBarOptionChanged(TopBarComboOption item)
+		{
+			base.OnTopBarOptionChanged(item);
+			if (item == null || item.SelectedOption == null)
+				return;
+			switch (item.ID)
+			{
+				case TopBarHelper.TOPBAR_ID_SHOW_ACTIVE:
+					if (item.SelectedID == TopBarHelper.TOPBAR_COMBO_ID_NO_DUE_DATE)
+						Prefs.Tasks.ShowNoDueDate = item.SelectedOption.IsChecked;
+					else
+						Prefs.Tasks.ShowActive = (TasksPrefs.ShowActiveOption)item.SelectedID;
+					break;
+				case TopBarHelper.TOPBAR_ID_SHOW_PAST_DUE:
+					Prefs.Tasks.ShowPastDue = (TasksPrefs.ShowPastDueOption)item.SelectedID;
+					break;
+				case TopBarHelper.TOPBAR_ID_SHOW_COMPLETED:
+					if (item.SelectedID == TopBarHelper.TOPBAR_COMBO_ID_COMPLETED_AT_BOTTOM)
+						Prefs.Tasks.ShowCompletedAtBottom = item.SelectedOption.IsChecked;
+					else
+						Prefs.Tasks.ShowCompleted = (TasksPrefs.ShowCompletedOption)item.SelectedID;
+					break;
+				default:
+					return;
+			}
+			RefreshList();
+		}
+
 		protected override void OnLoaded()
 		{
 			this.SelectedSortByID = (int)Prefs.Tasks.SortBy;
