@@ -233,8 +233,13 @@ namespace QuaviRex.Pages.EventPages
 				{
 					Allday = true;
 					// An all-day event's stored duration is one day shorter than its label: the
-					// 1440 "All day" pick starts and ends on the same day.
-					this.DurationMinutes = e.Item.Value - 1440;
+					// 1440 "All day" pick starts and ends on the same day. Only a pick that turns
+					// all-day on is shortened; the bar also reports the duration of an all-day
+					// event as it loads.
+					if (!bAllday)
+					{
+						this.DurationMinutes = e.Item.Value - 1440;
+					}
 
 					if (e.Item.Value != this.DurationMinutes || bAllday != this.Allday)
 					{
