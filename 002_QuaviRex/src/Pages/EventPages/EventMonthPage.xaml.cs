@@ -28,7 +28,7 @@ namespace QuaviRex.Pages.EventPages
         public static readonly Uri NAVIGATE_URI = new Uri("/Pages/EventPages/EventMonthPage.xaml", UriKind.Relative);
 
         /// <summary>The "wingMode" parameter value that shows the month without the day list.</summary>
-        public const long WING_MODE_CALENDAR_ONLY = 0;
+        public const long WING_MODE_CALENDAR_ONLY = (long)BaseEventPage.WingMode.CalendarOnly;
 
         protected override Uri SelfUri { get { return NAVIGATE_URI; } }
         protected override TopBarControl TopBarControl { get { return TopBarOptionControl; } }
@@ -75,7 +75,7 @@ namespace QuaviRex.Pages.EventPages
         {
             get
             {
-                if (Parameters != null && Parameters.Contains("wingMode") && Parameters.GetLong("wingMode", 1) == WING_MODE_CALENDAR_ONLY)
+                if (Parameters != null && Parameters.Contains("wingMode") && Parameters.GetLong(BaseEventPage.PARAMETER_WING_MODE, (long)BaseEventPage.WingMode.Default) == WING_MODE_CALENDAR_ONLY)
                     return false;
                 return IsFloating ? Prefs.Events.ShowMonthlyWingsFloating : Prefs.Events.ShowMonthlyWings;
             }
@@ -136,16 +136,16 @@ namespace QuaviRex.Pages.EventPages
             RefreshList();
         }
 
+        /// <summary>
+        /// The day an instance row stands on, its displayDay (local midnight): an all-day or
+        /// multi-day event has one row per day, each holding the whole event's start and end.
+        /// </summary>
         private static DateTime DayOf(DataRow row)
         {
-            object value = row[InternalEvents.Fields.START_TIME_UTC];
+            object value = row[InternalEvents.Fields.DISPLAY_DAY];
             if (!(value is long))
                 return DateTime.MinValue;
-            DateTime dt = BaseTable.ToDateTime((long)value);
-            // All-day instances are kept at noon UTC of their day.
-            if (row[InternalEvents.Fields.ALL_DAY] is long && (long)row[InternalEvents.Fields.ALL_DAY] == 1)
-                return new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0, DateTimeKind.Local);
-            return dt.ToLocalTime().Date;
+            return BaseTable.ToDateTime((long)value).ToLocalTime().Date;
         }
 
         private static string ItemText(DataRow row)
@@ -298,6 +298,7 @@ namespace QuaviRex.Pages.EventPages
             long lEventID = (long)row[InternalEvents.Fields.MASTER_ID];
             DBMonitorRefreshNextImmediately = true;
             long lMovedID = App.DB.MoveEvent(lEventID, (long)row[InternalEvents.Fields.ID], dtStart, bAllDay);
+            App.DB.UpdateAlarms(BaseTable.RecordType.Event, lEventID, lMovedID);
             OnRecordChanged(BaseTable.RecordType.Event, lMovedID);
             RefreshList();
         }

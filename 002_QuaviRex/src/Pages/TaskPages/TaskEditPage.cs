@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using QuaviRex.Controls;
 using QuaviRex.Database;
 using QuaviRex.Dialogs;
+using QuaviRex.Helpers;
 using QuaviRex.Options;
 using QuaviRex.Pages.SettingPages;
 using QuaviRex.Prefs;
@@ -158,6 +159,30 @@ namespace QuaviRex.Pages.TaskPages
 			get { return EmojiOption.All; }
 		}
 
+		/// <summary>
+		/// The recurrence type read from and written into rrule, anchored on the recurrence start
+		/// (or the due date while that is unset) as CompleteTask anchors it.
+		/// </summary>
+		public long RecurrenceType
+		{
+			get { return new RecurringHelper(GetFieldString(Tasks.Fields.RRULE, null), RecurrenceStart).m_iRecurrenceType; }
+			set
+			{
+				RecurringHelper rHelper = new RecurringHelper(GetFieldString(Tasks.Fields.RRULE, null), RecurrenceStart);
+				rHelper.m_iRecurrenceType = (int)value;
+				SetFieldString(Tasks.Fields.RRULE, rHelper.toRRule());
+			}
+		}
+
+		private DateTime RecurrenceStart
+		{
+			get
+			{
+				long lStart = GetFieldLong(Tasks.Fields.RECURRENCE_START_DATE, 0);
+				return BaseTable.ToDateTime(lStart != 0 ? lStart : GetFieldLong(Tasks.Fields.DUE_TIME, 0));
+			}
+		}
+
 		public TaskEditPage()
 		{
 			PageRecordType = BaseTable.RecordType.Task;
@@ -282,6 +307,7 @@ namespace QuaviRex.Pages.TaskPages
 					App.DB.Tasks.UpdateRecord(RecordID, ChangedFields);
 					OnRecordChanged(BaseTable.RecordType.Task, RecordID);
 				}
+				App.DB.UpdateAlarms(BaseTable.RecordType.Task, RecordID);
 			}
 			if (SaveAttachmentItems(PageRecordType, RecordID, AttachmentList.ToList()))
 				App.DB.Tasks.TouchRecord(RecordID);
