@@ -414,6 +414,16 @@ namespace QuaviRex.Pages.EventPages
         /// Start and end each appear twice, once as a local date column and once as a local time
         /// column. Both columns read and write the same UTC timestamp field.
         /// </summary>
+        protected override string ExportFileFilter { get { return "iCalendar (*.ics)|*.ics"; } }
+
+        protected override bool ExportRecords(string sFileName, List<long> listIds)
+        {
+            if (!System.IO.Path.GetExtension(sFileName).Equals(".ics", StringComparison.InvariantCultureIgnoreCase))
+                return false;
+            System.IO.File.WriteAllText(sFileName, VCalParser.CreateVCal(listIds) ?? "", Encoding.UTF8);
+            return true;
+        }
+
         protected override List<ImportExportHelper.FieldInfo> GetImportExportFieldList()
         {
             List<ImportExportHelper.FieldInfo> listFields = base.GetImportExportFieldList();

@@ -297,6 +297,11 @@ namespace QuaviRex.Pages.EventPages
 			PageRecordType = BaseTable.RecordType.Event;
 		}
 
+		public override DataTable LoadRecordsForReport(Dialogs.DialogReportOptions.DialogReportOptionsResult options)
+		{
+			return LoadRecords(true);
+		}
+
 		protected DataTable LoadRecords(bool bAllFields = false)
 		{
 			String search = null;
