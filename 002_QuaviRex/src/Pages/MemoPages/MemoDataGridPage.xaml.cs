@@ -112,8 +112,8 @@ namespace QuaviRex.Pages.MemoPages
                 List<string> listSearchArgs = null;
                 String[] searchCategories = null;
 
-                // when searching within the selected category, filter by the current filter if we are in one
-                if ((Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory) && (CategoryFilterList != null) && CategoryFilterList.Count > 0)
+                // if in overall mode, then we should filter by the current filter if we are in one
+                if ((Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.AllCategories) && (CategoryFilterList != null) && CategoryFilterList.Count > 0)
                 {
                     searchCategories = CategoryFilterList.ToArray();
                 }
