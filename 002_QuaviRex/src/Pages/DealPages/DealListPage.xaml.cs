@@ -27,7 +27,7 @@ namespace QuaviRex.Pages.DealPages
 		protected override Uri SelfUri { get { return NAVIGATE_URI; } }
 		protected override Uri ViewPageUri { get { return DealViewPage.NAVIGATE_URI; } }
 		protected override Uri EditPageUri { get { return DealEditPage.NAVIGATE_URI; } }
-		protected override Uri MiniListPageUri { get { return null; } }
+		protected override Uri MiniListPageUri { get { return DealChartSummaryPage.NAVIGATE_URI; } }
 		protected override Uri NavigationUriDataGridPage { get { return DealDataGridPage.NAVIGATE_URI; } }
 		protected override ExpandShrinkControl ExpandShrinkControl { get { return ExpandShrinkButtons; } }
 		protected override Grid GridNoRecordsControl { get { return GridNoRecords; } }
@@ -41,9 +41,9 @@ namespace QuaviRex.Pages.DealPages
 		protected override string CategoryField { get { return Deals.Fields.CATEGORY; } }
 		protected override string MultiCategoryField { get { return Deals.Fields.MULTICATEGORY; } }
 		protected override Frame ViewFrameControl { get { return RecordContentFrame; } }
-		protected override Frame ViewFrameControlList { get { return null; } }
+		protected override Frame ViewFrameControlList { get { return ChartContentFrame; } }
 		protected override GridSplitter GridSplitterControl { get { return GridSplitterListRecord; } }
-		protected override GridSplitter GridSplitterRightSideControl { get { return null; } }
+		protected override GridSplitter GridSplitterRightSideControl { get { return GridSplitterRightSide; } }
 		protected override SearchListControl SearchControl { get { return SearchListControl; } }
 		protected override CategoryFilterButton CategoryFilterButton { get { return CategoryFilterButtonControl; } }
 		protected override Button ButtonPrivateViewControl { get { return ButtonPrivateView; } }
@@ -54,6 +54,21 @@ namespace QuaviRex.Pages.DealPages
 		{
 			get { return Prefs.Deals.MRUSearch; }
 			set { Prefs.Deals.MRUSearch = value; }
+		}
+
+		/// <summary>
+		/// The stages the list shows (DealStageListPage IDs: a stage, or a negative ID for a closed
+		/// or inactive status); empty shows every deal.
+		/// </summary>
+		private List<long> StageFilterList
+		{
+			get
+			{
+				string sFilter = Prefs.Deals.DealStageFilter;
+				if (DealsPrefs.DEAL_STAGE_FILTER_ALL.Equals(sFilter))
+					return new List<long>();
+				return BaseTable.ToList<long>(sFilter) ?? new List<long>();
+			}
 		}
 
 		public override long ListViewWidthPercent
@@ -150,6 +165,28 @@ namespace QuaviRex.Pages.DealPages
 				listArgs.Add("0");
 			}
 
+			// A stage shows its open deals (and those with no status); the negative IDs stand for
+			// the inactive, won and lost statuses, as on the chart.
+			List<string> listStageClauses = new List<string>();
+			foreach (long lStageID in StageFilterList)
+			{
+				if (lStageID == DealStageListPage.STAGE_ID_INACTIVE || lStageID == DealStageListPage.STAGE_ID_CLOSED_WON || lStageID == DealStageListPage.STAGE_ID_CLOSED_LOST)
+				{
+					Deals.Status status = lStageID == DealStageListPage.STAGE_ID_INACTIVE ? Deals.Status.Inactive : (lStageID == DealStageListPage.STAGE_ID_CLOSED_WON ? Deals.Status.ClosedWon : Deals.Status.ClosedLost);
+					listStageClauses.Add(Deals.Fields.STATUS + "=?");
+					listArgs.Add(((long)status).ToString());
+				}
+				else
+				{
+					listStageClauses.Add("(" + Deals.Fields.STAGE + "=? AND (" + Deals.Fields.STATUS + "=? OR " + Deals.Fields.STATUS + "=?))");
+					listArgs.Add(lStageID.ToString());
+					listArgs.Add(((long)Deals.Status.Open).ToString());
+					listArgs.Add(((long)Deals.Status.Unknown).ToString());
+				}
+			}
+			if (listStageClauses.Count > 0)
+				AddClause(ref sSelection, string.Join(" OR ", listStageClauses));
+
 			if (!string.IsNullOrEmpty(this.SearchText) && this.SearchText.Length > 1)
 			{
 				string[] arrCategories = (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0) ? CategoryFilterList.ToArray() : null;
@@ -190,8 +227,56 @@ namespace QuaviRex.Pages.DealPages
 			this.CategoryFilterList = CategoryFilterPrefToList(Prefs.Deals.CategoryFilter);
 			if (!string.IsNullOrWhiteSpace(Prefs.Deals.UserFilter))
 				this._UserFilterIds = Prefs.Deals.UserFilter;
+			this.RightSideHeightPercent = Prefs.Deals.RightSidePercent;
+			UpdateStageFilterButton();
+			// The stage chart shows below the selected deal on the full list page.
+			if (!this.IsPicker && !this.IsFloating && !this.IsMiniMode)
+				ShowMiniList(true);
+			else
+				RowDefinitionChart.Height = new GridLength(0);
 
 			base.OnLoaded();
+		}
+
+		protected override void AddTopBarOptions(TopBarHelper topBarHelper)
+		{
+			base.AddTopBarOptions(topBarHelper);
+			if (!this.IsMiniMode && !this.IsPicker)
+				topBarHelper.Add(TopBarHelper.TOPBAR_ID_DEAL_STAGE_FILTER);
+		}
+
+		protected override void OnTopBarOption(TopBarOption item)
+		{
+			base.OnTopBarOption(item);
+			if (item != null && item.ID == TopBarHelper.TOPBAR_ID_DEAL_STAGE_FILTER)
+				OnStageFilter();
+		}
+
+		private void DealStageFilterButton_Click(object sender, RoutedEventArgs e)
+		{
+			OnStageFilter();
+		}
+
+		/// <summary>
+		/// Picks the stages to show; a cancelled picker leaves the filter, and all or none picked
+		/// shows every deal.
+		/// </summary>
+		private void OnStageFilter()
+		{
+			DealStageListPage.ShowPicker(ParentWindow, StageFilterList, (result) =>
+			{
+				if (!result.Result || result.SelectedStages == null)
+					return;
+				Prefs.Deals.DealStageFilter = result.SelectedStages.Count == 0 ? DealsPrefs.DEAL_STAGE_FILTER_ALL : BaseTable.NormalizeList(result.SelectedStages);
+				UpdateStageFilterButton();
+				RefreshList();
+			});
+		}
+
+		private void UpdateStageFilterButton()
+		{
+			List<long> listStages = StageFilterList;
+			DealStageFilterButtonControl.StageList = listStages.Count == 0 ? null : listStages.ConvertAll(l => l.ToString());
 		}
 
 		protected override void OnDeleteRecord(long lID)
@@ -333,6 +418,8 @@ namespace QuaviRex.Pages.DealPages
 		public override void SaveListPageInfo()
 		{
 			base.SaveListPageInfo();
+			if (this.GridSplitterRightSideControl != null && this.VisibilityMiniList == Visibility.Visible && this.RightSideHeightPercent != 0)
+				Prefs.Deals.RightSidePercent = this.RightSideHeightPercent;
 			if (!this.IsPicker && !this.IsFloating && string.IsNullOrEmpty(this.SearchText))
 				Prefs.Deals.ListLastRecordID = this.SelectedRecordID;
 		}
@@ -340,6 +427,7 @@ namespace QuaviRex.Pages.DealPages
 		protected override void OnRecordsLoaded()
 		{
 			base.OnRecordsLoaded();
+			DealStageFilterButtonControl.RecordCount = (int)this.RecordCount;
 			if (Prefs.Deals.ListLastRecordID != 0 && !this.IsPicker && ListControl.SelectedItem == null && !this.IsFloating && string.IsNullOrEmpty(this.SearchText) && !this.IsMiniMode)
 			{
 				ListControl.SelectedValue = Prefs.Deals.ListLastRecordID;
