@@ -81,6 +81,11 @@ namespace QuaviRex.Pages.DealPages
 			get { return null; }
 		}
 
+		protected override bool SupportsRecordTemplates
+		{
+			get { return true; }
+		}
+
 		protected override System.Windows.Controls.TextBox NoteFieldControl
 		{
 			get { return null; }

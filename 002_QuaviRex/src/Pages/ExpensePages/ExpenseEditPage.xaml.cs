@@ -36,6 +36,7 @@ namespace QuaviRex.Pages.ExpensePages
 
 		protected override Control FocusInitial				{			get { return TextBoxSubject; }		}
 		protected override TextBox TemplateNameControl		{			get { return TextBoxTemplate; }		}
+		protected override bool SupportsRecordTemplates		{			get { return true; }		}
         /// <summary>
         /// Each option list is built lazily and cached. Setting it back to null and raising the
         /// property change forces a reload from the database after a manage dialog.

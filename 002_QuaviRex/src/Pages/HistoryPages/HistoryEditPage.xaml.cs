@@ -84,6 +84,8 @@ namespace QuaviRex.Pages.HistoryPages
             get { return TextBoxTemplate; }
         }
 
+        protected override bool SupportsRecordTemplates { get { return true; } }
+
         public ObservableCollection<BaseOption<Int64>> _Durations = null;
         public ObservableCollection<BaseOption<Int64>> Durations
         {

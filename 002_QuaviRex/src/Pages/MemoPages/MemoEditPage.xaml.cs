@@ -24,6 +24,7 @@ namespace QuaviRex.Pages.MemoPages
 		protected override SaveCancelMoreControl SaveCancelMore { get { return SaveCancelMoreControl; } }
 		protected override Control FocusInitial { get { return TextBoxSubject; } }
 		protected override TextBox TemplateNameControl { get { return TextBoxTemplate; } }
+		protected override bool SupportsRecordTemplates { get { return true; } }
 		protected override TextBox NoteFieldControl { get { return TextBoxNote; } }
 		protected override RichTextBox RichNoteFieldControl { get { return RichTextBoxNote; } }
 		protected override HtmlEditControls RichNoteFieldEditControl { get { return RichTextBoxEditControls; } }

@@ -482,9 +482,9 @@ namespace QuaviRex.Pages.TemplatePages
 
             dlg.ShowDialog();
 
-            // If we were a picker page, grab the selected IDs
+            // If we were a picker page, grab the selected IDs (a cancelled picker picks none)
             BaseListPage pickerPage = dlg.PageDialog as BaseListPage;
-            if (pickerPage != null)
+            if (dlg.Result && pickerPage != null)
             {
                 if (pickerPage.SelectedRecordIDs != null && pickerPage.SelectedRecordIDs.Count > 0)
                 {
