@@ -324,7 +324,11 @@ namespace QuaviRex.Pages
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD);
                 if (ListControl != null)
                     topBarHelper.Add(TopBarHelper.TOPBAR_ID_DELETE);
+                if (!IsPicker && PageRecordType > BaseTable.RecordType.Unknown && PageRecordType <= BaseTable.RecordType.Deal && PageRecordType != BaseTable.RecordType.Category)
+                    topBarHelper.Add(TopBarHelper.TOPBAR_ID_TEMPLATE_LIST);
             }
+            if (PageRecordType == BaseTable.RecordType.Contact && !IsPicker)
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_CREATE_TEMPLATE_DOCUMENT);
             if (SearchControl != null)
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_SEARCH);
             List<BaseOption<long>> listSearchOptions = GetSearchOptions();
@@ -394,7 +398,28 @@ namespace QuaviRex.Pages
                 case TopBarHelper.TOPBAR_ID_SORT_ORDER:
                     SelectedSortDirection = SelectedSortDirectionOpposite;
                     break;
+                case TopBarHelper.TOPBAR_ID_TEMPLATE_LIST:
+                    OnAddRecordFromTemplate();
+                    break;
+                case TopBarHelper.TOPBAR_ID_CREATE_TEMPLATE_DOCUMENT:
+                    TemplateHelper.ShowUseTemplateDialog(ParentWindow, SelectedRecordIDs);
+                    break;
             }
+        }
+
+        /// <summary>
+        /// Picks a record template of the page's type and opens a new record filled from it (the
+        /// templateID parameter the edit page loads).
+        /// </summary>
+        private void OnAddRecordFromTemplate()
+        {
+            long lTemplateID = TemplatePages.TemplateRecordListPage.ShowAsPickerDialog(ParentWindow, PageRecordType);
+            if (lTemplateID <= 0 || IsUserReadOnly)
+                return;
+            PageParameters parameters = GetAddRecordParameters() ?? new PageParameters();
+            parameters[PARAMETER_ID] = 0L;
+            parameters["templateID"] = lTemplateID;
+            ShowEditDialog(EditPageUri, parameters, PageDisplayName);
         }
 
         protected override void OnTopBarOptionChanged(TopBarComboOption item)
