@@ -1358,27 +1358,7 @@ namespace QuaviRex
             if (System.Diagnostics.Process.GetProcessesByName(current.ProcessName).Length < 2)
                 return false;
 
-            bool bSent = false;
-            SellazaPipeHelper pipe = new SellazaPipeHelper();
-            try
-            {
-                if (pipe.OpenPipes(PipeName, PipeName) && pipe.ConnectPipes(1000))
-                {
-                    SellazaPipeHelper.SellazaPipeParameters parameters = new SellazaPipeHelper.SellazaPipeParameters();
-                    parameters.WriteParameterInt((int)message);
-                    bSent = pipe.WriteToPipe(parameters);
-                }
-                Log.d(TAG, "SendMessageToRunningCopy(" + message + ") " + (bSent ? "sent" : "not sent"));
-            }
-            catch (Exception ex)
-            {
-                Log.e(TAG, "SendMessageToRunningCopy(" + message + ")", ex);
-            }
-            finally
-            {
-                pipe.ClosePipes();
-            }
-            return bSent;
+            return SendMessageToPipe(PipeName, message, null);
         }
 
         /// <summary>
@@ -1393,11 +1373,18 @@ namespace QuaviRex
             if (!OutlookMessageHelper.IsOutlookRunning)
                 return false;
 
+            return SendMessageToPipe(PipeName + "_OutlookAddinListener", message, sData);
+        }
+
+        /// <summary>
+        /// Writes the message id, then the text or record type for the messages that carry one.
+        /// </summary>
+        private static bool SendMessageToPipe(string sName, DJOWMessage message, string sData)
+        {
             bool bSent = false;
             SellazaPipeHelper pipe = new SellazaPipeHelper();
             try
             {
-                string sName = PipeName + "_OutlookAddinListener";
                 if (pipe.OpenPipes(sName, sName) && pipe.ConnectPipes(1000))
                 {
                     SellazaPipeHelper.SellazaPipeParameters parameters = new SellazaPipeHelper.SellazaPipeParameters();
@@ -1408,11 +1395,11 @@ namespace QuaviRex
                         parameters.WriteParameterInt(Convert.ToInt32(sData));
                     bSent = pipe.WriteToPipe(parameters);
                 }
-                Log.d(TAG, "SendMessageToOutlookAddin(" + message + ") " + (bSent ? "sent" : "not sent"));
+                Log.d(TAG, "SendMessageToPipe(" + sName + ", " + message + ") " + (bSent ? "sent" : "not sent"));
             }
             catch (Exception ex)
             {
-                Log.e(TAG, "SendMessageToOutlookAddin(" + message + ")", ex);
+                Log.e(TAG, "SendMessageToPipe(" + sName + ", " + message + ")", ex);
             }
             finally
             {
