@@ -334,6 +334,10 @@ namespace QuaviRex.Pages.ContactPages
                 else
                     App.DB.Contacts.UpdateConvertedFields(record);
             }
+            // Values the table has no column for (a vCard's picture) are not written.
+            foreach (string sKey in record.Keys.ToList())
+                if (!Contacts.Fields.ALL_FIELDS.Contains(sKey))
+                    record.Remove(sKey);
 
             if (lID >= 0)
             {

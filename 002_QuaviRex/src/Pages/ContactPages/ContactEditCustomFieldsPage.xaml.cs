@@ -78,7 +78,9 @@ namespace QuaviRex.Pages.ContactPages
             if (Product.IsUser10_20Supported)
                 return;
 
-            // If we're not supporting the extended fields, move the remaining user fields to the 2 column format
+            // If we're not supporting the extended fields, hide them and move the remaining user fields to the 2 column format
+            for (int i = 10; i <= 20; i++)
+                ((Grid)FindName("GridUser" + i)).Visibility = Visibility.Collapsed;
             var grids = GridUserFields;
             var gridsLeft = new List<Grid>();
             var gridsRight = new List<Grid>();
