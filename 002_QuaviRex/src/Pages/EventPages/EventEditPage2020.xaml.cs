@@ -211,8 +211,10 @@ namespace QuaviRex.Pages.EventPages
 
         private void DurationQuickOption_ClickQuickOptionItem(object sender, QuickOptionItemSelectedArgs e)
         {
-			// Picks made before the record has loaded are ignored.
-			if (!IsRecordLoaded)
+			// Picks made before the record has loaded are ignored. The bar also raises this when
+			// code changes the bound duration, with the item selected before; only an item that
+			// holds the bar's new value is the user's pick.
+			if (!IsRecordLoaded || e.Item == null || e.Item.Value != DurationQuickOption.SelectedValue)
 			{
 				return;
 			}
@@ -233,13 +235,8 @@ namespace QuaviRex.Pages.EventPages
 				{
 					Allday = true;
 					// An all-day event's stored duration is one day shorter than its label: the
-					// 1440 "All day" pick starts and ends on the same day. Only a pick that turns
-					// all-day on is shortened; the bar also reports the duration of an all-day
-					// event as it loads.
-					if (!bAllday)
-					{
-						this.DurationMinutes = e.Item.Value - 1440;
-					}
+					// 1440 "All day" pick starts and ends on the same day.
+					this.DurationMinutes = e.Item.Value - 1440;
 
 					if (e.Item.Value != this.DurationMinutes || bAllday != this.Allday)
 					{

@@ -251,6 +251,8 @@ namespace QuaviRex.Pages.TaskPages
 		{
 			base.OnRecordLoaded();
 			PercentCompleteOld = GetFieldLong(Tasks.Fields.PERCENT_COMPLETE, 0);
+			// The recurrence bar read rrule before the record was there.
+			OnPropertyChanged(nameof(RecurrenceType));
 		}
 
 		protected override bool IsCopyField(string sField)
