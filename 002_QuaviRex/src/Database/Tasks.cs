@@ -890,25 +890,25 @@ namespace QuaviRex.Database
             return bResult;
         }
 
-/// <summary>
-/// The GTD status (Fields.GTDSTATUS_*) worked out in the select list, as "... AS gtdstatus":
-/// overdue, today or tomorrow by the due date, future when the start date is after today, and
-/// active otherwise. Task dates are untimed (noon UTC), so their UTC date is compared with
-/// today's local date.
-/// </summary>
-public static string GtdStatusField
-{
-  get
-  {
-    string sToday = "date('now','localtime')";
-    string sDue = Fields.DUE_TIME + "<>0 AND date(" + Fields.DUE_TIME + "/1000,'unixepoch')";
-    return "CASE WHEN " + sDue + "<" + sToday + " THEN " + Fields.GTDSTATUS_OVERDUE
-      + " WHEN " + sDue + "=" + sToday + " THEN " + Fields.GTDSTATUS_TODAY
-      + " WHEN " + sDue + "=date('now','localtime','+1 day') THEN " + Fields.GTDSTATUS_TOMORROW
-      + " WHEN " + Fields.START_TIME + "<>0 AND date(" + Fields.START_TIME + "/1000,'unixepoch')>" + sToday + " THEN " + Fields.GTDSTATUS_FUTURE
-      + " ELSE " + Fields.GTDSTATUS_ACTIVE + " END AS " + Fields.GTDSTATUS;
-  }
-}
+        /// <summary>
+        /// The GTD status (Fields.GTDSTATUS_*) worked out in the select list, as "... AS gtdstatus":
+        /// overdue, today or tomorrow by the due date, future when the start date is after today, and
+        /// active otherwise. Task dates are untimed (noon UTC), so their UTC date is compared with
+        /// today's local date.
+        /// </summary>
+        public static string GtdStatusField
+        {
+            get
+            {
+                string sToday = "date('now','localtime')";
+                string sDue = Fields.DUE_TIME + "<>0 AND date(" + Fields.DUE_TIME + "/1000,'unixepoch')";
+                return "CASE WHEN " + sDue + "<" + sToday + " THEN " + Fields.GTDSTATUS_OVERDUE
+                    + " WHEN " + sDue + "=" + sToday + " THEN " + Fields.GTDSTATUS_TODAY
+                    + " WHEN " + sDue + "=date('now','localtime','+1 day') THEN " + Fields.GTDSTATUS_TOMORROW
+                    + " WHEN " + Fields.START_TIME + "<>0 AND date(" + Fields.START_TIME + "/1000,'unixepoch')>" + sToday + " THEN " + Fields.GTDSTATUS_FUTURE
+                    + " ELSE " + Fields.GTDSTATUS_ACTIVE + " END AS " + Fields.GTDSTATUS;
+            }
+        }
 
 /// <summary>
 /// A three-part ORDER BY. First, blank priorities get "Z99" and every other row gets NULL, which
