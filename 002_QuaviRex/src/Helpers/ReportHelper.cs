@@ -400,6 +400,8 @@ namespace QuaviRex.Helpers
             {
                 try
                 {
+                    // Loading set the page's zoom; the report prints at its own scale.
+                    page.TransformLayout = new ScaleTransform(dScale, dScale);
                     // The first pass finds where each page starts; the second prints them, now
                     // that the page count is known.
                     List<ReportGridPage.ReportGridPositionInfo> listStarts = new List<ReportGridPage.ReportGridPositionInfo>();

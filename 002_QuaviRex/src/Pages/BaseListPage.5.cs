@@ -38,6 +38,7 @@ namespace QuaviRex.Pages
         private List<long> _ContactLinkIDList;
         private List<string> _ContactLinkNameList;
         private string _SearchText;
+        private string _SearchTextCompleted;
         private string _SearchingFieldText;
         private bool _ListWired;
         private bool _ListLoadedOnce;
@@ -739,9 +740,11 @@ namespace QuaviRex.Pages
                 UpdateListControlTemplateForMaskPrivate();
                 ShowNoRecords(RecordCount == 0);
                 OnRecordsLoaded();
-                // After a search, or while a page without a list shows no record yet.
-                if (UseSearchInQuery || (ListControl == null && CurrentIndex < 0))
+                // After a search (not a reload while it stands), or while a page without a list
+                // shows no record yet.
+                if ((UseSearchInQuery && SearchText != _SearchTextCompleted) || (ListControl == null && CurrentIndex < 0))
                     OnSearchCompleted();
+                _SearchTextCompleted = UseSearchInQuery ? SearchText : null;
             }
             finally
             {
