@@ -1012,7 +1012,7 @@ namespace QuaviRex.Pages
 
         private void OnExport()
         {
-            SaveFileDialog dialog = new SaveFileDialog() { Filter = "CSV (*.csv)|*.csv" + (string.IsNullOrEmpty(ExportFileFilter) ? "" : "|" + ExportFileFilter), FileName = PageDisplayName + ".csv" };
+            SaveFileDialog dialog = new SaveFileDialog() { Filter = "CSV (*.csv)|*.csv" + (string.IsNullOrEmpty(ExportFileFilter) ? "" : "|" + ExportFileFilter), FileName = PageDisplayName };
             if (dialog.ShowDialog(ParentWindow) != true)
                 return;
             DataTable table = RecordTable;

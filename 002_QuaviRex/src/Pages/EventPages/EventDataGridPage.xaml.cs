@@ -410,10 +410,6 @@ namespace QuaviRex.Pages.EventPages
             return App.GetString("DeleteConfirmationEventMultiple", listIDs.Count.ToString(), null, null);
         }
 
-        /// <summary>
-        /// Start and end each appear twice, once as a local date column and once as a local time
-        /// column. Both columns read and write the same UTC timestamp field.
-        /// </summary>
         protected override string ExportFileFilter { get { return "iCalendar (*.ics)|*.ics"; } }
 
         protected override bool ExportRecords(string sFileName, List<long> listIds)
@@ -424,6 +420,10 @@ namespace QuaviRex.Pages.EventPages
             return true;
         }
 
+        /// <summary>
+        /// Start and end each appear twice, once as a local date column and once as a local time
+        /// column. Both columns read and write the same UTC timestamp field.
+        /// </summary>
         protected override List<ImportExportHelper.FieldInfo> GetImportExportFieldList()
         {
             List<ImportExportHelper.FieldInfo> listFields = base.GetImportExportFieldList();
