@@ -1103,7 +1103,7 @@ namespace QuaviRex.Helpers
                 List<string> sProfiles = new List<string>();
                 string[] sIniFiles = null;
                 string sSyncProfileDir = null;
-                if (SyncMode == SyncModeOption.BradaVex)
+                if (SyncMode != SyncModeOption.DejaOffice)
                 {
                     sSyncProfileDir = App.BradaVexAppDataPath;
                 }
@@ -1141,7 +1141,7 @@ namespace QuaviRex.Helpers
                 List<string> sProfiles = new List<string>();
                 string[] sIniFiles = null;
                 string sSyncProfileDir = null;
-                if (SyncMode == SyncModeOption.BradaVex)
+                if (SyncMode != SyncModeOption.DejaOffice)
                 {
                     sSyncProfileDir = App.BradaVexAppDataPath;
                 }
