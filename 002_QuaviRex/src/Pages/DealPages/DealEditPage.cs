@@ -492,6 +492,13 @@ namespace QuaviRex.Pages.DealPages
 				selectedItem = e.AddedItems[0] as Options.BaseOption<long>;
 			}
 
+			// The selection the record's own status makes while the record loads is not a choice:
+			// it must not reset the probability or the close date.
+			if (selectedItem == null || !IsRecordLoaded)
+			{
+				return;
+			}
+
 			// A probability of 100 is never kept as the remembered value, so it is re-read from
 			// the field.
 			if (ProbabilityPrevious == -1 || ProbabilityPrevious == 100)
