@@ -435,7 +435,7 @@ namespace QuaviRex.Pages.SettingPages
         private void OnSourceProfileChanged()
         {
             Log.d(TAG, "OnSourceProfileChanged()");
-            // Choosing None while the other sync tool is the sync mode needs nothing done.
+            // Choosing None while the other sync tool (or no sync mode) is set needs nothing done.
             if (this.Prefs.Sync.SourceProfile == SyncPrefs.SyncProfileTarget.None && SyncHelper.SyncMode != SyncHelper.SyncModeOption.DejaOffice)
             {
                 return;
