@@ -2167,7 +2167,7 @@ namespace QuaviRex.Pages.DashboardPages
             });
         }
 
-        private List<Options.BaseOption<Int64>> GetShowTasksActiveOptions()
+        internal static List<Options.BaseOption<Int64>> GetShowTasksActiveOptions()
         {
             return new List<Options.BaseOption<Int64>>
             {
@@ -2180,7 +2180,7 @@ namespace QuaviRex.Pages.DashboardPages
             };
         }
 
-        private List<Options.BaseOption<Int64>> GetShowTasksPastDueOptions()
+        internal static List<Options.BaseOption<Int64>> GetShowTasksPastDueOptions()
         {
             return new List<Options.BaseOption<Int64>>
             {
@@ -2193,7 +2193,7 @@ namespace QuaviRex.Pages.DashboardPages
             };
         }
 
-        private List<Options.BaseOption<Int64>> GetShowCompletedOptions()
+        internal static List<Options.BaseOption<Int64>> GetShowCompletedOptions()
         {
             return new List<Options.BaseOption<Int64>>
             {

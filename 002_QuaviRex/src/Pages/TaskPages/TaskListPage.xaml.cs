@@ -349,35 +349,9 @@ namespace QuaviRex.Pages.TaskPages
 			base.AddTopBarOptions(topBarHelper);
 			if (IsPicker)
 				return;
-			topBarHelper.AddShowActive(new List<BaseOption<long>>
-			{
-				new BaseOption<long>(App.GetString("Today"), (long)TasksPrefs.ShowActiveOption.Today),
-				new BaseOption<long>(App.GetString("Days3"), (long)TasksPrefs.ShowActiveOption.Next3Days),
-				new BaseOption<long>(App.GetString("Days7"), (long)TasksPrefs.ShowActiveOption.Next7Days),
-				new BaseOption<long>(App.GetString("Days30"), (long)TasksPrefs.ShowActiveOption.Next30Days),
-				new BaseOption<long>(App.GetString("Days90"), (long)TasksPrefs.ShowActiveOption.Next90Days),
-				new BaseOption<long>(App.GetString("All"), (long)TasksPrefs.ShowActiveOption.All),
-			}, (long)Prefs.Tasks.ShowActive, Prefs.Tasks.ShowNoDueDate, (BitmapImage)FindResource("ImageShowActive"));
-			topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_PAST_DUE, new List<BaseOption<long>>
-			{
-				new BaseOption<long>(App.GetString("None"), (long)TasksPrefs.ShowPastDueOption.None),
-				new BaseOption<long>(App.GetString("Days1"), (long)TasksPrefs.ShowPastDueOption.Past1Day),
-				new BaseOption<long>(App.GetString("Days2"), (long)TasksPrefs.ShowPastDueOption.Past2Days),
-				new BaseOption<long>(App.GetString("Days7"), (long)TasksPrefs.ShowPastDueOption.Past7Days),
-				new BaseOption<long>(App.GetString("Days30"), (long)TasksPrefs.ShowPastDueOption.Past30Days),
-				new BaseOption<long>(App.GetString("All"), (long)TasksPrefs.ShowPastDueOption.All),
-			}, (long)Prefs.Tasks.ShowPastDue, (BitmapImage)FindResource("ImageShowPastDue"));
-			topBarHelper.AddShowCompleted(new List<BaseOption<long>>
-			{
-				new BaseOption<long>(App.GetString("None"), (long)TasksPrefs.ShowCompletedOption.None),
-				new BaseOption<long>(App.GetString("Today"), (long)TasksPrefs.ShowCompletedOption.Today),
-				new BaseOption<long>(App.GetString("Days1"), (long)TasksPrefs.ShowCompletedOption.Days1),
-				new BaseOption<long>(App.GetString("Days2"), (long)TasksPrefs.ShowCompletedOption.Days2),
-				new BaseOption<long>(App.GetString("Days5"), (long)TasksPrefs.ShowCompletedOption.Days5),
-				new BaseOption<long>(App.GetString("Days10"), (long)TasksPrefs.ShowCompletedOption.Days10),
-				new BaseOption<long>(App.GetString("Days30"), (long)TasksPrefs.ShowCompletedOption.Days30),
-				new BaseOption<long>(App.GetString("All"), (long)TasksPrefs.ShowCompletedOption.All),
-			}, (long)Prefs.Tasks.ShowCompleted, Prefs.Tasks.ShowCompletedAtBottom, (BitmapImage)FindResource("ImageShowCompleted"));
+			topBarHelper.AddShowActive(DashboardPages.TodayListPage.GetShowTasksActiveOptions(), (long)Prefs.Tasks.ShowActive, Prefs.Tasks.ShowNoDueDate, (BitmapImage)FindResource("ImageShowActive"));
+			topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_PAST_DUE, DashboardPages.TodayListPage.GetShowTasksPastDueOptions(), (long)Prefs.Tasks.ShowPastDue, (BitmapImage)FindResource("ImageShowPastDue"));
+			topBarHelper.AddShowCompleted(DashboardPages.TodayListPage.GetShowCompletedOptions(), (long)Prefs.Tasks.ShowCompleted, Prefs.Tasks.ShowCompletedAtBottom, (BitmapImage)FindResource("ImageShowCompleted"));
 			if (!IsUserReadOnly)
 				topBarHelper.Add(TopBarHelper.TOPBAR_ID_ROLLOVER_TASKS);
 		}
