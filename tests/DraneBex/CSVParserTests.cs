@@ -1,3 +1,8 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
 using DraneBex;
 using Xunit;
 
@@ -32,6 +37,28 @@ namespace Tests.DraneBexTests
 			program.MakeFirstRowHeaders();
 			Assert.Equal("Anne Smith", program.GetRow(0)[program.IndexOfHeader("From")]);
 			Assert.Equal("anne@example.com", program.GetRow(0)[program.IndexOfHeader("FromEmail")]);
+		}
+
+		// A mail from Sent Items (IsSentItemFolder 1, as ThisAddIn.ToDPCData writes it) is about its
+		// first recipient, not the user who sent it.
+		[Fact]
+		public void SentMailIsAboutItsFirstRecipient()
+		{
+			CSVParser csv = new CSVParser();
+			Assert.True(csv.ParseData("Subject\r\nBudget\r\n", null, '\t'));
+			csv.MakeFirstRowHeaders();
+			List<string> values = csv.GetRow(0);
+			values[csv.AddHeader("From", "")] = "Me";
+			values[csv.AddHeader("FromEmail", "")] = "me@example.com";
+			values[csv.AddHeader("To", "")] = Utility.ListToString(new List<string> { "Anne Smith", "Bob" });
+			values[csv.AddHeader("ToEmail", "")] = Utility.ListToString(new List<string> { "anne@example.com", "bob@example.com" });
+			values[csv.AddHeader("IsSentItemFolder", "")] = "1";
+
+			Type helper = typeof(ProgramCSVParser).Assembly.GetType("QuaviRex.Helpers.OutlookMessageHelper");
+			object mail = ((IList)helper.GetMethod("ParseMails", BindingFlags.Static | BindingFlags.NonPublic)
+				.Invoke(null, new object[] { csv.ToTableString('\t', "\r\n") }))[0];
+			Assert.Equal("Anne Smith", mail.GetType().GetField("ContactName").GetValue(mail));
+			Assert.Equal("anne@example.com", mail.GetType().GetField("ContactEmail").GetValue(mail));
 		}
 
 		// Rows of another width than the first fail the parse; the rows read stay.

@@ -249,7 +249,7 @@ namespace QuaviRex.Helpers
                     {
                         case OutlookMessage.EmailToContact:
                             foreach (MailData mail in ParseMails(sData))
-                                EditContact(mail.FromName, mail.FromEmail, mail.Body);
+                                EditContact(mail.ContactName, mail.ContactEmail, mail.Body);
                             break;
                         case OutlookMessage.EditContact:
                             {
@@ -339,6 +339,9 @@ namespace QuaviRex.Helpers
             public string FromName;
             public string FromEmail;
             public string To;
+            // The other party: the sender, or for a mail from Sent Items its first recipient.
+            public string ContactName;
+            public string ContactEmail;
             public string Subject;
             public string Body;
             public DateTime Received = DateTime.MinValue;
@@ -358,6 +361,8 @@ namespace QuaviRex.Helpers
             int iFrom = csv.IndexOfHeader("From");
             int iFromEmail = csv.IndexOfHeader("FromEmail");
             int iTo = csv.IndexOfHeader("To");
+            int iToEmail = csv.IndexOfHeader("ToEmail");
+            int iSentItemFolder = csv.IndexOfHeader("IsSentItemFolder");
             int iSubject = csv.IndexOfHeader("Subject");
             int iBody = csv.IndexOfHeader("Body");
             int iReceived = csv.IndexOfHeader("Received");
@@ -372,6 +377,9 @@ namespace QuaviRex.Helpers
                 mail.FromName = cell(iFrom)?.Trim();
                 mail.FromEmail = cell(iFromEmail)?.Trim();
                 mail.To = cell(iTo);
+                bool bSent = cell(iSentItemFolder) == "1";
+                mail.ContactName = bSent ? cell(iTo)?.Split(';')[0].Trim() : mail.FromName;
+                mail.ContactEmail = bSent ? cell(iToEmail)?.Split(';')[0].Trim() : mail.FromEmail;
                 mail.Subject = cell(iSubject);
                 mail.Body = cell(iBody);
                 DateTime dtReceived;
@@ -410,8 +418,8 @@ namespace QuaviRex.Helpers
 
         /// <summary>
         /// New-record parameters from a mail: its subject, a note of sender, recipients and body,
-        /// the sender's contact as the linked contact, and for histories the type Email and the
-        /// received time.
+        /// the other party's contact (ContactName / ContactEmail) as the linked contact, and for
+        /// histories the type Email and the received time.
         /// </summary>
         private static PageParameters MailToParameters(MailData mail, BaseTable.RecordType recordType)
         {
@@ -432,7 +440,7 @@ namespace QuaviRex.Helpers
             }
             pp[BasePage.PARAMETER_NOTE] = string.Join("\r\n", noteLines);
 
-            long lContactID = FindContact(mail.FromName, mail.FromEmail);
+            long lContactID = FindContact(mail.ContactName, mail.ContactEmail);
             if (lContactID > 0)
                 pp[BasePage.PARAMETER_LINKED_CONTACT_ID] = lContactID;
 
