@@ -205,7 +205,7 @@ namespace QuaviRex.Database
         /// </summary>
         public void DeleteEventAlarm(long lEventID)
         {
-            DeleteRecords(Fields.PARENTID + DbHelper.OPERATOR_EQUAL + DbHelper.PARAM, new string[] { lEventID.ToString() });
+            DeleteRecords(Fields.PARENTID + DbHelper.OPERATOR_EQUAL + DbHelper.PARAM + DbHelper.OPERATOR_AND + Fields.RECORD_TYPE + DbHelper.OPERATOR_EQUAL + DbHelper.PARAM, new string[] { lEventID.ToString(), ((long)RecordType.Event).ToString() });
         }
 
         public void DeleteInternalEventAlarm(long lInternalEventID)
@@ -214,12 +214,12 @@ namespace QuaviRex.Database
         }
 
         /// <summary>
-        /// Task alarms also use parentId, so a task ID equal to an event ID would match event
-        /// alarms too; the filter does not check recordType.
+        /// Task alarms also use parentId, so the filter checks recordType as well: a task ID equal
+        /// to an event ID leaves the event's alarms alone.
         /// </summary>
         public void DeleteTaskAlarm(long lTaskID)
         {
-            DeleteRecords(Fields.PARENTID + DbHelper.OPERATOR_EQUAL + DbHelper.PARAM, new string[] { lTaskID.ToString() });
+            DeleteRecords(Fields.PARENTID + DbHelper.OPERATOR_EQUAL + DbHelper.PARAM + DbHelper.OPERATOR_AND + Fields.RECORD_TYPE + DbHelper.OPERATOR_EQUAL + DbHelper.PARAM, new string[] { lTaskID.ToString(), ((long)RecordType.Task).ToString() });
         }
 
         /// <summary>
