@@ -2309,6 +2309,11 @@ namespace QuaviRex.Pages.EventPages
 						BaseOptionHelper.InsertOptionByValue(_AlarmOptions, alarmOption);
 						SetFieldLong("alarmMins", alarmOption.Value);
 					}
+					else if (e.RemovedItems != null && e.RemovedItems.Count > 0 && e.RemovedItems[0] is BaseOption<long> previous)
+					{
+						// Cancelled: the binding already wrote -2, so the earlier choice goes back.
+						SetFieldLong("alarmMins", previous.Value);
+					}
 				}
 			}
 		}
