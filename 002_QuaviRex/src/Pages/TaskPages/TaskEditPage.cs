@@ -102,6 +102,10 @@ namespace QuaviRex.Pages.TaskPages
 		/// Percentage before the task was checked complete, restored when it is unchecked.
 		/// </summary>
 		protected long PercentCompleteOld;
+		/// <summary>
+		/// Completed flag as loaded; the save completes through CompleteTask when it changed.
+		/// </summary>
+		protected bool IsCompletedPrevious;
 
 		private List<PriorityOption> _PriorityOptions;
 		/// <summary>
@@ -251,6 +255,7 @@ namespace QuaviRex.Pages.TaskPages
 		{
 			base.OnRecordLoaded();
 			PercentCompleteOld = GetFieldLong(Tasks.Fields.PERCENT_COMPLETE, 0);
+			IsCompletedPrevious = GetFieldLong(Tasks.Fields.COMPLETED, 0) == 1;
 			// The recurrence bar read rrule before the record was there.
 			OnPropertyChanged(nameof(RecurrenceType));
 		}
@@ -309,7 +314,17 @@ namespace QuaviRex.Pages.TaskPages
 					App.DB.Tasks.UpdateRecord(RecordID, ChangedFields);
 					OnRecordChanged(BaseTable.RecordType.Task, RecordID);
 				}
-				App.DB.UpdateAlarms(BaseTable.RecordType.Task, RecordID);
+				// A changed completed flag goes through CompleteTask, which moves a recurring task
+				// on to its next date and sets its alarm, as the list and the view do.
+				bool bIsCompleted = GetFieldLong(Tasks.Fields.COMPLETED, 0) == 1;
+				if (bIsCompleted != IsCompletedPrevious
+					&& (!bIsCompleted || !Prefs.Histories.UseCompletionDialog || HistoryPages.HistoryEditMiniPage.ShowCompletionDialog(BaseTable.RecordType.Task, RecordID)))
+				{
+					App.DB.CompleteTask(RecordID, bIsCompleted);
+					OnRecordChanged(BaseTable.RecordType.Task, RecordID);
+				}
+				else
+					App.DB.UpdateAlarms(BaseTable.RecordType.Task, RecordID);
 			}
 			if (SaveAttachmentItems(PageRecordType, RecordID, AttachmentList.ToList()))
 				App.DB.Tasks.TouchRecord(RecordID);
@@ -385,16 +400,21 @@ namespace QuaviRex.Pages.TaskPages
 
 		protected void CheckBoxCompleted_Checked(object sender, RoutedEventArgs e)
 		{
+			// The box follows the completed binding: a load that ticks it changes nothing.
 			if (GetFieldLong(Tasks.Fields.COMPLETED, 0) != 1)
+			{
 				SetField(Tasks.Fields.COMPLETED, 1L);
-			OnCompletedChanged();
+				OnCompletedChanged();
+			}
 		}
 
 		protected void CheckBoxCompleted_Unchecked(object sender, RoutedEventArgs e)
 		{
 			if (GetFieldLong(Tasks.Fields.COMPLETED, 0) != 0)
+			{
 				SetField(Tasks.Fields.COMPLETED, 0L);
-			OnCompletedChanged();
+				OnCompletedChanged();
+			}
 		}
 
 		/// <summary>
