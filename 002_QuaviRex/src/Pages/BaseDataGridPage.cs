@@ -530,11 +530,13 @@ namespace QuaviRex.Pages
             {
                 DataGridControl.SelectionChanged -= DataGridControl_SelectionChanged;
                 DataGridControl.CellEditEnding -= DataGridControl_CellEditEnding;
+                DataGridControl.RowEditEnding -= DataGridControl_RowEditEnding;
                 DataGridControl.Sorting -= DataGridControl_Sorting;
                 if (bWire)
                 {
                     DataGridControl.SelectionChanged += DataGridControl_SelectionChanged;
                     DataGridControl.CellEditEnding += DataGridControl_CellEditEnding;
+                    DataGridControl.RowEditEnding += DataGridControl_RowEditEnding;
                     DataGridControl.Sorting += DataGridControl_Sorting;
                 }
             }
@@ -636,6 +638,7 @@ namespace QuaviRex.Pages
             if (grid == null)
                 return;
             grid.AutoGenerateColumns = false;
+            grid.SelectedValuePath = IDField;
             grid.Columns.Clear();
             foreach (FieldInfo field in SelectedFields)
             {
@@ -853,6 +856,25 @@ namespace QuaviRex.Pages
             SaveRecord(lID, values);
         }
 
+        /// <summary>
+        /// Stores a row typed into the new-row line (it has no id yet) as a new record once the row is committed.
+        /// </summary>
+        private void DataGridControl_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
+        {
+            if (e.EditAction != DataGridEditAction.Commit || !(e.Row.Item is DataRowView drv) || drv[IDField] is long)
+                return;
+            Dictionary<string, object> values = new Dictionary<string, object>();
+            foreach (DataGridColumn column in DataGridControl.Columns)
+            {
+                if (!column.IsReadOnly && !string.IsNullOrEmpty(column.SortMemberPath) && !(drv[column.SortMemberPath] is DBNull))
+                    values[column.SortMemberPath] = drv[column.SortMemberPath];
+            }
+            SkipNextRefresh();
+            SaveRecord(0, values);
+            // The grid ends its row edit after this handler, so the list is read again afterwards.
+            Dispatcher.BeginInvoke(new Action(RefreshList));
+        }
+
         protected void ScrollToSelectedIndex()
         {
             if (DataGridControl != null && DataGridControl.SelectedItem != null)
@@ -933,7 +955,11 @@ namespace QuaviRex.Pages
             if (bRemoveID)
                 record.Remove(IDField);
             long lID;
-            if (o == null || !long.TryParse(Convert.ToString(o, CultureInfo.InvariantCulture), out lID) || lID <= 0)
+            // Export writes the id as "DPC_<id>".
+            string sID = Convert.ToString(o, CultureInfo.InvariantCulture);
+            if (sID.StartsWith("DPC_", StringComparison.Ordinal))
+                sID = sID.Substring(4);
+            if (o == null || !long.TryParse(sID, out lID) || lID <= 0)
                 return -1;
             string sDisplay = GetRecordDisplayString(lID);
             return sDisplay != null && RecordExists(lID) ? lID : -1;

@@ -259,6 +259,12 @@ namespace QuaviRex.Pages {
                 e.Handled = true;
                 return;
             }
+            // Ctrl+V (not in a text box) pastes the clipboard into the list.
+            if (e.Key == Key.V && Keyboard.Modifiers == ModifierKeys.Control && !(Keyboard.FocusedElement is TextBox)) {
+                PasteCommand.Execute(null);
+                e.Handled = true;
+                return;
+            }
             if (SearchControl != null) {
                 if (SearchControl.IsFocusedSearchText && e.Key == Key.Tab && IsMiniMode == false) { //Tab for Search Target
                     if (e.KeyboardDevice.Modifiers == ModifierKeys.Shift) {

@@ -732,6 +732,9 @@ namespace QuaviRex.Pages
                 else if (table != null && lSelectedID > 0)
                 {
                     CurrentIndexID = lSelectedID;
+                    // The record is gone (filter changed, deleted elsewhere): the first row, or none.
+                    if (CurrentIndexID != lSelectedID)
+                        CurrentIndex = table.Rows.Count > 0 ? 0 : -1;
                 }
                 SelectIndexOnRefresh = -1;
                 SelectPositionOnRefresh = -1.0;

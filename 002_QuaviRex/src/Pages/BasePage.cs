@@ -891,6 +891,9 @@ namespace QuaviRex.Pages
 
         private void TopBarControl_TopBarOptionClicked(TopBarOption item)
         {
+            // A toggle moves to its next state before the action reads it.
+            if (item is TopBarToggleButtonOption toggle)
+                toggle.MoveToNextIndex();
             OnTopBarOption(item);
         }
 

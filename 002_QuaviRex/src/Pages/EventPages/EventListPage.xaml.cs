@@ -283,6 +283,16 @@ namespace QuaviRex.Pages.EventPages
 			return LoadEventInstances(dtStart, dtEnd, SearchText, UseSearchInQuery ? null : CategoryFilterList, UserFilterIds, Prefs.Events.ShowCompleted, bAllFields);
 		}
 
+		/// <summary>
+		/// A report prints the instances of the dialog's date range (a selection: the selected ones).
+		/// </summary>
+		public override DataTable LoadRecordsForReport(DialogReportOptions.DialogReportOptionsResult options)
+		{
+			if (options.SelectionType == DialogReportOptions.PrintSelectionType.Selection)
+				return base.LoadRecordsForReport(options);
+			return LoadEventInstances(options.StartDate, options.EndDate, SearchText, UseSearchInQuery ? null : CategoryFilterList, UserFilterIds, Prefs.Events.ShowCompleted, true);
+		}
+
 		protected override string GetRecordDisplayString(long lID)
 		{
 			DataRow row = GetRecordRowByID(lID);

@@ -290,6 +290,10 @@ namespace QuaviRex.Pages.EventPages
 
             AddShowPrivateOption(topBarHelper);
 
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_HOLIDAYS, 0);
+            if (topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_SHOW_HOLIDAYS) is TopBarToggleButtonOption holidays)
+                holidays.SelectedValue = (Prefs.Events.ShowMonthlyHolidays ? 1 : 2);
+
             if (App.Prefs.Events.ShowCompleteOptions)
                 topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_COMPLETED_TOGGLE, 0);
 
@@ -522,6 +526,14 @@ namespace QuaviRex.Pages.EventPages
             if (UpdateZoomTimer != null)
                 UpdateZoomTimer.Dispose();
             UpdateZoomTimer = new System.Threading.Timer(ZoomUpdateCallback, null, 100, System.Threading.Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// A report prints the instances of the dialog's date range, filtered as the page is.
+        /// </summary>
+        public override DataTable LoadRecordsForReport(DialogReportOptions.DialogReportOptionsResult options)
+        {
+            return EventListPage.LoadEventInstances(options.StartDate, options.EndDate, null, CategoryFilterList, UserFilterIds, ShowCompleted, true);
         }
 
         private void RefreshList()
