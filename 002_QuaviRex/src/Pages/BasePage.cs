@@ -776,7 +776,8 @@ namespace QuaviRex.Pages
 
         private void BasePage_GeneralPreferenceChanged(object source, BasePrefs.PreferenceChangedArgs e)
         {
-            if (e.Name != null && e.Name.Equals("language", StringComparison.InvariantCultureIgnoreCase))
+            // The language is stored as a code and a country.
+            if (e.Name == GeneralPrefs.PreferenceNames.LanguageCode || e.Name == GeneralPrefs.PreferenceNames.LanguageCountry)
                 OnLanguagePrefChanged();
         }
 
