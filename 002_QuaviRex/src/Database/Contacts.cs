@@ -3282,8 +3282,8 @@ namespace QuaviRex.Database
                 if (iPhoneRaw <= Fields.PhoneCount &&
                     !string.IsNullOrWhiteSpace(values[Contacts.ConvertedFields.PhoneWork] as string))
                 {
-                    // Slots above the last one filled here are not cleared, so the caller's values
-                    // must already cover any old numbers.
+                    // Slots above the last one filled here are not cleared here: the version with
+                    // a record clears them first.
                     values[Fields.GetPhoneLabel(iPhoneRaw)] = (long)PhoneLabel.Work;
                     values[Fields.GetPhoneValue(iPhoneRaw)] = values[Contacts.ConvertedFields.PhoneWork];
                     iPhoneRaw++;
@@ -3774,6 +3774,12 @@ namespace QuaviRex.Database
             // Phone
             if (HasPhoneField(values))
             {
+                // Every phone slot is cleared first, so a slot the rebuild leaves unused is emptied.
+                for (int i = 1; i <= Fields.PhoneCount; i++)
+                {
+                    values[Fields.GetPhoneLabel(i)] = (long)PhoneLabel.None;
+                    values[Fields.GetPhoneValue(i)] = "";
+                }
                 foreach (string fld in ConvertedFields.AllPhoneFields)
                 {
                     // Phone fields the caller left out are copied from the record. The rebuild
@@ -3791,6 +3797,14 @@ namespace QuaviRex.Database
             // Address
             if (HasAddressField(values))
             {
+                // Every address slot is cleared first, so a slot the rebuild leaves unused is emptied.
+                for (int i = 1; i <= Fields.AddressCount; i++)
+                {
+                    values[Fields.GetAddressLabel(i)] = (long)AddressLabel.None;
+                    values[Fields.GetAddressFreeform(i)] = values[Fields.GetAddressStreet(i)] = values[Fields.GetAddressCity(i)] = "";
+                    values[Fields.GetAddressState(i)] = values[Fields.GetAddressZipCode(i)] = values[Fields.GetAddressCountry(i)] = "";
+                    values[Fields.GetAddressLatitude(i)] = values[Fields.GetAddressLongitude(i)] = 0D;
+                }
                 foreach (AddressLabel label in Enum.GetValues(typeof(AddressLabel)))
                 {
                     if (label == AddressLabel.None)

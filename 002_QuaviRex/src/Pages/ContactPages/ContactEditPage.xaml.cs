@@ -116,6 +116,10 @@ namespace QuaviRex.Pages.ContactPages
         protected override bool InitializeDefaultValuesForDataRow(DataRow row)
         {
             base.InitializeDefaultValuesForDataRow(row);
+            // The work, home and other coordinates and map types start at zero, as on a stored contact.
+            foreach (string fld in Contacts.ConvertedFields.AllAddressFields)
+                if (Contacts.ConvertedFields.IsNumber(fld) && row.Table.Columns.Contains(fld))
+                    row[fld] = Contacts.ConvertedFields.IsDouble(fld) ? (object)0D : 0L;
             return InitializeDefaultValuesFromDB(row, App.DB.Contacts.DefaultValues);
         }
 
@@ -142,21 +146,24 @@ namespace QuaviRex.Pages.ContactPages
             // A name handed in (e.g. from a mail) is split into its parts.
             string sName = Parameters.GetString(PARAMETER_NAME, null);
             if (!string.IsNullOrWhiteSpace(sName))
-            {
-                string sPrefix, sFirst, sMiddle, sLast, sSuffix;
-                if (Contacts.SplitFullName(sName, out sPrefix, out sFirst, out sMiddle, out sLast, out sSuffix))
-                {
-                    SetFieldString(Contacts.Fields.PREFIX, sPrefix);
-                    SetFieldString(Contacts.Fields.FIRSTNAME, sFirst);
-                    SetFieldString(Contacts.Fields.MIDDLENAME, sMiddle);
-                    SetFieldString(Contacts.Fields.LASTNAME, sLast);
-                    SetFieldString(Contacts.Fields.SUFFIX, sSuffix);
-                }
-                else
-                    SetFieldString(Contacts.Fields.LASTNAME, sName);
-            }
+                SetNameParts(sName);
             if (Parameters.Contains(PARAMETER_NOTE))
                 SetFieldString(Contacts.Fields.NOTES, Parameters.GetString(PARAMETER_NOTE, null));
+        }
+
+        private void SetNameParts(string sName)
+        {
+            string sPrefix, sFirst, sMiddle, sLast, sSuffix;
+            if (Contacts.SplitFullName(sName, out sPrefix, out sFirst, out sMiddle, out sLast, out sSuffix))
+            {
+                SetFieldString(Contacts.Fields.PREFIX, sPrefix);
+                SetFieldString(Contacts.Fields.FIRSTNAME, sFirst);
+                SetFieldString(Contacts.Fields.MIDDLENAME, sMiddle);
+                SetFieldString(Contacts.Fields.LASTNAME, sLast);
+                SetFieldString(Contacts.Fields.SUFFIX, sSuffix);
+            }
+            else
+                SetFieldString(Contacts.Fields.LASTNAME, sName);
         }
 
         public override void SaveRecord()
@@ -186,6 +193,9 @@ namespace QuaviRex.Pages.ContactPages
 
             // The full name and file-as follow the name parts unless they were typed in.
             string[] nameFields = { Contacts.Fields.PREFIX, Contacts.Fields.FIRSTNAME, Contacts.Fields.MIDDLENAME, Contacts.Fields.LASTNAME, Contacts.Fields.SUFFIX, Contacts.Fields.COMPANYNAME };
+            // A full name typed with no name part (the company aside) is split into the parts.
+            if (ChangedFields.ContainsKey(Contacts.Fields.FULLNAME) && !nameFields.Take(5).Any(f => ChangedFields.ContainsKey(f)))
+                SetNameParts(GetFieldString(Contacts.Fields.FULLNAME, ""));
             if (nameFields.Any(f => ChangedFields.ContainsKey(f)))
             {
                 if (!ChangedFields.ContainsKey(Contacts.Fields.FULLNAME))
