@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -74,6 +77,71 @@ namespace Tests.QuaviRexTests
 			Call(target, "CreateDatabase");
 			foreach (string sCreateSQL in lsCreateSQL)
 				Call(target, "CreateTable", sCreateSQL);
+		}
+
+		// A contact row with a BLOB column goes into the encrypted store and back out through EncryptDecrypt's statements:
+		// select * into a DataTable (GetRecords' adapter on the plain store; on the encrypted one ToDataTable's column types
+		// and DataTable.Load), then an insert of every column. GetRecords and AddRecord log through QuaviRex.Log, which does
+		// not load under Mono, so their statements are taken here.
+		[Fact]
+		public void ContactRowSurvivesEncryptAndDecrypt()
+		{
+			var plain = new QuaviRex.Database.Database(sFolder, "plain.db");
+			var encrypted = new QuaviRex.Database.Database(sFolder, "encrypted.db", "secret");
+			var decrypted = new QuaviRex.Database.Database(sFolder, "decrypted.db");
+			foreach (var db in new[] { plain, encrypted, decrypted })
+				Call(db, "CreateDatabase");
+			new System.Data.SQLite.SQLiteCommand("INSERT INTO contacts (lastName, pictureLocSquare) VALUES ('Kept', X'0102')", (System.Data.SQLite.SQLiteConnection)Connection(plain)).ExecuteNonQuery();
+
+			Insert(Connection(encrypted), SelectAll(Connection(plain)));
+			Insert(Connection(decrypted), SelectAll(Connection(encrypted)));
+
+			DataRow row = SelectAll(Connection(decrypted)).Rows.Cast<DataRow>().Single();
+			Assert.Equal("Kept", row["lastName"]);
+			Assert.Equal(new byte[] { 1, 2 }, row["pictureLocSquare"]);
+		}
+
+		private static DbConnection Connection(QuaviRex.Database.Database db)
+		{
+			return (DbConnection)typeof(QuaviRex.Database.Database).GetField("DBConnection", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(db);
+		}
+
+		private static DataTable SelectAll(DbConnection connection)
+		{
+			var table = new DataTable();
+			using (DbCommand command = connection.CreateCommand())
+			{
+				command.CommandText = "select * from contacts";
+				if (command is System.Data.SQLite.SQLiteCommand)
+					new System.Data.SQLite.SQLiteDataAdapter((System.Data.SQLite.SQLiteCommand)command).Fill(table);
+				else
+					using (DbDataReader reader = command.ExecuteReader())
+					{
+						foreach (DataRow schema in reader.GetSchemaTable().Rows)
+							table.Columns.Add((string)schema["ColumnName"], (Type)typeof(QuaviRex.Database.BaseTable).GetMethod("ToColumnType", BindingFlags.Static | BindingFlags.NonPublic)
+								.Invoke(null, new[] { schema["DataTypeName"], schema["DataType"] }));
+						table.Load(reader);
+					}
+			}
+			return table;
+		}
+
+		private static void Insert(DbConnection connection, DataTable rows)
+		{
+			foreach (DataRow row in rows.Rows)
+				using (DbCommand command = connection.CreateCommand())
+				{
+					foreach (DataColumn column in rows.Columns)
+					{
+						DbParameter parameter = command.CreateParameter();
+						parameter.ParameterName = "@" + column.ColumnName;
+						parameter.Value = row[column];
+						command.Parameters.Add(parameter);
+					}
+					command.CommandText = "insert into contacts (" + string.Join(",", rows.Columns.Cast<DataColumn>().Select(c => c.ColumnName))
+						+ ") values (" + string.Join(",", rows.Columns.Cast<DataColumn>().Select(c => "@" + c.ColumnName)) + ")";
+					command.ExecuteNonQuery();
+				}
 		}
 	}
 }

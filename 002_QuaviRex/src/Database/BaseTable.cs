@@ -2735,22 +2735,7 @@ namespace QuaviRex.Database
                                 column.Unique = bIsUnique;
 
                                 //The SQLite native strings for datatypes don't match C#, for example Integer should be a long
-                                if (sDataType == null)
-                                {
-                                    //Don't change
-                                }
-                                else if (sDataType.Equals("INTEGER") || sDataType.Equals("INTEGET"))//INTEGER affinity							
-                                {
-                                    column.DataType = typeof(long);
-                                }
-                                else if (sDataType.Equals("TEXT") || sDataType.Equals("BLOB"))//TEXT affinity, BLOB affinity						
-                                {
-                                    column.DataType = typeof(string);
-                                }
-                                else if (sDataType.Equals("REAL"))//REAL affinity	
-                                {
-                                    column.DataType = typeof(double);
-                                }
+                                column.DataType = ToColumnType(sDataType, type);
 
                                 //Expressions reported as Int32 (such as max(autoid)) are stored as object
                                 if (bIsExpression && type == typeof(Int32))
@@ -2860,6 +2845,34 @@ namespace QuaviRex.Database
             }
 
             return newDataTable;
+        }
+
+        /// <summary>
+        /// The column type for a declared SQLite type; any other declared type keeps the reader's type.
+        /// </summary>
+        private static Type ToColumnType(String sDataType, Type type)
+        {
+            if (sDataType == null)
+            {
+                //Don't change
+            }
+            else if (sDataType.Equals("INTEGER") || sDataType.Equals("INTEGET"))//INTEGER affinity							
+            {
+                type = typeof(long);
+            }
+            else if (sDataType.Equals("TEXT"))//TEXT affinity						
+            {
+                type = typeof(string);
+            }
+            else if (sDataType.Equals("BLOB"))//BLOB affinity, the reader gives the bytes						
+            {
+                type = typeof(byte[]);
+            }
+            else if (sDataType.Equals("REAL"))//REAL affinity	
+            {
+                type = typeof(double);
+            }
+            return type;
         }
 
         private void ToDataTableErrorHandler(Object sender, FillErrorEventArgs e)

@@ -56,7 +56,10 @@ namespace QuaviRex.Dialogs
             Loaded += (s, e) =>
             {
                 EvalCheck();
-                CheckForExpiration();
+                // While the login dialog is open no user's time of the last prompt is known; the
+                // start checks again after the login.
+                if (App.IsLoggedIn)
+                    CheckForExpiration();
             };
         }
 

@@ -404,21 +404,27 @@ namespace QuaviRex.Pages.SettingPages
         {
             InitializeComponent();
             DataContext = this;
-
-            // Subscribed in the constructor, not in OnLoaded, and never removed here. The handler
-            // stays attached for as long as the General prefs object holds this page.
-            Prefs.General.OnPreferenceChanged += General_OnPreferenceChanged;
         }
 
         protected override void OnLoaded()
         {
             base.OnLoaded();
 
-            // Added on every load. If the page is loaded again without being unloaded in between,
-            // the handler runs more than once per change.
+            Prefs.General.OnPreferenceChanged += General_OnPreferenceChanged;
             Prefs.App.OnPreferenceChanged += App_OnPreferenceChanged;
             // Fills the preview at once, because the prefs event fires only on later changes.
             UpdateBackgroundImage();
+        }
+
+        /// <summary>
+        /// Handlers are removed here to match OnLoaded, so each visit's page stops hearing the
+        /// preference changes once it is left.
+        /// </summary>
+        protected override void OnUnloaded()
+        {
+            base.OnUnloaded();
+            Prefs.General.OnPreferenceChanged -= General_OnPreferenceChanged;
+            Prefs.App.OnPreferenceChanged -= App_OnPreferenceChanged;
         }
 
         #endregion

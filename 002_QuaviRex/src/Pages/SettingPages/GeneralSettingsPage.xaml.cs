@@ -43,9 +43,24 @@ namespace QuaviRex.Pages.SettingPages
             this.InitializeComponent();
 
             this.DataContext = this;
+        }
 
+        protected override void OnLoaded()
+        {
+            base.OnLoaded();
             this.Prefs.General.OnPreferenceChanged += General_OnPreferenceChanged;
             this.Prefs.General.PropertyChanged += General_PropertyChanged;
+        }
+
+        /// <summary>
+        /// Handlers are removed here to match OnLoaded, so each visit's page stops hearing the
+        /// preference changes once it is left.
+        /// </summary>
+        protected override void OnUnloaded()
+        {
+            base.OnUnloaded();
+            this.Prefs.General.OnPreferenceChanged -= General_OnPreferenceChanged;
+            this.Prefs.General.PropertyChanged -= General_PropertyChanged;
         }
 
         private List<Options.BaseOption<QuaviRex.Prefs.GeneralPrefs.LanguageOption>> _LanguageOptions = null;
