@@ -418,6 +418,8 @@ namespace QuaviRex.Pages
                 }
             }
             TemplateID = lTemplateID;
+            if (!IsTemplate)
+                IsChanged = true;
             OnTemplateDataLoaded();
         }
 
@@ -597,8 +599,6 @@ namespace QuaviRex.Pages
             topBarHelper.Add(Helpers.TopBarHelper.TOPBAR_ID_SAVE);
             if (!IsRecordNew && !IsTemplate)
                 topBarHelper.Add(Helpers.TopBarHelper.TOPBAR_ID_DELETE);
-            if (SupportsRecordTemplates && IsRecordNew && !IsTemplate)
-                topBarHelper.Add(Helpers.TopBarHelper.TOPBAR_ID_TEMPLATE_LIST);
         }
 
         protected override void OnTopBarOption(TopBarOption item)
@@ -614,27 +614,7 @@ namespace QuaviRex.Pages
                 case Helpers.TopBarHelper.TOPBAR_ID_DELETE:
                     OnDelete();
                     break;
-                case Helpers.TopBarHelper.TOPBAR_ID_TEMPLATE_LIST:
-                    OnTemplateList();
-                    break;
             }
-        }
-
-        /// <summary>
-        /// Picks a template of this record type (one can be added or updated from the fields
-        /// entered so far) and fills the new record from it.
-        /// </summary>
-        private void OnTemplateList()
-        {
-            BaseTable table = App.DB.GetTable(PageRecordType);
-            string sData = table == null ? null : table.ToTemplate(ChangedFields)[Templates.Fields.DATA] as string;
-            OtherPages.TemplateListPage.Show(ParentWindow, PageRecordType, sData, (source, e) =>
-            {
-                if (e.ID <= 0)
-                    return;
-                Parameters["templateID"] = e.ID;
-                LoadRecordData();
-            });
         }
 
         /// <summary>
