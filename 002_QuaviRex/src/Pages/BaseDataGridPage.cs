@@ -838,7 +838,7 @@ namespace QuaviRex.Pages
         /// </summary>
         private void DataGridControl_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            if (e.EditAction != DataGridEditAction.Commit || !(e.Row.Item is DataRowView drv) || !(drv[IDField] is long lID))
+            if (e.EditAction != DataGridEditAction.Commit || !(e.Row.Item is DataRowView drv) || drv.IsNew || !(drv[IDField] is long lID))
                 return;
             string sField = e.Column.SortMemberPath;
             if (string.IsNullOrEmpty(sField))
@@ -861,7 +861,7 @@ namespace QuaviRex.Pages
         /// </summary>
         private void DataGridControl_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
         {
-            if (e.EditAction != DataGridEditAction.Commit || !(e.Row.Item is DataRowView drv) || drv[IDField] is long)
+            if (e.EditAction != DataGridEditAction.Commit || !(e.Row.Item is DataRowView drv) || !drv.IsNew)
                 return;
             Dictionary<string, object> values = new Dictionary<string, object>();
             foreach (DataGridColumn column in DataGridControl.Columns)

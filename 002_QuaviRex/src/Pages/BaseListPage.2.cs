@@ -259,8 +259,8 @@ namespace QuaviRex.Pages {
                 e.Handled = true;
                 return;
             }
-            // Ctrl+V (not in a text box) pastes the clipboard into the list.
-            if (e.Key == Key.V && Keyboard.Modifiers == ModifierKeys.Control && !(Keyboard.FocusedElement is TextBox)) {
+            // Ctrl+V in the list (not in a text box) pastes the clipboard into the list.
+            if (e.Key == Key.V && Keyboard.Modifiers == ModifierKeys.Control && ListControl != null && ListControl.IsKeyboardFocusWithin && !(Keyboard.FocusedElement is TextBox)) {
                 PasteCommand.Execute(null);
                 e.Handled = true;
                 return;

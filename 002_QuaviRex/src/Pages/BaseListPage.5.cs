@@ -734,7 +734,11 @@ namespace QuaviRex.Pages
                     CurrentIndexID = lSelectedID;
                     // The record is gone (filter changed, deleted elsewhere): the first row, or none.
                     if (CurrentIndexID != lSelectedID)
+                    {
                         CurrentIndex = table.Rows.Count > 0 ? 0 : -1;
+                        if (CurrentIndex < 0)
+                            SelectedRecordID = 0;
+                    }
                 }
                 SelectIndexOnRefresh = -1;
                 SelectPositionOnRefresh = -1.0;

@@ -778,7 +778,7 @@ namespace QuaviRex.Pages
         {
             // The language is stored as a code and a country.
             if (e.Name == GeneralPrefs.PreferenceNames.LanguageCode || e.Name == GeneralPrefs.PreferenceNames.LanguageCountry)
-                OnLanguagePrefChanged();
+                Dispatcher.BeginInvoke(new Action(OnLanguagePrefChanged));
         }
 
         private void CurrentApp_SyncCompleted(object sender, EventArgs e)

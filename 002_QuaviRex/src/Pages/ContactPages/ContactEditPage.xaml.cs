@@ -194,7 +194,7 @@ namespace QuaviRex.Pages.ContactPages
             // The full name and file-as follow the name parts unless they were typed in.
             string[] nameFields = { Contacts.Fields.PREFIX, Contacts.Fields.FIRSTNAME, Contacts.Fields.MIDDLENAME, Contacts.Fields.LASTNAME, Contacts.Fields.SUFFIX, Contacts.Fields.COMPANYNAME };
             // A full name typed with no name part (the company aside) is split into the parts.
-            if (ChangedFields.ContainsKey(Contacts.Fields.FULLNAME) && !nameFields.Take(5).Any(f => ChangedFields.ContainsKey(f)))
+            if (ChangedFields.ContainsKey(Contacts.Fields.FULLNAME) && !string.IsNullOrWhiteSpace(GetFieldString(Contacts.Fields.FULLNAME, "")) && !nameFields.Take(5).Any(f => ChangedFields.ContainsKey(f)))
                 SetNameParts(GetFieldString(Contacts.Fields.FULLNAME, ""));
             if (nameFields.Any(f => ChangedFields.ContainsKey(f)))
             {

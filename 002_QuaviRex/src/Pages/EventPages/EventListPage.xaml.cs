@@ -284,13 +284,13 @@ namespace QuaviRex.Pages.EventPages
 		}
 
 		/// <summary>
-		/// A report prints the instances of the dialog's date range (a selection: the selected ones).
+		/// A report prints the instances of the dialog's date range, its end day included (a selection: the selected ones).
 		/// </summary>
 		public override DataTable LoadRecordsForReport(DialogReportOptions.DialogReportOptionsResult options)
 		{
 			if (options.SelectionType == DialogReportOptions.PrintSelectionType.Selection)
 				return base.LoadRecordsForReport(options);
-			return LoadEventInstances(options.StartDate, options.EndDate, SearchText, UseSearchInQuery ? null : CategoryFilterList, UserFilterIds, Prefs.Events.ShowCompleted, true);
+			return LoadEventInstances(options.StartDate, options.EndDate == DateTime.MaxValue ? options.EndDate : options.EndDate.Date.AddDays(1), SearchText, UseSearchInQuery ? null : CategoryFilterList, UserFilterIds, Prefs.Events.ShowCompleted, true);
 		}
 
 		protected override string GetRecordDisplayString(long lID)

@@ -529,11 +529,11 @@ namespace QuaviRex.Pages.EventPages
         }
 
         /// <summary>
-        /// A report prints the instances of the dialog's date range, filtered as the page is.
+        /// A report prints the instances of the dialog's date range, its end day included, filtered as the page is.
         /// </summary>
         public override DataTable LoadRecordsForReport(DialogReportOptions.DialogReportOptionsResult options)
         {
-            return EventListPage.LoadEventInstances(options.StartDate, options.EndDate, null, CategoryFilterList, UserFilterIds, ShowCompleted, true);
+            return EventListPage.LoadEventInstances(options.StartDate, options.EndDate == DateTime.MaxValue ? options.EndDate : options.EndDate.Date.AddDays(1), null, CategoryFilterList, UserFilterIds, ShowCompleted, true);
         }
 
         private void RefreshList()

@@ -440,7 +440,7 @@ namespace QuaviRex.Pages.TaskPages
             App.DB.ResolveContacts(sMultiContactNames,sMultiContactIds, out sMultiContactNames, out sMultiContactIds);
             record["multiContactIds"] = sMultiContactIds;
 
-			long? lExistingID = GetIDFromImportFields(record);
+			long? lExistingID = GetIDFromImportFields(record, true);
 			// A match with an ID of zero or above is updated instead of added. The deleted flag is
 			// cleared first, so importing a deleted task restores it.
 			if (lExistingID != null && lExistingID >= 0)
