@@ -188,7 +188,7 @@ namespace QuaviRex.Converters
                 }
                 else if (value is long)
                 {
-                    result = BaseTable.ToDateTime((long)value);
+                    result = BaseTable.ToDateTime((long)value).ToLocalTime();
                 }
                 else
                 {
