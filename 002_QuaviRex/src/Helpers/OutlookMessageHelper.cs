@@ -249,7 +249,7 @@ namespace QuaviRex.Helpers
                     {
                         case OutlookMessage.EmailToContact:
                             foreach (MailData mail in ParseMails(sData))
-                                EditContact(mail.ContactName, mail.ContactEmail, mail.Body);
+                                EditContact(mail.ContactName, mail.ContactEmail, mail.Sent ? null : mail.Body);
                             break;
                         case OutlookMessage.EditContact:
                             {
@@ -342,6 +342,8 @@ namespace QuaviRex.Helpers
             // The other party: the sender, or for a mail from Sent Items its first recipient.
             public string ContactName;
             public string ContactEmail;
+            // From Sent Items: the body's signature is the user's own.
+            public bool Sent;
             public string Subject;
             public string Body;
             public DateTime Received = DateTime.MinValue;
@@ -378,6 +380,7 @@ namespace QuaviRex.Helpers
                 mail.FromEmail = cell(iFromEmail)?.Trim();
                 mail.To = cell(iTo);
                 bool bSent = cell(iSentItemFolder) == "1";
+                mail.Sent = bSent;
                 mail.ContactName = bSent ? cell(iTo)?.Split(';')[0].Trim() : mail.FromName;
                 mail.ContactEmail = bSent ? cell(iToEmail)?.Split(';')[0].Trim() : mail.FromEmail;
                 mail.Subject = cell(iSubject);
@@ -448,7 +451,7 @@ namespace QuaviRex.Helpers
             {
                 pp[BasePage.PARAMETER_HISTORYTYPE] = (long)Histories.HistoryType.Email;
                 if (mail.Received != DateTime.MinValue)
-                    pp[BasePage.PARAMETER_DATE] = mail.Received;
+                    pp[BasePage.PARAMETER_DATE] = BaseTable.ToDateTime(mail.Received, true);
             }
             return pp;
         }

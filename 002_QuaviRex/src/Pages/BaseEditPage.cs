@@ -643,7 +643,7 @@ namespace QuaviRex.Pages
             CloseOnSave = bClose;
         }
 
-        private void SaveCancelMore_OK(object sender, RoutedEventArgs e)
+        protected void SaveCancelMore_OK(object sender, RoutedEventArgs e)
         {
             CloseOnSave = true;
             if (NoteFieldControl != null && !string.IsNullOrEmpty(NoteField) && NoteFieldControl.Text != GetFieldString(NoteField, ""))
@@ -653,7 +653,7 @@ namespace QuaviRex.Pages
                 CloseParent(true);
         }
 
-        private void SaveCancelMore_Cancel(object sender, RoutedEventArgs e)
+        protected void SaveCancelMore_Cancel(object sender, RoutedEventArgs e)
         {
             CloseParent(false);
         }

@@ -43,7 +43,7 @@ namespace QuaviRex.Pages.HistoryPages
         protected override string PageDisplayName => App.GetString("History");
         /// <summary>
         /// No standard save/cancel bar is exposed. The page uses the follow-up variant declared in
-        /// the markup.
+        /// the markup, whose OK and Cancel the markup hooks to the base's save and close.
         /// </summary>
         protected override Controls.SaveCancelMoreControl SaveCancelMore => null;
         protected override Control FocusInitial => TextBoxNote;
@@ -151,6 +151,11 @@ namespace QuaviRex.Pages.HistoryPages
                 {
                     OnRecordChanged(BaseTable.RecordType.History, RecordID);
                 }
+
+                if (ParentWindow is DialogWindow)
+                {
+                    ((DialogWindow)ParentWindow).Result = true;
+                }
             }
         }
 
@@ -192,7 +197,7 @@ namespace QuaviRex.Pages.HistoryPages
             base.OnLoaded();
 
             // The dialog starts with a false result. ShowCompletionDialog returns true only if
-            // something later in the page sets Result to true.
+            // SaveRecord stores the history and sets Result to true.
             if (ParentWindow is DialogWindow)
             {
                 ((DialogWindow)ParentWindow).Result = false;
