@@ -633,25 +633,23 @@ namespace QuaviRex.Pages.EventPages
 		private List<EmojiOption> _EmojiOptions = null;
 		public List<EmojiOption> EmojiOptions
 		{
-			// The list is cached, but every get pads it again. Repeated reads append more blank
-			// entries.
 			get
 			{
 				if (_EmojiOptions == null)
 				{
 					_EmojiOptions = EmojiOption.All;
-				}
 
-				// Add in blank emoji
-				_EmojiOptions.Add(new EmojiOption("", 0));
-
-				// Make list a square
-				int COLS = (int) (Math.Sqrt(_EmojiOptions.Count) + 0.5);
-				int ROWS = (_EmojiOptions.Count + COLS - 1) / COLS;
-
-				while ((COLS * ROWS) > _EmojiOptions.Count)
-				{
+					// Add in blank emoji
 					_EmojiOptions.Add(new EmojiOption("", 0));
+
+					// Make list a square
+					int COLS = (int) (Math.Sqrt(_EmojiOptions.Count) + 0.5);
+					int ROWS = (_EmojiOptions.Count + COLS - 1) / COLS;
+
+					while ((COLS * ROWS) > _EmojiOptions.Count)
+					{
+						_EmojiOptions.Add(new EmojiOption("", 0));
+					}
 				}
 
 				return _EmojiOptions;
