@@ -1,14 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using QuaviRex.Database;
 
 namespace QuaviRex.Controls
 {
     /// <summary>
     /// One month as a small calendar: the month of SelectedDate, weeks starting on
-    /// FirstDayOfWeek. Clicking a day raises OnDateSelected with it.
+    /// FirstDayOfWeek. Days holding one of Records are underlined. Clicking a day raises
+    /// OnDateSelected with it.
     /// </summary>
     public partial class EventMonthControl : UserControl
     {
@@ -24,6 +27,13 @@ namespace QuaviRex.Controls
         {
             get { return (DayOfWeek)GetValue(FirstDayOfWeekProperty); }
             set { SetValue(FirstDayOfWeekProperty, value); }
+        }
+
+        public static readonly DependencyProperty RecordsProperty = DependencyProperty.Register("Records", typeof(List<Record>), typeof(EventMonthControl), new PropertyMetadata(null, OnMonthChanged));
+        public List<Record> Records
+        {
+            get { return (List<Record>)GetValue(RecordsProperty); }
+            set { SetValue(RecordsProperty, value); }
         }
 
         public event DateSelectedHandler OnDateSelected;
@@ -44,6 +54,11 @@ namespace QuaviRex.Controls
             DateTime first = new DateTime(SelectedDate.Year, SelectedDate.Month, 1, 0, 0, 0, SelectedDate.Kind);
             DateTimeFormatInfo format = CultureInfo.CurrentCulture.DateTimeFormat;
             TextBlockMonth.Text = format.GetMonthName(first.Month) + " " + first.Year;
+
+            HashSet<DateTime> setRecordDays = new HashSet<DateTime>();
+            if (Records != null)
+                foreach (Record record in Records)
+                    setRecordDays.Add(record.GetDateTime(InternalEvents.Fields.DISPLAY_DAY).ToLocalTime().Date);
 
             GridDays.Children.Clear();
             for (int i = 0; i < 7; i++)
@@ -68,6 +83,8 @@ namespace QuaviRex.Controls
                 };
                 if (first.AddDays(iDay - 1).Date == DateTime.Today)
                     text.FontWeight = FontWeights.Bold;
+                if (setRecordDays.Contains(first.AddDays(iDay - 1).Date))
+                    text.TextDecorations = TextDecorations.Underline;
                 text.MouseLeftButtonUp += Day_MouseLeftButtonUp;
                 GridDays.Children.Add(text);
             }
