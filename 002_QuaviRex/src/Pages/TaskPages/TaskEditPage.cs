@@ -193,7 +193,7 @@ namespace QuaviRex.Pages.TaskPages
 		}
 
 		/// <summary>
-		/// Runs when the completed check box changed; the 2020 layout keeps percent and status in
+		/// Runs when the completed field changed; the 2020 layout keeps percent and status in
 		/// step.
 		/// </summary>
 		protected virtual void OnCompletedChanged()
@@ -404,7 +404,6 @@ namespace QuaviRex.Pages.TaskPages
 			if (GetFieldLong(Tasks.Fields.COMPLETED, 0) != 1)
 			{
 				SetField(Tasks.Fields.COMPLETED, 1L);
-				OnCompletedChanged();
 			}
 		}
 
@@ -413,7 +412,6 @@ namespace QuaviRex.Pages.TaskPages
 			if (GetFieldLong(Tasks.Fields.COMPLETED, 0) != 0)
 			{
 				SetField(Tasks.Fields.COMPLETED, 0L);
-				OnCompletedChanged();
 			}
 		}
 

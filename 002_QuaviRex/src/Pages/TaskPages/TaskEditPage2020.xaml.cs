@@ -96,7 +96,8 @@ namespace QuaviRex.Pages.TaskPages
 
             // Changes to priorityString rebuild the letter and number picks, so edits made
             // elsewhere show in the two bars.
-            if (e.Column.ColumnName.Equals("priorityString"))           LoadPriorityAlphaQuickOptions();
+            if (e.Column.ColumnName.Equals("completed"))                OnCompletedChanged();
+            else if (e.Column.ColumnName.Equals("priorityString"))      LoadPriorityAlphaQuickOptions();
             else if (e.Column.ColumnName.Equals("rrule"))               OnPropertyChanged(nameof(RecurrenceType));
 
         }
