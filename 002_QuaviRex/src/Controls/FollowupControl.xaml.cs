@@ -1041,7 +1041,7 @@ namespace QuaviRex.Controls
             }
         }
 
-        private void EditRecord(FollowupItem item, PageParameters parameters)
+        public void EditRecord(FollowupItem item, PageParameters parameters)
         {
             switch (item.RecordType)
             {
@@ -1577,7 +1577,7 @@ namespace QuaviRex.Controls
         /// list. Events also drop their internal occurrence rows here, but unlike
         /// SetOwnersForRecord they are not recreated.
         /// </summary>
-        protected void UpdateCategory(FollowupItem item, String sCategoryList)
+        public void UpdateCategory(FollowupItem item, String sCategoryList)
         {
             if (item != null && item.ID > 0)
             {

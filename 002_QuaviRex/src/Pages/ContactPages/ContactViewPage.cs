@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -166,6 +167,8 @@ namespace QuaviRex.Pages.ContactPages
         #region State
         private string _NoteSearchText;
         private TopBarHelper _NoteTopBarHelper;
+        private bool _FollowupHandlersAdded;
+        private readonly Dictionary<string, long> _FollowupPreviousPriorities = new Dictionary<string, long>();
 
         public bool ShowSidePane { get; private set; } = true;
         public bool ShowFollowupPanel { get; private set; } = true;
@@ -247,6 +250,27 @@ namespace QuaviRex.Pages.ContactPages
                 SearchNoteControl.SearchTextChanged += SearchNoteControl_SearchTextChanged;
             }
             UpdateTwoColumnModeConverter("TwoColumnModeConverter");
+            // The panel lives as long as the page, so its handlers are added once.
+            if (FollowupPanel != null && !_FollowupHandlersAdded)
+            {
+                _FollowupHandlersAdded = true;
+                FollowupPanel.ShowCompleted = Prefs.Contacts.IncludeCompletedFollowups;
+                FollowupPanel.SortAscending = Prefs.Contacts.FollowupSortAscending;
+                FollowupPanel.SortByFollowup = Prefs.Contacts.SortByFollowup;
+                FollowupPanel.LoadTopBar();
+                FollowupPanel.FollowupAddEvent += (s, e) => AddFollowup(BaseTable.RecordType.Event, false);
+                FollowupPanel.FollowupAddTask += (s, e) => AddFollowup(BaseTable.RecordType.Task, false);
+                FollowupPanel.FollowupAddCall += (s, e) => AddFollowup(BaseTable.RecordType.Event, true);
+                FollowupPanel.FollowupAddHistory += (s, e) => AddFollowup(BaseTable.RecordType.History, false);
+                FollowupPanel.FollowupAddDeal += (s, e) => AddFollowup(BaseTable.RecordType.Deal, false);
+                FollowupPanel.FollowupShowCompleted += FollowupPanel_FollowupShowCompleted;
+                FollowupPanel.FollowupSortAscending += FollowupPanel_FollowupSortAscending;
+                FollowupPanel.FollowupRefresh += (s, e) => LoadFollowups();
+                FollowupPanel.FollowupClicked += FollowupPanel_FollowupClicked;
+                FollowupPanel.FollowupCompleted += FollowupPanel_FollowupCompleted;
+                FollowupPanel.FollowupChangeCategory += FollowupPanel_FollowupChangeCategory;
+                FollowupPanel.FollowupPriority += FollowupPanel_FollowupPriority;
+            }
         }
 
         protected override void OnUnloaded()
@@ -283,6 +307,7 @@ namespace QuaviRex.Pages.ContactPages
             OnPropertyChanged("Phones");
             OnPropertyChanged("ShowNotesField");
             OnPropertyChanged("FollowupVisibility");
+            LoadFollowups();
         }
 
         /// <summary>
@@ -324,6 +349,206 @@ namespace QuaviRex.Pages.ContactPages
             values["modifiedHH"] = BaseTable.ToDateTime(DateTime.UtcNow, true);
             App.DB.Contacts.UpdateRecord(lID, values);
             OnRecordChanged(BaseTable.RecordType.Contact, lID);
+        }
+        #endregion
+
+        #region Follow-ups
+        /// <summary>
+        /// Fills the follow-up panel: the contact's histories and past events and tasks, then its
+        /// upcoming events and tasks (up to the next-action date) and, by preference, deals; each
+        /// upcoming kind up to the follow-up count.
+        /// </summary>
+        protected void LoadFollowups()
+        {
+            if (FollowupPanel == null || FollowupVisibility != Visibility.Visible || RecordID == 0)
+                return;
+            long lID = RecordID;
+            bool bCompleted = Prefs.Contacts.IncludeCompletedFollowups, bAscending = Prefs.Contacts.FollowupSortAscending;
+            bool bDeals = Prefs.Contacts.ShowDealsInNextAction, bUntimed = Prefs.Contacts.ShowUntimedInNextAction;
+            ContactsPrefs.SortByFollowupOption sort = Prefs.Contacts.SortByFollowup;
+            int iCount = (int)Prefs.Contacts.FollowupCount;
+            DateTime dtNextTo = DateTime.Now.AddDays(Prefs.Events.ShowNextActionsToDate);
+            Func<IEnumerable<FollowupItem>, List<FollowupItem>> order = list => (sort != ContactsPrefs.SortByFollowupOption.AlarmDate ? list.OrderBy(i => i.StartTime)
+                : bAscending ? list.OrderBy(i => i.AlarmTime) : list.OrderByDescending(i => i.AlarmTime)).ToList();
+            Task.Run(() =>
+            {
+                List<FollowupItem> listLast = order(ToFollowupItems(App.DB.Histories, App.DB.Histories.GetLastActionForContact(lID, bCompleted, sort, bAscending), Histories.Fields.TIMESTAMP, FollowupItemType.LastAction)
+                    .Concat(ToFollowupItems(App.DB.InternalEvents, App.DB.InternalEvents.GetLastActionForContact(lID, bCompleted, sort, bAscending), InternalEvents.Fields.START_TIME_UTC, FollowupItemType.LastAction))
+                    .Concat(ToFollowupItems(App.DB.Tasks, App.DB.Tasks.GetLastActionForContact(lID, bCompleted, sort, bAscending), Tasks.Fields.DUE_TIME, FollowupItemType.LastAction)));
+                List<FollowupItem> listNext = order(ToFollowupItems(App.DB.InternalEvents, App.DB.InternalEvents.GetNextActionForContact(lID, null, bCompleted, sort, bAscending), InternalEvents.Fields.START_TIME_UTC, FollowupItemType.NextAction)
+                        .Where(i => i.StartTime <= dtNextTo).Take(iCount)
+                    .Concat(ToFollowupItems(App.DB.Tasks, App.DB.Tasks.GetNextActionForContact(lID, null, bCompleted, sort, bAscending, bUntimed), Tasks.Fields.DUE_TIME, FollowupItemType.NextAction)
+                        .Where(i => i.StartTime <= dtNextTo).Take(iCount))
+                    .Concat(!bDeals ? new List<FollowupItem>() : ToFollowupItems(App.DB.Deals, App.DB.Deals.GetNextActionForContact(lID, null, bCompleted, sort, bAscending), Deals.Fields.ESTIMATED_CLOSE_DATE, FollowupItemType.NextAction)
+                        .Take(iCount)));
+                return new[] { listLast, listNext };
+            }).ContinueWith(t =>
+            {
+                if (t.IsFaulted || lID != RecordID)
+                    return;
+                FollowupPanel.LastActions = t.Result[0];
+                FollowupPanel.NextActions = t.Result[1];
+            }, TaskSchedulerUI);
+        }
+
+        /// <summary>
+        /// The rows of a follow-up query as panel items; an internal-events row is the occurrence
+        /// (ID2) of its calendar record (ID), whose note it reads.
+        /// </summary>
+        private static List<FollowupItem> ToFollowupItems(BaseTable source, DataTable table, string sStartField, FollowupItemType followupType)
+        {
+            List<FollowupItem> list = new List<FollowupItem>();
+            bool bInternal = source is InternalEvents;
+            using (table)
+            {
+                foreach (DataRow row in table?.Rows.Cast<DataRow>() ?? Enumerable.Empty<DataRow>())
+                {
+                    Func<string, object> value = (name) => table.Columns.Contains(name) && !(row[name] is DBNull) ? row[name] : null;
+                    Func<string, long> number = (name) => value(name) == null ? 0 : Convert.ToInt64(value(name));
+                    Func<string, DateTime> date = (name) => number(name) == 0 ? DateTime.MinValue : BaseTable.ToDateTime(number(name)).ToLocalTime();
+                    BaseTable.RecordType recordType = bInternal ? (BaseTable.RecordType)number(InternalEvents.Fields.RECORD_TYPE) : source.GetRecordType();
+                    string sNote = value("note") as string;
+                    if (bInternal && number(InternalEvents.Fields.HASNOTE) != 0)
+                        using (DataTable master = App.DB.GetTable(recordType)?.GetRecord(number(InternalEvents.Fields.MASTER_ID)))
+                            sNote = master != null && master.Rows.Count > 0 && master.Columns.Contains("note") ? master.Rows[0]["note"] as string : null;
+                    if (HtmlHelper.IsHTML(sNote))
+                        sNote = HtmlHelper.StripHTML(sNote);
+                    long lStatus = recordType == BaseTable.RecordType.Deal ? number(Deals.Fields.STATUS) : 0;
+                    list.Add(new FollowupItem
+                    {
+                        RecordType = recordType,
+                        FollowupType = followupType,
+                        ID = number(bInternal ? InternalEvents.Fields.MASTER_ID : source.GetIDField()),
+                        ID2 = bInternal ? number(InternalEvents.Fields.ID) : 0,
+                        Subject = value("subject") as string,
+                        Emoji = value(InternalEvents.Fields.EMOJI) as string,
+                        IsAllday = number(InternalEvents.Fields.ALL_DAY) != 0,
+                        StartTime = date(sStartField),
+                        EndTime = date(InternalEvents.Fields.END_TIME_UTC),
+                        AlarmTime = date(bInternal ? InternalEvents.Fields.ALARM_INSTANCE : Tasks.Fields.ALARM_TIME),
+                        Priority = number(Tasks.Fields.PRIORITY),
+                        PriorityString = value(Tasks.Fields.PRIORITY_STRING) as string,
+                        Category = (value(Tasks.Fields.CATEGORY) ?? value(Histories.Fields.CATEGORY)) as string,
+                        MultiCategory = value(Tasks.Fields.MULTICATEGORY) as string,
+                        Location = value("location") as string,
+                        Completed = recordType == BaseTable.RecordType.History ? number(Histories.Fields.RESULT) == (long)Histories.HistoryResult.Completed
+                            : recordType == BaseTable.RecordType.Deal ? lStatus == (long)Deals.Status.ClosedWon || lStatus == (long)Deals.Status.ClosedLost
+                            : number(Tasks.Fields.COMPLETED) != 0,
+                        Status = recordType == BaseTable.RecordType.Deal ? ((Deals.Status)lStatus).ToString() : value(Tasks.Fields.STATUS) as string,
+                        HistoryType = recordType == BaseTable.RecordType.History ? (Histories.HistoryType)number(Histories.Fields.TYPE) : Histories.HistoryType.Event,
+                        NoteLine = Utility.StringToList(sNote, "\n")?.FirstOrDefault(s => !string.IsNullOrWhiteSpace(s))?.Trim(),
+                        MultiContactIds = (value(Tasks.Fields.MULTICONTACTIDS) ?? value(Histories.Fields.CONTACTIDS)) as string,
+                        MultiContactNames = (value(Tasks.Fields.MULTICONTACTNAMES) ?? value(Histories.Fields.CONTACTNAMES)) as string,
+                        UserID = number(Tasks.Fields.USERID),
+                        MultiUserID = value(Tasks.Fields.MULTIUSERID) as string,
+                        RRule = value(Tasks.Fields.RRULE) as string,
+                    });
+                }
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Opens a new event (or call), task, history or deal linked to this contact.
+        /// </summary>
+        private void AddFollowup(BaseTable.RecordType recordType, bool bCall)
+        {
+            PageParameters parameters = new PageParameters();
+            parameters[PARAMETER_LINKED_CONTACT_ID] = RecordID;
+            if (bCall)
+                parameters[PARAMETER_IS_CALL] = 1L;
+            switch (recordType)
+            {
+                case BaseTable.RecordType.Event:
+                    EventPages.EventEditPage.ShowAddWithContact(ParentWindow, RecordID, parameters);
+                    break;
+                case BaseTable.RecordType.Task:
+                    TaskPages.TaskEditPage.Show(ParentWindow, 0, parameters);
+                    break;
+                case BaseTable.RecordType.History:
+                    HistoryPages.HistoryEditPage.ShowAddWithContact(ParentWindow, RecordID);
+                    break;
+                case BaseTable.RecordType.Deal:
+                    DealPages.DealEditPage.Show(ParentWindow, 0, parameters);
+                    break;
+            }
+            LoadFollowups();
+        }
+
+        private void FollowupPanel_FollowupShowCompleted(object sender, RoutedEventArgs e)
+        {
+            Prefs.Contacts.IncludeCompletedFollowups = FollowupPanel.ShowCompleted;
+            LoadFollowups();
+        }
+
+        private void FollowupPanel_FollowupSortAscending(object sender, RoutedEventArgs e)
+        {
+            Prefs.Contacts.FollowupSortAscending = FollowupPanel.SortAscending;
+            Prefs.Contacts.SortByFollowup = FollowupPanel.SortByFollowup;
+            LoadFollowups();
+        }
+
+        private void FollowupPanel_FollowupClicked(object source, FollowupControl.FollowupItemArgs e)
+        {
+            if (e.Followup == null || e.Followup.IsCurrentTimeSeparator)
+                return;
+            FollowupPanel.EditRecord(e.Followup, null);
+            LoadFollowups();
+        }
+
+        /// <summary>
+        /// Completes (or reopens) a task or event; completing asks for the history entry first when
+        /// the completion dialog is on.
+        /// </summary>
+        private void FollowupPanel_FollowupCompleted(object source, FollowupControl.FollowupItemArgs e)
+        {
+            FollowupItem item = e.Followup;
+            bool bCompleted = !item.Completed;
+            if (!IsUserReadOnly && (item.RecordType == BaseTable.RecordType.Task || item.RecordType == BaseTable.RecordType.Event)
+                && (!bCompleted || !Prefs.Histories.UseCompletionDialog || HistoryPages.HistoryEditMiniPage.ShowCompletionDialog(item.RecordType, item.ID, item.ID2)))
+            {
+                if (item.RecordType == BaseTable.RecordType.Task)
+                    App.DB.CompleteTask(item.ID, bCompleted);
+                else
+                    App.DB.CompleteEvent(item.ID, item.ID2, bCompleted);
+                OnRecordChanged(item.RecordType, item.ID);
+            }
+            LoadFollowups();
+        }
+
+        private void FollowupPanel_FollowupChangeCategory(object source, FollowupControl.FollowupItemArgs e)
+        {
+            FollowupItem item = e.Followup;
+            CategoryPages.CategoryListPage.ShowCategoryPicker(ParentWindow, item.MultiCategory, true, true, new CategoryManager(), false, false, false, result =>
+            {
+                if (result != null && result.IsCategory)
+                {
+                    FollowupPanel.UpdateCategory(item, result.CategoryList);
+                    LoadFollowups();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Moves a task's or history's priority on, as the task list's priority button does.
+        /// </summary>
+        private void FollowupPanel_FollowupPriority(object source, FollowupControl.FollowupItemArgs e)
+        {
+            FollowupItem item = e.Followup;
+            BaseTable table = item.RecordType == BaseTable.RecordType.Task ? App.DB.Tasks : item.RecordType == BaseTable.RecordType.History ? (BaseTable)App.DB.Histories : null;
+            if (table == null || IsUserReadOnly)
+                return;
+            string sKey = item.RecordType + ":" + item.ID;
+            long lPrevious;
+            if (!_FollowupPreviousPriorities.TryGetValue(sKey, out lPrevious))
+                lPrevious = item.Priority;
+            _FollowupPreviousPriorities[sKey] = item.Priority;
+            Dictionary<string, object> values = new Dictionary<string, object>();
+            values[Tasks.Fields.PRIORITY] = TaskPages.TaskListPage.GetNextPriority(item.Priority, lPrevious);
+            values["modifiedHH"] = BaseTable.ToDateTime(DateTime.UtcNow, true);
+            table.UpdateRecord(item.ID, values);
+            OnRecordChanged(item.RecordType, item.ID);
+            LoadFollowups();
         }
         #endregion
 
