@@ -360,7 +360,7 @@ namespace QuaviRex.Pages.ContactPages
         /// </summary>
         protected void LoadFollowups()
         {
-            if (FollowupPanel == null || FollowupVisibility != Visibility.Visible || RecordID == 0)
+            if (FollowupPanel == null || !ShowFollowupPanel || RecordID == 0)
                 return;
             long lID = RecordID;
             bool bCompleted = Prefs.Contacts.IncludeCompletedFollowups, bAscending = Prefs.Contacts.FollowupSortAscending;

@@ -2063,7 +2063,9 @@ namespace QuaviRex.Pages.DashboardPages
 
             if (recordType == BaseTable.RecordType.Contact)
             {
-                EventEditPage.ShowAddWithContact(ParentWindow, lID, null);
+                PageParameters parameters = new PageParameters();
+                parameters[PARAMETER_LINKED_CONTACT_ID] = lID;
+                TaskEditPage.Show(ParentWindow, 0, parameters);
             }
         }
 
