@@ -491,7 +491,11 @@ namespace QuaviRex.Pages.TaskPages
 			{
 				long lCompleted = lPercent >= 100 ? 1L : 0L;
 				if (GetFieldLong(Tasks.Fields.COMPLETED, 0) != lCompleted)
+				{
+					// The completed change resets the percentage; the typed one stays.
 					SetField(Tasks.Fields.COMPLETED, lCompleted);
+					SetField(Tasks.Fields.PERCENT_COMPLETE, lPercent);
+				}
 			}
 		}
 		#endregion
