@@ -351,6 +351,13 @@ namespace QuaviRex.Pages
                 AddDateTimeStamp(richTextBox);
                 return;
             }
+            if (textBox != null && !string.IsNullOrEmpty(sField))
+            {
+                // The box may show the note shortened: the stamp goes into the whole note.
+                int iCaret = textBox.CaretIndex;
+                textBox.Text = GetFieldString(sField, "");
+                textBox.CaretIndex = Math.Min(iCaret, textBox.Text.Length);
+            }
             AddDateTimeStamp(textBox);
             if (textBox != null && !string.IsNullOrEmpty(sField) && RecordID != 0)
             {
