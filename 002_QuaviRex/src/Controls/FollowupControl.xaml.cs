@@ -1574,8 +1574,7 @@ namespace QuaviRex.Controls
         /// <summary>
         /// Records with ID 0 or less are ignored. History stores its primary category in
         /// "category", while the other types use "clxcategory". Both get the first entry of the
-        /// list. Events also drop their internal occurrence rows here, but unlike
-        /// SetOwnersForRecord they are not recreated.
+        /// list. Events have their internal occurrence rows rebuilt, as SetOwnersForRecord does.
         /// </summary>
         public void UpdateCategory(FollowupItem item, String sCategoryList)
         {
@@ -1590,6 +1589,7 @@ namespace QuaviRex.Controls
                         values["modifiedHH"] = BaseTable.ToDateTime(DateTime.UtcNow, true);
                         App.DB.Events.UpdateRecord(item.ID, values);
                         App.DB.DeleteInternalEventByEventID(item.ID);
+                        App.DB.CreateInternalEvent(item.ID, DateTime.MinValue, DateTime.Now.AddDays(31));
                         break;
                     case BaseTable.RecordType.Task:
                         values["multiCategory"] = BaseTable.NormalizeList(sCategoryList);

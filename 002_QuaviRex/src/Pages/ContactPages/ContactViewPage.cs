@@ -406,6 +406,8 @@ namespace QuaviRex.Pages.ContactPages
                     Func<string, object> value = (name) => table.Columns.Contains(name) && !(row[name] is DBNull) ? row[name] : null;
                     Func<string, long> number = (name) => value(name) == null ? 0 : Convert.ToInt64(value(name));
                     Func<string, DateTime> date = (name) => number(name) == 0 ? DateTime.MinValue : BaseTable.ToDateTime(number(name)).ToLocalTime();
+                    // All-day events, task due dates and deal close dates are noon UTC of the local date.
+                    Func<string, DateTime> day = (name) => number(name) == 0 ? DateTime.MinValue : DateTime.SpecifyKind(BaseTable.ToDateTime(number(name)), DateTimeKind.Local);
                     BaseTable.RecordType recordType = bInternal ? (BaseTable.RecordType)number(InternalEvents.Fields.RECORD_TYPE) : source.GetRecordType();
                     string sNote = value("note") as string;
                     if (bInternal && number(InternalEvents.Fields.HASNOTE) != 0)
@@ -423,7 +425,7 @@ namespace QuaviRex.Pages.ContactPages
                         Subject = value("subject") as string,
                         Emoji = value(InternalEvents.Fields.EMOJI) as string,
                         IsAllday = number(InternalEvents.Fields.ALL_DAY) != 0,
-                        StartTime = date(sStartField),
+                        StartTime = (bInternal ? number(InternalEvents.Fields.ALL_DAY) == 0 : source is Histories) ? date(sStartField) : day(sStartField),
                         EndTime = date(InternalEvents.Fields.END_TIME_UTC),
                         AlarmTime = date(bInternal ? InternalEvents.Fields.ALARM_INSTANCE : Tasks.Fields.ALARM_TIME),
                         Priority = number(Tasks.Fields.PRIORITY),
