@@ -372,6 +372,8 @@ namespace QuaviRex.Pages.ContactPages
                 : bAscending ? list.OrderBy(i => i.AlarmTime) : list.OrderByDescending(i => i.AlarmTime)).ToList();
             Task.Run(() =>
             {
+                bool bAdded;
+                App.DB.CreateInternalEvents(DateTime.MinValue, dtNextTo, false, out bAdded, lID);
                 List<FollowupItem> listLast = order(ToFollowupItems(App.DB.Histories, App.DB.Histories.GetLastActionForContact(lID, bCompleted, sort, bAscending), Histories.Fields.TIMESTAMP, FollowupItemType.LastAction)
                     .Concat(ToFollowupItems(App.DB.InternalEvents, App.DB.InternalEvents.GetLastActionForContact(lID, bCompleted, sort, bAscending), InternalEvents.Fields.START_TIME_UTC, FollowupItemType.LastAction))
                     .Concat(ToFollowupItems(App.DB.Tasks, App.DB.Tasks.GetLastActionForContact(lID, bCompleted, sort, bAscending), Tasks.Fields.DUE_TIME, FollowupItemType.LastAction)));
@@ -406,7 +408,7 @@ namespace QuaviRex.Pages.ContactPages
                     Func<string, object> value = (name) => table.Columns.Contains(name) && !(row[name] is DBNull) ? row[name] : null;
                     Func<string, long> number = (name) => value(name) == null ? 0 : Convert.ToInt64(value(name));
                     Func<string, DateTime> date = (name) => number(name) == 0 ? DateTime.MinValue : BaseTable.ToDateTime(number(name)).ToLocalTime();
-                    // All-day events, task due dates and deal close dates are noon UTC of the local date.
+                    // Task due dates and deal close dates are noon UTC of the local date.
                     Func<string, DateTime> day = (name) => number(name) == 0 ? DateTime.MinValue : DateTime.SpecifyKind(BaseTable.ToDateTime(number(name)), DateTimeKind.Local);
                     BaseTable.RecordType recordType = bInternal ? (BaseTable.RecordType)number(InternalEvents.Fields.RECORD_TYPE) : source.GetRecordType();
                     string sNote = value("note") as string;
@@ -425,7 +427,7 @@ namespace QuaviRex.Pages.ContactPages
                         Subject = value("subject") as string,
                         Emoji = value(InternalEvents.Fields.EMOJI) as string,
                         IsAllday = number(InternalEvents.Fields.ALL_DAY) != 0,
-                        StartTime = (bInternal ? number(InternalEvents.Fields.ALL_DAY) == 0 : source is Histories) ? date(sStartField) : day(sStartField),
+                        StartTime = bInternal || source is Histories ? date(sStartField) : day(sStartField),
                         EndTime = date(InternalEvents.Fields.END_TIME_UTC),
                         AlarmTime = date(bInternal ? InternalEvents.Fields.ALARM_INSTANCE : Tasks.Fields.ALARM_TIME),
                         Priority = number(Tasks.Fields.PRIORITY),
