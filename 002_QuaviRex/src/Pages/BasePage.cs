@@ -1166,13 +1166,13 @@ namespace QuaviRex.Pages
             if (Prefs.General.DateTimeStampLocation == GeneralPrefs.DateTimeStampLocationOption.CursorPosition)
             {
                 int iPos = textBox.CaretIndex;
-                textBox.Text = (textBox.Text ?? "").Insert(iPos, sStamp);
+                textBox.SetCurrentValue(TextBox.TextProperty, (textBox.Text ?? "").Insert(iPos, sStamp));
                 textBox.CaretIndex = iPos + sStamp.Length;
             }
             else
             {
                 string sText = textBox.Text ?? "";
-                textBox.Text = sStamp + (sText.Length > 0 ? "\r\n" + sText : "");
+                textBox.SetCurrentValue(TextBox.TextProperty, sStamp + (sText.Length > 0 ? "\r\n" + sText : ""));
                 textBox.CaretIndex = sStamp.Length;
             }
             textBox.Focus();

@@ -355,7 +355,7 @@ namespace QuaviRex.Pages
             {
                 // The box may show the note shortened: the stamp goes into the whole note.
                 int iCaret = textBox.CaretIndex;
-                textBox.Text = GetFieldString(sField, "");
+                textBox.SetCurrentValue(TextBox.TextProperty, GetFieldString(sField, ""));
                 textBox.CaretIndex = Math.Min(iCaret, textBox.Text.Length);
             }
             AddDateTimeStamp(textBox);
