@@ -167,7 +167,7 @@ namespace QuaviRex.Pages.ContactPages
         #region State
         private string _NoteSearchText;
         private TopBarHelper _NoteTopBarHelper;
-        private bool _FollowupHandlersAdded;
+        private readonly HashSet<FollowupControl> _FollowupHandlersAdded = new HashSet<FollowupControl>();
         private readonly Dictionary<string, long> _FollowupPreviousPriorities = new Dictionary<string, long>();
 
         public bool ShowSidePane { get; private set; } = true;
@@ -250,10 +250,17 @@ namespace QuaviRex.Pages.ContactPages
                 SearchNoteControl.SearchTextChanged += SearchNoteControl_SearchTextChanged;
             }
             UpdateTwoColumnModeConverter("TwoColumnModeConverter");
-            // The panel lives as long as the page, so its handlers are added once.
-            if (FollowupPanel != null && !_FollowupHandlersAdded)
+            AddFollowupHandlers();
+        }
+
+        /// <summary>
+        /// The panels live as long as the page, so each one's handlers are added once, when the
+        /// layout first shows it.
+        /// </summary>
+        private void AddFollowupHandlers()
+        {
+            if (FollowupPanel != null && _FollowupHandlersAdded.Add(FollowupPanel))
             {
-                _FollowupHandlersAdded = true;
                 FollowupPanel.ShowCompleted = Prefs.Contacts.IncludeCompletedFollowups;
                 FollowupPanel.SortAscending = Prefs.Contacts.FollowupSortAscending;
                 FollowupPanel.SortByFollowup = Prefs.Contacts.SortByFollowup;
@@ -307,6 +314,8 @@ namespace QuaviRex.Pages.ContactPages
             OnPropertyChanged("Phones");
             OnPropertyChanged("ShowNotesField");
             OnPropertyChanged("FollowupVisibility");
+            OnPropertyChanged("ShowEmptyNextActionAboveNote");
+            AddFollowupHandlers();
             LoadFollowups();
         }
 
@@ -479,14 +488,14 @@ namespace QuaviRex.Pages.ContactPages
 
         private void FollowupPanel_FollowupShowCompleted(object sender, RoutedEventArgs e)
         {
-            Prefs.Contacts.IncludeCompletedFollowups = FollowupPanel.ShowCompleted;
+            Prefs.Contacts.IncludeCompletedFollowups = ((FollowupControl)sender).ShowCompleted;
             LoadFollowups();
         }
 
         private void FollowupPanel_FollowupSortAscending(object sender, RoutedEventArgs e)
         {
-            Prefs.Contacts.FollowupSortAscending = FollowupPanel.SortAscending;
-            Prefs.Contacts.SortByFollowup = FollowupPanel.SortByFollowup;
+            Prefs.Contacts.FollowupSortAscending = ((FollowupControl)sender).SortAscending;
+            Prefs.Contacts.SortByFollowup = ((FollowupControl)sender).SortByFollowup;
             LoadFollowups();
         }
 

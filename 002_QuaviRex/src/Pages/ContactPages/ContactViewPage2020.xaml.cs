@@ -19,7 +19,7 @@ namespace QuaviRex.Pages.ContactPages
 
         protected override System.Uri SelfUri { get { return NAVIGATE_URI; } }
         protected override Controls.EditableTextBlock NoteFieldControl2 { get { return EditableTextBlockNote; } }
-        protected override Controls.FollowupControl FollowupPanel { get { return FollowupPanelControl; } }
+        protected override Controls.FollowupControl FollowupPanel { get { return ShowEmptyNextActionAboveNote ? FollowupPanelControlEmpty : FollowupPanelControl; } }
         protected override System.Windows.Controls.Frame ViewFrameControlList { get { return RecordContentFrameList; } }
         protected override Controls.TopBarControl TopBarControl { get { return TopBarRecordControl; } }
         protected override Controls.SearchListControl SearchNoteControl { get { return SearchNoteControlXaml; } }
