@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using QuaviRex.Controls;
 using QuaviRex.Database;
 using QuaviRex.Dialogs;
+using QuaviRex.Extensions;
 using QuaviRex.Helpers;
 using QuaviRex.Options;
 using QuaviRex.Pages.SettingPages;
@@ -416,8 +417,8 @@ namespace QuaviRex.Pages.TaskPages
 		}
 
 		/// <summary>
-		/// Puts the picked emoji in front of the subject, replacing the one picked before; the
-		/// empty entry opens the emoji list editor.
+		/// Puts the picked emoji in front of the subject in place of the subject's own emoji (as the
+		/// event page reads it); the blank entry just removes it. Value 0 opens the emoji list editor.
 		/// </summary>
 		protected void ComboBoxEmoji_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
@@ -429,11 +430,8 @@ namespace QuaviRex.Pages.TaskPages
 				OnPropertyChanged(nameof(EmojiOptions));
 				return;
 			}
-			string sSubject = GetFieldString(Tasks.Fields.SUBJECT, "") ?? "";
-			if (e.RemovedItems != null && e.RemovedItems.Count > 0 && e.RemovedItems[0] is EmojiOption previous
-				&& !string.IsNullOrEmpty(previous.Name) && sSubject.StartsWith(previous.Name))
-				sSubject = sSubject.Substring(previous.Name.Length).TrimStart();
-			SetField(Tasks.Fields.SUBJECT, option.Name + " " + sSubject);
+			string sSubject = (GetFieldString(Tasks.Fields.SUBJECT, "") ?? "").RemoveEmojis().TrimStart();
+			SetField(Tasks.Fields.SUBJECT, string.IsNullOrEmpty(option.Name) ? sSubject : option.Name + " " + sSubject);
 		}
 
 		/// <summary>
