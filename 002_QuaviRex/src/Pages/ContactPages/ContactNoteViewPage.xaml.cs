@@ -73,6 +73,14 @@ namespace QuaviRex.Pages.ContactPages
             // NOT SUPPORTED
         }
 
+        protected override void UpdateRecord(long lID, System.Collections.Generic.Dictionary<string, object> values)
+        {
+            base.UpdateRecord(lID, values);
+            values["modifiedHH"] = BaseTable.ToDateTime(DateTime.UtcNow, true);
+            App.DB.ContactNotes.UpdateRecord(lID, values);
+            OnRecordChanged(BaseTable.RecordType.ContactNote, lID);
+        }
+
         private void ButtonDateAndTime_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             AddDateTimeStamp(2, NoteFieldControl2.TextBoxControl, NoteFieldControl2.RichTextBoxControl);

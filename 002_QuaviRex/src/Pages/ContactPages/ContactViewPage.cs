@@ -174,11 +174,12 @@ namespace QuaviRex.Pages.ContactPages
         public bool ShowFollowupPanel { get; private set; } = true;
 
         /// <summary>
-        /// The top-only layout shows the next action above the note instead of in the side panel.
+        /// The top-only layout shows the follow-ups above the note instead of in the side panel
+        /// (not in a tooltip, nor with the follow-up panel turned off).
         /// </summary>
         public bool ShowEmptyNextActionAboveNote
         {
-            get { return Prefs.Contacts.UIFormatView == BasePrefs.UIFormatMode.TopOnly; }
+            get { return ShowFollowupPanel && Prefs.Contacts.UseFollowupPanel && Prefs.Contacts.UIFormatView == BasePrefs.UIFormatMode.TopOnly; }
         }
 
         public string Notes
@@ -230,6 +231,7 @@ namespace QuaviRex.Pages.ContactPages
             ShowSidePane = Parameters.GetBool(PARAMETER_SHOW_SIDE_PANE, true);
             ShowFollowupPanel = !IsTooltip;
             OnPropertyChanged("FollowupVisibility");
+            OnPropertyChanged("ShowEmptyNextActionAboveNote");
         }
 
         protected override void OnLoaded()
