@@ -402,7 +402,7 @@ namespace AWeberHelper
 								if (sKey.Equals("Content-Type", StringComparison.InvariantCultureIgnoreCase))
 								{
 									if (request.Content != null)
-										request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(headers[sKey]);
+										request.Content.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(headers[sKey]);
 								}
 								else if (sKey.Equals("Authorization", StringComparison.InvariantCultureIgnoreCase))
 								{
