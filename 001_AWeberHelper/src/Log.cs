@@ -89,7 +89,7 @@ namespace AWeberHelper
 			// Waits at most one second for the lock, then drops the line.
 			if (!Monitor.TryEnter(m_lock, 1000))
 			{
-				LogLockFailureCount++;
+				Interlocked.Increment(ref LogLockFailureCount);
 				return;
 			}
 
