@@ -14,7 +14,7 @@ namespace AWeberHelper
 			if (string.IsNullOrWhiteSpace(sURL))
 				return;
 
-			if (!sURL.StartsWith("http", StringComparison.InvariantCultureIgnoreCase))
+			if (!sURL.StartsWith("http:", StringComparison.InvariantCultureIgnoreCase) && !sURL.StartsWith("https:", StringComparison.InvariantCultureIgnoreCase))
 				sURL = "https://" + sURL;
 
 			Log.d(TAG, "LaunchBrowserURL(" + sURL + ")");

@@ -481,7 +481,7 @@ namespace QuaviRex.Controls
 				{
 					Log.d(TAG, "Modifying existing link (Existing URL: " + exisitingLink.NavigateUri?.ToString() + ", Existing Name: " + run.Text);
 					string sURL = dialogResult.Data;
-					if (!sURL.StartsWith("http", StringComparison.InvariantCultureIgnoreCase))
+					if (!sURL.StartsWith("http:", StringComparison.InvariantCultureIgnoreCase) && !sURL.StartsWith("https:", StringComparison.InvariantCultureIgnoreCase))
 					{
 						sURL = "https://" + sURL;
 					}

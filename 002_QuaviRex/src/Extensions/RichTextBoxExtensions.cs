@@ -1494,7 +1494,7 @@ namespace QuaviRex.Extensions
             // Wrap this in try-catch since URL format can cause exceptions
             try
             {
-                if (!sURL.StartsWith("http", StringComparison.InvariantCultureIgnoreCase))
+                if (!sURL.StartsWith("http:", StringComparison.InvariantCultureIgnoreCase) && !sURL.StartsWith("https:", StringComparison.InvariantCultureIgnoreCase))
                     sURL = "https://" + sURL;
 
                 sURL = sURL.Replace("\"", "");
@@ -1554,7 +1554,7 @@ namespace QuaviRex.Extensions
             // Wrap this in try-catch since URL format can cause exceptions
             try
             {
-                if (!sURL.StartsWith("http", StringComparison.InvariantCultureIgnoreCase))
+                if (!sURL.StartsWith("http:", StringComparison.InvariantCultureIgnoreCase) && !sURL.StartsWith("https:", StringComparison.InvariantCultureIgnoreCase))
                     sURL = "https://" + sURL;
 
                 sURL = sURL.Replace("\"", "");
