@@ -159,7 +159,7 @@ namespace QuaviRex
 
                 if (result != null && result.Result)
                 {
-                    sPassword = result.Password;
+                    sPassword = result.Password.Trim();
                 }
             }
             else if (type == QuaviRex.Prefs.PrivacyPrefs.PasswordMode.UnlockCode)
@@ -420,7 +420,8 @@ namespace QuaviRex
         {
             if (string.IsNullOrWhiteSpace(sFile)) return false;
 
-            string sFileDir = Path.GetFullPath(Path.GetDirectoryName(sFile));
+            string sFileDir = Path.GetDirectoryName(sFile);
+            sFileDir = Path.GetFullPath(sFileDir == string.Empty ? AttachmentPath : sFileDir);
             string sAttachmentDir = Path.GetFullPath(AttachmentPath);
 
             sFileDir = sFileDir.TrimEnd('\\');
