@@ -44,7 +44,7 @@ namespace QuaviRex
 
                         if (sNewValue != null && !sNewValue.Equals(sValue) && !DictionaryBranding.Contains(sKey))
                         {
-                            if (DictionaryBrandingLanguage == null || !DictionaryBrandingLanguage.Contains(sKey))
+                            if (DictionaryBrandingLanguage != null && !DictionaryBrandingLanguage.Contains(sKey))
                                 DictionaryBrandingLanguage[sKey] = sNewValue;
                         }
                     }
@@ -150,7 +150,7 @@ namespace QuaviRex
                 resources = Resources;
 
             // Base branding theme
-            if (DictionaryBrandingTheme != null && Resources.MergedDictionaries.Contains(DictionaryBrandingTheme))
+            if (DictionaryBrandingTheme != null && resources.MergedDictionaries.Contains(DictionaryBrandingTheme))
                 resources.MergedDictionaries.Remove(DictionaryBrandingTheme);
 
             string sThemeFile = null;
@@ -275,10 +275,11 @@ namespace QuaviRex
                         {
                             sDatabaseFile = System.IO.Path.Combine(sDatabaseFolder, DatabaseEncryptedFile);
                         }
+                        if (!string.IsNullOrWhiteSpace(sDatabaseFile))
+                            databaseFoldersFiltered.Add(sDatabaseFolder);
                         if (!string.IsNullOrWhiteSpace(sDatabaseFile) && !sDatabaseFile.Equals(DatabaseFileAndPath))
                         {
                             databaseFilesAndFolders.Add(sDatabaseFile);
-                            databaseFoldersFiltered.Add(sDatabaseFolder);
                         }
                         else
                         {
@@ -289,7 +290,7 @@ namespace QuaviRex
                 if (databaseFilesAndFolders.Count > 0)
                     bOpenDifferentDatabaseEnabled = true;
 
-                if (databaseFoldersFiltered.Count != databaseFilesAndFolders.Count)
+                if (databaseFolders != null && databaseFoldersFiltered.Count != databaseFolders.Count)
                 {
                     Prefs.App.LastDatabaseMRU = databaseFoldersFiltered;
                 }
@@ -409,6 +410,7 @@ namespace QuaviRex
                     {
                         // Must set password since its master level
                         Logout();
+                        ShowingLoginPrompt = false;
                         ShowLoginPrompt();
                         return;
                     }
