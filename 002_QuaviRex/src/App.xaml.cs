@@ -488,14 +488,13 @@ namespace QuaviRex
 			if (IsLibrary == true) return;
 			// A last version of 0 means first run, and no release notes are shown.
 			if (lLastAppVersion == 0) return;
-			if (IsLoggedIn == false) return;
+			if (IsLoggedIn == false && lLastAppVersion >= BuildNumber) return;
 
 			long iThisAppVersion = BuildNumber;
 
 			if (lLastAppVersion < iThisAppVersion)
 			{
-				// This branch cannot be reached, because IsLoggedIn == false already returned
-				// above.
+				// When not logged in yet, the release notes are deferred until after login.
 				if (IsLoggedIn == false)
 				{
 					ShowReleaseNotesAfterLogin = true;
@@ -895,14 +894,12 @@ namespace QuaviRex
 							DB = null;
 						}
 
-						CurrentApp.ShowOpenEncryptedDatabasePrompt();
-
-						// This runs on the UI thread after the unlock prompt returns. If that
-						// prompt reopened the database, TouchEncryptionTimeout(true) has already
-						// put a new timer in this field, so it is that new timer that gets
-						// disposed here.
+						// The old timer is released before the unlock prompt, so a timer that
+						// TouchEncryptionTimeout(true) creates after reopening stays in place.
 						EncryptionTimeoutTimer.Dispose();
 						EncryptionTimeoutTimer = null;
+
+						CurrentApp.ShowOpenEncryptedDatabasePrompt();
 					}, CancellationToken.None, TaskCreationOptions.None, mainThreadScheduler);
 				}
 				else
@@ -1039,7 +1036,7 @@ namespace QuaviRex
 					{
 						if (r.Result == true)
 						{
-							sPassword = r.Password;
+							sPassword = r.Password.Trim();
 						}
 					}
 
