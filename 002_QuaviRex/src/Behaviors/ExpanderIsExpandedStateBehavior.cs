@@ -47,8 +47,8 @@ namespace QuaviRex.Behaviors
             }
         }
         /// <summary>
-        /// Set when the group name changes after it was first assigned. The next Expanded or
-        /// Collapsed event is then reverted to the stored state instead of being recorded.
+        /// Set while a group name change after the first assignment switches the expander to the
+        /// new group's state, so that Expanded or Collapsed event is not recorded.
         /// </summary>
         private bool SuppressNextExpansion = false;
 
@@ -556,10 +556,15 @@ namespace QuaviRex.Behaviors
         {
             // The first assignment, with an empty old name, is initial setup and suppresses
             // nothing.
-            if (!String.IsNullOrWhiteSpace(sOldName))
+            if (!String.IsNullOrWhiteSpace(sOldName) && this.AssociatedObject != null)
             {
                 // The next expansion is caused by the state change itself - in Group Name
-                SuppressNextExpansion = true;
+                bool bIsExpanded = IsExpanded;
+                SuppressNextExpansion = this.AssociatedObject.IsExpanded != bIsExpanded;
+                if (SuppressNextExpansion)
+                {
+                    this.AssociatedObject.IsExpanded = bIsExpanded;
+                }
             }
         }
     }
