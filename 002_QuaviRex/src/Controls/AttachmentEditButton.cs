@@ -143,7 +143,14 @@ namespace QuaviRex.Controls
 			if (attachment == null)
 				return;
 
-			Process.Start(App.GetAttachmentPath(attachment.FilePath));
+			try
+			{
+				Process.Start(App.GetAttachmentPath(attachment.FilePath));
+			}
+			catch (Exception ex)
+			{
+				Log.e(TAG, "CommandOpen()", ex);
+			}
 		}
 
 		private void CommandOpenFolder_ExecuteCommand(object sender, ContextMenuCommand.ContextMenuCommandEventArgs e)
