@@ -274,7 +274,7 @@ namespace QuaviRex.Controls
                 ListBoxItem item = (ListBoxItem)ComboBoxItems.ItemContainerGenerator.ContainerFromIndex(0);       // is this the first item?
                 // Up on the first item returns to the TextBox; on any other item the combo box
                 // moves the selection as usual.
-                if (item.IsKeyboardFocused)
+                if (item != null && item.IsKeyboardFocused)
                 {
                     TextBoxItem.Focus();
                     if (AutoCompleteItems != null && AutoCompleteItems.Count > 0 && !ComboBoxItems.IsDropDownOpen && IsParentTreeAllVisible)
