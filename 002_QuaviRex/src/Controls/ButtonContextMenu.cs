@@ -19,9 +19,10 @@ namespace QuaviRex.Controls
 
         void ButtonContextMenu_Click(object sender, RoutedEventArgs e)
         {
-            // An empty menu is filled from Tag, which must then be an IList and ContextMenu must
-            // already exist.
-            if (this.ContextMenu == null || this.ContextMenu.Items.Count == 0) SetContextMenuFromTag();
+            // An empty menu is filled from Tag, which must then be an IList; a missing ContextMenu
+            // is created first.
+            if (this.ContextMenu == null) this.ContextMenu = new ContextMenu();
+            if (this.ContextMenu.Items.Count == 0) SetContextMenuFromTag();
             // The system menu drop alignment is forced to false only while the menu opens, then
             // put back to the value it had.
             bool bSetting = AdjustDropAlignment(false);
