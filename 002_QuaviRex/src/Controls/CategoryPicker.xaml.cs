@@ -44,14 +44,21 @@ namespace QuaviRex.Controls
         #endregion
 
         /// <summary>
-        /// Read only while the list is built in the constructor, so changing it later does not
-        /// re-filter the list.
+        /// Read while the list is built, and changing it rebuilds and re-filters the list.
         /// </summary>
         private static readonly DependencyProperty ShowCategoryAllProperty =
-            DependencyProperty.Register("ShowCategoryAll", typeof(bool), typeof(CategoryPicker), new PropertyMetadata(false));
+            DependencyProperty.Register("ShowCategoryAll", typeof(bool), typeof(CategoryPicker), new PropertyMetadata(false, OnShowCategoryChanged));
 
         private static readonly DependencyProperty ShowCategoryUnfiledProperty =
-            DependencyProperty.Register("ShowCategoryUnfiled", typeof(bool), typeof(CategoryPicker), new PropertyMetadata(false));
+            DependencyProperty.Register("ShowCategoryUnfiled", typeof(bool), typeof(CategoryPicker), new PropertyMetadata(false, OnShowCategoryChanged));
+
+        private static void OnShowCategoryChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            CategoryPicker picker = (CategoryPicker)d;
+            picker.CategoryItems = picker.GetCategoryItems();
+            picker.ListBoxCategories.ItemsSource = picker.CategoryItems;
+            picker.UpdateCategoryItemSelection();
+        }
 
         public bool ShowCategoryAll
         {
@@ -139,8 +146,8 @@ namespace QuaviRex.Controls
         {
             InitializeComponent();
 
-            // Loaded once when the control is created; categories added later are not picked up by
-            // this instance.
+            // Loaded when the control is created and again when a show flag changes; categories
+            // added later are not otherwise picked up by this instance.
             CategoryItems = GetCategoryItems();
 
             ListBoxCategories.ItemsSource = CategoryItems;
