@@ -43,6 +43,17 @@ namespace QuaviRex.Controls
       return base.PrepareCellForEdit(editingElement, editingEventArgs);
     }
 
+    protected override bool CommitCellEdit(FrameworkElement editingElement)
+    {
+      TextBox textBox = editingElement as TextBox;
+      long lValue;
+      if (textBox != null && Int64.TryParse(textBox.Text, out lValue) && lValue < MinValue)
+      {
+        textBox.Text = MinValue.ToString();
+      }
+      return base.CommitCellEdit(editingElement);
+    }
+
     private void TextBox_TextChanged(object sender, TextChangedEventArgs e)
     {
       long lValue = 0;
@@ -56,7 +67,9 @@ namespace QuaviRex.Controls
         lValue = Convert.ToInt64(textBoxChanged.Text);
         long lOriginalValue = lValue;
 
-        if (lValue < MinValue)
+        // A non-negative value below MinValue may still grow as digits are typed, so it is
+        // raised to MinValue when the edit is committed instead.
+        if (lValue < MinValue && lValue < 0)
         {
           lValue = MinValue;
         }
