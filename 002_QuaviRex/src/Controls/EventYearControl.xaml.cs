@@ -237,15 +237,15 @@ namespace QuaviRex.Controls
             // Check for font size
             dCalendarHeight = MeasureTextHeight(dFontSizeDays, "0123456789");
             // Shrinks the day font one point at a time until a digit line fits in a row; stops at
-            // zero so a tiny control cannot loop forever.
+            // one point so the size never reaches zero and a tiny control cannot loop forever.
             while (dCalendarHeight > dHeightPerDay)
             {
-                dFontSizeDays--;
-                dCalendarHeight = MeasureTextHeight(dFontSizeDays, "0123456789");
-                if (dFontSizeDays <= 0)
+                if (dFontSizeDays <= 1)
                 {
                     break;
                 }
+                dFontSizeDays--;
+                dCalendarHeight = MeasureTextHeight(dFontSizeDays, "0123456789");
             }
 
             oNextElementDateTime = oDate;
@@ -458,7 +458,7 @@ namespace QuaviRex.Controls
             {
                 foreach (object o in this.GridMonths.Children)
                 {
-                    ((FrameworkElement)o).Height = dMaxHeightPerMonth;
+                    ((FrameworkElement)o).Height = dMaxHeightPerMonth - ((FrameworkElement)o).Margin.Top - ((FrameworkElement)o).Margin.Bottom;
                 }
             }
             // Centres the grid by splitting the unused width equally as left and right margin. The
