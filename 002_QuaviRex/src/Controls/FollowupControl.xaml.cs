@@ -1720,9 +1720,9 @@ namespace QuaviRex.Controls
             }
 
             String sProjectName = null;
-            if (list.Count == 1)
+            if (list.Count == 1 && list[0].RecordType == BaseTable.RecordType.Task)
             {
-                // The existing project is prefilled only for a single selection. For several
+                // The existing project is prefilled only for a single selected task. For several
                 // records the input starts empty.
                 using (DataTable table = App.DB.Tasks.GetRecord(list[0].ID, new string[] { "project" }))
                 {
@@ -1747,7 +1747,7 @@ namespace QuaviRex.Controls
 
         /// <summary>
         /// Commits every 50 updates. For 120 tasks this gives three transactions: 50, 50 and 20.
-        /// Every item is written to the Tasks table by its ID, whatever its RecordType.
+        /// Only task items are written to the Tasks table by their ID; other record types are skipped.
         /// </summary>
         private void ChangeProject(List<FollowupItem> list, String sProjectName)
         {
@@ -1772,6 +1772,10 @@ namespace QuaviRex.Controls
 
             foreach (FollowupItem item in list)
             {
+                if (item.RecordType != BaseTable.RecordType.Task)
+                {
+                    continue;
+                }
                 long lTaskId = item.ID;
                 if (!bInTransaction)
                 {
@@ -1898,7 +1902,8 @@ namespace QuaviRex.Controls
         /// </summary>
         private void ListViewFollowupItems_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (SuppressSelectionChanged) return;
+            if (SuppressSelectionChanged && Mouse.RightButton == MouseButtonState.Pressed) return;
+            SuppressSelectionChanged = false;
             if (MultiSelect) return;
 
             if (e.AddedItems.Count > 0)
@@ -1928,7 +1933,7 @@ namespace QuaviRex.Controls
 
         /// <summary>
         /// Clears the flag from the button-down handler. If the button-up lands outside a
-        /// ListViewItem, the flag stays set until the next right button-up on a row.
+        /// ListViewItem, the flag is cleared by the next selection change made with the right button released.
         /// </summary>
         private void ListViewItem_PreviewMouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
