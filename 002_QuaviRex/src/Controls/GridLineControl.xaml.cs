@@ -111,7 +111,7 @@ namespace QuaviRex.Controls
             {
                 // Draws Rows + 1 horizontal lines, top edge through bottom edge. For a height of
                 // 100 and 5 rows the tops are 0, 20, 40, 60, 80, and the last line sits at 100 -
-                // BorderWidth + delta.
+                // BorderWidth + delta, held within the canvas.
                 for (i = 0; i <= Rows; i++)
                 {
                     line = new Border();
@@ -124,10 +124,10 @@ namespace QuaviRex.Controls
                     if (i == Rows) wrinkle = delta;
                     Canvas.SetTop(line, i * rowHeight - (i == Rows ? this.BorderWidth : 0) + wrinkle);
                     
-                    // Keeps the top of a row line from lying past the canvas bottom.
-                    if (Canvas.GetTop(line) >= CanvasLines.ActualHeight)
+                    // Keeps a row line from extending past the canvas bottom.
+                    if (Canvas.GetTop(line) > CanvasLines.ActualHeight - this.BorderWidth)
                     {
-                        Canvas.SetTop(line, CanvasLines.ActualHeight);
+                        Canvas.SetTop(line, CanvasLines.ActualHeight - this.BorderWidth);
                     }
                     CanvasLines.Children.Add(line);
                 }
