@@ -120,7 +120,7 @@ namespace QuaviRex.Controls
                     doc.execCommand("Copy", false, Type.Missing);
                     var text = Clipboard.GetText(TextDataFormat.Html);
 
-                    doc.selection.clear();
+                    doc.selection.empty();
 
                     if (text != null)
                     {
