@@ -584,6 +584,7 @@ namespace QuaviRex.Controls
 				List<KeyValuePair<Inline, List<Run>>> listSplitRuns = new List<KeyValuePair<Inline, List<Run>>>();
 
 				Run runLast = null;
+				List<Run> listMiddleRuns = new List<Run>();
 				// A null brush clears the highlight and yellow sets it, so one press turns an
 				// all-highlighted selection plain and any other selection highlighted.
 				Brush brush = bIsBackgroundTransparent ? null : Brushes.Yellow;
@@ -640,8 +641,8 @@ namespace QuaviRex.Controls
 							}
 							else
 							{
-								// runLast ends up as the middle piece of the last run split, which
-								// is the run that gets the brush after the new runs are inserted.
+								// The middle piece of every run split is collected, and each gets
+								// the brush after the new runs are inserted.
 								List<Run> listNewRuns = SplitRun(run, iStart, iEnd - iStart, out runLast);
 								if (listNewRuns != null)
 								{
@@ -651,6 +652,7 @@ namespace QuaviRex.Controls
 								{
 									runLast = run;
 								}
+								listMiddleRuns.Add(runLast);
 							}
 						}
 					}
@@ -667,13 +669,13 @@ namespace QuaviRex.Controls
 					{
 						if (inlineAfter != null)
 						{
-							// InsertAfter and InsertBefore work on the start paragraph's inlines,
-							// so they expect every split run to belong to that paragraph.
-							textSelection.Start.Paragraph.Inlines.InsertAfter(inlineAfter, run);
+							// InsertAfter and InsertBefore work on the inlines that hold the
+							// original run, whichever paragraph that is.
+							kv.Key.SiblingInlines.InsertAfter(inlineAfter, run);
 						}
 						else
 						{
-							textSelection.Start.Paragraph.Inlines.InsertBefore(inlineBefore, run);
+							kv.Key.SiblingInlines.InsertBefore(inlineBefore, run);
 						}
 
 						// Do not change to it background, this causes runs to merge, resulting in double spaces
@@ -681,14 +683,17 @@ namespace QuaviRex.Controls
 						inlineAfter = run;
 					}
 
-					textSelection.Start.Paragraph.Inlines.Remove(kv.Key);
+					kv.Key.SiblingInlines.Remove(kv.Key);
 				}
 
-				// The middle of the last split run gets the brush only after it is in the
-				// document; earlier pieces that were split keep the source run's background.
+				// The middle of each split run gets the brush only after it is in the
+				// document; the outer pieces keep the source run's background.
 				if (runLast != null)
 				{
-					runLast.Background = brush;
+					foreach (Run runMiddle in listMiddleRuns)
+					{
+						runMiddle.Background = brush;
+					}
 
 					// With an empty selection the caret moves one position forward, past the newly
 					// styled point.
