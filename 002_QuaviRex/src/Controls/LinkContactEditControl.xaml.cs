@@ -608,9 +608,8 @@ namespace QuaviRex.Controls
 				iCount = (int)listIds.Count;
 			}
 
-			// This reads the global preference, not PickerMultiSelect, so a per-control override
-			// does not change which contacts are kept.
-			if (App.Prefs.Contacts.PickerMultiSelect == false)
+			// A per-control PickerMultiSelect overrides the global preference, as in the picker.
+			if ((this.PickerMultiSelect ?? App.Prefs.Contacts.PickerMultiSelect) == false)
 			{
 				// If only one item can be selected, keep the previous contacts
 				// in the list.
@@ -648,10 +647,11 @@ namespace QuaviRex.Controls
 			// that is tied to the listbox.
 			for (iCurr = 0; iCurr < iCount; iCurr++)
 			{
-				// Reset on each pass so values from the previous index do not carry over. sCompany
-				// and bIsPrivate are not reset and can carry over.
+				// Reset on each pass so values from the previous index do not carry over.
 				sName = null;
 				lID = 0;
+				sCompany = null;
+				bIsPrivate = false;
 
 				if (listNames != null && iCurr < listNames.Count)
 				{
@@ -801,9 +801,9 @@ namespace QuaviRex.Controls
 					}
 
 					// This is raised for every accepted entry, including duplicates.
-					// pLinkedContact is null when the ID had no database row, so that case throws
-					// here.
-					if (this.ContactAdded != null)
+					// pLinkedContact is null when the ID had no database row, so no event is
+					// raised for that case.
+					if (this.ContactAdded != null && pLinkedContact != null)
 					{
 						this.ContactAdded(this, new ContactAddedArgs(pLinkedContact.Name, pLinkedContact.ID, bIsPrivate));
 					}
