@@ -347,7 +347,7 @@ namespace QuaviRex.Controls
                 // https://developers.google.com/maps/documentation/urls/get-started#search-action
 
                 // Note* if we don't have an address but we have coordinates, switch the location to the coordinates
-                if (string.IsNullOrWhiteSpace(sLocation) && dLatitude != 0 && dLongitude != 0)
+                if (string.IsNullOrWhiteSpace(sLocation) && (dLatitude != 0 || dLongitude != 0))
                     sLocation = dLatitude.ToString(CultureInfo.InvariantCulture) + "," + dLongitude.ToString(CultureInfo.InvariantCulture);
 
                 // google will replace carriage returns /n with + value, so change them to something else.
