@@ -242,16 +242,16 @@ namespace QuaviRex.Controls
         {
             // The new date goes through the normalising callback, so time and day end up as
             // midnight on the first.
-            SelectedDate = new System.DateTime(SelectedDate.Year, e.Month, SelectedDate.Day);
+            SelectedDate = new System.DateTime(SelectedDate.Year, e.Month, 1);
             MonthPickerPopup.IsOpen = false;
         }
 
         private void YearPicker_YearSelected(object source,
                                              YearPicker.YearSelectedArgs e)
         {
-            // Month and day are carried over. After normalisation the day is 1, so every year
-            // accepts it.
-            SelectedDate = new System.DateTime(e.Year, SelectedDate.Month, SelectedDate.Day);
+            // The month is carried over and the day is 1, so every year accepts it, even while the
+            // default date was never normalised.
+            SelectedDate = new System.DateTime(e.Year, SelectedDate.Month, 1);
             YearPickerPopup.IsOpen = false;
         }
 
