@@ -104,7 +104,7 @@ namespace QuaviRex.Controls
             set { SetValue(MouseOverForegroundColorProperty, value); }
         }
 
-        public static readonly DependencyProperty SideBarBackgroundProperty = DependencyProperty.Register("SideBarBackground", typeof(Color), typeof(NavigationBar), new PropertyMetadata(null));
+        public static readonly DependencyProperty SideBarBackgroundProperty = DependencyProperty.Register("SideBarBackground", typeof(Color), typeof(NavigationBar), new PropertyMetadata(default(Color)));
         public Color SideBarBackground
         {
             get { return (Color)GetValue(SideBarBackgroundProperty); }
@@ -610,7 +610,7 @@ namespace QuaviRex.Controls
                 if (page != null)
                 {
                     // Default to previous parameters
-                    PageParameters parameters = new PageParameters((PageParameters)e.ExtraData);
+                    PageParameters parameters = new PageParameters(e.ExtraData as PageParameters);
 
                     // Otherwise use page parameters
                     if (parameters == null || parameters.Parameters.Count == 0)
