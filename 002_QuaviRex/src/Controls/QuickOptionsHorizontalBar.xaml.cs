@@ -250,14 +250,20 @@ namespace QuaviRex.Controls
             for (int i = parentPage.InputBindings.Count-1; i >= 0; i--)
             {
                 var command = parentPage.InputBindings[i].Command as QuickOptionCommand;
-                if (command != null)
+                if (command != null && command == m_InputCommand)
                 {
                     parentPage.InputBindings.RemoveAt(i);
                 }
             }
 
+            if (Items == null)
+            {
+                return;
+            }
+
             // Add the new input key bindings:
             var inputCommand = new QuickOptionCommand(OnQuickOptionCommandShortcut);
+            m_InputCommand = inputCommand;
             foreach (var item in Items)
             {
                 if (item.Name != null)
@@ -291,6 +297,8 @@ namespace QuaviRex.Controls
                 }
             }
         }
+
+        private QuickOptionCommand m_InputCommand = null;
 
         private delegate void OnQuickOptionCommandShortcutHandler(QuickOptionItem item);
 
