@@ -354,11 +354,17 @@ namespace QuaviRex.Controls {
             List<string> search_list = Utility.StringToList(this.MRUList, ";");
             if (search_list != null)
             {
+                bool bFound = false;
                 foreach (string s in search_list)
                 {
                     if (s == null) continue;
-                    if (s.Equals(sValue, StringComparison.InvariantCultureIgnoreCase)) break;
-                    if (s.StartsWith(sValue, StringComparison.InvariantCultureIgnoreCase)) break;
+                    if (s.Equals(sValue, StringComparison.InvariantCultureIgnoreCase)) { bFound = true; break; }
+                    if (s.StartsWith(sValue, StringComparison.InvariantCultureIgnoreCase)) { bFound = true; break; }
+                }
+                if (!bFound)
+                {
+                    search_list.Insert(0, sValue);
+                    bListChanged = true;
                 }
             }
             else
