@@ -149,6 +149,10 @@ namespace QuaviRex.Controls
             }
             // The first frame appears 250 ms after the start, then every 250 ms while Syncing
             // stays true.
+            if (SpinTimer != null)
+            {
+                SpinTimer.Dispose();
+            }
             SpinTimer = new Timer(SpinTimerCallback, null, 250, Timeout.Infinite);
         }
 
@@ -209,6 +213,10 @@ namespace QuaviRex.Controls
                 // Each timer fires once (period Infinite) and the next one is armed only after a
                 // frame is shown, so ticks never overlap. Stopping clears Syncing, which ends the
                 // chain.
+                if (SpinTimer != null)
+                {
+                    SpinTimer.Dispose();
+                }
                 SpinTimer = new Timer(SpinTimerCallback, null, 250, Timeout.Infinite);
             } }));
         }
