@@ -668,6 +668,7 @@ namespace QuaviRex.Controls
 
             if (option is TopBarComboOption combo)
             {
+                this.PopupContextMenuComboOptions.PlacementTarget = ContextMenuPopupPoint as UIElement;
                 this.ContextMenuComboOptionsList.ItemsSource = combo.Options;
                 this.ContextMenuComboOptionsList.Tag = combo;
                 this.ContextMenuComboOptionsList.ClearSelection();
