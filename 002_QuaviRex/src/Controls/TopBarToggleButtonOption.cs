@@ -60,6 +60,7 @@ namespace QuaviRex.Controls
 
         public TopBarToggleButtonOption(int id, object data, Visibility visibility, string sName, object valueSelected) : base(id, data, visibility, (BitmapImage)null, sName)
         {
+            _SelectedValue = valueSelected;
         }
 
         public void AddToggleOption(BitmapImage image, object value, string sName)
@@ -74,7 +75,7 @@ namespace QuaviRex.Controls
             {
                 if (SelectedValue == null)
                     ImageIndex = 0;
-                else if (SelectedValue == value)
+                else if (SelectedValue.Equals(value))
                     ImageIndex = OptionCount - 1;
             }
 
@@ -94,7 +95,7 @@ namespace QuaviRex.Controls
             {
                 if (SelectedValue == null)
                     ImageIndex = 0;
-                else if (SelectedValue == value)
+                else if (SelectedValue.Equals(value))
                     ImageIndex = OptionCount - 1;
             }
 

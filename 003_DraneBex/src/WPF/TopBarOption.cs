@@ -190,7 +190,7 @@ namespace DraneBex.WPF
     }
     public TopBarToggleButtonOption(int id, object data, Visibility visibility, string sName, object valueSelected) : base(id, data, visibility, null, sName)
     {
-
+      _SelectedValue = valueSelected;
     }
 
     public void AddToggleOption(BitmapImage image, object value, string sName)
@@ -206,7 +206,7 @@ namespace DraneBex.WPF
         {
           ImageIndex = 0;
         }
-        else if (SelectedValue == value)
+        else if (SelectedValue.Equals(value))
         {
           ImageIndex = Images.Count - 1;
         }
