@@ -480,6 +480,8 @@ namespace QuaviRex.Controls
     ///------------------------------------------------------------------------------
     private void OnAlwaysShowMaxColumnsChanged()
     {
+      this.InvalidateMeasure();
+      this.InvalidateArrange();
     }
 
     /// <summary>
