@@ -27,14 +27,14 @@ namespace QuaviRex.Controls
     }
 
     /// <summary>
-    /// The range goes from YearFocus-5 to YearFocus+6, which is wider than the years on the
-    /// buttons. For focus 2020 the text covers 2015 to 2026, while the buttons show 2017 to 2026.
+    /// The range goes from YearFocus-3 to YearFocus+6, which matches the years on the
+    /// buttons. For focus 2020 the text covers 2017 to 2026, as do the buttons.
     /// </summary>
     public int YearMin
     {
       get
       {
-        return YearFocus - 5;
+        return YearFocus - 3;
       }
     }
 
@@ -264,10 +264,10 @@ namespace QuaviRex.Controls
         // The current year is only highlighted when it lies inside YearMin to YearMax.
         if ((dtNow.Year >= YearMin) && (dtNow.Year <= YearMax))
         {
-          // This index is relative to YearMin. For focus 2020 with now 2020, 2020-2015-1 gives 4,
+          // This index is relative to YearMin. For focus 2020 with now 2020, 2020-2017+1 gives 4,
           // which is the Year4 button. Values outside 1 to 10 return null and nothing is
           // highlighted.
-          buttonHighlight = GetYearButton(dtNow.Year - YearMin - 1);
+          buttonHighlight = GetYearButton(dtNow.Year - YearMin + 1);
         }
 
         for (int iYearIndex = 1; iYearIndex <= 10; ++iYearIndex)
