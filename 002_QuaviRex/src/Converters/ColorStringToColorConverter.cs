@@ -70,10 +70,14 @@ namespace QuaviRex.Converters
 
             if (value != null)
             {
-                // Any value other than a SolidColorBrush yields an empty string.
+                // Any value other than a SolidColorBrush or a Color yields an empty string.
                 if (value is SolidColorBrush)
                 {
                     strColor = Categories.ToColor(((SolidColorBrush)value).Color);
+                }
+                else if (value is Color)
+                {
+                    strColor = Categories.ToColor((Color)value);
                 }
             }
 
