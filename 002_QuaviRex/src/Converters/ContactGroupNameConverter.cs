@@ -63,9 +63,8 @@ namespace QuaviRex.Converters
                 {
                     string strValue = value as string;
 
-                    // Here the "Group:" prefix is stripped only when ShowAcctLabel is false,
-                    // unlike the single-value Convert.
-                    if (!ShowAcctLabel && strValue.StartsWith("Group:", StringComparison.InvariantCultureIgnoreCase))
+                    // Here the "Group:" prefix is always stripped, as in the single-value Convert.
+                    if (strValue.StartsWith("Group:", StringComparison.InvariantCultureIgnoreCase))
                     {
                         result = strValue.Substring(6).Trim();
                     }
