@@ -54,11 +54,14 @@ namespace QuaviRex.Converters
         {
             object result = value;
             int index = (-1);
-            // Unlike Convert, only an int parameter is honoured here; a string parameter leaves
-            // the index at -1 and the input is passed through unchanged.
+            // As in Convert, the parameter may be an int or a numeric string.
             if ((parameter != null) && (parameter is int))
             {
                 index = (int)parameter;
+            }
+            else if (parameter is string)
+            {
+                index = System.Convert.ToInt32(parameter);
             }
             String sCustomValue = GetCustomLabel(index);
             String sDefaultCustomLabel = GetDefaultCustomLabel(index);
