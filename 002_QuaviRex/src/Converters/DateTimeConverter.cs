@@ -104,7 +104,7 @@ namespace QuaviRex.Converters
                     DateTime dt = DateTimeFormatter.MediumDateTime(value as string);
 
                     if (iParameterMode == PARAMETER_CONVERT_UTC_TO_LOCAL)
-                        dt = dt.ToLocalTime();
+                        dt = dt.ToUniversalTime();
 
                     if (targetType.Equals(typeof(string)))
                     {
