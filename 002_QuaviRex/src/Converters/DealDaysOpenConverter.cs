@@ -15,10 +15,9 @@ namespace QuaviRex.Converters
         {
             string sReturn = null;
 
-            // Both values are unboxed directly, so each binding must supply a long; anything else
-            // throws.
-            long lDateCreated = (long)values[0];
-            long lDateClosed = (long)values[1];
+            // Both values are expected to be longs; until both are, the count is not shown.
+            long lDateCreated = values[1] is long ? (values[0] as long? ?? 0) : 0;
+            long lDateClosed = values[1] as long? ?? 0;
 
             int iDays = 0;
 
