@@ -105,9 +105,9 @@ namespace QuaviRex.Converters
 
                         if (double.TryParse(sValue, out dblAmount))
                         {
-                            // Scales to minor units: 12.50 with 2 digits gives 1250; the cast
-                            // truncates any further fraction.
-                            lAmount = (long)(dblAmount * Math.Pow(10, oInfo.Digits));
+                            // Scales to minor units: 12.50 with 2 digits gives 1250; any further
+                            // fraction is rounded to the nearest minor unit.
+                            lAmount = (long)Math.Round(dblAmount * Math.Pow(10, oInfo.Digits));
                         }
                     }
                     else

@@ -337,10 +337,10 @@ namespace QuaviRex.Pages.ExpensePages
 
                     if(parsed) {
                         // Scales the typed value into the stored integer by the currency's decimal
-                        // places. With precision 2, "12.34" becomes 1234. The cast truncates
-                        // toward zero, so a floating result such as 1233.9999 is stored as 1233.
+                        // places. With precision 2, "12.34" becomes 1234. The result is rounded,
+                        // so a floating result such as 1233.9999 is stored as 1234.
                         dblValue=dblValue*Math.Pow(10,amountPrecision);
-                        dataValue=(long)dblValue;
+                        dataValue=(long)Math.Round(dblValue);
                         ExpenseAmountNumber=dataValue;
                     }
 
