@@ -24,9 +24,9 @@ namespace QuaviRex.Converters
 						decimal sales = Database.Expenses.CurrencyToDecimal(values[0] as string);
 						decimal shipping;
 						shipping = 0;
-						// Shipping is parsed as a plain decimal rather than a currency string, so
-						// a value that fails to parse counts as 0.
-						decimal.TryParse(values[1] as string, out shipping);
+						// Shipping is parsed as a currency string like the other fields; a value
+						// that fails to parse, such as an empty one, counts as 0.
+						decimal.TryParse(values[1] as string, NumberStyles.Currency, CultureInfo.CurrentCulture, out shipping);
 						decimal tax = Database.Expenses.CurrencyToDecimal(values[2] as string);
 						bEnabled = (sales != 0 || shipping != 0 || tax != 0);
 						}
