@@ -64,6 +64,7 @@ namespace QuaviRex.Converters
 
                 sPhone =  null;
                 sCompany = null;
+                label = PhoneLabel.None;
                 if (bGetPhoneInfo && lContactID > 0)
                 {
                     sPhone = GetPhone(lContactID, out label);
@@ -283,22 +284,21 @@ namespace QuaviRex.Converters
                         sPhone = sPhoneWork;
                         labelResult = PhoneLabel.Work;
                     }
-                    // These checks run in sequence, and each non-empty bucket overwrites the one
-                    // before it. The last non-empty bucket in the order work, mobile, home, other
-                    // is the one returned.
-                    if (!string.IsNullOrWhiteSpace(sPhoneMobile))
+                    // These checks run in sequence. The first non-empty bucket in the order work,
+                    // mobile, home, other is the one returned.
+                    else if (!string.IsNullOrWhiteSpace(sPhoneMobile))
                     {
                         sPhone = sPhoneMobile;
                         labelResult = PhoneLabel.Mobile;
                     }
 
-                    if (!string.IsNullOrWhiteSpace(sPhoneHome))
+                    else if (!string.IsNullOrWhiteSpace(sPhoneHome))
                     {
                         sPhone = sPhoneHome;
                         labelResult = PhoneLabel.Home;
                     }
 
-                    if (!string.IsNullOrWhiteSpace(sPhoneOther))
+                    else if (!string.IsNullOrWhiteSpace(sPhoneOther))
                     {
                         sPhone = sPhoneOther;
                         labelResult = labelOther;
