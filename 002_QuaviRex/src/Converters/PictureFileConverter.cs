@@ -34,7 +34,7 @@ namespace QuaviRex.Converters
                 // rotated, because the orientation is read only on the fallback path.
                 if (File.Exists(stest))
                 {
-                    obj = new Uri(stest);
+                    obj = new Uri(Path.GetFullPath(stest));
                 }
                 else
                 {
