@@ -26,9 +26,9 @@ namespace QuaviRex.Converters
                 obj = DefaultBrush;
             }
 
-            if (values.Length >= 3)
+            if (values.Length >= 3 && (values[2] == null || values[2] is Brush))
             {
-                // A hard cast, so values[2] must be a Brush or null; any other type throws.
+                // Only a Brush or null in values[2] overrides; any other value keeps the default.
                 obj = (Brush)values[2];
             }
 
