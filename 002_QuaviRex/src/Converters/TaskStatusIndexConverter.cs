@@ -38,10 +38,10 @@ namespace QuaviRex.Converters
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
 			long lReturn = 0;
-			if (value != null && value is int)
+			if (value != null && value is int && (int)value >= 0 && (int)value < StatusOptions.Count)
 				lReturn = StatusOptions[(int)value].Status;
 
-			// Anything but an int gives "0".
+			// Anything but a valid index gives "0".
 			return lReturn.ToString();
 		}
 	}
