@@ -1462,7 +1462,7 @@ namespace QuaviRex.Database
             DbConnection useDBConnection = null;
             using (DbCommand command = BuildInsertCommand(values))
             {
-                ExecuteNonQueryWithRetry(command);
+                if (ExecuteNonQueryWithRetry(command) <= 0) { return 0; }
                 // The connection is captured from the insert so last_insert_rowid() runs on the
                 // same connection, because the value is per connection.
                 useDBConnection = command.Connection;
@@ -1532,7 +1532,7 @@ namespace QuaviRex.Database
 
             DbCommand command = BuildUpdateCommand(sSelection, sSelectionArgs, values);
             int iRowsAffected = ExecuteNonQueryWithRetry(command);
-            command.Dispose();
+            if (command != null) { command.Dispose(); }
             
             sw.Stop();
             Log.d(TAG, "UpdateRecords() took " + sw.ElapsedMilliseconds + " ms");
@@ -1564,7 +1564,7 @@ namespace QuaviRex.Database
 
                 int iRowsAffected = 0;
                 iRowsAffected = ExecuteNonQueryWithRetry(command);
-                command.Dispose();
+                if (command != null) { command.Dispose(); }
 
                 sw.Stop();
                 Log.d(TAG, "DeleteRecord(" + lID + ") took " + sw.ElapsedMilliseconds + " ms");
@@ -1824,6 +1824,7 @@ namespace QuaviRex.Database
 
                             dbCommand = CreateCommand("ALTER TABLE " + GetTableName() + " ADD " + column.Trim(), DBConnection);
                             ExecuteNonQueryWithRetry(dbCommand);
+                            dbCommand.Dispose();
                         }
                     }
                 }
@@ -2968,7 +2969,7 @@ namespace QuaviRex.Database
                         sColumnName2 = cursor["name"] as String;
                         sFieldType = cursor["type"] as String;
                         oDefaultValue = cursor["dflt_value"];
-                        bAllowDBNull = ((long)cursor["notnull"] == 1);
+                        bAllowDBNull = ((long)cursor["notnull"] == 0);
                         bIsUnique = ((long)cursor["pk"] == 1);
 
                         //Process the types and convert to SQLite standards
@@ -3331,6 +3332,10 @@ namespace QuaviRex.Database
                             bChanged = true;
                         }
                     }
+                    else if (oValue is long && oRecordValue is DBNull)
+                    {
+                        bChanged = true;
+                    }
                     else if (oValue is long || oRecordValue is long)
                     {
                         long lValue = (long)oValue;
@@ -3645,7 +3650,7 @@ namespace QuaviRex.Database
                 sSelection += " AND (" + sAdditionalSelection + ")";
                 // The additional arguments are appended after the category argument to follow
                 // placeholder order.
-                listSelectionArgs.AddRange(sAdditionalSelectionArgs);
+                if (sAdditionalSelectionArgs != null) { listSelectionArgs.AddRange(sAdditionalSelectionArgs); }
             }
             sSelectionArgs = listSelectionArgs.ToArray();
 
