@@ -251,8 +251,7 @@ namespace QuaviRex.Database
             public const short COL_HIDE_CATEGORY = 22;
 
             /// <summary>
-            /// The order must match the COL_* constants, because rows are read by position. Note
-            /// that MODIFIED_HH is at position 7 here, while COL_MODIFIEDPC is 7.
+            /// The order must match the COL_* constants, because rows are read by position.
             /// </summary>
             public static readonly string[] ALL_FIELDS = new string[]
             {
@@ -263,8 +262,8 @@ namespace QuaviRex.Database
                 ACCOUNT_TYPE,
                 SPECIALCODE,
                 COLORINDEX,
-                MODIFIED_HH,
                 MODIFIED_PC,
+                MODIFIED_HH,
                 ACCOUNT_CALENDAR_ID,
                 IS_CONTACT,
                 IS_CALENDAR,
@@ -434,9 +433,9 @@ namespace QuaviRex.Database
         {
             bool bIsCategory = false;
 
-            // LIKE matches case-insensitively for ASCII in SQLite. A name that contains % or _
-            // acts as a wildcard, so it may report a match on a different category.
-            using (DataTable dataTable = GetRecords("clxcategory LIKE ?", new String[]{sCategoryName}))
+            // NOCASE matches case-insensitively for ASCII in SQLite. The name is compared
+            // literally, so % and _ are ordinary characters.
+            using (DataTable dataTable = GetRecords("clxcategory = ? COLLATE NOCASE", new String[]{sCategoryName}))
             { 
                 if (dataTable != null && dataTable.Rows.Count > 0)
                     bIsCategory = true;
@@ -449,7 +448,7 @@ namespace QuaviRex.Database
             Color color = new Color();
             bool bFoundColor = false;
 
-            using (DataTable dataTable = GetRecords("clxcategory LIKE ?", new String[] { sCategoryName }))
+            using (DataTable dataTable = GetRecords("clxcategory = ? COLLATE NOCASE", new String[] { sCategoryName }))
             {
                 if (dataTable != null && dataTable.Rows.Count > 0)
                 {
@@ -745,13 +744,12 @@ namespace QuaviRex.Database
                 listValues = ToList(sCategories, ';');
                 if (listValues != null)
                 { 
-                    foreach (string sCategory in listValues)
+                    foreach (string sCategory in listValues.Distinct(StringComparer.CurrentCultureIgnoreCase))
                     {
                         if (!string.IsNullOrWhiteSpace(sCategory))
                         {
-                            // Counts are case-insensitive and are kept per occurrence, not per
-                            // list. A category repeated inside one list counts more than once, so
-                            // it can reach the total and be treated as Same.
+                            // Counts are case-insensitive and are kept per list. A category
+                            // repeated inside one list counts only once.
                             dictCategoryCount[sCategory.ToUpper()] = (dictCategoryCount.ContainsKey(sCategory.ToUpper()) ? dictCategoryCount[sCategory.ToUpper()] : 0) + 1;
                             dictUniqueCategories[sCategory] = true;
                         }
