@@ -340,11 +340,11 @@ namespace QuaviRex.Database
                         this.Alarms = null;
                         this.Deleted = null;
 
-                        // ExpenseTypes is not set to null here, unlike the other table properties,
-                        // so it still points at its disposed table after close.
+                        // ExpenseTypes is set to null here, like the other table properties.
                         this.Expenses = null;
                         this.ExpenseCurrency = null;
                         this.ExpenseMethods = null;
+                        this.ExpenseTypes = null;
 
                         this.Deals = null;
                         this.DealStages = null;
@@ -405,11 +405,17 @@ namespace QuaviRex.Database
         {
             if (this.IsEncrypted)
             {
-                new Microsoft.Data.Sqlite.SqliteCommand(sCreateTable, this.DBConnection as Microsoft.Data.Sqlite.SqliteConnection, this.Transaction as Microsoft.Data.Sqlite.SqliteTransaction).ExecuteNonQuery();
+                using (Microsoft.Data.Sqlite.SqliteCommand command = new Microsoft.Data.Sqlite.SqliteCommand(sCreateTable, this.DBConnection as Microsoft.Data.Sqlite.SqliteConnection, this.Transaction as Microsoft.Data.Sqlite.SqliteTransaction))
+                {
+                    command.ExecuteNonQuery();
+                }
             }
             else
             {
-                new SQLiteCommand(sCreateTable, this.DBConnection as SQLiteConnection, this.Transaction as SQLiteTransaction).ExecuteNonQuery();
+                using (SQLiteCommand command = new SQLiteCommand(sCreateTable, this.DBConnection as SQLiteConnection, this.Transaction as SQLiteTransaction))
+                {
+                    command.ExecuteNonQuery();
+                }
             }
         }
 
@@ -743,8 +749,8 @@ namespace QuaviRex.Database
                         {
                             // Commit is tried up to 10 times with 500 ms between tries, about 5
                             // seconds in all, and only for Busy or Locked; other errors are thrown
-                            // again. If all 10 tries fail with Busy, the transaction is still
-                            // disposed below and the work is lost with no error.
+                            // again. If all 10 tries fail with Busy, the last error is thrown
+                            // again.
                             for (int i = 0; i < 10; i++)
                             {
                                 try
@@ -760,6 +766,10 @@ namespace QuaviRex.Database
                                     if ((sqe.ResultCode == System.Data.SQLite.SQLiteErrorCode.Busy) ||
                                         (sqe.ResultCode == System.Data.SQLite.SQLiteErrorCode.Locked))
                                     {
+                                        if (i >= 9)
+                                        {
+                                            throw;
+                                        }
                                         // Busy
                                         //  database is locked by another process
                                         Log.d(TAG, "CommitTransaction() db busy, retrying (#" + (i + 1).ToString() + ")");
@@ -1113,6 +1123,7 @@ namespace QuaviRex.Database
                 catch (Exception ex)
                 {
                     Log.e(TAG, "CreateInternalEvents()", ex);
+                    this.CancelTransaction();
                 }
                 finally
                 {
