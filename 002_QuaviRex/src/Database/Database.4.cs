@@ -652,13 +652,15 @@ namespace QuaviRex.Database
             values["locMapType"]       = (long)recordEvent[48];
             values["locMapFile"]       = recordEvent[49] as string;
             values["locMapFileOther"]  = recordEvent[50] as string;
-            DateTime eventStartTime    = BaseTable.ToDateTime((long)recordEvent[3]);
-            DateTime EventEndTime      = BaseTable.ToDateTime((long)recordEvent[4]);
+            // The passed occurrence times are used; without them (no instance given) the master row's.
+            DateTime eventStartTime    = BaseTable.IsDateSet(dtStartTime) ? dtStartTime : BaseTable.ToDateTime((long)recordEvent[3]);
+            DateTime EventEndTime      = BaseTable.IsDateSet(dtEndTime) ? dtEndTime : BaseTable.ToDateTime((long)recordEvent[4]);
             // For an all-day event the history is dated on the event's day at the completion time,
             // and the duration is given in whole days or as 5 minutes.
             if (bAllday)
             {
-                values.Add("timeStamp", BaseTable.ToDateTime(new DateTime(eventStartTime.Year, eventStartTime.Month, eventStartTime.Day, dtCompleted.Hour, dtCompleted.Minute, dtCompleted.Second, 0, DateTimeKind.Local), true));
+                DateTime dtCompletedLocal = dtCompleted.ToLocalTime();
+                values.Add("timeStamp", BaseTable.ToDateTime(new DateTime(eventStartTime.Year, eventStartTime.Month, eventStartTime.Day, dtCompletedLocal.Hour, dtCompletedLocal.Minute, dtCompletedLocal.Second, 0, DateTimeKind.Local), true));
                 if ((EventEndTime - eventStartTime).TotalDays >= 1)
                 {
                     values.Add("duration", (long)(EventEndTime - eventStartTime).TotalDays * 24 * 60);
@@ -737,7 +739,8 @@ namespace QuaviRex.Database
             {
                 // This is dated the same way as stored all-day events: the instance's day at the
                 // completion time.
-                values.Add("timeStamp", BaseTable.ToDateTime(new DateTime(eventStartTime.Year, eventStartTime.Month, eventStartTime.Day, dtCompleted.Hour, dtCompleted.Minute, dtCompleted.Second, 0, DateTimeKind.Local), true));
+                DateTime dtCompletedLocal = dtCompleted.ToLocalTime();
+                values.Add("timeStamp", BaseTable.ToDateTime(new DateTime(eventStartTime.Year, eventStartTime.Month, eventStartTime.Day, dtCompletedLocal.Hour, dtCompletedLocal.Minute, dtCompletedLocal.Second, 0, DateTimeKind.Local), true));
                 if ((eventEndTime - eventStartTime).TotalDays >= 1)
                 {
                     values.Add("duration", (long)(eventEndTime - eventStartTime).TotalDays * 24 * 60);
