@@ -632,6 +632,7 @@ Log.d(TAG, "RolloverTaskCalls()");
 							{
 								// A zero start or due timestamp means the field is unset, so that
 								// line is left out of the note.
+								sNote = "";
 								if (lStart != 0)
 								{
 									sNote = App.GetString("OriginalStartTime") + ": " + DateTimeFormatter.MediumDate(dtOrigStart) + "\n";
@@ -852,6 +853,8 @@ Log.d(TAG, "RolloverTaskCalls()");
 				{
 					new SqliteCommand(sCommand, DBConnection as SqliteConnection).ExecuteNonQuery();
 				}
+
+				m_iIsWALMode = -1;
 			}
 			catch (Exception oEx)
 			{
@@ -970,7 +973,7 @@ Log.d(TAG, "RolloverTaskCalls()");
 			try
 			{
 				Log.d(TAG, "EnableForeignKeys(" + bEnable.ToString() + ")");
-				string sCommand = "pragma foreign_keys=on";
+				string sCommand = bEnable ? "pragma foreign_keys=on" : "pragma foreign_keys=off";
 
 				if (!IsEncrypted)
 				{
