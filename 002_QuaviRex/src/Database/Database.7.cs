@@ -400,8 +400,8 @@ namespace QuaviRex.Database
 
             if (recordType == BaseTable.RecordType.Unknown)
             {
-                // Unknown deletes both birthday and anniversary types. Unlike the per-contact
-                // delete, this one leaves alarms in place.
+                // Unknown deletes both birthday and anniversary types. As with the per-contact
+                // delete, their alarms are removed too.
                 whereClause = "internal_recordType=? OR internal_recordType=?";
                 whereParams = new string[] { ((long)BaseTable.RecordType.Birthday).ToString(), ((long)BaseTable.RecordType.Anniversary).ToString() };
             }
@@ -409,6 +409,17 @@ namespace QuaviRex.Database
             {
                 whereClause = "internal_recordType=?";
                 whereParams = new string[] { ((long)recordType).ToString() };
+            }
+
+            using (DataTable dt = this.InternalEvents.GetRecords(whereClause, whereParams))
+            {
+                if (dt != null && dt.Rows.Count > 0)
+                {
+                    foreach (DataRow row in dt.Rows)
+                    {
+                        this.Alarms.DeleteInternalEventAlarm((long)row[0]);
+                    }
+                }
             }
 
             this.InternalEvents.DeleteRecords(whereClause, whereParams);
