@@ -623,7 +623,7 @@ namespace QuaviRex.Database
                 sContactIdResult += sId + ";";
             }
 
-            if (bReturn && sContactIds.Equals(sContactIdResult, StringComparison.InvariantCultureIgnoreCase))
+            if (bReturn && string.Equals(sContactIds, sContactIdResult, StringComparison.InvariantCultureIgnoreCase))
             {
                 // unchanged
                 if (!bPerfectMatch)
@@ -679,7 +679,7 @@ namespace QuaviRex.Database
                     DateTime dtStartTimestamp = DateTime.MinValue;
                     if (lStartTimestampUTC != 0)
                         dtStartDate = Events.ToDateTime(lStartTimestampUTC);
-                    if (lStartTimestampUTC != 0)
+                    if (lEndTimestampUTC != 0)
                         dtStartTimestamp = Events.ToDateTime(lEndTimestampUTC);
                     if (dtStartDate == DateTime.MinValue && dtStartTimestamp != DateTime.MinValue)
                         dtStartDate = dtStartTimestamp;
@@ -745,7 +745,7 @@ namespace QuaviRex.Database
                         DateTime dtStartTimestamp = DateTime.MinValue;
                         if (lStartUTC != 0)
                             dtStartDate = InternalEvents.ToDateTime(lStartUTC);
-                        if (lStartUTC != 0)
+                        if (lEndUTC != 0)
                             dtStartTimestamp = InternalEvents.ToDateTime(lEndUTC);
                         if (dtStartDate == DateTime.MinValue && dtStartTimestamp != DateTime.MinValue)
                             dtStartDate = dtStartTimestamp;
@@ -789,7 +789,7 @@ namespace QuaviRex.Database
 
                     if (lStartDate2 != 0)
                         dtStartTimestampUTC = Tasks.ToDateTime(lStartDate2);
-                    if (lStartDate2 != 0)
+                    if (lStartTimestamp != 0)
                         dtEndTimestampUTC = Tasks.ToDateTime(lStartTimestamp);
 
                     if (dtStartTimestampUTC == DateTime.MinValue && dtEndTimestampUTC != DateTime.MinValue)
@@ -850,7 +850,7 @@ namespace QuaviRex.Database
 
                     if (lOpenDate != 0)
                         dtStartTimestampUTC = Deals.ToDateTime(lOpenDate);
-                    if (lOpenDate != 0)
+                    if (lCloseDate != 0)
                         dtEndTimestampUTC = Deals.ToDateTime(lCloseDate);
                     if (dtStartTimestampUTC == DateTime.MinValue && dtEndTimestampUTC != DateTime.MinValue)
                         dtStartTimestampUTC = dtEndTimestampUTC;
