@@ -429,13 +429,13 @@ namespace QuaviRex.Database
                 // must go through the command type that matches the open connection.
                 if (!IsEncrypted)
                 {
-                    SQLiteCommand command = new SQLiteCommand(sql, DBConnection as SQLiteConnection);
-                    command.ExecuteNonQuery();
+                    using (SQLiteCommand command = new SQLiteCommand(sql, DBConnection as SQLiteConnection))
+                        command.ExecuteNonQuery();
                 }
                 else
                 {
-                    SqliteCommand command = new SqliteCommand(sql, DBConnection as SqliteConnection);
-                    command.ExecuteNonQuery();
+                    using (SqliteCommand command = new SqliteCommand(sql, DBConnection as SqliteConnection))
+                        command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
@@ -458,9 +458,9 @@ namespace QuaviRex.Database
         {
             Log.d(TAG, "UpdateContactNoteTable()");
 
+            int iTransactionCounter = 0;
             try
             {
-                int iTransactionCounter = 0;
                 using (DataTable dataContacts = Contacts.GetRecords(new string[] { "autoid", "notes", "modifiedHH", "lastNoteTableBuild" }, null, null, null))
                 {
                     if (dataContacts != null && dataContacts.Rows.Count > 0)
@@ -508,6 +508,10 @@ namespace QuaviRex.Database
             catch (Exception ex)
             {
                 Log.e(TAG, "UpdateContactNoteTable()", ex);
+                if (iTransactionCounter > 0)
+                {
+                    CommitTransaction();
+                }
             }
         }
 
