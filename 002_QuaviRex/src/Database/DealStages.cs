@@ -218,7 +218,7 @@ namespace QuaviRex.Database
                             if (lValueID != lID || lValueOrder != lOrder)
                             {
                                 // if our order is greater, only process sort order greater or equal our sort order
-                                if (lValueOrder >= lStart || bMove)
+                                if (lValueOrder >= lStart || bMove || lValueID == lID)
                                 {
                                     // build updated values
                                     Dictionary<string, object> dictionaryUpdate = new Dictionary<string, object>();
