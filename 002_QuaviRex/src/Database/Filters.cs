@@ -194,9 +194,9 @@ namespace QuaviRex.Database
         public void AddDefaultContacts()
         {            
             DateTime dtNow = DateTime.Now;
-            // Local midnight of today; only its year is used in the name, while the condition
-            // compares against today's midnight.
-            DateTime dtLocal = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, 0, 0, 0, 0, DateTimeKind.Local); 
+            // Local midnight of January 1 of this year; its year is used in the name, and the
+            // condition compares against it.
+            DateTime dtLocal = new DateTime(dtNow.Year, 1, 1, 0, 0, 0, 0, DateTimeKind.Local); 
 
             AddDefault("Last name: Smith",
                        "lastName LIKE 'Smith'",
@@ -209,7 +209,7 @@ namespace QuaviRex.Database
         public void AddDefaultTasks()
         {
             DateTime dtNow = DateTime.Now;
-            DateTime dtLocal = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, 0, 0, 0, 0, DateTimeKind.Local);
+            DateTime dtLocal = new DateTime(dtNow.Year, 1, 1, 0, 0, 0, 0, DateTimeKind.Local);
 
             AddDefault("Subject Contains: Email",
                        "subject LIKE '%Email%'",
