@@ -638,13 +638,16 @@ namespace QuaviRex.Database
 			bool bRet = false;
 
 			VerifyContactIDToHistoryIDCache();
-			// The map is read here without taking the lock, after the verify call has released it.
-			if (ContactIDToHistoryIds != null && ContactIDToHistoryIds.ContainsKey(lContactID))
+			// The map is read here under its lock, after the verify call has released it.
+			lock (ContactIDToHistoryIds)
 			{
-				List<Int64> aHistoryIDs = ContactIDToHistoryIds[lContactID];
-				if (aHistoryIDs != null && aHistoryIDs.Count > 0)
+				if (ContactIDToHistoryIds != null && ContactIDToHistoryIds.ContainsKey(lContactID))
 				{
-					bRet = true;
+					List<Int64> aHistoryIDs = ContactIDToHistoryIds[lContactID];
+					if (aHistoryIDs != null && aHistoryIDs.Count > 0)
+					{
+						bRet = true;
+					}
 				}
 			}
 			return bRet;
@@ -660,14 +663,17 @@ namespace QuaviRex.Database
 			List<long> retIds = new List<long>();
 
 			VerifyContactIDToHistoryIDCache();
-			if (ContactIDToHistoryIds != null && ContactIDToHistoryIds.ContainsKey(lContactID))
+			lock (ContactIDToHistoryIds)
 			{
-				List<Int64> aHistoryIDs = ContactIDToHistoryIds[lContactID];
-				if (aHistoryIDs != null && aHistoryIDs.Count > 0)
+				if (ContactIDToHistoryIds != null && ContactIDToHistoryIds.ContainsKey(lContactID))
 				{
-					// The IDs are copied into a new list, so callers can change the result without
-					// touching the cache.
-					retIds.AddRange(aHistoryIDs);
+					List<Int64> aHistoryIDs = ContactIDToHistoryIds[lContactID];
+					if (aHistoryIDs != null && aHistoryIDs.Count > 0)
+					{
+						// The IDs are copied into a new list, so callers can change the result without
+						// touching the cache.
+						retIds.AddRange(aHistoryIDs);
+					}
 				}
 			}
 
