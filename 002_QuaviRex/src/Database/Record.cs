@@ -82,6 +82,7 @@ namespace QuaviRex.Database
                 if(!ColumnNameToIndex.ContainsKey(sColumnName))
                 {
                     ColumnNameToIndex[sColumnName] = Values.Count;
+                    Columns.Add(sColumnName);
                     Values.Add(value);
                 }
                 else
@@ -106,6 +107,10 @@ namespace QuaviRex.Database
             object o = this[columnIndex];
             if(o is string)
                 return long.Parse(o as string);
+            else if(o == null || o is DBNull)
+                return 0;
+            else if(o is Int32)
+                return (Int32)o;
             else 
                 return (long)o;
         }
