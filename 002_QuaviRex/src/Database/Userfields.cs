@@ -197,11 +197,11 @@ namespace QuaviRex.Database
 
                             // if the value is already in the list but has a different case
                             // choose this case as authortative
-                            else if (listValuesNew.Contains(s.ToLower()))
+                            else if (listValuesNew.Exists(v => string.Equals(v, s, StringComparison.OrdinalIgnoreCase)))
                             {
                                 // Reuses iUserfieldIndex as a list position. The field index is no
                                 // longer needed after the query above.
-                                iUserfieldIndex = listValuesNew.IndexOf(s.ToLower());
+                                iUserfieldIndex = listValuesNew.FindIndex(v => string.Equals(v, s, StringComparison.OrdinalIgnoreCase));
                                 if (iUserfieldIndex >= 0)
                                 {
                                     listValuesNew[iUserfieldIndex] = s;
