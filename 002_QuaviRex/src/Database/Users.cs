@@ -259,11 +259,11 @@ namespace QuaviRex.Database
 				listArgs.Add("0");
 				if (lCurrentUserID > 0)
 				{
-					// This is a substring test on the raw list, so "12;3" also counts as
+					// Each id in the list is compared whole, so "12;3" does not count as
 					// containing user 1 or 2. Private records of the current user, and private
 					// records owned by user 0, are let through only when the current user is
 					// selected or '*' is chosen.
-					if (sUserFilterIdList.Contains(lCurrentUserID.ToString()) || string.Equals(sUserFilterIdList, "*"))
+					if (string.Equals(sUserFilterIdList, "*") || (UserFilterIDStrings != null && UserFilterIDStrings.Exists(s => s != null && s.Trim() == lCurrentUserID.ToString())))
 					{
 						// Arguments are added in the same order as the '?' markers: private=1,
 						// owner=current user, owner=0.
