@@ -250,6 +250,7 @@ namespace QuaviRex.Dialogs
                     Image image = new Image();
                     image.Source = TransparentWindowBackgroundImage;
                     image.RenderTransform = TransparentWindowBackgroundTransform;
+                    image.RenderTransformOrigin = new Point(0.5, 0.5);
                     image.Effect = blur;
 
                     Grid grid = new Grid();
@@ -326,16 +327,12 @@ namespace QuaviRex.Dialogs
                 if (bmpSource != null)
                 {
                     // A nonzero orientation from the image file rotates the wallpaper. The centre
-                    // is 0.5, 0.5 in the transform's own coordinates.
+                    // is set through the image's RenderTransformOrigin.
                     int orientation = BackgroundPictureHelper.GetOrientation(WallpaperHelper.WallpaperFile);
                     if (orientation != 0)
                     {
                         Log.d(TAG, "InitializeBackgroundImage() Adjusting rotation: " + orientation.ToString());
-                        transform = new RotateTransform(orientation)
-                        {
-                            CenterX = 0.5,
-                            CenterY = 0.5
-                        };
+                        transform = new RotateTransform(orientation);
                     }
                     else
                     {
@@ -359,8 +356,10 @@ namespace QuaviRex.Dialogs
                 OnPropertyChanged("TransparentWindowBackgroundImage");
                 OnPropertyChanged("WindowBrushTransparent");
 
-                // Handlers could be added twice if this runs repeatedly while on. It also runs
-                // again from Deactivated, when the window has moved.
+                // Handlers are removed first so repeated runs while on attach only one pair. It
+                // also runs again from Deactivated, when the window has moved.
+                LocationChanged -= BaseDialog_LocationChanged;
+                Deactivated -= BaseDialog_Deactivated;
                 LocationChanged += BaseDialog_LocationChanged;
                 Deactivated += BaseDialog_Deactivated;
                 // Acrylic is turned off while the wallpaper brush is used instead.
