@@ -1202,7 +1202,7 @@ namespace QuaviRex.Dialogs
                 dialogReportOptions.ShowDateRangePicker = parameters.ShowDateRangePicker;
                 dialogReportOptions.RangeType = parameters.RangeType;
                 dialogReportOptions.StartDate = parameters.StartDate;
-                dialogReportOptions.EndDate = parameters.EndDate;
+                dialogReportOptions.EndDate = parameters.EndDate == DateTime.MinValue && !dialogReportOptions.ShowNotSetForDates ? dialogReportOptions.StartDate.AddMonths(1) : parameters.EndDate;
                 // Duration is the span the date buttons keep when one end is moved past the other.
                 // For example, 1 Mar to 8 Mar gives 7 days.
                 dialogReportOptions.Duration = dialogReportOptions.EndDate - dialogReportOptions.StartDate;
@@ -1484,13 +1484,13 @@ namespace QuaviRex.Dialogs
                 if (itemDeselected != null)
                 {
                     SelectedReportFile = itemDeselected.Value;
+                    itemSelected = itemDeselected;
                 }
 
                 e.Handled = true;
             }
 
-            // Read from the newly selected item. After a revert above, this can differ from the
-            // report now selected.
+            // Read from the newly selected item, or from the restored item after a revert above.
             IsEnvelope = itemSelected != null && itemSelected.IsEnvelope;
         }
 
