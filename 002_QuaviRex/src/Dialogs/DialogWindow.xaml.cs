@@ -646,15 +646,15 @@ namespace QuaviRex.Dialogs
         private void OKEditControl_OK(object sender, RoutedEventArgs e)
         {
             if (this.PageDialog is BaseViewPage)
-                ((BaseViewPage)this.PageDialog).OnCancel();
+                ((BaseViewPage)this.PageDialog).OnOK();
             this.Close();
         }
 
         #region Alarms
 
         /// <summary>
-        /// Returns zero IDs and the Event type when no alarm is found. sSubject is always returned
-        /// empty.
+        /// Returns a zero alarm ID when no alarm is found; the record IDs and type then come from
+        /// the page, if there is one. sSubject is always returned empty.
         /// </summary>
         private void GetAlarmInfo(out long lAlarmID, out long lID, out long lID2, out BaseTable.RecordType recordType, out string sSubject)
         {
@@ -683,6 +683,7 @@ namespace QuaviRex.Dialogs
                         recordType = (BaseTable.RecordType)(long)rowAlarm["recordType"];
                     }
                 }
+            }
 
                 // Next:
                 //   Check if coming via meeting from alarm to get alarmID
@@ -702,7 +703,6 @@ namespace QuaviRex.Dialogs
                         }
                     }
                 }
-            }
         }
 
         private void OKEditDismissSnoozeControl_Dismiss(object sender, RoutedEventArgs e)
@@ -797,6 +797,7 @@ namespace QuaviRex.Dialogs
                 string sSubject;
                 this.GetAlarmInfo(out lAlarmID, out lID, out lID2, out recordType, out sSubject);
 
+                if (lAlarmID > 0)
                 switch (recordType)
                 {
                     case BaseTable.RecordType.Event:
