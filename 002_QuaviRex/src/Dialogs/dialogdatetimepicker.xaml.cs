@@ -82,7 +82,7 @@ namespace QuaviRex.Dialogs
             // 60, which AddMinutes rolls into the next hour (10:45 becomes 11:00).
             mins = ((StartTime.Minute + 15) / 30) * 30;
             
-            StartTime = new DateTime(StartTime.Year, StartTime.Month, StartTime.Day, StartTime.Hour, 0, 0, DateTimeKind.Utc);
+            StartTime = new DateTime(StartTime.Year, StartTime.Month, StartTime.Day, StartTime.Hour, 0, 0, StartTime.Kind);
             StartTime = StartTime.AddMinutes(mins);
             EndTime = StartTime.AddHours(1);
             Log.d(TAG, "SetDefaultStartEndTime() [Start=" + StartTime.ToString() + "] [End=" + EndTime.ToString() + "]");
