@@ -53,9 +53,19 @@ namespace QuaviRex.Extensions
 
         private static void ItemContainerGenerator_StatusChanged(object sender, System.EventArgs e)
         {
-            // The sender here is the ItemContainerGenerator, not the ComboBox, so this cast gives
-            // null and the call does nothing.
-            ComboBoxMinWidthFromItems_UpdateMinWidthFromEvent(sender as ComboBox);
+            // The sender here is the ItemContainerGenerator, not the ComboBox, so the ComboBox is
+            // found through one of the generated containers.
+            var generator = sender as ItemContainerGenerator;
+            ComboBox combo = null;
+            if (generator != null)
+            {
+                foreach (object item in generator.Items)
+                {
+                    combo = ItemsControl.ItemsControlFromItemContainer(generator.ContainerFromItem(item)) as ComboBox;
+                    if (combo != null) break;
+                }
+            }
+            ComboBoxMinWidthFromItems_UpdateMinWidthFromEvent(combo);
         }
 
         private static void ComboBoxMinWidthFromItems_Loaded(object sender, RoutedEventArgs e)
