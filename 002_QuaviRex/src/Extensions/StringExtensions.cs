@@ -91,9 +91,9 @@ namespace QuaviRex.Extensions
             int iIndex = 0;
             for (iIndex = 0; iIndex < iEnd; iIndex++)
             {
-                // For a lone high or low surrogate this throws an ArgumentException. A valid pair
+                // A lone high or low surrogate is taken as its own char value. A valid pair
                 // gives the combined code point.
-                int iUTF32 = char.ConvertToUtf32(sValue, iIndex);
+                int iUTF32 = (char.IsSurrogate(sValue, iIndex) == true && char.IsSurrogatePair(sValue, iIndex) == false) ? sValue[iIndex] : char.ConvertToUtf32(sValue, iIndex);
 
                 //The code below provides help determining if we are a character with surrogate pair support and only adds it if so. 
                 //This is because we know its a pair. 
