@@ -80,13 +80,13 @@ namespace QuaviRex.Extensions
             try
             {
                 Regex regexHttp = new Regex(@"http[s]?://[^\s<>\[\]]+", RegexOptions.Compiled);
-                Regex regexWww = new Regex(@"www.[^\s<>\[\]]+", RegexOptions.Compiled);
+                Regex regexWww = new Regex(@"www\.[^\s<>\[\]]+", RegexOptions.Compiled);
                 Regex regexEmail = new Regex(@"([a-zA-Z0-9._-]+@[a-zA-Z0-9._-]+\.[a-zA-Z0-9_-]+)", RegexOptions.Compiled);
-                // This pattern's match includes the one non-digit character before the number, so
-                // it starts one position before the plain phone match of the same number.
-                Regex regexPhoneWithNonDigitPrefix = new Regex(@"[^\d]\(?\d{3}\)?-? *\.?\d{3}-? *\.?-?\d{4}\d?\d?\d?", RegexOptions.Compiled);
+                // This pattern requires one non-digit character before the number but leaves it out
+                // of the match, so it starts at the same position as the plain phone match.
+                Regex regexPhoneWithNonDigitPrefix = new Regex(@"(?<=[^\d])\(?\d{3}\)?-? *\.?\d{3}-? *\.?-?\d{4}\d?\d?\d?", RegexOptions.Compiled);
                 // Digits only, for a number at the very start of the text, where there is no
-                // character before it for the prefixed pattern to take.
+                // character before it for the prefixed pattern to check.
                 Regex regexPhone = new Regex(@"\(?\d{3}\)?-? *\.?\d{3}-? *\.?-?\d{4}\d?\d?\d?", RegexOptions.Compiled);
 
                 String sNext = sText;
@@ -543,7 +543,7 @@ namespace QuaviRex.Extensions
             // plays no part.
             FormattedText ft = new FormattedText(textBlock.Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, textBlock.FontSize, textBlock.Foreground);
 
-            if (!double.IsNaN(textBlock.ActualWidth))
+            if (textBlock.ActualWidth > 0)
             {
                 ft.MaxTextWidth = textBlock.ActualWidth;
             }
@@ -562,8 +562,9 @@ namespace QuaviRex.Extensions
             }
             else
             {
+                double dHeight = ft.Height;
                 ft.MaxTextHeight = dMaxHeight;
-                return ft.MaxTextHeight - ft.Height;
+                return ft.MaxTextHeight - dHeight;
             }
         }
 
@@ -683,6 +684,7 @@ namespace QuaviRex.Extensions
                     textBlock.Focus();
                     keyBinding.Key = Key.C;
                     keyBinding.Modifiers = ModifierKeys.Control;
+                    keyBinding.CommandParameter = textBlock;
                     keyBinding.Command = new Helpers.FunctionCommand<TextBlock>(T =>
                     {
                         var startTextPoint = T.GetValue(IsTextSelectableSelectionStartProperty) as TextPointer;
@@ -738,6 +740,7 @@ namespace QuaviRex.Extensions
             TextBlock textBlock = sender as TextBlock;
             var mouseUp = e.GetPosition(textBlock);
             IsTextSelectable_SelectText(textBlock, mouseUp);
+            Mouse.Capture(null);
         }
 
         private static void TextBlockIsTextSelectable_MouseMove(object sender, MouseEventArgs e)
