@@ -34,6 +34,11 @@ namespace QuaviRex.Helpers
 
 		public static bool UploadContacts(List<long> listIds, SyncProgressHandler progress)
 		{
+			return UploadContacts(listIds, Prefs.Contacts.AWeberAccountID, Prefs.Contacts.AWeberListID, progress);
+		}
+
+		private static bool UploadContacts(List<long> listIds, long lAccountID, long lListID, SyncProgressHandler progress)
+		{
 			if (listIds == null || listIds.Count == 0)
 			{
 				return false;
@@ -104,15 +109,15 @@ namespace QuaviRex.Helpers
 							bAdd = true;
 						}
 
-						// Contacts without a parsable aweberID fall back to the account and list
-						// saved in prefs.
+						// Contacts without a parsable aweberID fall back to the given account and
+						// list.
 						if (subscriber.AccountID == 0)
 						{
-							subscriber.AccountID = Prefs.Contacts.AWeberAccountID;
+							subscriber.AccountID = lAccountID;
 						}
 						if (subscriber.ListID == 0)
 						{
-							subscriber.ListID = Prefs.Contacts.AWeberListID;
+							subscriber.ListID = lListID;
 						}
 
 						if (bAdd)
@@ -550,6 +555,11 @@ namespace QuaviRex.Helpers
 							{
 								string sName = names.ContainsKey(lContactID) ? names[lContactID] : "";
 
+								if (!String.IsNullOrWhiteSpace(sAWeberID) && !IDs.ContainsValue(lContactID))
+								{
+									contactFields["aweberID"] = sAWeberID;
+								}
+
 								Log.d(TAG, "Updating Subscriber in db: " + subscriber.Name + " [" + sName + "]");
 								App.DB.Contacts.UpdateRecord(lContactID, contactFields);
 								bChanges = true;
@@ -677,7 +687,7 @@ namespace QuaviRex.Helpers
 
 			// UploadContacts returns false for an empty list, so a category with nothing to send
 			// reports no changes.
-			bool bChanges = UploadContacts(ids, progress);
+			bool bChanges = UploadContacts(ids, lAccountID, lListID, progress);
 
 			if (progress != null)
 			{
