@@ -44,24 +44,24 @@ namespace QuaviRex.Helpers
                 // IndexOf equal to 1 means the name starts right after "(". For Name "Call" and
                 // "(call)x", Substring(5,1) is ")" and the result is "x". The Substring call needs
                 // the subject to be longer than Name plus one character.
-                if (sSubjectUpper.IndexOf(Name.ToUpper()) == 1 && sSubjectUpper.Substring(Name.Length + 1, 1).Equals(")"))
+                if (sSubjectUpper.IndexOf(Name.ToUpper()) == 1 && sSubjectUpper.Length > Name.Length + 1 && sSubjectUpper.Substring(Name.Length + 1, 1).Equals(")"))
                 {
                     // Eg: (Call) Call appointment
                     activityTypeInfo = new ActivityTypeInfo(sSubject.Substring(Name.Length + 2), sSubject, ActivityTypeInfo.FormatType.FullWithParenthesis);
                 }
-                else if (NameEnglish != null && NameEnglish.Length > 0 && sSubjectUpper.IndexOf(NameEnglish.ToUpper()) == 1 && sSubjectUpper.Substring(NameEnglish.Length + 1, 1).Equals(")"))
+                else if (NameEnglish != null && NameEnglish.Length > 0 && sSubjectUpper.IndexOf(NameEnglish.ToUpper()) == 1 && sSubjectUpper.Length > NameEnglish.Length + 1 && sSubjectUpper.Substring(NameEnglish.Length + 1, 1).Equals(")"))
                 {
                     activityTypeInfo = new ActivityTypeInfo(sSubject.Substring(NameEnglish.Length + 2), sSubject, ActivityTypeInfo.FormatType.FullWithParenthesis);
                 }
-                else if (NameEnglishVariant1 != null && NameEnglishVariant1.Length > 0 && sSubjectUpper.IndexOf(NameEnglishVariant1.ToUpper()) == 1 && sSubjectUpper.Substring(NameEnglishVariant1.Length + 1, 1).Equals(")"))
+                else if (NameEnglishVariant1 != null && NameEnglishVariant1.Length > 0 && sSubjectUpper.IndexOf(NameEnglishVariant1.ToUpper()) == 1 && sSubjectUpper.Length > NameEnglishVariant1.Length + 1 && sSubjectUpper.Substring(NameEnglishVariant1.Length + 1, 1).Equals(")"))
                 {
                     activityTypeInfo = new ActivityTypeInfo(sSubject.Substring(NameEnglishVariant1.Length + 2), sSubject, ActivityTypeInfo.FormatType.FullWithParenthesis);
                 }
-                else if (Abbreviation != null && Abbreviation.Length > 0 && sSubjectUpper.IndexOf(Abbreviation.ToUpper()) == 1 && sSubjectUpper.Substring(Abbreviation.Length + 1, 1).Equals(")"))
+                else if (Abbreviation != null && Abbreviation.Length > 0 && sSubjectUpper.IndexOf(Abbreviation.ToUpper()) == 1 && sSubjectUpper.Length > Abbreviation.Length + 1 && sSubjectUpper.Substring(Abbreviation.Length + 1, 1).Equals(")"))
                 {
                     activityTypeInfo = new ActivityTypeInfo(sSubject.Substring(Abbreviation.Length + 2), sSubject, ActivityTypeInfo.FormatType.AbbreviationWithParenthesis);
                 }
-                else if (AbbreviationEnglish != null && AbbreviationEnglish.Length > 0 && sSubjectUpper.IndexOf(AbbreviationEnglish.ToUpper()) == 1 && sSubjectUpper.Substring(AbbreviationEnglish.Length + 1, 1).Equals(")"))
+                else if (AbbreviationEnglish != null && AbbreviationEnglish.Length > 0 && sSubjectUpper.IndexOf(AbbreviationEnglish.ToUpper()) == 1 && sSubjectUpper.Length > AbbreviationEnglish.Length + 1 && sSubjectUpper.Substring(AbbreviationEnglish.Length + 1, 1).Equals(")"))
                 {
                     activityTypeInfo = new ActivityTypeInfo(sSubject.Substring(AbbreviationEnglish.Length + 2), sSubject, ActivityTypeInfo.FormatType.AbbreviationWithParenthesis);
                 }
@@ -74,24 +74,24 @@ namespace QuaviRex.Helpers
             {
                 // The prefix must be followed directly by "-". With "Call-Lunch", Substring(4,1)
                 // is "-" and the stripped subject is "Lunch".
-                if (sSubjectUpper.StartsWith(Name.ToUpper()) && sSubjectUpper.Substring(Name.Length, 1).Equals("-"))
+                if (sSubjectUpper.StartsWith(Name.ToUpper()) && sSubjectUpper.Length > Name.Length && sSubjectUpper.Substring(Name.Length, 1).Equals("-"))
                 {
                     // Eg: Call-Call appointment
                     activityTypeInfo = new ActivityTypeInfo(sSubject.Substring(Name.Length + 1), sSubject, ActivityTypeInfo.FormatType.FullWithDash);
                 }
-                else if (NameEnglish != null && NameEnglish.Length > 0 && sSubjectUpper.StartsWith(NameEnglish.ToUpper()) && sSubjectUpper.Substring(NameEnglish.Length, 1).Equals("-"))
+                else if (NameEnglish != null && NameEnglish.Length > 0 && sSubjectUpper.StartsWith(NameEnglish.ToUpper()) && sSubjectUpper.Length > NameEnglish.Length && sSubjectUpper.Substring(NameEnglish.Length, 1).Equals("-"))
                 {
                     activityTypeInfo = new ActivityTypeInfo(sSubject.Substring(NameEnglish.Length + 1), sSubject, ActivityTypeInfo.FormatType.FullWithDash);
                 }
-                else if (NameEnglishVariant1 != null && NameEnglishVariant1.Length > 0 && sSubjectUpper.StartsWith(NameEnglishVariant1.ToUpper()) && sSubjectUpper.Substring(NameEnglishVariant1.Length, 1).Equals("-"))
+                else if (NameEnglishVariant1 != null && NameEnglishVariant1.Length > 0 && sSubjectUpper.StartsWith(NameEnglishVariant1.ToUpper()) && sSubjectUpper.Length > NameEnglishVariant1.Length && sSubjectUpper.Substring(NameEnglishVariant1.Length, 1).Equals("-"))
                 {
                     activityTypeInfo = new ActivityTypeInfo(sSubject.Substring(NameEnglishVariant1.Length + 1), sSubject, ActivityTypeInfo.FormatType.FullWithDash);
                 }
-                else if (Abbreviation != null && Abbreviation.Length > 0 && sSubjectUpper.StartsWith(Abbreviation.ToUpper()) && sSubjectUpper.Substring(Abbreviation.Length, 1).Equals("-"))
+                else if (Abbreviation != null && Abbreviation.Length > 0 && sSubjectUpper.StartsWith(Abbreviation.ToUpper()) && sSubjectUpper.Length > Abbreviation.Length && sSubjectUpper.Substring(Abbreviation.Length, 1).Equals("-"))
                 {
                     activityTypeInfo = new ActivityTypeInfo(sSubject.Substring(Abbreviation.Length + 1), sSubject, ActivityTypeInfo.FormatType.AbbreviationWithDash);
                 }
-                else if (AbbreviationEnglish != null && AbbreviationEnglish.Length > 0 && sSubjectUpper.StartsWith(AbbreviationEnglish.ToUpper()) && sSubjectUpper.Substring(AbbreviationEnglish.Length, 1).Equals("-"))
+                else if (AbbreviationEnglish != null && AbbreviationEnglish.Length > 0 && sSubjectUpper.StartsWith(AbbreviationEnglish.ToUpper()) && sSubjectUpper.Length > AbbreviationEnglish.Length && sSubjectUpper.Substring(AbbreviationEnglish.Length, 1).Equals("-"))
                 {
                     activityTypeInfo = new ActivityTypeInfo(sSubject.Substring(AbbreviationEnglish.Length + 1), sSubject, ActivityTypeInfo.FormatType.AbbreviationWithDash);
                 }
@@ -112,11 +112,11 @@ namespace QuaviRex.Helpers
         public string CombineType(string sSubject, ActivityTypeInfo.FormatType formatType, bool bUseEnglish = false)
         {
             if (sSubject == null) { return null; }
-            if (Name == null || Name.Length == 0)
+            if (Name == null || Name.Length == 0 || (bUseEnglish && string.IsNullOrEmpty(NameEnglish)))
             {
                 if(formatType == ActivityTypeInfo.FormatType.FullWithDash || formatType == ActivityTypeInfo.FormatType.FullWithParenthesis) { return sSubject; }
             }
-            if (Abbreviation == null || Abbreviation.Length == 0)
+            if (Abbreviation == null || Abbreviation.Length == 0 || (bUseEnglish && string.IsNullOrEmpty(AbbreviationEnglish)))
             {
                 if (formatType == ActivityTypeInfo.FormatType.AbbreviationWithDash || formatType == ActivityTypeInfo.FormatType.AbbreviationWithParenthesis) { return sSubject; }
             }
