@@ -58,7 +58,10 @@ namespace QuaviRex.Helpers
                     {
                         System.Threading.Thread.Sleep(iWaitMilliseconds);
                     }
-                    ScheduleNotificationsThread(bRebuild);
+                    lock (Timers)
+                    {
+                        ScheduleNotificationsThread(bRebuild);
+                    }
                 }).ContinueWith(
                     delegate (Task T)
                     {
@@ -183,7 +186,12 @@ namespace QuaviRex.Helpers
             // The list keeps the timers referenced so they are not collected before firing, and
             // lets ClearTimers dispose them.
             if (timer != null)
-                Timers.Add(timer);
+            {
+                lock (Timers)
+                {
+                    Timers.Add(timer);
+                }
+            }
 
         }
 
@@ -310,6 +318,7 @@ namespace QuaviRex.Helpers
                             if (dialogWindow != null)
                             {
                                 DialogAlarmWindowsDetailed.Add(dialogWindow);
+                                dialogWindow.Closed += (s, e) => DialogAlarmWindowsDetailed.Remove(dialogWindow);
                                 dialogWindow.Show();
                             }
                         }
@@ -408,7 +417,7 @@ namespace QuaviRex.Helpers
         {
             Log.d(TAG, "CloseAlarmWindowsDetailed()");
 
-            foreach (DialogWindow dialogWindow in DialogAlarmWindowsDetailed)
+            foreach (DialogWindow dialogWindow in DialogAlarmWindowsDetailed.ToArray())
             {
                 dialogWindow.Close();
             }
