@@ -396,9 +396,9 @@ namespace QuaviRex.Helpers
                 }
                 
                 sUrl = downloadInfo.Name;
-                // A name that already contains "http" is used as a full URL. Anything else is
+                // A name that already starts with "http" is used as a full URL. Anything else is
                 // taken as relative to the listing folder.
-                if (sUrl.IndexOf("http", 0, sUrl.Length, StringComparison.InvariantCultureIgnoreCase) < 0)
+                if (sUrl.StartsWith("http", StringComparison.InvariantCultureIgnoreCase) == false)
                 {
                     sUrl = BackgroundPictureHelper.DOWNLOAD_URL + sUrl;
                 }
@@ -414,9 +414,10 @@ namespace QuaviRex.Helpers
                     }
                     File.WriteAllBytes(sLocalFile, btaDownload);
                     // Stamping the server's modified time lets later runs rank this file against
-                    // server entries by the same time, through File.GetLastWriteTime in
+                    // server entries by the same time, through File.GetLastWriteTimeUtc in
                     // CombinedForSort.
                     File.SetLastWriteTime(sLocalFile, downloadInfo.Modified);
+                    bResult = true;
                 }
             }
             catch (Exception exception)
@@ -629,7 +630,7 @@ namespace QuaviRex.Helpers
 
             public CombinedForSort(string sFile)
             {
-                this.Modified = File.GetLastWriteTime(sFile);
+                this.Modified = File.GetLastWriteTimeUtc(sFile);
                 this.Value = sFile;
             }
         }
