@@ -469,13 +469,12 @@ namespace QuaviRex.Helpers
                     {
                         buf.Append(sFieldDelimiter);
                     }
-                    // Header names are written without Encode, so quotes or delimiters inside them
-                    // are not escaped.
+                    // Header names are written through Encode, like the field values.
                     if (bQuoteValues)
                     {
                         buf.Append("\"");
                     }
-                    buf.Append(sHeader);
+                    buf.Append(Encode(sHeader, bQuoteValues));
                     if (bQuoteValues)
                     {
                         buf.Append("\"");
