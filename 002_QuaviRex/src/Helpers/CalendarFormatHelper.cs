@@ -35,6 +35,7 @@ namespace QuaviRex.Helpers
 			{
 				sSubject = sSubject.Replace("[" + sCompany + "]:", "", StringComparison.InvariantCultureIgnoreCase);
 			}
+			sSubject = sSubject.Trim();
 
 			switch (calendarFormat)
 			{
