@@ -78,8 +78,8 @@ namespace QuaviRex.Helpers
 			sQuery += "startUTC>=?" + " AND " + "startUTC<?";
 			sWhereValues.Add(BaseTable.ToDateTime(dtStartTime, true).ToString());
 			sWhereValues.Add(BaseTable.ToDateTime(dtEndTime, true).ToString());
-			// OR event ends after our start time and BEFORE our end time
-			sQuery += " OR " + "endUTC>?" + " AND " + "endUTC<?";
+			// OR event ends after our start time and ON OR BEFORE our end time
+			sQuery += " OR " + "endUTC>?" + " AND " + "endUTC<=?";
 			sWhereValues.Add(BaseTable.ToDateTime(dtStartTime, true).ToString());
 			sWhereValues.Add(BaseTable.ToDateTime(dtEndTime, true).ToString());
 			// OR event starts before our start time and ends after our end time
@@ -143,8 +143,8 @@ namespace QuaviRex.Helpers
 			sQuery += "startUTC>=?" + " AND " + "startUTC<?";
 			sWhereValues.Add(BaseTable.ToDateTime(dtStartTime, true).ToString());
 			sWhereValues.Add(BaseTable.ToDateTime(dtEndTime, true).ToString());
-			// OR event ends after our start time and BEFORE our end time
-			sQuery += " OR " + "endUTC>?" + " AND " + "endUTC<?";
+			// OR event ends after our start time and ON OR BEFORE our end time
+			sQuery += " OR " + "endUTC>?" + " AND " + "endUTC<=?";
 			sWhereValues.Add(BaseTable.ToDateTime(dtStartTime, true).ToString());
 			sWhereValues.Add(BaseTable.ToDateTime(dtEndTime, true).ToString());
 			// OR event starts before our start time and ends after our end time
@@ -221,10 +221,10 @@ namespace QuaviRex.Helpers
 			if (iStartIndex < 0)
 				iStartIndex = 0;
 			if (iEndIndex >= iMinuteArray.Length)
-				iEndIndex = iMinuteArray.Length - 1;
+				iEndIndex = iMinuteArray.Length;
 			// The end index is exclusive, so an event from minute 30 to 60 marks cells 30 to 59
-			// and the cell at 60 stays free. Because a clamped end becomes Length - 1, the last
-			// minute of the range is never marked busy.
+			// and the cell at 60 stays free. A clamped end becomes Length, so the last
+			// minute of the range is marked too.
 			for (int i = iStartIndex; i < iEndIndex; i++)
 			{
 				iMinuteArray[i] = iValue;
