@@ -132,6 +132,11 @@ namespace QuaviRex.Helpers
                 LoadCategories();
             }
 
+            if (DictionaryNameToCategory == null || DictionarySpecialCodeToCategory == null)
+            {
+                return null;
+            }
+
             Database.Record? pRecord = null;
 
             if (sName == null || sName.Length == 0 || sName.Equals("-"))
@@ -185,7 +190,7 @@ namespace QuaviRex.Helpers
                 LoadCategories();
             }
 
-            if (DictionaryIDToCategory.ContainsKey(lCategoryID) == false)
+            if (DictionaryIDToCategory == null || DictionaryIDToCategory.ContainsKey(lCategoryID) == false)
             {
                 return null;
             }
@@ -336,7 +341,12 @@ namespace QuaviRex.Helpers
         {
             get
             {
-                return CategoryList.Count;
+                if (CategoryList == null)
+                {
+                    LoadCategories();
+                }
+
+                return CategoryList?.Count ?? 0;
             }
         }
 
