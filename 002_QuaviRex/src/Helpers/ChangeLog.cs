@@ -115,7 +115,17 @@ namespace QuaviRex.Helpers
                     // Enabled is checked again inside the lock because it may have been switched
                     // off while this thread waited.
                     if (Enabled)
+                    {
+                        // Once the journal passes MAX_SIZE it is moved aside to a single ".old"
+                        // copy, replacing any earlier one, and a new journal is started.
+                        FileInfo fi = new FileInfo(LogPath);
+                        if (fi.Exists && fi.Length > MAX_SIZE)
+                        {
+                            File.Copy(LogPath, LogPath + ".old", true);
+                            File.Delete(LogPath);
+                        }
                         File.AppendAllText(LogPath, sText, Encoding.UTF8);
+                    }
                 }
                 catch (Exception ex)
                 {
