@@ -102,8 +102,6 @@ namespace QuaviRex.Helpers
 					// gives "", which the join loop drops.
 					listFields.Add(CopyRecord.BuildLabelValue(null, ((long)recordContact[(int)Database.Contacts.FieldIndex.Private] == 1 ? App.GetString("Private") : "")));
 
-					listFields.Add(CopyRecord.BuildLabelValue(App.GetString("JobTitle"), recordContact[(int)Database.Contacts.FieldIndex.Title] as string));
-
 					listTemp = GetContactCustomFields(recordContact);
 					if (listTemp != null && listTemp.Count > 0)
 						listFields.AddRange(listTemp);
@@ -464,7 +462,7 @@ namespace QuaviRex.Helpers
 					listFields.Add(CopyRecord.BuildLabelValue(App.GetString("DaysOpen"), DealDaysOpen((long)recordDeal[(int)Database.Deals.FieldIndex.OpenDate], (long)recordDeal[(int)Database.Deals.FieldIndex.ActualCloseDate])));
 					listFields.Add(CopyRecord.BuildLabelValue(App.GetString("Total"), DealTotal((long)recordDeal[(int)Database.Deals.FieldIndex.ExpensesTotal], (long)recordDeal[(int)Database.Deals.FieldIndex.ExpensesCurrency])));
 					listFields.Add(CopyRecord.BuildLabelValue(App.GetString("Source"), recordDeal[(int)Database.Deals.FieldIndex.Source] as string));
-					listFields.Add(CopyRecord.BuildLabelValue(App.GetString("Total"), DealStatusProbability((long)recordDeal[(int)Database.Deals.FieldIndex.Status], (long)recordDeal[(int)Database.Deals.FieldIndex.Probability])));
+					listFields.Add(CopyRecord.BuildLabelValue(App.GetString("Status"), DealStatusProbability((long)recordDeal[(int)Database.Deals.FieldIndex.Status], (long)recordDeal[(int)Database.Deals.FieldIndex.Probability])));
 					listFields.Add(CopyRecord.BuildLabelValue(App.GetString("Stage"), DealStage((long)recordDeal[(int)Database.Deals.FieldIndex.Stage])));
 					listFields.Add(CopyRecord.BuildLabelValue(App.GetString("Custom1"), recordDeal[(int)Database.Deals.FieldIndex.Custom1] as string));
 					listFields.Add(CopyRecord.BuildLabelValue(App.GetString("Custom2"), recordDeal[(int)Database.Deals.FieldIndex.Custom2] as string));
