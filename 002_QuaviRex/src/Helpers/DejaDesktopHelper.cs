@@ -135,8 +135,10 @@ namespace QuaviRex.Helpers
             if (!string.IsNullOrEmpty(sExe) && File.Exists(sExe))
             {
                 // Waits at most five seconds; the exit status is not checked.
-                Process proc = Process.Start(sExe, "-preuninstall");
-                proc.WaitForExit(5000);
+                using (Process proc = Process.Start(sExe, "-preuninstall"))
+                {
+                    proc.WaitForExit(5000);
+                }
             }
         }
 
