@@ -163,13 +163,12 @@ namespace QuaviRex.Helpers
 
             if (!string.IsNullOrWhiteSpace(sSubject))
             {
-                // The length estimate uses EncodeForMailto for the body, though the URL escapes it
-                // with Uri.EscapeDataString, so the real URL can be longer than counted.
+                // The length estimate escapes the body with Uri.EscapeDataString, as the URL does.
                 emailBatchTextLength += "&subject=".Length + EncodeForMailto(sSubject).Length;
             }
             if (!string.IsNullOrWhiteSpace(sBody))
             {
-                emailBatchTextLength += "&body=".Length + EncodeForMailto(sBody).Length;
+                emailBatchTextLength += "&body=".Length + Uri.EscapeDataString(sBody).Length;
             }
 
             // load the ending url (e.g. "mailto:some@email.com?subject=every+time+you+do&body=muddle+the+keys+same+time+you+do"
