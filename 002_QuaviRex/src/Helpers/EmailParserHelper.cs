@@ -696,8 +696,8 @@ namespace QuaviRex.Helpers
 
             /// <summary>
             /// Reads "h", "h:mm", "900" or "1000". With "pm" or "p", hours below 12 have 12 added,
-            /// so "3:30" with "pm" gives 15:30, while "12" with "pm" stays 12. "am" never changes
-            /// the hour, so "12" with "am" stays at 12. A part that does not parse counts as 0.
+            /// so "3:30" with "pm" gives 15:30, while "12" with "pm" stays 12. "am" or "a" changes
+            /// only the hour 12, so "12" with "am" gives 0. A part that does not parse counts as 0.
             /// </summary>
             protected bool ParseTime(string sTime, string sAMPM, out int iHour, out int iMinute)
             {
@@ -742,6 +742,10 @@ namespace QuaviRex.Helpers
                     if ((iHour < 12) && (sAMPM.Equals("pm", StringComparison.InvariantCultureIgnoreCase) || sAMPM.Equals("p", StringComparison.InvariantCultureIgnoreCase)))
                     {
                         iHour += 12;
+                    }
+                    else if ((iHour == 12) && (sAMPM.Equals("am", StringComparison.InvariantCultureIgnoreCase) || sAMPM.Equals("a", StringComparison.InvariantCultureIgnoreCase)))
+                    {
+                        iHour = 0;
                     }
                 }
                 // Out-of-range values make the call return false, so AddTime leaves the date at
@@ -1181,6 +1185,11 @@ namespace QuaviRex.Helpers
                                     }
                                 }
                             }
+                        }
+
+                        if (bSuccess)
+                        {
+                            break;
                         }
 
                         if (!bSuccess)
