@@ -110,7 +110,9 @@ namespace QuaviRex.Helpers
                 if (!string.IsNullOrEmpty(sWindowSize))
                 {
                     string[] sarray = Utility.StringToArray(sWindowSize, " ");
-                    WindowSize = new Rect(double.Parse(sarray[0]), double.Parse(sarray[1]), double.Parse(sarray[2]), double.Parse(sarray[3]));
+                    double dWidth = double.Parse(sarray[2]);
+                    double dHeight = double.Parse(sarray[3]);
+                    WindowSize = (dWidth < 0 || dHeight < 0) ? Rect.Empty : new Rect(double.Parse(sarray[0]), double.Parse(sarray[1]), dWidth, dHeight);
                 }
                 JArray Parameters = Json["Parameters"].ToObject<JArray>();
                 JToken Value = null;
