@@ -84,8 +84,9 @@ namespace QuaviRex.Helpers
 					{
 						// The first value is always latitude and the second longitude, the reverse
 						// of the constructor's argument order.
-						float vaLatitude = float.Parse(vaLocationParts[0]);
-						float vaLongitude = float.Parse(vaLocationParts[1]);
+						// A decimal comma is only left in parts split at the space, and reads as a point.
+						float vaLatitude = float.Parse(vaLocationParts[0].Replace(',', '.'), CultureInfo.InvariantCulture);
+						float vaLongitude = float.Parse(vaLocationParts[1].Replace(',', '.'), CultureInfo.InvariantCulture);
 						// A pair where either value is exactly zero is treated as no location, so
 						// points on the equator or the prime meridian are rejected and null is
 						// returned.
@@ -321,7 +322,7 @@ namespace QuaviRex.Helpers
                                 // 30.5 gives 30 minutes and 30 seconds.
                                 if (vaBeforeDirectionParts.Count == 3)
                                 {
-                                    d2 = double.Parse(GetStringUpToNonNumber(vaBeforeDirectionParts[minutesNSIndex]));
+                                    d2 = double.Parse(GetStringUpToNonNumber(vaBeforeDirectionParts[minutesNSIndex]), CultureInfo.InvariantCulture);
                                     // A value that parses to zero from more than two characters
                                     // means the digits stopped early at junk, so the whole
                                     // location is rejected rather than read as zero.
@@ -334,7 +335,7 @@ namespace QuaviRex.Helpers
                                 else
                                 {
                                     vaGpsInfo.MinutesNS = int.Parse(GetStringUpToNonNumber(vaBeforeDirectionParts[minutesNSIndex]));
-                                    vaGpsInfo.SecondsNS = double.Parse(GetStringUpToNonNumber(vaBeforeDirectionParts[secondsNSIndex]));
+                                    vaGpsInfo.SecondsNS = double.Parse(GetStringUpToNonNumber(vaBeforeDirectionParts[secondsNSIndex]), CultureInfo.InvariantCulture);
                                     if ((vaGpsInfo.MinutesNS == 0 && vaBeforeDirectionParts[minutesNSIndex].Length > 2) ||
                                         (vaGpsInfo.SecondsNS == 0 && vaBeforeDirectionParts[secondsNSIndex].Length > 2))
                                         vaSuccess = false;
@@ -342,7 +343,7 @@ namespace QuaviRex.Helpers
 
                                 if (vaAfterDirectionParts.Count == 3)
                                 {
-                                    d2 = double.Parse(GetStringUpToNonNumber(vaAfterDirectionParts[minutesEWIndex]));
+                                    d2 = double.Parse(GetStringUpToNonNumber(vaAfterDirectionParts[minutesEWIndex]), CultureInfo.InvariantCulture);
                                     if (d2 == 0 && vaAfterDirectionParts[minutesEWIndex].Length > 2)
                                         vaSuccess = false;
                                     vaGpsInfo.MinutesEW = (int)d2;
@@ -351,7 +352,7 @@ namespace QuaviRex.Helpers
                                 else
                                 {
                                     vaGpsInfo.MinutesEW = int.Parse(GetStringUpToNonNumber(vaAfterDirectionParts[minutesEWIndex]));
-                                    vaGpsInfo.SecondsEW = double.Parse(GetStringUpToNonNumber(vaAfterDirectionParts[secondsEWIndex]));
+                                    vaGpsInfo.SecondsEW = double.Parse(GetStringUpToNonNumber(vaAfterDirectionParts[secondsEWIndex]), CultureInfo.InvariantCulture);
                                     if ((vaGpsInfo.MinutesEW == 0 && vaAfterDirectionParts[minutesEWIndex].Length > 2) ||
                                         (vaGpsInfo.SecondsEW == 0 && vaAfterDirectionParts[secondsEWIndex].Length > 2))
                                         vaSuccess = false;
