@@ -498,9 +498,9 @@ namespace QuaviRex.Helpers
                         {
                             oValue = null;
                             oValue2 = null;
-                            // This assumes every parsed row has at least as many cells as there
-                            // are headers; a shorter row throws here.
-                            sColData = record[i];
+                            // A row with fewer cells than there are headers reads its missing
+                            // cells as empty.
+                            sColData = i < record.Count ? record[i] : "";
 
                             if (field.Converter != null)
                             {
