@@ -304,7 +304,7 @@ namespace QuaviRex.Helpers
 
             string sTime = null; 
 
-            dtTimestamp = dtTimestamp.ToLocalTime();
+            dtTimestamp = dtTimestamp == DateTime.MinValue ? dtTimestamp : dtTimestamp.ToLocalTime();
 
             // MinValue means there is no timestamp, so no time prefix is written and the entry
             // starts with the type or the subject.
