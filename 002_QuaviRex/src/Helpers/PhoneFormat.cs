@@ -360,7 +360,7 @@ namespace QuaviRex.Helpers
                 // For a non-1 home country with no parsed country or area code, the home code goes
                 // into the area-code slot behind a bare "+", so the output reads "+(44)..." in
                 // parenthesis style.
-                if (!string.Equals(sCountryCode, "1") && string.IsNullOrWhiteSpace(sPhoneCountryCode) && string.IsNullOrWhiteSpace(sPhoneAreaCode))
+                if (!string.IsNullOrWhiteSpace(sCountryCode) && !string.Equals(sCountryCode, "1") && string.IsNullOrWhiteSpace(sPhoneCountryCode) && string.IsNullOrWhiteSpace(sPhoneAreaCode))
                 {
                     sPhoneCountryCode = "+";
                     sPhoneAreaCode = sCountryCode;
