@@ -313,7 +313,7 @@ namespace QuaviRex.Helpers
                                         {
                                             break; // Not different. Leave the same.
                                         }
-                                        else if (sTerm.IndexOf(DetailPostalCode, StringComparison.InvariantCultureIgnoreCase) == 0)
+                                        else if (DetailPostalCode.IndexOf(sTerm, StringComparison.InvariantCultureIgnoreCase) == 0)
                                         {
                                             DetailPostalCode = sTerm; // Preserve value user entered over Google value
                                             Log.d(TAG, "GetDetails() Preserving previous PostalCode since it was more accurate");
@@ -447,11 +447,11 @@ namespace QuaviRex.Helpers
 
                             #region types
 
-                            // Types is appended to and never cleared here, so a second successful
-                            // call adds the same types again. IsCompany and IsStreetAddress read
-                            // this list.
+                            // Types is refilled on each successful call. IsCompany and
+                            // IsStreetAddress read this list.
                             if (jobjResult.ContainsKey("types"))
                             {
+                                Types.Clear();
                                 jarrayTypes = jobjResult["types"].ToObject<JArray>();
                                 if (jarrayTypes != null && jarrayTypes.Count > 0)
                                 {
@@ -469,6 +469,7 @@ namespace QuaviRex.Helpers
 
                             if (jobjResult.ContainsKey("photos"))
                             {
+                                this.Photos.Clear();
                                 jarrayPhotos = jobjResult["photos"].ToObject<JArray>();
                                 if (jarrayPhotos != null && jarrayPhotos.Count > 0)
                                 {
