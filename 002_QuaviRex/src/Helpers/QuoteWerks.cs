@@ -247,11 +247,10 @@ namespace QuaviRex.Helpers
 
 
                     DateTime dtCurrent = QuaviRex.Database.BaseTable.NowUtcNoon;
-                    // These casts read dr directly, unlike the null-guarded subject check above,
-                    // so a deal row is assumed to exist here. A stored 0 means the date is not
-                    // set.
-                    long lCloseDate = (long)dr["estCloseDate"];
-                    long lCloseActual = (long)dr["actualCloseDate"];
+                    // A missing deal row or a null date column is read as 0. A stored 0 means the
+                    // date is not set.
+                    long lCloseDate = (dr?["estCloseDate"] as long?) ?? 0;
+                    long lCloseActual = (dr?["actualCloseDate"] as long?) ?? 0;
                     sValue = e.Data["DocStatus"] as String;
                     // Closed maps to status 3 and Lost to status 4. In both cases, close dates
                     // that are still unset are stamped with today at noon UTC. Any date the deal
@@ -474,7 +473,7 @@ namespace QuaviRex.Helpers
                 // If the requested document is already open, its blank fields are filled right
                 // away. The pending prefill set above still stays in place for the OpenDocument
                 // call below.
-                if (sDocNo.Equals(QuoteWerksHelper.Helper.CurrentDocNo, StringComparison.InvariantCultureIgnoreCase))
+                if (sDocNo != null && sDocNo.Equals(QuoteWerksHelper.Helper.CurrentDocNo, StringComparison.InvariantCultureIgnoreCase))
                 {
                     Log.d(TAG, "EditDocument() document already open");
                     RemoveNonBlankValues(QuoteWerksHelper.Helper.CurrentRecordData, valuesToUpdate);
@@ -631,7 +630,11 @@ namespace QuaviRex.Helpers
             })
             .ContinueWith(T =>
             {
-                String docNo = T.Result;
+                String docNo = "-1";
+                if (T.IsFaulted)
+                    Log.d(TAG, "CreateDocument() failed: " + T.Exception);
+                else
+                    docNo = T.Result;
                 if (QuoteWerksSaved != null)
                     QuoteWerksSaved(null, new QuoteWerksArgs(lDealID, docNo));
             },
