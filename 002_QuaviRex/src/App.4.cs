@@ -1480,7 +1480,7 @@ namespace QuaviRex
                             Thread.Sleep(1000);
                         }
                         if (!stopped())
-                            bConnected = pipe.ReconnectPipes();
+                            bConnected = pipe.ReconnectPipes(Timeout.Infinite);
                     }
                 }
                 catch (Exception ex)

@@ -277,7 +277,12 @@ namespace QuaviRex.Helpers
       {
         ClosePipes();
         if (CreatePipes(sInput, sOutput))
-          result = ConnectPipes();
+        {
+          // Bound the server's wait for a client by the requested timeout.
+          InputCancellationToken.CancelAfter(iTimeoutMS);
+          OutputCancellationToken.CancelAfter(iTimeoutMS);
+          result = ConnectPipes(iTimeoutMS);
+        }
       }
 
       return result;
