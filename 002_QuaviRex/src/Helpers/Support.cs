@@ -836,7 +836,7 @@ namespace QuaviRex.Helpers
 			if (bReconnectDB)
 				App.CurrentApp.InitializeDB();
 
-			if (iAddFileErrors > 0)
+			if (iAddFileErrors > 0 && File.Exists(sZipFile))
 				File.Move(sZipFile, sZipFilePartial);
 
 			// Now send support email
