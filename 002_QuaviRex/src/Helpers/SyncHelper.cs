@@ -530,28 +530,41 @@ namespace QuaviRex.Helpers
 
 
         private static System.Threading.Timer TimerRecordChanged;
+        private static readonly object RecordChangedLock = new object();
+        private static object RecordChangedState;
 
         private const int SYNC_IDLE_REQUIRED_MS = 4000;
 
         public static void RecordChanged(BaseTable.RecordType recordType)
         {
-            if (TimerRecordChanged != null)
+            lock (RecordChangedLock)
             {
-                TimerRecordChanged.Dispose();
-                TimerRecordChanged = null;
+                if (TimerRecordChanged != null)
+                {
+                    TimerRecordChanged.Dispose();
+                    TimerRecordChanged = null;
+                }
+                RecordChangedState = recordType;
+                TimerRecordChanged = new System.Threading.Timer(RecordChangedTimer, RecordChangedState, 3000, Timeout.Infinite);
             }
-            TimerRecordChanged = new System.Threading.Timer(RecordChangedTimer, recordType, 3000, Timeout.Infinite);
         }//RecordChanged
         private static void RecordChangedTimer(object state)
         {
-            TimerRecordChanged.Dispose();
-            TimerRecordChanged = null;
-            UInt64 uiMilliseconds = IdleTimeHelper.IdleTimeMS;
-            if (uiMilliseconds < SYNC_IDLE_REQUIRED_MS)
+            lock (RecordChangedLock)
             {
-                Log.d(TAG, "RecordChangedTimer() Waiting for system idle (" + (SYNC_IDLE_REQUIRED_MS - uiMilliseconds).ToString() + "ms)");
-                TimerRecordChanged = new System.Threading.Timer(RecordChangedTimer, state, (int)(SYNC_IDLE_REQUIRED_MS - uiMilliseconds), Timeout.Infinite);
-                return;
+                if (!ReferenceEquals(state, RecordChangedState)) return;
+                if (TimerRecordChanged != null)
+                {
+                    TimerRecordChanged.Dispose();
+                    TimerRecordChanged = null;
+                }
+                UInt64 uiMilliseconds = IdleTimeHelper.IdleTimeMS;
+                if (uiMilliseconds < SYNC_IDLE_REQUIRED_MS)
+                {
+                    Log.d(TAG, "RecordChangedTimer() Waiting for system idle (" + (SYNC_IDLE_REQUIRED_MS - uiMilliseconds).ToString() + "ms)");
+                    TimerRecordChanged = new System.Threading.Timer(RecordChangedTimer, state, (int)(SYNC_IDLE_REQUIRED_MS - uiMilliseconds), Timeout.Infinite);
+                    return;
+                }
             }
             BaseTable.RecordType recordType = (BaseTable.RecordType)state;
             int iRecordType = 0;
@@ -1050,7 +1063,7 @@ namespace QuaviRex.Helpers
                     {
                         foreach (string sFile in sIniFiles)
                         {
-                            if (!sFile.Contains("-"))
+                            if (!Path.GetFileName(sFile).Contains("-"))
                             {
                                 sSyncProfile = sFile;
                                 break;
@@ -1123,7 +1136,7 @@ namespace QuaviRex.Helpers
                     {
                         foreach (string sFile in sIniFiles)
                         {
-                            if (sFile.Contains("-"))
+                            if (Path.GetFileName(sFile).Contains("-"))
                             {
                                 sProfiles.Add(sFile);
                             }
