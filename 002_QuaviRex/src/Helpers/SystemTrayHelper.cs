@@ -61,8 +61,8 @@ namespace QuaviRex.Helpers
 			public int dwInfoFlags;
 		}
 
-		[DllImport("shell32.dll")]
-		static extern bool Shell_NotifyIcon(uint dwMessage, [In] ref NOTIFYICONDATA pnid);
+		[DllImport("shell32.dll", CharSet = CharSet.Auto)]
+		static extern bool Shell_NotifyIcon(uint dwMessage, [In] NOTIFYICONDATA pnid);
 
 		public const int WM_USER = 0x0400;
 		public const int WM_DEFAULT_NOTIFY_ID = WM_USER + 10;
@@ -97,7 +97,7 @@ namespace QuaviRex.Helpers
 		public static bool AddIcon(IntPtr hwnd, int id, Icon icon, string sTip, int wmMessage = WM_DEFAULT_NOTIFY_ID)
 		{
 			NOTIFYICONDATA cAppInfo = BuildNotifyIconData(hwnd, id, icon, sTip, wmMessage);
-			bool bRet=Shell_NotifyIcon((uint)NotifyIconMessage.NIM_ADD, ref cAppInfo);
+			bool bRet=Shell_NotifyIcon((uint)NotifyIconMessage.NIM_ADD, cAppInfo);
 			if(!bRet)
 			{
 				Log.d(TAG, "AddIcon() failed");
@@ -112,7 +112,7 @@ namespace QuaviRex.Helpers
 		public static bool RemoveIcon(IntPtr hwnd, int id, Icon icon, string sTip, int wmMessage = WM_DEFAULT_NOTIFY_ID)
 		{
 			NOTIFYICONDATA cAppInfo=BuildNotifyIconData(hwnd, id, icon, sTip, wmMessage);
-			bool bRet=Shell_NotifyIcon((uint)NotifyIconMessage.NIM_DELETE, ref cAppInfo);
+			bool bRet=Shell_NotifyIcon((uint)NotifyIconMessage.NIM_DELETE, cAppInfo);
 			if(!bRet)
 			{
 				Log.d(TAG, "RemoveIcon() failed");
