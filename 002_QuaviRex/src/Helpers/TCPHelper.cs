@@ -159,12 +159,12 @@ namespace QuaviRex.Helpers
 		/// </summary>
 		public static void ListenForChats()
 		{
-			IPAddress ipAddress=IPAddress.Parse(NetworkIPAddress);
-			IPEndPoint localEndPoint=new IPEndPoint(ipAddress, PortListenForChat);
 			Socket listener=null;
 
 			try
 			{
+				IPAddress ipAddress=IPAddress.Parse(NetworkIPAddress);
+				IPEndPoint localEndPoint=new IPEndPoint(ipAddress, PortListenForChat);
 				listener=new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 				listener.Bind(localEndPoint);
 				listener.Listen(100);
@@ -176,6 +176,10 @@ namespace QuaviRex.Helpers
 			catch(Exception e)
 			{
 				Log.e(TAG, "ListenForChats()", e);
+				if(listener != null)
+				{
+					listener.Close();
+				}
 			}
 		}
 		
@@ -263,6 +267,8 @@ namespace QuaviRex.Helpers
 				// fires nothing.
 				ProcessChatRead(aMessage[iLast]);
 			}
+
+			handler.Close();
 		}
 
 		static void ProcessChatRead(string sMessage)
@@ -279,7 +285,16 @@ namespace QuaviRex.Helpers
 			TCPData tcpData=(TCPData) ar.AsyncState;
 			Socket handler=tcpData.Handler;
 
-			handler.EndConnect(ar);
+			try
+			{
+				handler.EndConnect(ar);
+			}
+			catch(Exception e)
+			{
+				Log.e(TAG, "ChatConnectCallback()", e);
+				handler.Close();
+				return;
+			}
 
 			// No newline is added, so the receiver handles the text only when the connection
 			// closes, unless sCommand ends with '\n'.
