@@ -55,10 +55,13 @@ namespace QuaviRex.Helpers
                             copyText = "";
                             foreach (Inline t in tb.Inlines)
                             {
-                                if (t != null && t is Hyperlink)
+                                if (t != null && t is Hyperlink && ((Hyperlink)t).NavigateUri != null)
                                 {
-                                    // URLs are joined with no separator, so two links become one
-                                    // run of text.
+                                    // URLs are placed one per line.
+                                    if (copyText.Length > 0)
+                                    {
+                                        copyText += Environment.NewLine;
+                                    }
                                     copyText += ((Hyperlink)t).NavigateUri.OriginalString;
                                 }
                             }
