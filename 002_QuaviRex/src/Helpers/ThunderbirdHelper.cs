@@ -88,10 +88,11 @@ namespace QuaviRex.Helpers
             catch (Exception err)
             {
                 Log.e(TAG, $"OpenEmail({sID}) failed", err);
+                return false;
             }
 
-            // True means only that the executable was found; a failed launch is logged but still
-            // returns true.
+            // True means the executable was found and the launch did not throw; a failed launch is
+            // logged and returns false.
             return true;
         }
     }
