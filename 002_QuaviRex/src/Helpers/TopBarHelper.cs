@@ -694,7 +694,8 @@ namespace QuaviRex.Helpers
                     }
                 }
 
-                // Only the target list is scanned to find the insert position.
+                // The target list is scanned to find the insert position. The menu list finds its
+                // own position through MenuIndex.
                 iOptions = (iOptionMenu == 2) ? Options2.Count : Options.Count;
 
                 for (iIndex = 0; iIndex<iOptions; iIndex++)
@@ -714,7 +715,7 @@ namespace QuaviRex.Helpers
                         // options when IncludeOptionsOnMenu is set, except separators.
                         if ((iOptionMenu == 2) || (IncludeOptionsOnMenu && !(option is TopBarSeparatorOption)))
                         {
-                            Options2.Insert(iIndex, option);
+                            Options2.Insert(MenuIndex(option), option);
                         }
 
                         if (iOptionMenu == 1)
@@ -727,13 +728,13 @@ namespace QuaviRex.Helpers
                     }
                 }
 
-                // No larger placement was found, so the option goes at the end. This also covers
-                // an empty list.
+                // No larger placement was found, so the option goes at the end of the target list.
+                // This also covers an empty list.
                 if (!bAdded)
                 {
                     if ((iOptionMenu == 2) || (IncludeOptionsOnMenu && !(option is TopBarSeparatorOption)))
                     {
-                        Options2.Add(option);
+                        Options2.Insert(MenuIndex(option), option);
                     }
 
                     if (iOptionMenu == 1)
@@ -894,6 +895,18 @@ namespace QuaviRex.Helpers
                     }
                 }
             }
+        }
+
+        private int MenuIndex(TopBarOption option)
+        {
+            int iIndex = 0;
+
+            while ((iIndex < Options2.Count) && (option.Placement >= Options2[iIndex].Placement))
+            {
+                iIndex++;
+            }
+
+            return iIndex;
         }
 
         private static BitmapImage EmojiToBitmap(string sEmoji)
