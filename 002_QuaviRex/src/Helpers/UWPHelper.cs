@@ -28,9 +28,9 @@ namespace QuaviRex.Helpers
 	        {
 	            if (_IsUWP == -1)
 	            {
-	                // Major version below 7 returns false without caching, so the check repeats on
+	                // Versions below 6.2 return false without caching, so the check repeats on
 	                // every call.
-	                if (Environment.OSVersion.Version.Major < 7)
+	                if (Environment.OSVersion.Version < new Version(6, 2))
 	                {
 	                    return false;
 	                }
