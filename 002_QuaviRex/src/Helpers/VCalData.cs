@@ -173,6 +173,11 @@ namespace QuaviRex.Helpers
 						{
 							sOutput += ";";
 						}
+						else
+						{
+							sOutput += "\\";
+							sOutput += ch2;
+						}
 					}
 				}
 				else
