@@ -165,7 +165,7 @@ namespace QuaviRex.Helpers {
 				if (vline != null)
 					ht["subject"] = vline.Value;
 
-				vline = vevent.GetLine("X-MICROSOFT-CDO_BUSYSTATYS");
+				vline = vevent.GetLine("X-MICROSOFT-CDO-BUSYSTATUS");
 				if (vline != null)
 				{
 					if (vline.Value.Equals("TENTATIVE", StringComparison.InvariantCultureIgnoreCase))
@@ -278,7 +278,7 @@ namespace QuaviRex.Helpers {
 								try
 								{
 									DateTime dtExDate = DateTime.MinValue;
-									DateTime.TryParseExact(vline.Value, sEXDATEFormat, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out dtExDate);
+									DateTime.TryParseExact(vline.Value, sEXDATEFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out dtExDate);
 									rrule.addException(dtExDate);
 								}
 								catch (Exception)
@@ -1024,9 +1024,9 @@ namespace QuaviRex.Helpers {
             DateTime newTime = new DateTime(iYear, date.Month, 1, 0, 0, 0, 0, DateTimeKind.Local);
             int iWeek = 0;
 
-            // Week counting uses Day / 7 + 1, so day 7 counts as week 2 and days 29 to 31 give
-            // week 5.
-            iWeek = (date.Day / 7) + 1;
+            // Week counting uses (Day - 1) / 7 + 1, so days 1 to 7 count as week 1 and days 29 to
+            // 31 give week 5.
+            iWeek = ((date.Day - 1) / 7) + 1;
             for (; newTime.DayOfWeek != date.DayOfWeek; newTime = newTime.AddDays(1))
             {
             }
@@ -1040,7 +1040,7 @@ namespace QuaviRex.Helpers {
             string sRRULE = null;
 
             sRRULE = "FREQ=YEARLY";
-            sRRULE = sRRULE + (";BYDAY=" + ((date.Day / 7) + 1));
+            sRRULE = sRRULE + (";BYDAY=" + (((date.Day - 1) / 7) + 1));
             switch (date.DayOfWeek)
             {
                 case DayOfWeek.Sunday:
@@ -1209,8 +1209,8 @@ namespace QuaviRex.Helpers {
                 }
                 
                 ventEvent.Add(new VLine("CLASS", "PUBLIC"));
-                ventEvent.Add(new VLine("CREATED", now.ToString(sDTFormatUTC)));
-                ventEvent.Add(new VLine("LAST-MODIFIED", now.ToString(sDTFormatUTC)));
+                ventEvent.Add(new VLine("CREATED", now.ToUniversalTime().ToString(sDTFormatUTC)));
+                ventEvent.Add(new VLine("LAST-MODIFIED", now.ToUniversalTime().ToString(sDTFormatUTC)));
                 ventEvent.Add(new VLine("PRIORITY", "5"));
                 ventEvent.Add(new VLine("SEQUENCE", "0"));
                 ventEvent.Add(new VLine("TRANSP", "OPAQUE"));
