@@ -382,11 +382,11 @@ namespace QuaviRex.Helpers
                     record["companyName"] = "";
 
                 if(!record.ContainsKey("fullName"))
-                    Contacts.CreateFullName(record["firstName"] as string, record["middleName"] as string,
+                    record["fullName"] = Contacts.CreateFullName(record["firstName"] as string, record["middleName"] as string,
                         record["lastName"] as string, record["prefix"] as string, record["suffix"] as string);
 
                 if(!record.ContainsKey("displayText"))
-                    Contacts.CreateFileAs(record["firstName"] as string, record["middleName"] as string,
+                    record["displayText"] = Contacts.CreateFileAs(record["firstName"] as string, record["middleName"] as string,
                         record["lastName"] as string, record["companyName"] as string);
 
                 iLines = vcardData.Lines.Count;
@@ -751,7 +751,7 @@ namespace QuaviRex.Helpers
                 AddVCardString(sb, "X-MS-TEXT;CUSTOM" + (ii + 1).ToString(), record[Contacts.Fields.GetCustomValue(ii + 1)] as string);
             }
 
-            sb.Append("\r\nREV:" + DateTime.Now.ToString(sDateTimeFormat));
+            sb.Append("\r\nREV:" + DateTime.UtcNow.ToString(sDateTimeFormat));
 
             sb.Append("\r\nEND:VCARD");
 
