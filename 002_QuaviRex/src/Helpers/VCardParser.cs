@@ -135,7 +135,8 @@ namespace QuaviRex.Helpers
                             while (sLine.EndsWith("=", System.StringComparison.InvariantCultureIgnoreCase))
                                 sLine = sLine.Substring(0, sLine.Length - 1);
                         }
-                        else while (sLine.EndsWith("="))
+                        else while (sLine.EndsWith("=") && iPos + 1 < iArrayLength
+                            && sLine.IndexOf("QUOTED-PRINTABLE", System.StringComparison.InvariantCultureIgnoreCase) >= 0)
                         {
                             sLine = sLine.Substring(0, sLine.Length - 1);
                             sLine += vCardArray[++iPos];
@@ -274,6 +275,7 @@ namespace QuaviRex.Helpers
         private const string TAG = "VCardLine";
         public string Name;
         public Dictionary<string, string> Values = new Dictionary<string, string>();
+        private bool bQuotedPrintable = false;
 
         public VCardLine()
         {
@@ -308,6 +310,7 @@ namespace QuaviRex.Helpers
                 {
                     iSemiColonPos = sLine.IndexOf(";");
                     iColonPos = sLine.IndexOf(":");
+                    bQuotedPrintable = iColonPos > 0 && sLine.Substring(0, iColonPos).IndexOf("QUOTED-PRINTABLE", StringComparison.InvariantCultureIgnoreCase) >= 0;
                     // A semicolon before the colon means parameters follow the name; otherwise the
                     // name ends at the colon.
                     if (iSemiColonPos >= 0 && iColonPos >= 0 && iSemiColonPos < iColonPos)
@@ -325,7 +328,7 @@ namespace QuaviRex.Helpers
                     }
                     // Without '=' the parameters are bare types, as in 2.1 "TEL;HOME;VOICE:123",
                     // which gives TYPE "HOME,VOICE" and VALUE "123".
-                    if (sLine.IndexOf("=") < 0)
+                    if (sLine.IndexOf("=") < 0 || bOverrideValueCheck)
                     {
                         iColonPos = sLine.IndexOf(":");
                         if (iColonPos >= 0 && !bOverrideValueCheck)
@@ -367,7 +370,7 @@ namespace QuaviRex.Helpers
                                 }
                                 sLine = sLine.Substring(iSemiColonPos + 1);
                             }
-                            else if (iEqualPos >= 0)
+                            else if (iEqualPos >= 0 && iEqualPos < iPos)
                             {
                                 sNamedValue = sLine.Substring(0, iEqualPos);
                                 sLine = sLine.Substring(iEqualPos + 1);
@@ -394,8 +397,11 @@ namespace QuaviRex.Helpers
                                         Values[sNamedValue.ToUpper()] = sValue;
                                     }
                                     // This skips the terminator. For a quoted value it skips the
-                                    // closing quote, so a following ';' is then handled as an
-                                    // empty bare type.
+                                    // closing quote and a ':' right after it; a following ';' is
+                                    // then handled as an empty bare type.
+                                    if (iEqualPos < sLine.Length && sLine[iEqualPos] == '"' && iEqualPos + 1 < sLine.Length
+                                        && sLine[iEqualPos + 1] == ':')
+                                        iEqualPos++;
                                     sLine = sLine.Substring(iEqualPos + 1);
                                 }
 
@@ -470,13 +476,16 @@ namespace QuaviRex.Helpers
             char cValue = '\0';
             char cNext = '\0';
             char cNextNext = '\0';
+            List<byte> byteList = new List<byte>();
             iLength = sValue.Length;
             for (iPos = 0; iPos < iLength; iPos++)
             {
                 cValue = sValue[iPos];
+                if (cValue != '=' || !bQuotedPrintable)
+                    FlushBytes(stringBuilder, byteList);
                 // Quoted-printable "=XX" becomes one char, so "=41" gives 'A'. A '=' within the
                 // last two characters is dropped, and "=\r\n" style pairs produce nothing.
-                if (cValue == '=')
+                if (cValue == '=' && bQuotedPrintable)
                 {
                     if (iPos + 2 < iLength)
                     {
@@ -487,16 +496,16 @@ namespace QuaviRex.Helpers
                             sLine = "";
                             sLine += cNext.ToString();
                             sLine += cNextNext.ToString();
-                            // Each byte becomes one char on its own, so multi-byte sequences are
-                            // not combined into one character.
-                            stringBuilder.Append((char)int.Parse(sLine, System.Globalization.NumberStyles.HexNumber));
+                            // Bytes are gathered so a UTF-8 multi-byte sequence becomes one
+                            // character.
+                            byteList.Add((byte)int.Parse(sLine, System.Globalization.NumberStyles.HexNumber));
                         }
                     }
                 }
                 else if (cValue == '\\')
                 {
-                    // Known escapes are decoded; an unknown escaped character and its backslash
-                    // are both dropped, and a trailing lone backslash vanishes.
+                    // Known escapes are decoded; an unknown escaped character keeps its backslash,
+                    // and a trailing lone backslash vanishes.
                     if (iPos + 1 < iLength)
                     {
                         cNext = sValue[++iPos];
@@ -520,6 +529,11 @@ namespace QuaviRex.Helpers
                         {
                             stringBuilder.Append(';');
                         }
+                        else
+                        {
+                            stringBuilder.Append('\\');
+                            stringBuilder.Append(cNext);
+                        }
                     }
                 }
                 else
@@ -527,7 +541,27 @@ namespace QuaviRex.Helpers
                     stringBuilder.Append(cValue);
                 }
             }
+            FlushBytes(stringBuilder, byteList);
             return stringBuilder.ToString();
+        }
+
+        private void FlushBytes(StringBuilder stringBuilder, List<byte> byteList)
+        {
+            string sCharset = null;
+            if (byteList.Count > 0)
+            {
+                if (Values.TryGetValue("CHARSET", out sCharset) && sCharset != null
+                    && sCharset.Equals("UTF-8", StringComparison.InvariantCultureIgnoreCase))
+                {
+                    stringBuilder.Append(Encoding.UTF8.GetString(byteList.ToArray()));
+                }
+                else
+                {
+                    foreach (byte bValue in byteList)
+                        stringBuilder.Append((char)bValue);
+                }
+                byteList.Clear();
+            }
         }
     }
 }
