@@ -43,7 +43,7 @@ namespace QuaviRex.Helpers
 					if (iReturn == -1) // no more lines?
 					{
 						// A failed first line aborts; a failed later line is skipped.
-						if (Lines.Count == 0)
+						if (sEntryName == null)
 						{
 							break;
 						}
