@@ -169,7 +169,13 @@ namespace QuaviRex.Helpers
         {
             get
             {
-                var pUri = new Uri("file://" + WallpaperFile);
+                var sWallpaperFile = WallpaperFile;
+                if (string.IsNullOrEmpty(sWallpaperFile))
+                {
+                    return null;
+                }
+
+                var pUri = new Uri("file://" + sWallpaperFile);
 
                 var pBitmapImage = new BitmapImage();
                 pBitmapImage.BeginInit();
@@ -197,7 +203,13 @@ namespace QuaviRex.Helpers
                 return null;
             }
 
-            return GetCroppedWallpaperImage(new BitmapImage(new Uri("file://" + sImageFile)), window);
+            var pBitmapImage = new BitmapImage();
+            pBitmapImage.BeginInit();
+            pBitmapImage.UriSource = new Uri("file://" + sImageFile);
+            pBitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+            pBitmapImage.EndInit();
+
+            return GetCroppedWallpaperImage(pBitmapImage, window);
         }
         /// <summary>
         /// Crops the part of the wallpaper that lies behind the window, scaling window coordinates
@@ -213,7 +225,7 @@ namespace QuaviRex.Helpers
 
             // Makes the window position relative to its own monitor. Example: monitor at X 1920,
             // window at X 2020, so the window is 100 units from that monitor's left edge.
-            if (monitorArea.X > 0 || monitorArea.Y > 0)
+            if (monitorArea.X != 0 || monitorArea.Y != 0)
             {
                 windowSize.X -= monitorArea.X;
                 windowSize.Y -= monitorArea.Y;
