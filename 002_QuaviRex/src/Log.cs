@@ -176,7 +176,7 @@ namespace QuaviRex
             }
             else
             {
-                LogLockFailureCount++;
+                Interlocked.Increment(ref LogLockFailureCount);
             }
         }
 
@@ -295,8 +295,10 @@ namespace QuaviRex
             catch (Exception ex)
 			{
 				// If the header fails partway, nothing from it is written, because the text is
-				// built in memory first and appended in one call.
-				d(TAG, "WriteLogHeader()", ex);
+				// built in memory first and appended in one call. The error is only logged when
+				// the file exists, so logging it cannot ask for another header.
+				if (File.Exists(LogPath))
+					d(TAG, "WriteLogHeader()", ex);
 			}
 		}
 
@@ -627,13 +629,15 @@ namespace QuaviRex
         [DllImport("kernel32.dll")]
         static extern uint GetLastError();
 
+        [DllImport("kernel32.dll")]
+        static extern ulong GetTickCount64();
+
         public static DateTime BootupTime
         {
             get
             {
-                // Environment.TickCount wraps after about 24.9 days of uptime and goes negative,
-                // which pushes the computed boot time later than the current time.
-                long tickCount = Environment.TickCount;
+                // GetTickCount64 gives the uptime in milliseconds without wrapping.
+                long tickCount = (long)GetTickCount64();
                 var time = DateTime.Now - TimeSpan.FromMilliseconds(tickCount); // Remove Uptime from current time 
 
                 return time;
