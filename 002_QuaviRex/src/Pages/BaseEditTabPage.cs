@@ -13,6 +13,7 @@ namespace QuaviRex.Pages {
 	/// </summary>
 	public abstract class BaseEditTabPage : Page, INotifyPropertyChanged {
 		private BaseEditPage _ParentEditPage;
+		private INotifyPropertyChanged _SubscribedWindow;
 
 		protected abstract Uri SelfUri { get; }
 
@@ -46,10 +47,18 @@ namespace QuaviRex.Pages {
 
 		public BaseEditTabPage() {
 			this.Loaded += BaseEditTabPage_Loaded;
+			this.Unloaded += BaseEditTabPage_Unloaded;
 		}
 
 		private void BaseEditTabPage_Loaded(object sender, RoutedEventArgs e) {
 			OnLoaded();
+		}
+
+		private void BaseEditTabPage_Unloaded(object sender, RoutedEventArgs e) {
+			if (_SubscribedWindow != null) {
+				_SubscribedWindow.PropertyChanged -= ParentWindow_PropertyChanged;
+				_SubscribedWindow = null;
+			}
 		}
 
 		/// <summary>
@@ -73,12 +82,15 @@ namespace QuaviRex.Pages {
 		}
 
 		/// <summary>
-		/// Subscribes each time Loaded fires and never unsubscribes, so a page loaded again gets
-		/// one more handler.
+		/// Subscribes each time Loaded fires; the handler is removed again when the page unloads.
 		/// </summary>
 		protected virtual void OnLoaded() {
 			if (ParentWindow is INotifyPropertyChanged) {
-				((INotifyPropertyChanged)ParentWindow).PropertyChanged += ParentWindow_PropertyChanged;
+				if (_SubscribedWindow != null) {
+					_SubscribedWindow.PropertyChanged -= ParentWindow_PropertyChanged;
+				}
+				_SubscribedWindow = (INotifyPropertyChanged)ParentWindow;
+				_SubscribedWindow.PropertyChanged += ParentWindow_PropertyChanged;
 			}
 			UpdateTransformLayout();
 		}
