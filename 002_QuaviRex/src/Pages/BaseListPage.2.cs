@@ -656,7 +656,7 @@ namespace QuaviRex.Pages {
         /// while 1700 stays 1700.
         /// </summary>
         protected string GetSortTimeFieldUnsetAtEnd(string sField) {
-            return "max(" + sField + ",ifnull(nullif(" + sField + ",0)," + long.MaxValue + "))";
+            return "max(ifnull(" + sField + ",0),ifnull(nullif(" + sField + ",0)," + long.MaxValue + "))";
         }
         /// <summary>
         /// Category, query filter and group filters are mutually exclusive: applying one clears the

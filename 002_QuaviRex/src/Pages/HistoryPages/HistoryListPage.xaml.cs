@@ -290,7 +290,7 @@ namespace QuaviRex.Pages.HistoryPages
 				// example, timeStamp 0 sorts as long.MaxValue, and timeStamp 1500 sorts as
 				// max(1500,1500)=1500. This is prepended so it takes precedence over the chosen
 				// sort.
-				SelectedSortField = "max(timeStamp,ifnull(nullif(timeStamp,0)," + long.MaxValue + ")) ASC, " + SelectedSortField;
+				SelectedSortField = "max(ifnull(timeStamp,0),ifnull(nullif(timeStamp,0)," + long.MaxValue + ")) ASC, " + SelectedSortField;
 			}
 
 			// A single character is ignored, so searching starts at two characters.
