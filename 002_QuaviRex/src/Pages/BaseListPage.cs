@@ -830,7 +830,7 @@ namespace QuaviRex.Pages
                         }
                     }
                 }
-                else if (this.CurrentIndex >= 0)
+                else if (this.CurrentIndex >= 0 && (long)this.RecordTable.Rows[(int)this.CurrentIndex][IDField] == lID)
                 {
                     bFound = true;
 
