@@ -997,9 +997,9 @@ namespace QuaviRex.Pages
                     Prefs.App.MultiUserMultipleOwners, ref sSelection, ref listSelectionArgs);
 
             }
-            // The selection and its first argument are set here for the filters lookup by record
-            // type.
-            sSelection = "recordType=?";
+            // The record type condition and its argument are added here for the filters lookup by
+            // record type.
+            sSelection = AddQueriesToSelection(sSelection, "recordType=?");
             listSelectionArgs.Add(((Int32)PageRecordType).ToString());
             using(var dt = App.DB.Filters.GetRecords(sSelection, listSelectionArgs.ToArray()))
             {
