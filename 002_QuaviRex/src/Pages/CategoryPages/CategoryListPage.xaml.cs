@@ -622,7 +622,7 @@ namespace QuaviRex.Pages.CategoryPages
 			// group list opens only when there is no query filter but groups exist. Otherwise the
 			// category list opens.
 			bool bIsFilter = (bAllowQueryFilter) && !String.IsNullOrWhiteSpace(sExistingContactFilters);
-			bool bIsGroup = (bAllowQueryFilter && !bIsFilter) && !String.IsNullOrWhiteSpace(sExistingGroupFilters);
+			bool bIsGroup = (bAllowGroupFilter && !bIsFilter) && !String.IsNullOrWhiteSpace(sExistingGroupFilters);
 
 			string sAmbiguousIdNames = null;
 
@@ -726,7 +726,7 @@ namespace QuaviRex.Pages.CategoryPages
 				dialog.BottomBar = DialogWindow.BottomBarMode.OKCancelCustom;
 				if (bIsFilter)
 				{
-					dialog.CustomButtonText = App.GetString("Groups");
+					dialog.CustomButtonText = bAllowGroupFilter ? App.GetString("Groups") : App.GetString("Categories");
 				}
 				else if (bIsGroup)
 				{
