@@ -51,14 +51,20 @@ namespace QuaviRex.Pages.CategoryPages
             {
                 // The screen is rebuilt only when the fetched record differs, which avoids
                 // resetting bindings on unchanged refreshes.
-                if (!IsRecordSame(T.Result))
+                try
                 {
-                    RecordTable = T.Result;
-                    DataContext = RecordsToItemsSource(RecordTable);
+                    if (!IsRecordSame(T.Result))
+                    {
+                        RecordTable = T.Result;
+                        DataContext = RecordsToItemsSource(RecordTable);
+                    }
                 }
-                // Closing here ends the modal ShowDialog below; when no dialog was opened, delay
-                // is still null and the call is skipped.
-                delay?.Close();
+                finally
+                {
+                    // Closing here ends the modal ShowDialog below; when no dialog was opened, delay
+                    // is still null and the call is skipped.
+                    delay?.Close();
+                }
             }), TaskSchedulerUI);
             // The dialog is created after the fetch starts so the wait overlaps the load;
             // ShowDialog blocks the UI thread while the continuation still runs on the UI

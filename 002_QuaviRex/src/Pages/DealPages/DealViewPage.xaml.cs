@@ -91,23 +91,26 @@ namespace QuaviRex.Pages.DealPages {
             Task.Run(() => {
                 return App.DB.Deals.GetRecord(RecordID);
             }).ContinueWith((T) => {
-                // Rebinding happens only when the fetched data differs, which keeps the view from
-                // rebuilding on every refresh.
-                if(!IsRecordSame(T.Result)) {
-                    RecordTable = T.Result;
-                    DataContext = RecordsToItemsSource(RecordTable);
+                try {
+                    // Rebinding happens only when the fetched data differs, which keeps the view from
+                    // rebuilding on every refresh.
+                    if(!IsRecordSame(T.Result)) {
+                        RecordTable = T.Result;
+                        DataContext = RecordsToItemsSource(RecordTable);
+                    }
+
+                    // These values are computed from Record rather than bound columns, so they must be
+                    // raised by hand after each load.
+                    OnPropertyChanged("DaysOpen");
+                    OnPropertyChanged("DealTotal");
+                    OnPropertyChanged("PriceTotal");
+                    OnPropertyChanged("ProfitTotal");
+                    OnPropertyChanged("WeightedTotal");
                 }
-
-                // These values are computed from Record rather than bound columns, so they must be
-                // raised by hand after each load.
-                OnPropertyChanged("DaysOpen");
-                OnPropertyChanged("DealTotal");
-                OnPropertyChanged("PriceTotal");
-                OnPropertyChanged("ProfitTotal");
-                OnPropertyChanged("WeightedTotal");
-
-                if(delay != null) {
-                    delay.Close();
+                finally {
+                    if(delay != null) {
+                        delay.Close();
+                    }
                 }
             }, TaskSchedulerUI);
             // ShowDialog blocks here, but the UI-scheduled continuation still runs inside its

@@ -78,27 +78,32 @@ namespace QuaviRex.Pages.ExpensePages
                 return App.DB.Expenses.GetRecord(RecordID);
             }).ContinueWith((T) =>
             {
-                // Rebinds only when the fetched data differs, so an unchanged reload does not
-                // reset the bound controls.
-                if (!IsRecordSame(T.Result))
+                try
                 {
-                    RecordTable = T.Result;
-                    DataContext = RecordsToItemsSource(RecordTable);
+                    // Rebinds only when the fetched data differs, so an unchanged reload does not
+                    // reset the bound controls.
+                    if (!IsRecordSame(T.Result))
+                    {
+                        RecordTable = T.Result;
+                        DataContext = RecordsToItemsSource(RecordTable);
+                    }
+
+                    // Clears the cached lookups so the getters query again for the newly loaded
+                    // record.
+                    _ExpenseType = null;
+                    _ExpensePayment = null;
+                    _ExpenseAmount = null;
+
+                    // A null name raises change for every property, so all bindings read ExpenseType,
+                    // ExpensePayment and ExpenseAmount again.
+                    OnPropertyChanged(null);
                 }
-
-                // Clears the cached lookups so the getters query again for the newly loaded
-                // record.
-                _ExpenseType = null;
-                _ExpensePayment = null;
-                _ExpenseAmount = null;
-
-                // A null name raises change for every property, so all bindings read ExpenseType,
-                // ExpensePayment and ExpenseAmount again.
-                OnPropertyChanged(null);
-
-                if (delay != null)
+                finally
                 {
-                    delay.Close();
+                    if (delay != null)
+                    {
+                        delay.Close();
+                    }
                 }
             }, TaskSchedulerUI);
 

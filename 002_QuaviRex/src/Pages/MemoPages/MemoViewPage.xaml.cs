@@ -106,20 +106,25 @@ namespace QuaviRex.Pages.MemoPages
 			// dialog when it is open.
 			Task.Run(() => App.DB.Memos.GetRecord(RecordID)).ContinueWith(T =>
 			{
-				// The DataContext is rebuilt only when the fetched record differs, so an unchanged
-				// record keeps its bindings and its truncation state.
-				if (!IsRecordSame(T.Result))
+				try
 				{
-					//Update record data
-					RecordTable = T.Result;
-					this.DataContext = RecordsToItemsSource(RecordTable);
-					// A new DataContext turns note truncation back on for the fresh record.
-					ResetStringLimitConverter("StringLimitConverter");
+					// The DataContext is rebuilt only when the fetched record differs, so an unchanged
+					// record keeps its bindings and its truncation state.
+					if (!IsRecordSame(T.Result))
+					{
+						//Update record data
+						RecordTable = T.Result;
+						this.DataContext = RecordsToItemsSource(RecordTable);
+						// A new DataContext turns note truncation back on for the fresh record.
+						ResetStringLimitConverter("StringLimitConverter");
+					}
 				}
-
-				if (delay != null)
+				finally
 				{
-					delay.Close();
+					if (delay != null)
+					{
+						delay.Close();
+					}
 				}
 
 				Log.d(TAG, "LoadRecord(" + GetField(PARAMETER_SUBJECT) + ") Category: [" + GetField("multiCategory") + "] [" + GetField("clxcategory") + "]");

@@ -81,20 +81,26 @@ namespace QuaviRex.Pages.TaskPages
 			});
 			task.ContinueWith((T) =>
 			{
-				// DataContext is rebuilt only when the record differs, avoiding needless rebinding
-				// on refresh.
-				if (!IsRecordSame(T.Result))
+				try
 				{
-					RecordTable = T.Result;
-					DataContext = RecordsToItemsSource(RecordTable);
+					// DataContext is rebuilt only when the record differs, avoiding needless rebinding
+					// on refresh.
+					if (!IsRecordSame(T.Result))
+					{
+						RecordTable = T.Result;
+						DataContext = RecordsToItemsSource(RecordTable);
+					}
+					// Column 5 holds the completion flag; only a value of 1 counts as completed. The
+					// backing field is set directly so that OnCompleted does not run and write to the
+					// database.
+					_Completed = (GetFieldLong(5) == 1);
+					OnPropertyChanged(nameof(Completed));
 				}
-				// Column 5 holds the completion flag; only a value of 1 counts as completed. The
-				// backing field is set directly so that OnCompleted does not run and write to the
-				// database.
-				_Completed = (GetFieldLong(5) == 1);
-				OnPropertyChanged(nameof(Completed));
-				if (delay != null)
-					delay.Close();
+				finally
+				{
+					if (delay != null)
+						delay.Close();
+				}
 			}, TaskSchedulerUI);
 
 			// ShowDialog blocks this thread, but the continuation was already scheduled and closes
