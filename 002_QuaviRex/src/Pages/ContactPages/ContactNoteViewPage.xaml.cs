@@ -47,16 +47,22 @@ namespace QuaviRex.Pages.ContactPages
             DialogDelayBox delay = null;
             System.Threading.Tasks.Task.Run(() => App.DB.ContactNotes.GetRecord(RecordID)).ContinueWith(T =>
             {
-                // Bindings are reset only when the data changed, so a refresh with the same data
-                // keeps the view's state.
-                if (!IsRecordSame(T.Result))
+                try
                 {
-                    RecordTable = T.Result;
-                    DataContext = RecordsToItemsSource(RecordTable);
-                    ResetStringLimitConverter("StringLimitConverter");
+                    // Bindings are reset only when the data changed, so a refresh with the same data
+                    // keeps the view's state.
+                    if (!IsRecordSame(T.Result))
+                    {
+                        RecordTable = T.Result;
+                        DataContext = RecordsToItemsSource(RecordTable);
+                        ResetStringLimitConverter("StringLimitConverter");
+                    }
                 }
-                if (delay != null)
-                    delay.Close();
+                finally
+                {
+                    if (delay != null)
+                        delay.Close();
+                }
                 Log.d(TAG, "LoadRecord(" + GetField(PARAMETER_SUBJECT) + ")");
             }, TaskSchedulerUI);
             // The dialog is created after the task starts; if the task finishes first, delay is
