@@ -62,7 +62,7 @@ namespace QuaviRex.Pages.ContactPages
                 // The 11-20 block is used only when the product supports it and one of the scanned
                 // custom fields has text that isn't whitespace.
                 if(Product.IsUser10_20Supported)
-                    for (int i = 11; i < 20; i++)
+                    for (int i = 11; i <= 20; i++)
                     {
                         string s = GetFieldString(Contacts.Fields.GetCustomValue(i));
                         if (!string.IsNullOrWhiteSpace(s))
