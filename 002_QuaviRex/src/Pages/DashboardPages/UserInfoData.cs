@@ -278,9 +278,13 @@ namespace QuaviRex.Pages.DashboardPages
                                         dictionaryFields["status"] = App.GetString("TaskStatusCompleted");
 
                                     }
-                                    else
+                                    else if (bEventAddedFlag == true)
                                     {
                                         dictionaryFields["status"] = App.GetString("Created");
+                                    }
+                                    else
+                                    {
+                                        dictionaryFields["status"] = string.Empty;
                                     }
 
                                     listRecords.Add(dictionaryFields);
