@@ -321,6 +321,7 @@ namespace QuaviRex.Pages.ContactPages
             string sContactNames = record.ContainsKey(Contacts.Fields.MULTICONTACTNAMES) ? record[Contacts.Fields.MULTICONTACTNAMES] as string : "";
             App.DB.ResolveContacts(sContactNames, sContactIDs, out sContactNames, out sContactIDs);
             record[Contacts.Fields.MULTICONTACTIDS] = sContactIDs;
+            record[Contacts.Fields.MULTICONTACTNAMES] = sContactNames;
 
             long lID = GetIDFromImportFields(record, true);
             // The labelled phones and addresses go into the slots (of the existing contact).

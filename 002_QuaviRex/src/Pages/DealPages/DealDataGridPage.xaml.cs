@@ -117,10 +117,9 @@ namespace QuaviRex.Pages.DealPages
 				}
 			else
 				{
-				App.DB.Deals.AddRecord(values);
-				// The event receives the incoming ID, not the one the database assigns to the new
-				// record.
-				OnRecordAdded(BaseTable.RecordType.Deal, lID);
+				long lNewID = App.DB.Deals.AddRecord(values);
+				// The event receives the ID the database assigns to the new record.
+				OnRecordAdded(BaseTable.RecordType.Deal, lNewID);
 				}
 			}
 
@@ -135,15 +134,14 @@ namespace QuaviRex.Pages.DealPages
 		protected override string GetRecordDisplayString(long lID)
 			{
 			string sDisplay = "";
-			// Returns an empty string when the record is not found. The subject column is cast
-			// directly to string.
+			// Returns an empty string when the record is not found or its subject is empty.
 			using(DataTable dtbl = App.DB.Deals.GetRecord(lID))
 				{
 				if(dtbl != null)
 					{
 					DataRow drow = dtbl.Rows.Count > 0 ? dtbl.Rows[0] : null;
 					if(drow != null)
-						sDisplay = (string)drow[PARAMETER_SUBJECT];
+						sDisplay = drow[PARAMETER_SUBJECT] as string ?? "";
 					drow = null;
 					}
 				}
@@ -263,7 +261,6 @@ namespace QuaviRex.Pages.DealPages
 			// Both stamps use local time here, while SaveSort and SaveRecord use UtcNow.
 			DateTime dtNow = DateTime.Now;
 			record["modifiedHH"] = BaseTable.ToDateTime(dtNow, true);
-			record["createDate"] = BaseTable.ToDateTime(dtNow, true);
 
 			// When only the category list is imported, the first entry becomes the primary
 			// category, keeping the two fields in step.
@@ -272,10 +269,11 @@ namespace QuaviRex.Pages.DealPages
 
 			string sIds = record.ContainsKey("multiContactIds") ? record["multiContactIds"] as string : "";
 			string sNames = record.ContainsKey("multiContactNames") ? record["multiContactNames"] as string : "";
-			// Names and IDs are resolved against each other; only the resolved IDs are written
-			// back into the record.
+			// Names and IDs are resolved against each other; the resolved names and IDs are
+			// written back into the record.
 			App.DB.ResolveContacts(sNames, sIds, out sNames, out sIds);
 			record["multiContactIds"] = sIds;
+			record["multiContactNames"] = sNames;
 
 			// An ID of zero or more is treated as a match to an existing record; otherwise a new
 			// record is added.
@@ -298,6 +296,7 @@ namespace QuaviRex.Pages.DealPages
 					}
 				}
 
+			record["createDate"] = BaseTable.ToDateTime(dtNow, true);
 			// A new record counts as imported only when the database returns a positive ID.
 			return App.DB.Deals.AddRecord(record) > 0;
 			}

@@ -373,7 +373,7 @@ namespace QuaviRex.Pages.DealPages
 					var row = table.Rows.Count > 0 ? table.Rows[0] : null;
 					if (row != null)
 					{
-						returnValue = (string)row[PARAMETER_SUBJECT];
+						returnValue = row[PARAMETER_SUBJECT] as string ?? "";
 					}
 					row = null;
 				}

@@ -498,12 +498,13 @@ namespace QuaviRex.Pages.EventPages
             }
 
             // Missing contact columns are treated as empty strings. Names and IDs are resolved
-            // against the contacts table, and only the resolved IDs are written back.
+            // against the contacts table, and the resolved names and IDs are written back.
             String multIds = record.ContainsKey("multiContactIds") ? record["multiContactIds"] as String : "";
             String multNames = record.ContainsKey("multiContactNames") ? record["multiContactNames"] as String : "";
             App.DB.ResolveContacts(multNames, multIds, out multNames, out multIds);
 
             record["multiContactIds"] = multIds;
+            record["multiContactNames"] = multNames;
 
 
             // A result of 0 or more means the import carried an ID to update. The record is then
