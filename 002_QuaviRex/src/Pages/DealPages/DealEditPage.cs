@@ -663,16 +663,18 @@ namespace QuaviRex.Pages.DealPages
 
 					if (parseSucceeded && currencySymbolId >= 0)
 					{
-						// Scales to minor units, then the cast truncates toward zero. Example:
+						// Scales to minor units, then rounds to the nearest whole unit. Example:
 						// "123.45" with 2 places gives 12345.
 						valueInDouble *= System.Math.Pow(10, currencyDecimalPlaces);
-						valueInLongTimes10 = (long)valueInDouble;
+						valueInLongTimes10 = (long)System.Math.Round(valueInDouble, System.MidpointRounding.AwayFromZero);
 						DealTotalNumber = valueInLongTimes10;
 					}
 					else if (parseSucceeded)
 					{
 						decimal valueInDecimal = 0;
-						if (decimal.TryParse(value, out valueInDecimal))
+						if (decimal.TryParse(value, out valueInDecimal) ||
+							decimal.TryParse(value.Replace(",", "."), out valueInDecimal) ||
+							decimal.TryParse(value.Replace(".", ","), out valueInDecimal))
 						{
 							DealTotalNumber = valueInDecimal;
 						}
