@@ -92,9 +92,11 @@ namespace QuaviRex.Pages.DealPages
     {
       base.OnRecordLoaded();
 
-      // Only the open date's quick option is derived from the loaded record here. The estimated
-      // close option is re-derived when the open date handler moves that date.
+      // Each date's quick option is derived from the loaded record here. The estimated close
+      // option is also re-derived when the open date handler moves that date.
       InitializeOpenDateQuickOptionValue();
+      InitializeEstimatedCloseDateQuickOptionValue();
+      InitializeActualCloseDateQuickOptionValue();
     }
 
     /// <summary>
@@ -263,7 +265,8 @@ namespace QuaviRex.Pages.DealPages
       // if not initialized, set to -1 for null
       if (!found_value)
       {
-        OpenDateQuickOptionValue = -1;
+        _OpenDateQuickOptionValue = -1;
+        OnPropertyChanged("OpenDateQuickOptionValue");
       }
     }
 
@@ -345,7 +348,8 @@ namespace QuaviRex.Pages.DealPages
       // if not initialized, set to -1 for null
       if (!found_value)
       {
-        EstimatedCloseDateQuickOptionValue = -1;
+        _EstimatedCloseDateQuickOptionValue = -1;
+        OnPropertyChanged("EstimatedCloseDateQuickOptionValue");
       }
     }
 
@@ -423,7 +427,8 @@ namespace QuaviRex.Pages.DealPages
       // if not initialized, set to -1 for null
       if (!found_value)
       {
-        ActualCloseDateQuickOptionValue = -1;
+        _ActualCloseDateQuickOptionValue = -1;
+        OnPropertyChanged("ActualCloseDateQuickOptionValue");
       }
     }
 
