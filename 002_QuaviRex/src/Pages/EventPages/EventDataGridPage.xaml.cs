@@ -483,11 +483,10 @@ namespace QuaviRex.Pages.EventPages
             }
 
 
-            // Both the modified and created stamps are set to the same current time, replacing any
-            // values that came from the file.
+            // The modified stamp is set to the current time; the created stamp is set to it only
+            // when the event is added as new below.
             DateTime dtUTC = DateTime.UtcNow;
             record["modifiedHH"] = BaseTable.ToDateTime(dtUTC, true);
-            record["createDate"] = BaseTable.ToDateTime(dtUTC, true);
 
 
             // The single category column takes the first entry of the multi-category list, unless
@@ -528,6 +527,7 @@ namespace QuaviRex.Pages.EventPages
                     return true;
                 }
             }
+            record["createDate"] = BaseTable.ToDateTime(dtUTC, true);
             return App.DB.Events.AddRecord(record) > 0;
         }
 
@@ -761,7 +761,7 @@ namespace QuaviRex.Pages.EventPages
             values["modifiedHH"] = BaseTable.ToDateTime(DateTime.UtcNow, true);
 
             App.DB.Events.UpdateRecord(lID, values);
-            OnRecordDeleted(BaseTable.RecordType.Event, lID);
+            OnRecordChanged(BaseTable.RecordType.Event, lID);
 
         }
 
