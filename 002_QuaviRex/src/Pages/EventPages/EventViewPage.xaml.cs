@@ -12,7 +12,7 @@ namespace QuaviRex.Pages.EventPages {
         /// <summary>
         /// Used as the log tag for every message this page writes.
         /// </summary>
-        private const string TAG = "TaskEditPage";
+        private const string TAG = "EventViewPage";
 
         public static readonly Uri NAVIGATE_URI = new Uri("/Pages/EventPages/EventViewPage.xaml", UriKind.Relative);
         protected override Uri SelfUri { get { return NAVIGATE_URI; } }
@@ -153,28 +153,32 @@ namespace QuaviRex.Pages.EventPages {
 
             // Read-only occurrence types skip the fetch. LoadInternalRecord builds a table for
             // them instead.
-            if(IsEventRecordSupported) {
+            bool bFetchEvent = IsEventRecordSupported || RecordInternalEventID <= 0;
+            if(bFetchEvent) {
                 Task.Run(() => {
                     return App.DB.Events.GetRecord(RecordID);
                 }).ContinueWith((T) => {
-                    // The DataContext is rebuilt only when the fetched row differs. A refresh with
-                    // identical data then does not reset bindings.
-                    if (!IsRecordSame(T.Result)) {
-                        RecordTable = T.Result;
-                        this.DataContext = RecordsToItemsSource(RecordTable);
-                        this.Visibility = System.Windows.Visibility.Visible;
+                    try {
+                        // The DataContext is rebuilt only when the fetched row differs. A refresh with
+                        // identical data then does not reset bindings.
+                        if (!IsRecordSame(T.Result)) {
+                            RecordTable = T.Result;
+                            this.DataContext = RecordsToItemsSource(RecordTable);
+                            this.Visibility = System.Windows.Visibility.Visible;
+                        }
+
+                        if (RecordTable == null) {
+                            Log.d(TAG, "LoadRecord() failed to find event");
+
+                        }
                     }
-
-                    if (RecordTable == null) {
-                        Log.d(TAG, "LoadRecord() failed to find event");
-
+                    finally {
+                        // The delay box is assigned after the task is started, but the continuation is
+                        // queued on the UI thread. That thread is blocked in ShowDialog below, so the
+                        // continuation sees the assigned box and can close it.
+                        if (delay != null)
+                            delay.Close();
                     }
-
-                    // The delay box is assigned after the task is started, but the continuation is
-                    // queued on the UI thread. That thread is blocked in ShowDialog below, so the
-                    // continuation sees the assigned box and can close it.
-                    if (delay != null)
-                        delay.Close();
                 }, TaskSchedulerUI);
             }
             else
@@ -184,7 +188,7 @@ namespace QuaviRex.Pages.EventPages {
 
             // ShowDialog is modal here. It holds this method until the continuation above closes
             // the box.
-            if (!App.DB.Events.IsDecryptedForSingleRecord) {
+            if (bFetchEvent && !App.DB.Events.IsDecryptedForSingleRecord) {
                 delay = new DialogDelayBox(App.GetString("OpeningEncryptedFile"), this.ParentWindow);
                 delay.ShowDialog();
             }
@@ -354,9 +358,9 @@ namespace QuaviRex.Pages.EventPages {
                 bool bAllday = GetFieldLong(5) == 1;
                 int iNumDays = 0;
                 var sTitle = GetFieldString(1);
-                // Truncates toward zero. Example: an event at midnight 20 hours away gives 0.83
-                // days, which becomes 0 and is treated as today.
-                iNumDays = (int)(dtStartDay - dtNow).TotalDays;
+                // Both sides are midnights, so this is a whole number of days. Example: an event
+                // at midnight tomorrow gives 1, not today.
+                iNumDays = (int)(dtStartDay - dtNow.Date).TotalDays;
 
                 if (iNumDays == 0) {
                     if (bAllday) {
