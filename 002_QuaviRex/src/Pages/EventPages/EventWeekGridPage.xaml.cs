@@ -264,7 +264,7 @@ namespace QuaviRex.Pages.EventPages
 
 				List<BasePage> pages = ListEventPages;
 
-				if (pages != null && pages.Count > 0)
+				if (pages != null && pages.Count > 0 && pages.Count == Frames.Count)
 				{
 					ready = true;
 
@@ -701,6 +701,11 @@ namespace QuaviRex.Pages.EventPages
 
 			Prefs.Events.OnPreferenceChanged -= Events_OnPreferenceChanged;
 			Prefs.General.OnPreferenceChanged -= General_OnPreferenceChanged;
+
+			if (CategoryFilterButton != null)
+			{
+				CategoryFilterButton.Click -= CategoryFilterButton_Click;
+			}
 		}
 
 		protected override void MonitorForDBCallback(System.Collections.Generic.List<string> listTables)
