@@ -499,7 +499,8 @@ namespace QuaviRex.Pages.EventPages
 
             if (UpdateZoomTimer != null)
                 UpdateZoomTimer.Dispose();
-            UpdateZoomTimer = new System.Threading.Timer(ZoomUpdateCallback, null, 100, System.Threading.Timeout.Infinite);
+            UpdateZoomTimer = new System.Threading.Timer(ZoomUpdateCallback);
+            UpdateZoomTimer.Change(100, System.Threading.Timeout.Infinite);
         }
         /// <summary>
         /// Runs on a thread-pool thread, so the property update is marshalled to the Dispatcher.
@@ -515,8 +516,12 @@ namespace QuaviRex.Pages.EventPages
                 {
                     ZoomFontSizeScale = lZoomScale;
                 }
+                if (UpdateZoomTimer != null && UpdateZoomTimer == state)
+                {
+                    UpdateZoomTimer.Dispose();
+                    UpdateZoomTimer = null;
+                }
             }));
-            UpdateZoomTimer = null;
         }
 
         protected override void UpdateZoomFontSize()
@@ -525,7 +530,8 @@ namespace QuaviRex.Pages.EventPages
 
             if (UpdateZoomTimer != null)
                 UpdateZoomTimer.Dispose();
-            UpdateZoomTimer = new System.Threading.Timer(ZoomUpdateCallback, null, 100, System.Threading.Timeout.Infinite);
+            UpdateZoomTimer = new System.Threading.Timer(ZoomUpdateCallback);
+            UpdateZoomTimer.Change(100, System.Threading.Timeout.Infinite);
         }
 
         /// <summary>
@@ -668,11 +674,11 @@ namespace QuaviRex.Pages.EventPages
             for (int i = 1; i <= 12; i++)
             {
                 // Each month's window runs from the first of that month to the first of the next.
-                // Example: March uses startUTC >= March 1 and endUTC <= April 1.
+                // Example: March uses startUTC < April 1 and an end after March 1.
                 DateTime dtStart = new DateTime(iSelectedyear, i, 1, 0, 0, 0, 0, DateTimeKind.Local);
-                // Only events that both start and end inside the month are kept. An event spanning
-                // a month boundary appears in neither month's list.
-                string sCopyFilter = $"startUTC >= {BaseTable.ToDateTime(dtStart, true).ToString()} AND endUTC <= {BaseTable.ToDateTime(dtStart.AddMonths(1), true).ToString()}";
+                // Events that overlap the month are kept. An event spanning
+                // a month boundary appears in each month's list it touches.
+                string sCopyFilter = $"startUTC < {BaseTable.ToDateTime(dtStart.AddMonths(1), true).ToString()} AND (endUTC > {BaseTable.ToDateTime(dtStart, true).ToString()} OR startUTC >= {BaseTable.ToDateTime(dtStart, true).ToString()})";
                 DataRow[] monthRecords = records.Select(sCopyFilter);
                 if (monthRecords != null && monthRecords.Length > 0)
                 {
