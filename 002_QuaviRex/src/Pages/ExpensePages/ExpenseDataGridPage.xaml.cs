@@ -266,7 +266,7 @@ namespace QuaviRex.Pages.ExpensePages
             }
             else
             {
-                App.DB.Expenses.AddRecord(values);
+                lID = App.DB.Expenses.AddRecord(values);
                 OnRecordAdded(BaseTable.RecordType.Expense, lID);
             }
         }
@@ -408,9 +408,9 @@ namespace QuaviRex.Pages.ExpensePages
             if (record == null)
                 return false;
 
-            // Both timestamps are set to the same local time for every imported record, replacing
-            // any values that came from the file.
-            DateTime now = DateTime.Now;
+            // Both timestamps are set to the same UTC time, replacing any values that came from
+            // the file; a matched existing row keeps its original creation date below.
+            DateTime now = DateTime.UtcNow;
             record["modifiedHH"] = BaseTable.ToDateTime(now, true);
             record["createDate"] = BaseTable.ToDateTime(now, true);
 
@@ -423,10 +423,11 @@ namespace QuaviRex.Pages.ExpensePages
 
             string multiContactIDs = record.ContainsKey("multiContactIds") ? record["multiContactIds"] as string : "";
             string multiContactNames = record.ContainsKey("multiContactNames") ? record["multiContactNames"] as string : "";
-            // Contact names and IDs are reconciled against the contacts database; only the
-            // resolved ID list is written back into the record.
+            // Contact names and IDs are reconciled against the contacts database; the resolved
+            // names and IDs are written back into the record.
             App.DB.ResolveContacts(multiContactNames, multiContactIDs, out multiContactNames, out multiContactIDs);
             record["multiContactIds"] = multiContactIDs;
+            record["multiContactNames"] = multiContactNames;
 
             // A record that matches an existing row by its import fields updates that row instead
             // of adding a duplicate; a negative ID means no match was found.
@@ -437,6 +438,7 @@ namespace QuaviRex.Pages.ExpensePages
                 // clearing the deleted flag, and the flag also takes part in the change check
                 // below.
                 record["clxdeleted"] = 0L;
+                record.Remove("createDate");
                 if (App.DB.Expenses.IsChanged(existingID, record))
                 {
                     if (App.DB.Expenses.UpdateRecord(existingID, record))
@@ -453,6 +455,7 @@ namespace QuaviRex.Pages.ExpensePages
 
             // Reached when there is no match, and also when an update of a changed match returns
             // false, in which case the record is added as a new row.
+            record["createDate"] = BaseTable.ToDateTime(now, true);
             return App.DB.Expenses.AddRecord(record) > 0;
         }
 
@@ -564,7 +567,7 @@ namespace QuaviRex.Pages.ExpensePages
             // file name is passed through as returned by the base class.
             if (!string.IsNullOrWhiteSpace(sFileName) && Path.GetExtension(sFileName).Equals(".zip", StringComparison.InvariantCultureIgnoreCase))
             {
-                ZipArchive archive = ZipFile.OpenRead(sFileName);
+                using (ZipArchive archive = ZipFile.OpenRead(sFileName))
                 if (archive != null)
                 {
                     foreach (ZipArchiveEntry entry in archive.Entries)

@@ -305,11 +305,10 @@ namespace QuaviRex.Pages.MemoPages
                 return false;
             }
 
-            // Both created and modified get the same local timestamp for an imported record.
-            // SaveRecord and SetOwnersForRecord stamp modifiedHH in UTC instead.
-            DateTime dateTimeCreate = DateTime.Now;
+            // The modified stamp is set in UTC, as in SaveRecord and SetOwnersForRecord. The
+            // created stamp is set only when a new row is added, so a matched memo keeps its own.
+            DateTime dateTimeCreate = DateTime.UtcNow;
             record["modifiedHH"] = BaseTable.ToDateTime(dateTimeCreate, true);
-            record["createDate"] = BaseTable.ToDateTime(dateTimeCreate, true);
 
             // some older exports have this in newnote - the first line being the subject, and the rest the notes         
             string sNoteField = null;
@@ -398,6 +397,7 @@ namespace QuaviRex.Pages.MemoPages
             }
 
             // add new, or a line failed, so just add new
+            record["createDate"] = BaseTable.ToDateTime(dateTimeCreate, true);
             return App.DB.Memos.AddRecord(record) > 0;
         }
 
