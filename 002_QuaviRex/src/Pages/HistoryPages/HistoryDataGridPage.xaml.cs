@@ -324,7 +324,7 @@ namespace QuaviRex.Pages.HistoryPages {
 				values.Add("modifiedHH", BaseTable.ToDateTime(DateTime.UtcNow, true));
 
 			// A positive ID updates the existing row. Zero or a negative ID inserts a new one, and
-			// OnRecordAdded then receives that same non-positive ID, not the new row's ID.
+			// OnRecordAdded then receives the new row's ID.
 			if (lID > 0) {
 
 				App.DB.Histories.UpdateRecord(lID, values);
@@ -332,8 +332,8 @@ namespace QuaviRex.Pages.HistoryPages {
 			}
 			else {
 
-				App.DB.Histories.AddRecord(values);
-				OnRecordAdded(BaseTable.RecordType.History, lID);
+				long newID = App.DB.Histories.AddRecord(values);
+				OnRecordAdded(BaseTable.RecordType.History, newID);
 			}
 		}
 
@@ -524,11 +524,10 @@ namespace QuaviRex.Pages.HistoryPages {
 			if (record == null)
 				return false;
 
-			DateTime now = DateTime.Now;
-			// Both stamps are set from local DateTime.Now before the change check. SaveRecord and
-			// SetOwnersForRecord use UtcNow instead.
+			DateTime now = DateTime.UtcNow;
+			// The modified stamp is set from UtcNow before the change check, as in SaveRecord and
+			// SetOwnersForRecord. The creation stamp is set only when a new row is added.
 			record["modifiedHH"] = BaseTable.ToDateTime(now, true);
-			record["createDate"] = BaseTable.ToDateTime(now, true);
 
 			// Only when no single category was supplied, the first entry of the multi-category
 			// list becomes the primary category.
@@ -538,10 +537,10 @@ namespace QuaviRex.Pages.HistoryPages {
 			// Resolve the contact IDs with the contact names.
 			string contactIDs = (record.ContainsKey(PARAMETER_CONTACT_IDS)) ? record[PARAMETER_CONTACT_IDS] as string : "";
 			string contactNames = (record.ContainsKey("contactNames")) ? record["contactNames"] as string : "";
-			// Names and IDs are reconciled together, but only the resolved IDs are written back
-			// into the record. The contact names keep their imported values.
+			// Names and IDs are reconciled together, and both are written back into the record.
 			App.DB.ResolveContacts(contactNames, contactIDs, out contactNames, out contactIDs);
 			record[PARAMETER_CONTACT_IDS] = contactIDs;
+			record["contactNames"] = contactNames;
 
 
 			// Check to see if we have a valid unique ID. Log will be recorded by GetIDFromImportFields if not.
@@ -567,6 +566,7 @@ namespace QuaviRex.Pages.HistoryPages {
 			}
 
 			// No record ID given. Add new record.
+			record["createDate"] = BaseTable.ToDateTime(now, true);
 			long history_id = App.DB.Histories.AddRecord(record);
 			return history_id > 0;
 		}
