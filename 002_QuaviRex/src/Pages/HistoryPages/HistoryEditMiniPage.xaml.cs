@@ -601,7 +601,7 @@ namespace QuaviRex.Pages.HistoryPages
             // Both dimensions positive gives a fixed size. Only one positive sizes the other
             // dimension to content. Neither positive sizes both to content. Example: width 500 and
             // height 0 gives SizeToContent.Height.
-            SizeToContent sizeToContent = (size.Width > 0) && (size.Height > 0) ? SizeToContent.Manual : (size.Width > 0) ? SizeToContent.Width : (size.Height > 0) ? SizeToContent.Height : SizeToContent.WidthAndHeight;
+            SizeToContent sizeToContent = (size.Width > 0) && (size.Height > 0) ? SizeToContent.Manual : (size.Width > 0) ? SizeToContent.Height : (size.Height > 0) ? SizeToContent.Width : SizeToContent.WidthAndHeight;
 
             DialogWindow xWindow = new DialogWindow(NAVIGATE_URI, App.GetString("History"), parameters, sizeToContent, size);
 
@@ -655,7 +655,7 @@ namespace QuaviRex.Pages.HistoryPages
             // The size mode is derived from the target page's default size by the same rule as the
             // completion dialog.
             Size size = EventEditPage.DefaultSize;
-            SizeToContent sizeToContent = (size.Width > 0) && (size.Height > 0) ? SizeToContent.Manual : (size.Width > 0) ? SizeToContent.Width : (size.Height > 0) ? SizeToContent.Height : SizeToContent.WidthAndHeight;
+            SizeToContent sizeToContent = (size.Width > 0) && (size.Height > 0) ? SizeToContent.Manual : (size.Width > 0) ? SizeToContent.Height : (size.Height > 0) ? SizeToContent.Width : SizeToContent.WidthAndHeight;
             PageParameters pp = FollowupRecordParameters;
 
             Log.d(TAG, $"{nameof(SaveCancelMoreFollowupControl_FollowupEvent)}() {pp}");
@@ -674,7 +674,7 @@ namespace QuaviRex.Pages.HistoryPages
         private void SaveCancelMoreFollowupControl_FollowupTask(object sender, RoutedEventArgs e)
         {
             Size size = TaskEditPage.DefaultSize;
-            SizeToContent sizeToContent = (size.Width > 0) && (size.Height > 0) ? SizeToContent.Manual : (size.Width > 0) ? SizeToContent.Width : (size.Height > 0) ? SizeToContent.Height : SizeToContent.WidthAndHeight;
+            SizeToContent sizeToContent = (size.Width > 0) && (size.Height > 0) ? SizeToContent.Manual : (size.Width > 0) ? SizeToContent.Height : (size.Height > 0) ? SizeToContent.Width : SizeToContent.WidthAndHeight;
             PageParameters pp = FollowupRecordParameters;
 
             Log.d(TAG, $"{nameof(SaveCancelMoreFollowupControl_FollowupTask)}() {pp}");
@@ -691,7 +691,7 @@ namespace QuaviRex.Pages.HistoryPages
         private void SaveCancelMoreFollowupControl_FollowupCall(object sender, RoutedEventArgs e)
         {
             Size size = EventEditPage.DefaultSize;
-            SizeToContent sizeToContent = (size.Width > 0) && (size.Height > 0) ? SizeToContent.Manual : (size.Width > 0) ? SizeToContent.Width : (size.Height > 0) ? SizeToContent.Height : SizeToContent.WidthAndHeight;
+            SizeToContent sizeToContent = (size.Width > 0) && (size.Height > 0) ? SizeToContent.Manual : (size.Width > 0) ? SizeToContent.Height : (size.Height > 0) ? SizeToContent.Width : SizeToContent.WidthAndHeight;
             PageParameters pp = FollowupRecordParameters;
             // The follow-up call opens the same event page as a follow-up event. This flag is the
             // only thing that distinguishes them.
@@ -711,7 +711,7 @@ namespace QuaviRex.Pages.HistoryPages
         private void SaveCancelMoreFollowupControl_FollowupDeal(object sender, RoutedEventArgs e)
         {
             Size size = DealEditPage.DefaultSize;
-            SizeToContent sizeToContent = (size.Width > 0) && (size.Height > 0) ? SizeToContent.Manual : (size.Width > 0) ? SizeToContent.Width : (size.Height > 0) ? SizeToContent.Height : SizeToContent.WidthAndHeight;
+            SizeToContent sizeToContent = (size.Width > 0) && (size.Height > 0) ? SizeToContent.Manual : (size.Width > 0) ? SizeToContent.Height : (size.Height > 0) ? SizeToContent.Width : SizeToContent.WidthAndHeight;
             PageParameters pp = FollowupRecordParameters;
 
             Log.d(TAG, $"{nameof(SaveCancelMoreFollowupControl_FollowupDeal)}() {pp}");
