@@ -122,6 +122,7 @@ namespace QuaviRex.Pages.HistoryPages
             }
             ).ContinueWith((T) =>
             {
+                try
                 {
                     // The bound data is replaced only when the fetched table differs, so a reload
                     // with unchanged data does not rebind the page.
@@ -131,6 +132,9 @@ namespace QuaviRex.Pages.HistoryPages
                         DataContext = RecordsToItemsSource(RecordTable);
                         OnPropertyChanged(nameof(DateAndDurationText));
                     }
+                }
+                finally
+                {
                     // delay is captured by reference. If the read finishes after the wait box
                     // below is assigned, the box is closed here.
                     if (delay != null)
@@ -291,7 +295,7 @@ namespace QuaviRex.Pages.HistoryPages
                             }
                             return;
                         }
-                        , TaskScheduler.FromCurrentSynchronizationContext());
+                        , TaskScheduler.Default);
                     }
                     else
                     {
