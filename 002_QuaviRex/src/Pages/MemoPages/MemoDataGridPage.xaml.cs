@@ -195,7 +195,7 @@ namespace QuaviRex.Pages.MemoPages
                     DataRow row = table.Rows.Count > 0 ? table.Rows[0] : null;
                     if (row != null)
                     {
-                        sDisplay = (String)row[PARAMETER_SUBJECT];
+                        sDisplay = row[PARAMETER_SUBJECT] as String ?? "";
                     }
                     row = null;
                 }
@@ -367,10 +367,10 @@ namespace QuaviRex.Pages.MemoPages
             // contacts - resolve using the Ids first, then just the names
             string sContactIDs = record.ContainsKey("multiContactIds") ? record["multiContactIds"] as string : "";
             string sContactNames = record.ContainsKey("multiContactNames") ? record["multiContactNames"] as string : "";
-            // Only the resolved ID string is written back into the record; the names in the record
-            // are left exactly as imported.
+            // The resolved IDs and names are written back into the record.
             App.DB.ResolveContacts(sContactNames, sContactIDs, out sContactNames, out sContactIDs);
             record["multiContactIds"] = sContactIDs;
+            record["multiContactNames"] = sContactNames;
 
             // update or add
             long lID = GetIDFromImportFields(record, true);

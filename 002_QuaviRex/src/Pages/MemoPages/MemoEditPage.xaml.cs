@@ -145,8 +145,7 @@ namespace QuaviRex.Pages.MemoPages
 		{
 			string sResult = "";
 			
-			// Returns "" when the memo is not found. The cast assumes the subject is a non-null
-			// string, so a DBNull subject would throw.
+			// Returns "" when the memo is not found or its subject is null.
 			using (DataTable dt = App.DB.Memos.GetRecord(lID))
 			{
 				if (dt != null)
@@ -154,7 +153,7 @@ namespace QuaviRex.Pages.MemoPages
 					DataRow row =  dt.Rows.Count > 0 ? dt.Rows[0] : null;
 					if (row != null)
 					{
-						sResult = (string)row[PARAMETER_SUBJECT];
+						sResult = row[PARAMETER_SUBJECT] as string ?? "";
 					}
 				}
 			}

@@ -362,9 +362,8 @@ namespace QuaviRex.Pages.MemoPages
                     if (row != null)
                     {
                         // This reads the second column by position, not by name, so it depends on
-                        // the column order that GetRecord returns. The cast throws if that value
-                        // is DBNull.
-                        sResult = (string)row[1];
+                        // the column order that GetRecord returns. A null value gives "".
+                        sResult = row[1] as string ?? "";
                     }
                 }
             }
