@@ -2170,7 +2170,7 @@ namespace QuaviRex.Pages.OtherPages
         private void OnCreateTaskCopySelected()
         {
             BaseTable.RecordType recordType = BaseTable.RecordType.Unknown;
-            GetRecordID(SelectedRecordID, out recordType);
+            long lRecordID = GetRecordID(SelectedRecordID, out recordType);
             var parameters = new PageParameters();
             parameters[PARAMETER_CREATE_COPY] = 1L;
             parameters[PARAMETER_CREATE_COPY_TYPE] = recordType;
@@ -2180,7 +2180,7 @@ namespace QuaviRex.Pages.OtherPages
             {
                 parameters[PARAMETER_USER_ID] = App.CurrentUserID;
             }
-            TaskEditPage.Show(ParentWindow, SelectedRecordID, parameters);
+            TaskEditPage.Show(ParentWindow, lRecordID, parameters);
         }
 
         private void GoToDay(DateTime dtValue)
