@@ -239,7 +239,13 @@ namespace QuaviRex.Pages
             int hashCode = 0;
             if (Parameters != null)
             {
-                hashCode = Parameters.GetHashCode();
+                foreach (KeyValuePair<string, object> kv in Parameters)
+                {
+                    unchecked
+                    {
+                        hashCode += kv.Key.GetHashCode() ^ (kv.Value == null ? 0 : kv.Value.GetHashCode());
+                    }
+                }
             }
             return hashCode;
         }
