@@ -290,6 +290,7 @@ namespace QuaviRex.Pages.ReportPages
                     // The last row fitted without overflow, so no rows remain.
                     if (i == rowCount - 1)
                     {
+                        returnPosition.EndIndex = i + 1;
                         returnPosition.More = false;
                     }
                 }
