@@ -99,6 +99,7 @@ namespace QuaviRex.Pages.SettingPages
 
 		private bool IsAccountsLoaded = false;
 		private bool IsListsLoaded = false;
+		private readonly object RefreshLock = new object();
 
 		public AWeberSettingsPage()
 		{
@@ -223,11 +224,14 @@ namespace QuaviRex.Pages.SettingPages
 			// The network calls run off the UI thread. Change notification for both option lists
 			// is raised on the UI scheduler once both are filled.
 			Task.Run(() => {
-				// Blank the current lists out first, so we don't error trying to load the old list.
-				_AccountOptions = null;
-				_ListOptions = null;
-				FillAccounts();
-				FillLists();
+				lock (RefreshLock)
+				{
+					// Blank the current lists out first, so we don't error trying to load the old list.
+					_AccountOptions = null;
+					_ListOptions = null;
+					FillAccounts();
+					FillLists();
+				}
 			}).ContinueWith((T) => { OnPropertyChanged("AccountOptions"); OnPropertyChanged("ListOptions"); }, TaskSchedulerUI);
 		}
 
