@@ -33,6 +33,8 @@ namespace QuaviRex.Pages.SettingPages
 			this.DataContext = this;
 			// Only a change to "RingAlarms" reschedules the pending notifications.
 			Prefs.Alarms.OnPreferenceChanged += Alarms_OnPreferenceChanged;
+			this.Loaded += (s, a) => { Prefs.Alarms.OnPreferenceChanged -= Alarms_OnPreferenceChanged; Prefs.Alarms.OnPreferenceChanged += Alarms_OnPreferenceChanged; };
+			this.Unloaded += (s, a) => { Prefs.Alarms.OnPreferenceChanged -= Alarms_OnPreferenceChanged; };
 		}
 
 		private void Alarms_OnPreferenceChanged(object source, BasePrefs.PreferenceChangedArgs e)
@@ -84,7 +86,7 @@ namespace QuaviRex.Pages.SettingPages
 					if (!bFound)
 					{
 						// An index of -1 means no preset is smaller than the stored value, so the
-						// custom entry goes at the end of the list instead.
+						// custom entry goes at the start of the list instead.
 						if (iInsertIndex >= 0)
 						{
 							// The label is built from whole minutes, so a stored value that is not
@@ -93,7 +95,7 @@ namespace QuaviRex.Pages.SettingPages
 						}
 						else
 						{
-							_SnoozeOptions.Add(new BaseOption<long>(DateTimeFormatter.Duration((int)(currSnoozeDuration / BaseAlarmScheduler.MS_IN_MIN)), currSnoozeDuration));
+							_SnoozeOptions.Insert(0, new BaseOption<long>(DateTimeFormatter.Duration((int)(currSnoozeDuration / BaseAlarmScheduler.MS_IN_MIN)), currSnoozeDuration));
 						}
 					}
 				}
