@@ -33,6 +33,8 @@ namespace QuaviRex.Pages.SettingPages
             // Bindings in the XAML resolve against this page's own properties, such as
             // BackgroundImageUri and BackgroundImageTransform.
             this.DataContext = this;
+
+            this.Unloaded += (s, e) => Prefs.App.OnPreferenceChanged -= App_OnPreferenceChanged;
         }
 
         protected override void OnLoaded()
@@ -41,6 +43,7 @@ namespace QuaviRex.Pages.SettingPages
 
             // Only a change to the BackgroundCurrentFile preference refreshes the preview; other
             // preference changes are ignored by the handler.
+            Prefs.App.OnPreferenceChanged -= App_OnPreferenceChanged;
             Prefs.App.OnPreferenceChanged += App_OnPreferenceChanged;
 
             UpdateBackgroundImage();
@@ -156,11 +159,15 @@ namespace QuaviRex.Pages.SettingPages
 
                     if(!dlg.FileName.StartsWith(App.BackgroundPicturePath, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        // The copy keeps the original file name, so pictures from different
-                        // folders with the same name map to one destination.
+                        // The copy keeps the original file name unless that name is already taken
+                        // in the folder, in which case a unique suffix is added.
                         string pictureFile = Path.Combine(App.BackgroundPicturePath, Path.GetFileName(dlg.FileName));
+                        if(File.Exists(pictureFile))
+                        {
+                            pictureFile = Path.Combine(App.BackgroundPicturePath, Path.GetFileNameWithoutExtension(dlg.FileName) + "_" + System.DateTime.Now.Ticks + Path.GetExtension(dlg.FileName));
+                        }
 
-                        // An existing file with that name is kept and reused, never overwritten.
+                        // An existing file is never overwritten.
                         if(!File.Exists(pictureFile))
                         {
                             File.Copy(dlg.FileName, pictureFile);
