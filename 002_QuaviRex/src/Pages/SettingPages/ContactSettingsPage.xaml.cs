@@ -354,6 +354,11 @@ namespace QuaviRex.Pages.SettingPages
       }).ContinueWith((T) =>
       {
         dlg.Close();
+        if (T.IsFaulted)
+        {
+          Log.d(TAG, "BuildContactNotesTable() FAILED " + T.Exception.GetBaseException().ToString());
+          this.Prefs.Contacts.UseContactNotesTable = false;
+        }
       }, TaskSchedulerUI);
 
       // ShowDialog blocks here until the continuation closes the box; the background work was
