@@ -55,9 +55,6 @@ namespace QuaviRex.Pages.SettingPages {
 			// once; the full list, which checks every folder on disk, is rebuilt in the background
 			// and announced only when it finishes.
 			Task.Run(() => {
-				// Cleared before the reload, so a reader on the UI thread can see null or a partly
-				// filled list until the continuation raises DatabaseMRU.
-				_DatabaseMRU = null;
 				LoadDatabaseMRU(true);
 				return DatabaseMRU;
 			}).ContinueWith(T => {
@@ -293,8 +290,10 @@ namespace QuaviRex.Pages.SettingPages {
 			OnPropertyChanged("CurrentDataPath");
 			OnPropertyChanged(null);
 
-			// Runs even when the move fails, with the requested folder as the new location.
-			SyncHelper.UpdateIniDatabasePathToNewLocation(sOldFolder, sFolder);
+			// Runs only when the move succeeds, with the requested folder as the new location.
+			if(bReturn) {
+				SyncHelper.UpdateIniDatabasePathToNewLocation(sOldFolder, sFolder);
+			}
 
 			return bReturn;
 		}
@@ -628,7 +627,7 @@ namespace QuaviRex.Pages.SettingPages {
 		/// </summary>
 		private void LoadDatabaseMRU(bool bFullLoad = true) {
 			Log.d(TAG, "DatabaseMRU START");
-			_DatabaseMRU = new List<RestoreDatabaseOption>();
+			List<RestoreDatabaseOption> mru = new List<RestoreDatabaseOption>();
 			if(bFullLoad) {
 				List<string> list = Prefs.App.LastDatabaseMRU;
 				List<string> newAppList = new List<string>();
@@ -643,7 +642,7 @@ namespace QuaviRex.Pages.SettingPages {
 						}
 
 						if(!string.IsNullOrWhiteSpace(itemFileName)) {
-							_DatabaseMRU.Add(new RestoreDatabaseOption(itemFileName));
+							mru.Add(new RestoreDatabaseOption(itemFileName));
 							newAppList.Add(item);
 						}
 						else {
@@ -671,10 +670,11 @@ namespace QuaviRex.Pages.SettingPages {
 					}
 
 					if(!string.IsNullOrWhiteSpace(itemFileName)) {
-						_DatabaseMRU.Add(new RestoreDatabaseOption(itemFileName));
+						mru.Add(new RestoreDatabaseOption(itemFileName));
 					}
 				}
 			}
+			_DatabaseMRU = mru;
 			Log.d(TAG, "DatabaseMRU END (" + ((_DatabaseMRU != null) ? _DatabaseMRU.Count : 0) + " items)");
 		}
 
