@@ -119,7 +119,7 @@ namespace QuaviRex.Pages.SettingPages
                         String strCountryCode = null;
                         if (!String.IsNullOrWhiteSpace(culture.Name))
                         {
-                            Int32 nIndex = culture.Name.IndexOf("-");
+                            Int32 nIndex = culture.Name.LastIndexOf("-");
                             if (nIndex >= 0)
                             {
                                 strCountryCode = culture.Name.Substring(nIndex + 1);
@@ -585,7 +585,7 @@ namespace QuaviRex.Pages.SettingPages
                     // Only when enabling, and only when running as the app, is the database moved
                     // out of the local application data path, so that the Windows Store build of
                     // Outlook can reach it.
-                    if (value == true && Helpers.OutlookMessageHelper.IsWindowsStoreOutlook)
+                    if (this.OutlookAddinEnabled == true && Helpers.OutlookMessageHelper.IsWindowsStoreOutlook)
                     {
                         if (!App.IsLibrary)
                         {
