@@ -35,6 +35,7 @@ namespace QuaviRex.Pages.SettingPages
 			DataContext = this;
 
 			Prefs.App.OnPreferenceChanged += App_OnPreferenceChanged;
+			Unloaded += (s, e) => Prefs.App.OnPreferenceChanged -= App_OnPreferenceChanged;
 		}
 
 		private void ButtonEmailSupport_Click(object sender, RoutedEventArgs e)
@@ -71,6 +72,9 @@ namespace QuaviRex.Pages.SettingPages
 		protected override void OnLoaded()
 		{
 			base.OnLoaded();
+
+			Prefs.App.OnPreferenceChanged -= App_OnPreferenceChanged;
+			Prefs.App.OnPreferenceChanged += App_OnPreferenceChanged;
 
 			UpdateRecordCounts();
 		}
