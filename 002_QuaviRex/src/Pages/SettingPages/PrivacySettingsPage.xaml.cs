@@ -210,7 +210,7 @@ namespace QuaviRex.Pages.SettingPages
                     if (resp != null && resp.Result)
                     {
                         bValidPassword = true;
-                        sPassword = resp.Password;
+                        sPassword = resp.Password.Trim();
                     }
                 }
                 else if (type == PrivacyPrefs.PasswordMode.UnlockCode)
@@ -236,7 +236,7 @@ namespace QuaviRex.Pages.SettingPages
                     if (bAllOk)
                     {
                         EncryptDecryptDatabase(false, sPassword, QuaviRex.Prefs.PrivacyPrefs.PasswordMode.None);
-                        bChanged = true;
+                        bChanged = (App.DB != null && !App.DB.IsEncrypted);
                     }
                     else
                     {
@@ -264,6 +264,7 @@ namespace QuaviRex.Pages.SettingPages
             // The handler is attached per run and detached in the continuation, so repeated runs
             // do not stack handlers.
             App.DB.EncryptDecryptProgress += new Database.Database.EncryptDecryptProgressHandler(DB_EncryptDecryptProgress);
+            PrivacyPrefs.PasswordMode oldType = App.CurrentApp.EncryptionPasswordType;
 
             ProgressDialogForEncryption = new DialogProgress();
             if (ParentWindow != null) { ProgressDialogForEncryption.Owner = ParentWindow; }
@@ -285,10 +286,9 @@ namespace QuaviRex.Pages.SettingPages
                     }
                     else
                     {
-                        // This setter runs on a worker thread and, if the value differs, raises
-                        // PropertyChanged and reruns OnEncryptDatabaseChanged, which shows
-                        // dialogs.
-                        IsDatabaseEncrypted = App.DB.IsEncrypted;
+                        // The backing field is set directly on this worker thread so the encrypt
+                        // or decrypt flow, which shows dialogs, does not run again.
+                        _IsDatabaseEncrypted = App.DB.IsEncrypted;
                     }
 
                     return bSuccess;
@@ -300,6 +300,10 @@ namespace QuaviRex.Pages.SettingPages
                         ProgressDialogForEncryption.Close();
 
                         bool bSuccess = T.Result;
+                        if (!bSuccess)
+                        {
+                            OnPropertyChanged("IsDatabaseEncrypted");
+                        }
 
                         App.DB.EncryptDecryptProgress -= new Database.Database.EncryptDecryptProgressHandler(DB_EncryptDecryptProgress);
 
@@ -323,6 +327,10 @@ namespace QuaviRex.Pages.SettingPages
                                 {
                                     System.IO.File.Delete(old_path);
                                 }
+                                else
+                                {
+                                    throw new InvalidOperationException("InitializeDB() returned false");
+                                }
                             }
                             catch (Exception ex)
                             {
@@ -331,14 +339,19 @@ namespace QuaviRex.Pages.SettingPages
                                 App.DB = null;
 
                                 bSuccess = false;
-                                // On failure the new copy is deleted; when encrypting, the plain
-                                // database is reopened with no password so the app keeps a
+                                // On failure the new copy is deleted and the previous database is
+                                // reopened, with no password when encrypting, so the app keeps a
                                 // database.
                                 System.IO.File.Delete(new_path);
                                 if (bEncrypt)
                                 {
                                     App.CurrentApp.InitializeDB(null);
                                 }
+                                else
+                                {
+                                    App.CurrentApp.InitializeDB(sPassword);
+                                }
+                                App.CurrentApp.EncryptionPasswordType = oldType;
                             }
                         }
 
@@ -497,9 +510,9 @@ namespace QuaviRex.Pages.SettingPages
                     }
                 }
 
-                // The password is cleared only when the entered value matches exactly; a cancelled
-                // dialog leaves sPassword null and shows the incorrect message.
-                if (sPassword != null && String.Equals(sPassword, Prefs.Privacy.PrivatePassword))
+                // The password is cleared only when the trimmed entry matches the stored one; a
+                // cancelled dialog leaves sPassword null and shows the incorrect message.
+                if (sPassword != null && String.Equals(sPassword.Trim(), Prefs.Privacy.PrivatePassword))
                 {
                     Prefs.Privacy.PrivatePassword = "";
                     Prefs.Privacy.PrivateUnlockMode = PrivacyPrefs.PasswordMode.None;
@@ -601,7 +614,7 @@ namespace QuaviRex.Pages.SettingPages
                             DialogPasswordGet.DialogPasswordGetResult resp = DialogPasswordGet.ShowPrompt(ParentWindow);
                             if (resp != null && resp.Result)
                             {
-                                sPassword = resp.Password;
+                                sPassword = resp.Password.Trim();
                             }
                         }
                         else if (type == PrivacyPrefs.PasswordMode.UnlockCode)
