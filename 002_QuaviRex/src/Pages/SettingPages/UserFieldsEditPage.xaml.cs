@@ -479,6 +479,7 @@ namespace QuaviRex.Pages.SettingPages
 
             // Skips the reload the table monitor would otherwise trigger for this write; the
             // record is then reloaded explicitly after the defaults are added.
+            SaveRecord();
             SkipNextRefresh();
             App.DB.Userfields.AddDefaultFieldValues(RecordID);
             LoadRecord();
