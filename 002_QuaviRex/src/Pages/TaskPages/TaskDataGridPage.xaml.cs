@@ -227,7 +227,7 @@ namespace QuaviRex.Pages.TaskPages
 				values.Add("modifiedHH", BaseTable.ToDateTime(DateTime.UtcNow));	// Times in the database are in UTC format
 			}
 			// An ID above zero means an existing record; zero or negative means a new one. The add
-			// branch reports the passed ID, not the new record's ID.
+			// branch reports the new record's ID.
 			if (lID > 0)
             {
 				App.DB.Tasks.UpdateRecord(lID, values);
@@ -235,7 +235,7 @@ namespace QuaviRex.Pages.TaskPages
 			}
             else
             {
-				App.DB.Tasks.AddRecord(values);
+				lID = App.DB.Tasks.AddRecord(values);
 				OnRecordAdded(BaseTable.RecordType.Task, lID);
 			}
 		}
@@ -423,7 +423,6 @@ namespace QuaviRex.Pages.TaskPages
 			// Import stamps local time, while SaveRecord and SetOwnersForRecord stamp UTC.
 			DateTime dtNow = DateTime.Now;
 			record["modifiedHH"] = BaseTable.ToDateTime(dtNow);
-			record["createDate"] = BaseTable.ToDateTime(dtNow);
 
 			// When only multiCategory is given, the single category field is filled from its first
 			// entry so both stay in step.
@@ -435,10 +434,10 @@ namespace QuaviRex.Pages.TaskPages
 			// Resolve contacts from import (or add them if needed)
 			string sMultiContactIds = record.ContainsKey("multiContactIds") ? record["multiContactIds"] as string : "";
             string sMultiContactNames = record.ContainsKey("multiContactNames") ? record["multiContactNames"] as string : "";
-            // Contact names and IDs are resolved together; the result replaces only the IDs in the
-            // record.
+            // Contact names and IDs are resolved together; the result replaces both in the record.
             App.DB.ResolveContacts(sMultiContactNames,sMultiContactIds, out sMultiContactNames, out sMultiContactIds);
             record["multiContactIds"] = sMultiContactIds;
+            record["multiContactNames"] = sMultiContactNames;
 
 			long? lExistingID = GetIDFromImportFields(record, true);
 			// A match with an ID of zero or above is updated instead of added. The deleted flag is
@@ -464,6 +463,7 @@ namespace QuaviRex.Pages.TaskPages
 				}
 			}
 
+			record["createDate"] = BaseTable.ToDateTime(dtNow);
 			return (App.DB.Tasks.AddRecord(record) > 0);
 		}
 
