@@ -321,6 +321,7 @@ namespace QuaviRex.Pages.TaskPages
 
         private void OnDueDateQuickOptionValueChanged()
         {
+            if (DueDateQuickOptionValue < 0) return;
             DateTime dueDate = GetDateFromStartDateOption((StartDateOption)DueDateQuickOptionValue);
             DateTime startDate = Database.BaseTable.ToDateTime(GetFieldLong("startTimestamp"));
             DateTime secondaryStartDate = Database.BaseTable.ToDateTime(GetFieldLong("startDate2"));
@@ -345,6 +346,7 @@ namespace QuaviRex.Pages.TaskPages
 
         private void OnStartDateQuickOptionValueChanged()
         {
+            if (StartDateQuickOptionValue < 0) return;
             DateTime startDate = GetDateFromStartDateOption((StartDateOption)StartDateQuickOptionValue);
             DateTime dueDate = Database.BaseTable.ToDateTime(GetFieldLong("startTimestamp"));
 
@@ -639,8 +641,8 @@ namespace QuaviRex.Pages.TaskPages
                     _PriorityQuickOptionValueAlpha = value;
 
                     // This writes priorityString, which raises OnFieldChanged and runs
-                    // LoadPriorityAlphaQuickOptions, and that sets these properties again. The
-                    // inequality check above is what ends that round trip.
+                    // LoadPriorityAlphaQuickOptions, and that refreshes both values without
+                    // writing the field again.
                     OnPriorityAlphaQuickOptionChanged();
                     OnPropertyChanged("PriorityQuickOptionValueAlpha");
                 }
@@ -679,8 +681,10 @@ namespace QuaviRex.Pages.TaskPages
             char alpha = '\0';
             Int32 num = 0;
             Tasks.SplitFranklinCoveyPriority(priorityString, out alpha, out num);
-            PriorityQuickOptionValueAlpha = (int)alpha;
-            PriorityQuickOptionValueAlpha2 = num;
+            _PriorityQuickOptionValueAlpha = (int)alpha;
+            _PriorityQuickOptionValueAlpha2 = num;
+            OnPropertyChanged("PriorityQuickOptionValueAlpha");
+            OnPropertyChanged("PriorityQuickOptionValueAlpha2");
         }
     }
 }
