@@ -400,12 +400,10 @@ namespace QuaviRex.Pages.TemplatePages
                     break;
             }
 
-            size = DefaultSize;
-                        
-            // A positive width with zero height gives SizeToContent.Width. For example, (1100, 0)
+            // A positive width with zero height gives SizeToContent.Height. For example, (1100, 0)
             // gives a fixed width of 1100 with height fitted to content. Both positive gives
             // Manual, and both zero gives WidthAndHeight.
-            SizeToContent stc = size.Width > 0 && size.Height > 0 ? SizeToContent.Manual : size.Width > 0 ? SizeToContent.Width : size.Height > 0 ? SizeToContent.Height : SizeToContent.WidthAndHeight;
+            SizeToContent stc = size.Width > 0 && size.Height > 0 ? SizeToContent.Manual : size.Width > 0 ? SizeToContent.Height : size.Height > 0 ? SizeToContent.Width : SizeToContent.WidthAndHeight;
             PageParameters parameters = new PageParameters();
             // The window name is derived from the target page URI, so each record type's editor
             // has its own name.
