@@ -78,7 +78,7 @@ namespace QuaviRex.Pages.TemplatePages
 			if (String.IsNullOrWhiteSpace(Record.FileName))
 			{
 				Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
-				dlg.DefaultExt = "*.txt";
+				dlg.DefaultExt = ".txt";
 				dlg.Filter = "Text Files (*.txt)|*.txt";
 				dlg.InitialDirectory = App.TemplatesPath;
 				if (dlg.ShowDialog().GetValueOrDefault())
