@@ -632,6 +632,8 @@ namespace QuaviRex.Prefs
                     case "nl": language = LanguageOption.Dutch; break;
                     case "pt": language = LanguageOption.Portuguese; break;
                     case "sl": language = LanguageOption.Slovenian; break;
+                    case "sv": language = LanguageOption.Swedish; break;
+                    case "sk": language = LanguageOption.Slovak; break;
                 }
                 return (language);
             }
