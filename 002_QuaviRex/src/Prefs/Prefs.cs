@@ -165,7 +165,8 @@ namespace QuaviRex.Prefs
 
             try
             {
-                if (System.Threading.Monitor.TryEnter(this.PrefValues))
+                // 1second Timeout, as in SaveUserPrefs, since this function is also called on exit
+                if (System.Threading.Monitor.TryEnter(this.PrefValues, 1000))
                 {
                     foreach (string sPrefName in this.PrefValues.Keys)
                     {
@@ -217,7 +218,7 @@ namespace QuaviRex.Prefs
 
                         oPref.ChangedString = false;
                         oPref.ChangedInt = false;
-                        if (oPref.Deleted && oPref.ID != 0)
+                        if (oPref.Deleted)
                             RemoveList.Add(oPref.Name);
                         oPref.Deleted = false;
                     }
@@ -306,7 +307,7 @@ namespace QuaviRex.Prefs
 
                         oPref.ChangedString = false;
                         oPref.ChangedInt = false;
-                        if (oPref.Deleted && oPref.ID != 0)
+                        if (oPref.Deleted)
                             RemoveList.Add(oPref.Name);
                         oPref.Deleted = false;
                     }
@@ -486,6 +487,7 @@ namespace QuaviRex.Prefs
                     }
 
                     if (oSet != null)
+                    lock (eachPrefs)
                     {
                         foreach (Newtonsoft.Json.Linq.JObject oInfo in oSet)
                         {
