@@ -354,6 +354,8 @@ namespace QuaviRex
             {
                 if (IsNordeRix)
                     return "NordeRix.exe";
+                if (IsLiveDeskCal)
+                    return "LiveDeskCalSync.exe";
                 return "BradaVex.exe";
             }
         }
