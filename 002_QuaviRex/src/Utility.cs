@@ -37,9 +37,9 @@ namespace QuaviRex
 				sResult = "";
 				iCount = sArray.Length;
 				for(i = 0; i < iCount; i++) {
-					// A separator is added only once the result is non-empty, so leading empty
-					// elements are dropped from the join: {"", "a"} gives "a", not ",a".
-					if(sResult.Length > 0) {
+					// A separator is added before every element after the first, so leading empty
+					// elements are kept: {"", "a"} gives ",a".
+					if(i > 0) {
 						sResult += sDelimiter;
 					}
 					sResult += sArray[i];
@@ -58,7 +58,7 @@ namespace QuaviRex
 				sResult = "";
 				iCount = sArray.Length;
 				for(i = 0; i < iCount; i++) {
-					if(sResult.Length > 0) {
+					if(i > 0) {
 						sResult += sDelimiter;
 					}
 					// Throws NullReferenceException if any element is null.
@@ -75,10 +75,12 @@ namespace QuaviRex
 			}
 
 			string sResult = "";
+			bool bFirst = true;
 			foreach(string sItem in list) {
-				if(sResult.Length > 0) {
+				if(!bFirst) {
 					sResult += sDelimiter;
 				}
+				bFirst = false;
 				sResult += sItem;
 			}
 			return sResult;
@@ -91,12 +93,14 @@ namespace QuaviRex
 			}
 
 			string sResult = "";
+			bool bFirst = true;
 			foreach(T item in list) {
-				// As with the array version, empty leading items produce no separator and null
+				// As with the array version, every item after the first gets a separator, and null
 				// items throw.
-				if(sResult.Length > 0) {
+				if(!bFirst) {
 					sResult += sDelimiter;
 				}
+				bFirst = false;
 				sResult += item.ToString();
 			}
 			return sResult;
@@ -347,10 +351,9 @@ namespace QuaviRex
 
 		public static int SwabInt(int v)
 		{
-			// Reverses byte order, e.g. 0x11223344 becomes 0x44332211. The right shift of a
-			// negative int is arithmetic, so the top byte's sign bits spill into the result for
-			// negative inputs.
-			return (int)((v >> 0x18) | (v << 0x18) | ((v << 8) & 0x00ff0000) | ((v >> 8) & 0x0000ff00));
+			// Reverses byte order, e.g. 0x11223344 becomes 0x44332211. Shifts work on the
+			// unsigned value, so negative inputs swap the same way.
+			return (int)(((uint)v >> 0x18) | ((uint)v << 0x18) | (((uint)v << 8) & 0x00ff0000) | (((uint)v >> 8) & 0x0000ff00));
 		}
 
 		public static bool IsColorLight(System.Windows.Media.Color color)
@@ -574,9 +577,8 @@ namespace QuaviRex
 				// Cached after the first call; -1 means not yet computed.
 				if(_IsWindows7OrLower == -1) {
 					Version osVersion = Environment.OSVersion.Version;
-					// Major 6 with minor up to 1 covers Windows 7 and earlier, but any major with
-					// minor above 1, such as 5.2, is treated as newer.
-					if(osVersion.Major <= 6 && osVersion.Minor <= 1) {
+					// Major below 6, or major 6 with minor up to 1, covers Windows 7 and earlier.
+					if(osVersion.Major < 6 || (osVersion.Major == 6 && osVersion.Minor <= 1)) {
 						_IsWindows7OrLower = 1;
 					}
 					else {
@@ -694,9 +696,8 @@ namespace QuaviRex
 			if(string.IsNullOrWhiteSpace(sURL)) {
 				return;
 			}
-			// Any text starting with "http", including "httpfoo", is left unprefixed; everything
-			// else gets https.
-			if(!sURL.StartsWith("http", StringComparison.InvariantCultureIgnoreCase)) {
+			// Text starting with "http:" or "https:" is left unprefixed; everything else gets https.
+			if(!sURL.StartsWith("http:", StringComparison.InvariantCultureIgnoreCase) && !sURL.StartsWith("https:", StringComparison.InvariantCultureIgnoreCase)) {
 				sURL = "https://" + sURL;
 			}
 			Log.d(TAG, "LaunchBrowserURL(" + sURL + ")");
