@@ -84,6 +84,7 @@ public class CSVParser
       // Create buffer and parse
       sCell = "";
       c = '\0';
+      bString = false;
 
       // A quoted field that spans several lines is not rejoined, because the data is split on
       // breaks before quote handling.
@@ -144,10 +145,9 @@ public class CSVParser
         }
       }
 
-      // The last cell is only added when it is non-empty, so a trailing delimiter as in a,b, gives
-      // two cells, not three. This can make that row shorter than the others and fail the column
-      // count check.
-      if (sCell.Length > 0)
+      // The last cell is added when it is non-empty or follows a delimiter, so a trailing delimiter
+      // as in a,b, gives three cells, the last one empty. A blank line gives no cells.
+      if (sCell.Length > 0 || rgo.Count > 0)
       {
         // Handle special case of only single quotes entered [sync_n70] [sync_bb_swivel]
         if (sCell.Equals("\"", StringComparison.InvariantCultureIgnoreCase))
@@ -384,9 +384,8 @@ public class CSVParser
         rgo.Add(sDefaultValue);
     }
 
-    // This index is only right for a newly added header. If the name already exists, it returns
-    // the last index, not the existing header's position.
-    return Headers.Count - 1;
+    // Returns the header's position, whether it was just added or already existed.
+    return Headers.IndexOf(sHeaderName);
   }
 
   ////////// Decoding Methods //////////
@@ -452,8 +451,7 @@ public class CSVParser
         if (sb.Length > 0)
           sb.Append(cFieldDelimiter);
 
-        // Header names are written unescaped, while cell values go through Encode.
-        sb.Append(s);
+        sb.Append(Encode(s));
       }
 
       iSize = (Headers != null ? Headers.Count : -1);
