@@ -166,6 +166,12 @@ namespace DraneBex
                         for (row = 0; row < rows; row++)
                         {
                             rowData = csvData.GetRow(row);
+                            toList.Clear();
+                            ccList.Clear();
+                            bccList.Clear();
+                            toEmailList.Clear();
+                            ccEmailList.Clear();
+                            bccEmailList.Clear();
 
                             // get all the To and CC passed
                             for (j = 1; j <= mailItem.Recipients.Count; j++)
@@ -726,6 +732,7 @@ namespace DraneBex
                     // UI thread, after the lock has been released.
                     UIThread(() =>
                     {
+                        Image oldBackground = this.BackgroundImage;
                         if (DPCBackground != null)
                         {
                             this.BackgroundImage = ImageHelper.ResizeImage(DPCBackground, this.Size);
@@ -733,6 +740,10 @@ namespace DraneBex
                         else
                         {
                             this.BackgroundImage = ImageHelper.ResizeImage(Properties.Resources.background, this.Size);
+                        }
+                        if (oldBackground != null && oldBackground != this.BackgroundImage)
+                        {
+                            oldBackground.Dispose();
                         }
                         AdjustControlSizes();
                     });
@@ -983,7 +994,12 @@ namespace DraneBex
                 {
                     if (File.Exists(settings.BackgroundFile))
                     {
+                        Image oldDPCBackground = DPCBackground;
                         DPCBackground = Image.FromFile(settings.BackgroundFile);
+                        if (oldDPCBackground != null)
+                        {
+                            oldDPCBackground.Dispose();
+                        }
                     }
                 }
 
