@@ -315,6 +315,7 @@ namespace DraneBex
                     // Reached when no name or email could be found, including when there is no
                     // current item.
                     Log.d(TAG, "LoadCurrentItem() Not a contact or mail item, clearing display");
+                    LoadContactInfo(null);
                     ShowAddContact = false;
                     ContactID = 0;
                 }
