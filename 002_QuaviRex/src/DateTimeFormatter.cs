@@ -982,8 +982,8 @@ namespace QuaviRex {
 		/// Parses an ISO 8601 duration such as "P23DT23H" into milliseconds. A 'P' starts the date
 		/// part and a 'T' starts the time part; digits, '.' and '-' collect into a buffer until a
 		/// unit letter consumes it. The same letter 'M' means months after 'P' and minutes after
-		/// 'T'. Unparseable numbers leave that unit at zero, because int.TryParse writes zero on
-		/// failure.
+		/// 'T'. Fractional numbers such as "1.5" are kept; unparseable numbers leave that unit at
+		/// zero.
 		/// </summary>
 		public static long ConvertISO8601Duration(string sDuration) {
 			long millis = 0;
@@ -993,12 +993,12 @@ namespace QuaviRex {
 			bool bP = false;
 			bool bT = false;
 			string sTemp = "";
-			int iY = 0;
-			int iM = 0;
-			int iD = 0;
-			int iH = 0;
-			int iMi = 0;
-			int iS = 0;
+			double iY = 0;
+			double iM = 0;
+			double iD = 0;
+			double iH = 0;
+			double iMi = 0;
+			double iS = 0;
 
 			// P23DT23H
 			iLen = sDuration.Length;
@@ -1020,48 +1020,46 @@ namespace QuaviRex {
 				} else if(bP) {
 					switch(c) {
 						case 'Y':
-							int.TryParse(sTemp, out iY);
+							double.TryParse(sTemp, NumberStyles.Float, CultureInfo.InvariantCulture, out iY);
 							break;
 						case 'M':
-							int.TryParse(sTemp, out iM);
+							double.TryParse(sTemp, NumberStyles.Float, CultureInfo.InvariantCulture, out iM);
 							break;
 						case 'D':
-							int.TryParse(sTemp, out iD);
+							double.TryParse(sTemp, NumberStyles.Float, CultureInfo.InvariantCulture, out iD);
 							break;
 						case 'S':
-							int.TryParse(sTemp, out iS);
+							double.TryParse(sTemp, NumberStyles.Float, CultureInfo.InvariantCulture, out iS);
 							break;
 					}
 					sTemp = "";
 				} else if(bT) {
 					switch(c) {
 						case 'H':
-							int.TryParse(sTemp, out iH);
+							double.TryParse(sTemp, NumberStyles.Float, CultureInfo.InvariantCulture, out iH);
 							break;
 						case 'M':
-							int.TryParse(sTemp, out iMi);
+							double.TryParse(sTemp, NumberStyles.Float, CultureInfo.InvariantCulture, out iMi);
 							break;
 						case 'S':
-							int.TryParse(sTemp, out iS);
+							double.TryParse(sTemp, NumberStyles.Float, CultureInfo.InvariantCulture, out iS);
 							break;
 					}
 					sTemp = "";
 				}
 			}
-			// The sum is built in seconds and scaled to milliseconds at the end. The day, hour and
-			// minute products are int arithmetic, so very large counts overflow before being
-			// widened to long. Example: P23DT23H gives 23*86400 + 23*3600 = 2070000 seconds, which
-			// is 2070000000 ms.
-			millis = (iD * 86400) + (iH * 3600) + (iMi * 60) + iS;
+			// The sum is built in seconds and scaled to milliseconds at the end. Example: P23DT23H
+			// gives 23*86400 + 23*3600 = 2070000 seconds, which is 2070000000 ms.
+			double dSeconds = (iD * 86400) + (iH * 3600) + (iMi * 60) + iS;
 			if(iM != 0) {
 				// A month is counted as 30 days and a year as 365.25 days, so the result is an
 				// approximation and does not depend on any calendar date.
-				millis = millis + (iM * 30 * 86400);
+				dSeconds = dSeconds + (iM * 30 * 86400);
 			}
 			if(iY != 0) {
-				millis = millis + (long) (iY * 365.25 * 86400);
+				dSeconds = dSeconds + (iY * 365.25 * 86400);
 			}
-			millis = millis * 1000;
+			millis = (long) Math.Round(dSeconds * 1000);
 
 			return millis;
 		}

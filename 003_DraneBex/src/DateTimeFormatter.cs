@@ -263,16 +263,16 @@ public class DateTimeFormatter
       else
       {
         // The leading partial week is given the previous year's last week number: 52, or 53 when
-        // this year's January 1 or December 31 falls on a Thursday.
+        // the previous year's January 1 or December 31 falls on a Thursday.
         iWeekNumber = 52;
       
         // Deal with exceptions (2003 is 53, 2009 is 53)
-        dt = new DateTime(dtValue.Year, 1, 1);
+        dt = new DateTime(dtValue.Year - 1, 1, 1);
         
         if (dt.DayOfWeek == DayOfWeek.Thursday)
           iWeekNumber = 53;
 
-        dt = new DateTime(dtValue.Year, 12, 31);
+        dt = new DateTime(dtValue.Year - 1, 12, 31);
         
         if (dt.DayOfWeek == DayOfWeek.Thursday)
           iWeekNumber = 53;
@@ -545,12 +545,12 @@ public class DateTimeFormatter
 
     string sArg = "";
 
-    int iYear = 0;
-    int iMonth = 0;
-    int iDay = 0;
-    int iHour = 0;
-    int iMinute = 0;
-    int iSecond = 0;
+    double iYear = 0;
+    double iMonth = 0;
+    double iDay = 0;
+    double iHour = 0;
+    double iMinute = 0;
+    double iSecond = 0;
 
     iLength = sDuration.Length;
 
@@ -583,17 +583,17 @@ public class DateTimeFormatter
         switch (cTok)
         {
           case 'Y':
-            // Fractional text such as "1.5" fails TryParse and gives 0, so decimal parts are lost.
-            Int32.TryParse(sArg, out iYear);
+            // Fractional text such as "1.5" is parsed as a number, so decimal parts are kept.
+            Double.TryParse(sArg, NumberStyles.Float, CultureInfo.InvariantCulture, out iYear);
             break;
           case 'M':
-            Int32.TryParse(sArg, out iMonth);
+            Double.TryParse(sArg, NumberStyles.Float, CultureInfo.InvariantCulture, out iMonth);
             break;
           case 'D':
-            Int32.TryParse(sArg, out iDay);
+            Double.TryParse(sArg, NumberStyles.Float, CultureInfo.InvariantCulture, out iDay);
             break;
           case 'S':
-            Int32.TryParse(sArg, out iSecond);
+            Double.TryParse(sArg, NumberStyles.Float, CultureInfo.InvariantCulture, out iSecond);
             break;
         }
 
@@ -604,13 +604,13 @@ public class DateTimeFormatter
         switch (cTok)
         {
           case 'H':
-            Int32.TryParse(sArg, out iHour);
+            Double.TryParse(sArg, NumberStyles.Float, CultureInfo.InvariantCulture, out iHour);
             break;
           case 'M': // Minute, not Month
-            Int32.TryParse(sArg, out iMinute);
+            Double.TryParse(sArg, NumberStyles.Float, CultureInfo.InvariantCulture, out iMinute);
             break;
           case 'S':
-            Int32.TryParse(sArg, out iSecond);
+            Double.TryParse(sArg, NumberStyles.Float, CultureInfo.InvariantCulture, out iSecond);
             break;
         }
         
@@ -619,18 +619,18 @@ public class DateTimeFormatter
     }
 
     // Find Days
-    lValue = (iDay * 60 * 60 * 24) + (iHour * 60 * 60) + (iMinute * 60) + iSecond;
+    double dValue = (iDay * 60 * 60 * 24) + (iHour * 60 * 60) + (iMinute * 60) + iSecond;
 
     // Find Months (some assumptions)
     if (iMonth != 0)
-      lValue += iMonth * 30 * 60 * 60 * 24;
+      dValue += iMonth * 30 * 60 * 60 * 24;
 
     // Find Years (some assumptions)
     if (iYear != 0)
-      lValue += (long) (iYear * 365.25 * 60 * 60 * 24);
+      dValue += iYear * 365.25 * 60 * 60 * 24;
 
     // Convert to milliseconds
-    lValue *= 1000;
+    lValue = (long) Math.Round(dValue * 1000);
     
     return lValue;
   }
