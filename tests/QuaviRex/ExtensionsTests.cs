@@ -41,6 +41,17 @@ namespace Tests.QuaviRexTests
 			Assert.Equal(sEmoji != null, sSubject.HasEmoji());
 		}
 
+		// A subject cut off inside an emoji keeps the lone half as text.
+		[Fact]
+		public void SubjectCutInsideAnEmojiIsKept()
+		{
+			string sSubject = "Team meeting \U0001F4C5".Substring(0, 14);
+
+			Assert.Equal(sSubject, sSubject.RemoveEmojis(out string sEmoji));
+			Assert.Null(sEmoji);
+			Assert.False(sSubject.HasEmoji());
+		}
+
 		[Fact]
 		public void AllEmojisListsEachOne()
 		{
