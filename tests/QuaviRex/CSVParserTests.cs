@@ -34,6 +34,24 @@ namespace Tests.QuaviRexTests
 			Assert.Equal(1, import.IndexOfHeader("note"));
 		}
 
+		// A column name with quotes in it is exported escaped like the values, so the import reads the
+		// same names and every row keeps its width.
+		[Fact]
+		public void HeaderWithQuotesImportsUnchanged()
+		{
+			CSVParser export = new CSVParser();
+			export.AddHeader("Size \"XL\"");
+			export.AddHeader("Name");
+			export.AddRow(new List<string> { "2", "Anne" });
+
+			CSVParser import = new CSVParser();
+			Assert.True(import.ParseData(export.ToTableString(",", "\r\n", true)));
+			import.MakeFirstRowHeaders();
+
+			Assert.Equal(new[] { "Size \"XL\"", "Name" }, import.Headers);
+			Assert.Equal(new[] { "2", "Anne" }, import.GetRow(0));
+		}
+
 		// Tabs are taken when the first line has no comma; one blank field past the first row's width is
 		// dropped; blank lines give no row.
 		[Theory]
