@@ -1,3 +1,5 @@
+using System.Globalization;
+
 using QuaviRex.Helpers;
 using Xunit;
 
@@ -20,6 +22,34 @@ namespace Tests.QuaviRexTests
 
 			Assert.Equal(40.7128, location.Latitude, 3);
 			Assert.Equal(-74.0058, location.Longitude, 3);
+		}
+
+		// Typed dots are decimal points on a machine whose culture writes decimal commas, and its
+		// own decimal commas still read.
+		[Fact]
+		public void DottedDecimalsUnderACommaCulture()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+
+				GpsHelper.GpsLocation location = GpsHelper.GpsLocation.ParseLocation("(40.712778, -74.005833)");
+				Assert.Equal(40.7128, location.Latitude, 3);
+				Assert.Equal(-74.0058, location.Longitude, 3);
+
+				location = GpsHelper.GpsLocation.ParseLocation("40,712778 -74,005833");
+				Assert.Equal(40.7128, location.Latitude, 3);
+				Assert.Equal(-74.0058, location.Longitude, 3);
+
+				location = GpsHelper.GpsLocationDMS.ParseLocation("40 42.7667 N 74 0.35 W").GetGpsLocation();
+				Assert.Equal(40.7128, location.Latitude, 3);
+				Assert.Equal(-74.0058, location.Longitude, 3);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		// A zero coordinate, too few parts, or a first letter other than N or S is no location.
