@@ -18,6 +18,7 @@ namespace Tests.QuaviRexTests
 		[InlineData("(212) 555-1234 x22", Format.Standard, null, "(212) 555-1234 x22")]
 		[InlineData("+1 212-555-1234", Format.Parenthesis, "1", "(212)555-1234")]
 		[InlineData("555 1234", Format.Dashes, "1", "555-1234")]
+		[InlineData("555-1234", Format.Dashes, null, "555-1234")]
 		[InlineData("+44 20 7946 0958", Format.Parenthesis, null, "+44 20 7946 0958")]
 		[InlineData("(44) 020 7946 0958", Format.Parenthesis, "44", "20 7946 0958")]
 		[InlineData("anne@example.com", Format.Dashes, null, "anne@example.com")]
