@@ -61,6 +61,15 @@ namespace Tests.QuaviRexTests
 			Assert.Equal(Ms(2024, 3, 15, 12, 0), task["startTimestamp"]);
 		}
 
+		// A backslash before any other character stays as written, as in a Windows path.
+		[Fact]
+		public void OtherBackslashIsKept()
+		{
+			var ev = Import(Calendar("BEGIN:VEVENT", "DTSTART:20240311T140000Z", "DESCRIPTION:Plans in D:\\Data\\Plans", "END:VEVENT"))[0];
+
+			Assert.Equal("Plans in D:\\Data\\Plans", ev["note"]);
+		}
+
 		// The end comes from DTEND, else from DTSTART plus DURATION, else it is the start.
 		[Theory]
 		[InlineData("DTEND:20240311T153000Z", 90)]
