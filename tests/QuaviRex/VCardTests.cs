@@ -9,7 +9,8 @@ namespace Tests.QuaviRexTests
 	/// </summary>
 	public class VCardTests
 	{
-		// Bare 2.1 types, named and repeated 3.0 types, values holding ':' or ';', escapes and quoted-printable.
+		// Bare 2.1 types, named and repeated 3.0 types, values holding ':', ';' or '=', a quoted type,
+		// escapes and quoted-printable (UTF-8 bytes make one character).
 		[Theory]
 		[InlineData("TEL;HOME;VOICE:555-1234", "2.1", "TEL", "HOME,VOICE", "555-1234")]
 		[InlineData("TEL;TYPE=home;TYPE=cell:555-1234", "3.0", "TEL", "home,cell", "555-1234")]
@@ -17,6 +18,11 @@ namespace Tests.QuaviRexTests
 		[InlineData("URL:http://example.com/a", "3.0", "URL", null, "http://example.com/a")]
 		[InlineData("NOTE:Line one\\nLine two\\, three\\;", "3.0", "NOTE", null, "Line one\nLine two, three;")]
 		[InlineData("NOTE;ENCODING=QUOTED-PRINTABLE:A=3DB", "2.1", "NOTE", null, "A=B")]
+		[InlineData("URL:http://example.com/?a=b", "3.0", "URL", null, "http://example.com/?a=b")]
+		[InlineData("URL;TYPE=work:http://example.com/?a=b", "3.0", "URL", "work", "http://example.com/?a=b")]
+		[InlineData("EMAIL;TYPE=\"work\":anne@example.com", "3.0", "EMAIL", "work", "anne@example.com")]
+		[InlineData("NOTE;TYPE=work:Total=Sum", "3.0", "NOTE", "work", "Total=Sum")]
+		[InlineData("N;CHARSET=UTF-8;ENCODING=QUOTED-PRINTABLE:M=C3=BCller;Hans", "2.1", "N", null, "M\u00fcller;Hans")]
 		public void LineIsSplitIntoNameTypeAndValue(string sLine, string sVersion, string sName, string sType, string sValue)
 		{
 			VCardLine line = new VCardLine();
