@@ -70,6 +70,15 @@ namespace Tests.QuaviRexTests
 			Assert.Equal("Plans in D:\\Data\\Plans", ev["note"]);
 		}
 
+		// Outlook's busy status comes in as busyStatus (out of office is 3).
+		[Fact]
+		public void BusyStatusIsImported()
+		{
+			var ev = Import(Calendar("BEGIN:VEVENT", "DTSTART:20240311T140000Z", "X-MICROSOFT-CDO-BUSYSTATUS:OOF", "END:VEVENT"))[0];
+
+			Assert.Equal(3, ev["busyStatus"]);
+		}
+
 		// The end comes from DTEND, else from DTSTART plus DURATION, else it is the start.
 		[Theory]
 		[InlineData("DTEND:20240311T153000Z", 90)]
