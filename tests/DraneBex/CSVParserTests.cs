@@ -70,5 +70,37 @@ namespace Tests.DraneBexTests
 			Assert.False(csv.ParseData("From\tSubject\r\nAnne\tHi\tthere\r\n", null, '\t'));
 			Assert.Equal(2, csv.Count);
 		}
+
+		// A row whose last column is empty keeps that empty cell, so the rows stay as wide as the
+		// first one.
+		[Fact]
+		public void RowWithEmptyLastColumnKeepsItsWidth()
+		{
+			CSVParser csv = new CSVParser();
+
+			Assert.True(csv.ParseData("From\tSubject\r\nAnne\t\r\n", null, '\t'));
+			Assert.Equal(new List<string> { "Anne", "" }, csv.GetRow(1));
+		}
+
+		// A quote left open ends with its line; the next line is split into its columns again.
+		[Fact]
+		public void OpenQuoteEndsWithItsLine()
+		{
+			CSVParser csv = new CSVParser();
+
+			csv.ParseData("From,Subject\r\nAnne,\"Budget\r\nBob,Hi\r\n", null, ',');
+			Assert.Equal(new List<string> { "Bob", "Hi" }, csv.GetRow(2));
+		}
+
+		// Adding a column that is already there gives that column's position.
+		[Fact]
+		public void AddingAnExistingHeaderGivesItsColumn()
+		{
+			CSVParser csv = new CSVParser();
+			Assert.True(csv.ParseData("From\tSubject\r\nAnne\tHi\r\n", null, '\t'));
+			csv.MakeFirstRowHeaders();
+
+			Assert.Equal(0, csv.AddHeader("From", ""));
+		}
 	}
 }
