@@ -28,5 +28,12 @@ namespace Tests.QuaviRexTests
 			Assert.Equal(iWeek, info.WeekNumber);
 			Assert.Equal(iDayInWeek, info.DayInWeek);
 		}
+
+		// A fractional unit of an event duration counts with its fraction: an hour and a half.
+		[Fact]
+		public void FractionalDurationKeepsItsFraction()
+		{
+			Assert.Equal(90 * 60 * 1000L, DateTimeFormatter.ConvertISO8601Duration("PT1.5H"));
+		}
 	}
 }
