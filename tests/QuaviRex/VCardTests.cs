@@ -10,7 +10,8 @@ namespace Tests.QuaviRexTests
 	public class VCardTests
 	{
 		// Bare 2.1 types, named and repeated 3.0 types, values holding ':', ';' or '=', a quoted type,
-		// escapes and quoted-printable (UTF-8 bytes make one character).
+		// escapes (an unknown one, as in a Windows path, keeps its backslash) and quoted-printable
+		// (UTF-8 bytes make one character).
 		[Theory]
 		[InlineData("TEL;HOME;VOICE:555-1234", "2.1", "TEL", "HOME,VOICE", "555-1234")]
 		[InlineData("TEL;TYPE=home;TYPE=cell:555-1234", "3.0", "TEL", "home,cell", "555-1234")]
@@ -23,6 +24,7 @@ namespace Tests.QuaviRexTests
 		[InlineData("EMAIL;TYPE=\"work\":anne@example.com", "3.0", "EMAIL", "work", "anne@example.com")]
 		[InlineData("NOTE;TYPE=work:Total=Sum", "3.0", "NOTE", "work", "Total=Sum")]
 		[InlineData("N;CHARSET=UTF-8;ENCODING=QUOTED-PRINTABLE:M=C3=BCller;Hans", "2.1", "N", null, "M\u00fcller;Hans")]
+		[InlineData("NOTE:C:\\Users\\Anne", "3.0", "NOTE", null, "C:\\Users\\Anne")]
 		public void LineIsSplitIntoNameTypeAndValue(string sLine, string sVersion, string sName, string sType, string sValue)
 		{
 			VCardLine line = new VCardLine();
