@@ -483,11 +483,10 @@ namespace QuaviRex.Pages.EventPages
             }
 
 
-            // Both the modified and created stamps are set to the same current time, replacing any
-            // values that came from the file.
+            // The modified stamp is set to the current time; the created stamp is set to it only
+            // when the event is added as new below.
             DateTime dtUTC = DateTime.UtcNow;
             record["modifiedHH"] = BaseTable.ToDateTime(dtUTC, true);
-            record["createDate"] = BaseTable.ToDateTime(dtUTC, true);
 
 
             // The single category column takes the first entry of the multi-category list, unless
@@ -498,12 +497,13 @@ namespace QuaviRex.Pages.EventPages
             }
 
             // Missing contact columns are treated as empty strings. Names and IDs are resolved
-            // against the contacts table, and only the resolved IDs are written back.
+            // against the contacts table, and the resolved names and IDs are written back.
             String multIds = record.ContainsKey("multiContactIds") ? record["multiContactIds"] as String : "";
             String multNames = record.ContainsKey("multiContactNames") ? record["multiContactNames"] as String : "";
             App.DB.ResolveContacts(multNames, multIds, out multNames, out multIds);
 
             record["multiContactIds"] = multIds;
+            record["multiContactNames"] = multNames;
 
 
             // A result of 0 or more means the import carried an ID to update. The record is then
@@ -527,6 +527,7 @@ namespace QuaviRex.Pages.EventPages
                     return true;
                 }
             }
+            record["createDate"] = BaseTable.ToDateTime(dtUTC, true);
             return App.DB.Events.AddRecord(record) > 0;
         }
 
@@ -760,7 +761,7 @@ namespace QuaviRex.Pages.EventPages
             values["modifiedHH"] = BaseTable.ToDateTime(DateTime.UtcNow, true);
 
             App.DB.Events.UpdateRecord(lID, values);
-            OnRecordDeleted(BaseTable.RecordType.Event, lID);
+            OnRecordChanged(BaseTable.RecordType.Event, lID);
 
         }
 

@@ -195,7 +195,7 @@ namespace QuaviRex.Pages.MemoPages
                     DataRow row = table.Rows.Count > 0 ? table.Rows[0] : null;
                     if (row != null)
                     {
-                        sDisplay = (String)row[PARAMETER_SUBJECT];
+                        sDisplay = row[PARAMETER_SUBJECT] as String ?? "";
                     }
                     row = null;
                 }
@@ -305,11 +305,10 @@ namespace QuaviRex.Pages.MemoPages
                 return false;
             }
 
-            // Both created and modified get the same local timestamp for an imported record.
-            // SaveRecord and SetOwnersForRecord stamp modifiedHH in UTC instead.
-            DateTime dateTimeCreate = DateTime.Now;
+            // The modified stamp is set in UTC, as in SaveRecord and SetOwnersForRecord. The
+            // created stamp is set only when a new row is added, so a matched memo keeps its own.
+            DateTime dateTimeCreate = DateTime.UtcNow;
             record["modifiedHH"] = BaseTable.ToDateTime(dateTimeCreate, true);
-            record["createDate"] = BaseTable.ToDateTime(dateTimeCreate, true);
 
             // some older exports have this in newnote - the first line being the subject, and the rest the notes         
             string sNoteField = null;
@@ -368,10 +367,10 @@ namespace QuaviRex.Pages.MemoPages
             // contacts - resolve using the Ids first, then just the names
             string sContactIDs = record.ContainsKey("multiContactIds") ? record["multiContactIds"] as string : "";
             string sContactNames = record.ContainsKey("multiContactNames") ? record["multiContactNames"] as string : "";
-            // Only the resolved ID string is written back into the record; the names in the record
-            // are left exactly as imported.
+            // The resolved IDs and names are written back into the record.
             App.DB.ResolveContacts(sContactNames, sContactIDs, out sContactNames, out sContactIDs);
             record["multiContactIds"] = sContactIDs;
+            record["multiContactNames"] = sContactNames;
 
             // update or add
             long lID = GetIDFromImportFields(record, true);
@@ -398,6 +397,7 @@ namespace QuaviRex.Pages.MemoPages
             }
 
             // add new, or a line failed, so just add new
+            record["createDate"] = BaseTable.ToDateTime(dateTimeCreate, true);
             return App.DB.Memos.AddRecord(record) > 0;
         }
 
