@@ -17,12 +17,13 @@ namespace DraneBex.Helpers
         public static Image ResizeImage(Image source, Size sizeNew)
         {
             Image image = null;
+            Graphics g = null;
 
             try
             {
                 image = new Bitmap(sizeNew.Width, sizeNew.Height);
 
-                Graphics g = Graphics.FromImage(image);
+                g = Graphics.FromImage(image);
                 g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 g.SmoothingMode = SmoothingMode.HighQuality;
                 g.PixelOffsetMode = PixelOffsetMode.HighQuality;
@@ -50,6 +51,11 @@ namespace DraneBex.Helpers
                 // On failure this returns either null or the blank bitmap built so far, not the
                 // source image.
                 Log.e(TAG, "ResizeImage() failed", ex);
+            }
+            finally
+            {
+                if (g != null)
+                    g.Dispose();
             }
             return image;
         }
