@@ -668,7 +668,10 @@ namespace DraneBex
                         }
                         else
                         {
-                            this.BackgroundImage = ImageHelper.ResizeImage(Properties.Resources.background, this.Size);
+                            using (Image background = Properties.Resources.background)
+                            {
+                                this.BackgroundImage = ImageHelper.ResizeImage(background, this.Size);
+                            }
                         }
                     }
 
@@ -739,7 +742,10 @@ namespace DraneBex
                         }
                         else
                         {
-                            this.BackgroundImage = ImageHelper.ResizeImage(Properties.Resources.background, this.Size);
+                            using (Image background = Properties.Resources.background)
+                            {
+                                this.BackgroundImage = ImageHelper.ResizeImage(background, this.Size);
+                            }
                         }
                         if (oldBackground != null && oldBackground != this.BackgroundImage)
                         {

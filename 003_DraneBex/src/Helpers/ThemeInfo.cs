@@ -191,10 +191,12 @@ namespace DraneBex.Helpers
             {
                 if (_ImageAddEvent == null)
                 {
-                    _ImageAddEvent = ToBitmapImage(IsLightTheme ?
+                    using (System.Drawing.Bitmap icon = IsLightTheme ?
                         Resources.icons8_calendar_plus_white :
-                        Resources.icons8_calendar_plus_black
-                    );
+                        Resources.icons8_calendar_plus_black)
+                    {
+                        _ImageAddEvent = ToBitmapImage(icon);
+                    }
                 }
                 return _ImageAddEvent;
             }
@@ -206,10 +208,12 @@ namespace DraneBex.Helpers
             {
                 if (_ImageAddTask == null)
                 {
-                    _ImageAddTask = ToBitmapImage(IsLightTheme ?
+                    using (System.Drawing.Bitmap icon = IsLightTheme ?
                         Resources.icons8_add_list_white :
-                        Resources.icons8_add_list_black
-                    );
+                        Resources.icons8_add_list_black)
+                    {
+                        _ImageAddTask = ToBitmapImage(icon);
+                    }
                 }
                 return _ImageAddTask;
             }
@@ -221,10 +225,12 @@ namespace DraneBex.Helpers
             {
                 if (_ImageAddCall == null)
                 {
-                    _ImageAddCall = ToBitmapImage(IsLightTheme ?
+                    using (System.Drawing.Bitmap icon = IsLightTheme ?
                         Resources.icons8_add_phone_white :
-                        Resources.icons8_add_phone_black
-                    );
+                        Resources.icons8_add_phone_black)
+                    {
+                        _ImageAddCall = ToBitmapImage(icon);
+                    }
                 }
                 return _ImageAddCall;
             }
