@@ -165,10 +165,10 @@ namespace DraneBex.Helpers
                                 // Exclude separators, which don't need to be in a list.
                                 if (!(option is TopBarSeparatorOption))
                                 {
-                                    // The mirror copy goes in at the index found in Options.
-                                    // Options2 can also contain combo options, so this index may
-                                    // not match the sorted position in Options2.
-                                    Options2.Insert(i, option);
+                                    // The mirror copy goes in at its own sorted position in Options2,
+                                    // since Options2 can also contain combo options.
+                                    int j = Options2.FindIndex(o => o.Placement > option.Placement);
+                                    Options2.Insert(j < 0 ? Options2.Count : j, option);
                                 }
                             }
                             Options.Insert(i, option);
@@ -193,7 +193,8 @@ namespace DraneBex.Helpers
                             // Exclude separators, which don't need to be in a list.
                             if (!(option is TopBarSeparatorOption))
                             {
-                                Options2.Add(option);
+                                int j = Options2.FindIndex(o => o.Placement > option.Placement);
+                                Options2.Insert(j < 0 ? Options2.Count : j, option);
                             }
                         }
                         Options.Add(option);
