@@ -340,7 +340,6 @@ namespace DraneBex
                 sPath = System.IO.Path.Combine(sParentPath, sFileName);
             }
             Log.d(TAG, "File name in app folder: " + sPath);
-            System.Windows.MessageBox.Show("Resolve() [" + args.Name + "] " + sPath);
             var assembly = (Assembly)null;
 
             if (sPath != null && sPath.Length > 0 && File.Exists(sPath))
@@ -495,11 +494,11 @@ namespace DraneBex
                     {
                         iColumnFrom = parser.IndexOfHeader("Von");
                         if (iColumnFrom < 0)     // ESPANOL
-                            iColumnFrom = parser.IndexOfHeader("Para");
+                            iColumnFrom = parser.IndexOfHeader("De");
                         if (iColumnFrom < 0)     // FRANÇAIS
-                            iColumnFrom = parser.IndexOfHeader("À");
+                            iColumnFrom = parser.IndexOfHeader("De");
                         if (iColumnFrom < 0)     // NEDERLANDS
-                            iColumnFrom = parser.IndexOfHeader("Aan");
+                            iColumnFrom = parser.IndexOfHeader("Van");
                         if (iColumnFrom >= 0)
                             parser.Headers[iColumnFrom] = "From";
                     }
@@ -509,9 +508,11 @@ namespace DraneBex
                     {
                         iColumnTo = parser.IndexOfHeader("An");
                         if (iColumnTo < 0)     // ESPANOL
-                            iColumnTo = parser.IndexOfHeader("De");
+                            iColumnTo = parser.IndexOfHeader("Para");
                         if (iColumnTo < 0)     // FRANÇAIS
-                            iColumnTo = parser.IndexOfHeader("Van");
+                            iColumnTo = parser.IndexOfHeader("À");
+                        if (iColumnTo < 0)     // NEDERLANDS
+                            iColumnTo = parser.IndexOfHeader("Aan");
                         if (iColumnTo >= 0)
                             parser.Headers[iColumnTo] = "To";
                     }
@@ -594,13 +595,13 @@ namespace DraneBex
                     for (int iRow = 0; iRow < nItems; iRow++)
                     {
                         var strThisEntry = data.EntryIDs[iRow];
-                        if (mailItem.EntryID.Equals(strThisEntry) == false)
+                        if (mailItem == null || mailItem.EntryID.Equals(strThisEntry) == false)
                         {
                             mailItem = null;
                             foreach (var item in explorerItems)
                             {
                                 var ev = item as OutlookInt.MailItem;
-                                if (ev.EntryID.Equals(strThisEntry) == true)
+                                if (ev != null && ev.EntryID.Equals(strThisEntry) == true)
                                 {
                                     mailItem = ev;
                                     break;
@@ -693,11 +694,13 @@ namespace DraneBex
                                         addrBcc.Add(sValue);
                                         break;
                                 }
+                            }
 
                                 if (string.IsNullOrEmpty(mailItemSenderName) || string.IsNullOrEmpty(mailItemSenderEmail))
                                 {
                                     mailItemSenderName = mailItem.SenderName;
                                     mailItemSenderEmail = mailItem.SenderEmailAddress;
+                                    exchUser = null;
                                     if (mailItem.Sender != null)
                                         exchUser = mailItem.Sender.GetExchangeUser();
                                     if (exchUser != null)
@@ -779,7 +782,6 @@ namespace DraneBex
                                 }
                                 values[iColumnBody] = mailItem.Body;
                                 values[iColumnSentItemFolder] = sentItemsFolder ? "1" : "0";
-                            }
                         }
                         else
                         {
