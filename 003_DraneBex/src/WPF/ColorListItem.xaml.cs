@@ -52,17 +52,21 @@ namespace DraneBex.WPF
 				else if (nLoop == 0)
 					Color1 = colorDefault;
 				else if (nLoop == 1)
-					Color2 = Color1;
+					Color2 = color2;
 				else if (nLoop == 2)
-					Color3 = Color2;
+					Color3 = color2;
 				else if (nLoop == 3)
-					Color4 = Color3;
+					Color4 = color2;
 			}
 
 			OnPropertyChanged("Color1");
 			OnPropertyChanged("Color2");
 			OnPropertyChanged("Color3");
 			OnPropertyChanged("Color4");
+			OnPropertyChanged("VisibilityCategory1");
+			OnPropertyChanged("VisibilityCategory2");
+			OnPropertyChanged("VisibilityCategory3");
+			OnPropertyChanged("VisibilityCategory4");
 		}
 
 		/// <summary>
