@@ -40,12 +40,12 @@ namespace QuaviRex.Converters
 			else if (value is string && DateTime.TryParse(value as string, out dateTime) == false)
 				s = value as string;
 
-			// With a set date, PARAMETER_NONE_DISPLAY_TEXT yields no text at all, and an
-			// unparsable string is replaced by the formatted date's empty result only when a date
-			// was found.
+			// With a set date, PARAMETER_NONE_DISPLAY_TEXT shows the date as PARAMETER_DATE_ONLY
+			// does, and an unparsable string is replaced by the formatted date's empty result only
+			// when a date was found.
 			if (dateTime != DateTime.MinValue && dateTime != BaseTable.DateNotSet)
 			{
-				if (iParamater == PARAMETER_DATE_ONLY)
+				if (iParamater == PARAMETER_DATE_ONLY || iParamater == PARAMETER_NONE_DISPLAY_TEXT)
 					s = DateTimeFormatter.MediumDate(dateTime);
 				else if (iParamater == PARAMETER_RELATIVE_DATE)
 					s = DateTimeFormatter.GetRelativeDate(dateTime, false);

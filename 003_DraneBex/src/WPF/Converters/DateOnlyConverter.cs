@@ -45,7 +45,7 @@ namespace DraneBex.WPF.Converters
 
             if (dtDate != DateTime.MinValue)
             {
-                if (x == PARAMETER_DATE_ONLY)
+                if (x == PARAMETER_DATE_ONLY || x == PARAMETER_NONE_DISPLAY_TEXT)
                 {
                     sDate = dtDate.MediumDate();
                 }
