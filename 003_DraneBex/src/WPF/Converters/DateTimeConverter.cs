@@ -76,7 +76,7 @@ namespace DraneBex.WPF.Converters
                     if (parameter != null
                         && parameter.Equals(PARAMETER_CONVERT_UTC_TO_LOCAL_RELATIVE))
                     {
-                        sDate = dtDate.GetRelativeDate(true);
+                        sDate = dtDate.ToLocalTime().GetRelativeDate(true);
                     }
                     else
                     {
