@@ -303,7 +303,9 @@ namespace QuaviRex.Helpers
                             foreach (Dictionary<string, object> line in rows)
                             {
                                 // CloseProb
-                                string sCloseProb = line["CloseProbability"] as string;
+                                object oCloseProb;
+                                line.TryGetValue("CloseProbability", out oCloseProb);
+                                string sCloseProb = oCloseProb as string;
                                 int iCloseProb = 0;
                                 if (int.TryParse(sCloseProb, out iCloseProb))
                                 {

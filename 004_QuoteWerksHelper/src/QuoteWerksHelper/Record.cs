@@ -62,9 +62,11 @@ namespace QuoteWerksHelper
                 {
                     foreach (Dictionary<string, object> line in lines)
                     {
-                        // The indexer throws when a line lacks ExtendedPrice; such a line can come
+                        // A line that lacks ExtendedPrice is skipped; such a line can come
                         // from a failed field read in CurrentRecordData.
-                        string sAmount = line[QuoteWerksHelper.LineItem.Fields.ExtendedPrice] as string;
+                        object oAmount;
+                        line.TryGetValue(QuoteWerksHelper.LineItem.Fields.ExtendedPrice, out oAmount);
+                        string sAmount = oAmount as string;
                         if (!string.IsNullOrWhiteSpace(sAmount))
                         {
                             // Text that does not parse counts as zero instead of failing the
