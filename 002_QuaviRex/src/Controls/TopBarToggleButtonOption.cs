@@ -69,9 +69,9 @@ namespace QuaviRex.Controls
             Values.Add(value);
             Names.Add(sName);
 
-            // Only the first add, while Image is still null, picks the starting index. Later adds
-            // keep the current state.
-            if (Image == null)
+            // Only the add of the preselected value, or the first add without one, picks the
+            // starting index. Later adds keep the current state.
+            if (ImageIndex < 0)
             {
                 if (SelectedValue == null)
                     ImageIndex = 0;
@@ -91,7 +91,7 @@ namespace QuaviRex.Controls
             Values.Add(value);
             Names.Add(sName);
 
-            if (Image == null && Emoji == null)
+            if (ImageIndex < 0)
             {
                 if (SelectedValue == null)
                     ImageIndex = 0;

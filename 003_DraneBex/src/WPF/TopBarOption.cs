@@ -198,9 +198,9 @@ namespace DraneBex.WPF
       Images.Add(image);
       Values.Add(value);
       Names.Add(sName);
-      // Image stays null until the first option is shown. The first add sets index 0, which also
-      // sets SelectedValue to that option's value.
-      if (Image == null)
+      // ImageIndex stays -1 until an option is selected. Without a preselected value the first add
+      // sets index 0, which also sets SelectedValue to that option's value.
+      if (ImageIndex < 0)
       {
         if (SelectedValue == null)
         {
