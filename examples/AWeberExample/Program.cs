@@ -1,5 +1,5 @@
 // Example: starts the stand-in of the mailing-list web API (stubs/AWeberServer) on 127.0.0.1 and runs
-// 001_AWeberHelper's jobs in order against it, printing what comes back.
+// AWeberHelper's jobs in order against it, printing what comes back.
 using System;
 using System.Collections.Generic;
 using System.Net;

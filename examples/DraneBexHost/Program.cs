@@ -1,4 +1,4 @@
-// Example host: does the mail program's part for the add-in (003_DraneBex) with the stand-ins of
+// Example host: does the mail program's part for the add-in (DraneBex) with the stand-ins of
 // stubs/Office. It fills a small mailbox, creates the add-in through the factory, starts it as the
 // mail program does (Initialize, InitializeDataBindings, FinishInitialization: Startup), loads its
 // ribbon, lets it start QuaviRex's library, changes the selection and the folder, clicks the ribbon's

@@ -1,4 +1,4 @@
-// Stand-in for the mailing-list web API that 001_AWeberHelper calls: a small HTTP server on 127.0.0.1 (a free
+// Stand-in for the mailing-list web API that AWeberHelper calls: a small HTTP server on 127.0.0.1 (a free
 // port) that keeps accounts, lists, subscribers, sign-in codes and tokens in memory. It serves the requests the
 // library makes: OAuth2 sign-in with PKCE (S256) through an out-of-band code, tokens with expiry and refresh, and
 // the accounts, lists and subscribers collections (paged through absolute next_collection_link, find by email or

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests.AWeber
 {
-	// 001_AWeberHelper's jobs through the library against the local stand-in of the web API (stubs/AWeberServer).
+	// AWeberHelper's jobs through the library against the local stand-in of the web API (stubs/AWeberServer).
 	// One class: the library's server settings are static, so these tests run one after another.
 	public class AWeberTests : IDisposable
 	{
