@@ -868,8 +868,8 @@ namespace QuaviRex
 
         private void ScheduleNextAutoBackupCheck()
         {
-            long lWaitTen = 1000 * 60 * 60 * 24;
-            ScheduleNextAutoBackupCheck(lWaitTen);
+            long lWaitOneDayMS = 1000 * 60 * 60 * 24;
+            ScheduleNextAutoBackupCheck(lWaitOneDayMS);
         }
 
         private void ScheduleNextAutoBackupCheck(long lWaitMS)

@@ -693,23 +693,23 @@ namespace QuaviRex
             DirectoryInfo dirUser = new FileInfo(sSettingsFilePath).Directory.Parent;
             foreach (DirectoryInfo dirVersionFolder in dirUser.EnumerateDirectories())
             {
-                string sDir1 = System.IO.Path.Combine(dirVersionFolder.FullName, "user.config");
+                string sConfigFile = System.IO.Path.Combine(dirVersionFolder.FullName, "user.config");
                 try
                 {
-                    if (File.Exists(sDir1))
+                    if (File.Exists(sConfigFile))
                     {
-                        File.Delete(sDir1);
-                        FileInfo[] q = dirVersionFolder.GetFiles();
-                        if (q == null || q.Length == 0)
+                        File.Delete(sConfigFile);
+                        FileInfo[] remainingFiles = dirVersionFolder.GetFiles();
+                        if (remainingFiles == null || remainingFiles.Length == 0)
                         {
                             dirVersionFolder.Delete();
                         }
-                        Log.d(TAG, "Deleted config file: " + sDir1);
+                        Log.d(TAG, "Deleted config file: " + sConfigFile);
                     }
                 }
                 catch (Exception ex)
                 {
-                    Log.e(TAG, "ClearSettingsFile() Failed to clear file: " + sDir1, ex);
+                    Log.e(TAG, "ClearSettingsFile() Failed to clear file: " + sConfigFile, ex);
                 }
             }
         }

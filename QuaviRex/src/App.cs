@@ -784,7 +784,7 @@ namespace QuaviRex
                     int backOffSec = new Random().Next(30, 50);
                     Log.d(TAG, "UpdateCurrentUserPing() CheckAndShowNotifyRecords() failed, re-setting the ping interval after random wait (" + backOffSec + " seconds)");
                     Thread.Sleep(backOffSec * 1000);
-                    StopUsingPingTimer();
+                    StopUserPingTimer();
                     StartUserPingTimer();
                 }
 
@@ -815,7 +815,7 @@ namespace QuaviRex
         {
             if (!App.IsLoggedIn || App.CurrentUserID <= 0 || App.DB == null)
             {
-                StopUsingPingTimer();
+                StopUserPingTimer();
                 return;
             }
 
@@ -828,7 +828,7 @@ namespace QuaviRex
                 UpdateUserPingTimer = new Timer(UpdateCurrentUserPingCallback, null, PING_INTERVAL_MS, PING_INTERVAL_MS);
         }
 
-        private void StopUsingPingTimer()
+        private void StopUserPingTimer()
         {
             if (UpdateUserPingTimer != null)
             {
