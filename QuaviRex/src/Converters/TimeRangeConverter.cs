@@ -63,8 +63,7 @@ namespace QuaviRex.Converters
                     end = end.ToLocalTime();
             }
 
-            string sValue = DateTimeFormatter.GetTimeRange(start, end, isUTC);
-            return sValue;
+            return DateTimeFormatter.GetTimeRange(start, end, isUTC);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

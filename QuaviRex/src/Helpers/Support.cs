@@ -245,17 +245,16 @@ namespace QuaviRex.Helpers
 		private static string FileNameFromUrl(string sUrl)
 		{
 			var sFileName = (string)null;
-			var sUrl2 = sUrl;
 
-			var iPos = sUrl2.LastIndexOf(".exe", StringComparison.InvariantCultureIgnoreCase);
+			var iPos = sUrl.LastIndexOf(".exe", StringComparison.InvariantCultureIgnoreCase);
 			if (iPos >= 0)
 			{
 				// Walk backward until we hit the directory delimiter
 				for (; iPos >= 0; iPos--)
 				{
-					if (sUrl2[iPos] == '\\' || sUrl2[iPos] == '/' || sUrl2[iPos] == '=')
+					if (sUrl[iPos] == '\\' || sUrl[iPos] == '/' || sUrl[iPos] == '=')
 					{
-						sFileName = sUrl2.Substring(iPos + 1);
+						sFileName = sUrl.Substring(iPos + 1);
 						break;
 					}
 				}
