@@ -101,7 +101,7 @@ namespace QuaviRex.Extensions
                 sChar += sValue[iIndex];
                 // Besides true surrogate pairs, a character followed by U+FE0F (65039) is kept
                 // together with that selector as one two-char unit.
-                if (char.IsSurrogatePair(sValue, iIndex) == true || IsSurrogatePair2(sValue, iIndex) == true)
+                if (char.IsSurrogatePair(sValue, iIndex) == true || IsFollowedByEmojiPresentationSelector(sValue, iIndex) == true)
                 {
                     sChar += sValue[iIndex + 1];
                 }
@@ -118,7 +118,7 @@ namespace QuaviRex.Extensions
                 }
 
                 //Increment iIndex if need to 
-                if (char.IsSurrogatePair(sValue, iIndex) == true || IsSurrogatePair2(sValue, iIndex) == true)
+                if (char.IsSurrogatePair(sValue, iIndex) == true || IsFollowedByEmojiPresentationSelector(sValue, iIndex) == true)
                 {
                     // Skips the second char of the unit, so it is not examined again on its own.
                     iIndex++;
@@ -134,7 +134,7 @@ namespace QuaviRex.Extensions
         /// <summary>
         /// True when the next char is U+FE0F; it does not check for a real surrogate pair.
         /// </summary>
-        public static bool IsSurrogatePair2(string sValue, int index)
+        public static bool IsFollowedByEmojiPresentationSelector(string sValue, int index)
         {
             bool bRetValue = false;
             if (index + 1 < sValue.Length)
@@ -168,7 +168,7 @@ namespace QuaviRex.Extensions
                 //This is because we know its a pair. 
                 sChar = "";
                 sChar += sValue[iIndex];
-                if (char.IsSurrogatePair(sValue, iIndex) == true || IsSurrogatePair2(sValue, iIndex) == true)
+                if (char.IsSurrogatePair(sValue, iIndex) == true || IsFollowedByEmojiPresentationSelector(sValue, iIndex) == true)
                 {
                     sChar += sValue[iIndex + 1];
                 }
@@ -179,7 +179,7 @@ namespace QuaviRex.Extensions
                 }
 
                 //Increment iIndex if need to 
-                if (char.IsSurrogatePair(sValue, iIndex) == true || IsSurrogatePair2(sValue, iIndex) == true)
+                if (char.IsSurrogatePair(sValue, iIndex) == true || IsFollowedByEmojiPresentationSelector(sValue, iIndex) == true)
                 {
                     iIndex++;
                 }
@@ -202,7 +202,7 @@ namespace QuaviRex.Extensions
             if (IsEmoji(sValue, 0) == true)
             {
                 //Has at least one emoji
-                if (char.IsSurrogatePair(sValue, 0) == true || IsSurrogatePair2(sValue, 0) == true)
+                if (char.IsSurrogatePair(sValue, 0) == true || IsFollowedByEmojiPresentationSelector(sValue, 0) == true)
                 {
                     //2 character surrogate pair
                     sEmojis += sValue[0];
@@ -300,7 +300,7 @@ namespace QuaviRex.Extensions
                 //This is because we know its a pair. 
                 sChar = "";
                 sChar += sValue[iIndex];
-                if (char.IsSurrogatePair(sValue, iIndex) == true || IsSurrogatePair2(sValue, iIndex) == true)
+                if (char.IsSurrogatePair(sValue, iIndex) == true || IsFollowedByEmojiPresentationSelector(sValue, iIndex) == true)
                 {
                     sChar += sValue[iIndex + 1];
                 }
@@ -321,7 +321,7 @@ namespace QuaviRex.Extensions
                 }
 
                 //Increment iIndex if need to 
-                if (char.IsSurrogatePair(sValue, iIndex) == true || IsSurrogatePair2(sValue, iIndex) == true)
+                if (char.IsSurrogatePair(sValue, iIndex) == true || IsFollowedByEmojiPresentationSelector(sValue, iIndex) == true)
                 {
                     iIndex++;
                 }
