@@ -285,7 +285,7 @@ namespace DraneBex
                     if (PipeListenerCancel) return message;
                     if (PipeListener.IsConnected)
                     {
-                        parameters = PipeListener.ReadFromPipe2();
+                        parameters = PipeListener.ReadParametersFromPipe();
                         if (parameters != null)
                         {
                             parameters.ReadParameterInt(out iDataType);
@@ -544,7 +544,7 @@ namespace DraneBex
                 if (SendPipeMessage(OutlookMessage.QueryContactInfo, sData))
                 {
                     Log.d(TAG, "Waiting for response from pipes");
-                    SellazaPipeHelper.SellazaPipeParameters parameters = PipeHelper.ReadFromPipe2();
+                    SellazaPipeHelper.SellazaPipeParameters parameters = PipeHelper.ReadParametersFromPipe();
                     if (parameters != null)
                     {
                         Log.d(TAG, "Received response");
@@ -651,7 +651,7 @@ namespace DraneBex
                 if (SendPipeMessage(OutlookMessage.QuerySettingsInfo))
                 {
                     Log.d(TAG, "Waiting for response from pipes");
-                    SellazaPipeHelper.SellazaPipeParameters parameters = PipeHelper.ReadFromPipe2();
+                    SellazaPipeHelper.SellazaPipeParameters parameters = PipeHelper.ReadParametersFromPipe();
                     if (parameters != null)
                     {
                         Log.d(TAG, "Received response");

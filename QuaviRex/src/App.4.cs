@@ -1467,7 +1467,7 @@ namespace QuaviRex
                     {
                         if (bConnected)
                         {
-                            SellazaPipeHelper.SellazaPipeParameters parameters = pipe.ReadFromPipe2();
+                            SellazaPipeHelper.SellazaPipeParameters parameters = pipe.ReadParametersFromPipe();
                             if (parameters != null)
                             {
                                 if (!stopped())

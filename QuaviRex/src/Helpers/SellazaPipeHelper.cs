@@ -424,7 +424,7 @@ namespace QuaviRex.Helpers
     /// assembled by the SellazaPipeParameters class.
     /// </summary>
     /// <returns>A SellazaPipeParameters class if successful, or null if an error occurs.</returns>
-    public SellazaPipeParameters ReadFromPipe2()
+    public SellazaPipeParameters ReadParametersFromPipe()
     {
       // Read in a block of data containing the length of the remaining block
       var cbBuffer = ReadFromPipe();
