@@ -29,20 +29,20 @@ namespace QuaviRex.Converters
 
             if (!string.IsNullOrWhiteSpace(value as string))
             {
-                string stest = value as string;
+                string sPictureFile = value as string;
                 // The value is tried first as a direct path. Files found this way are never
                 // rotated, because the orientation is read only on the fallback path.
-                if (File.Exists(stest))
+                if (File.Exists(sPictureFile))
                 {
-                    obj = new Uri(Path.GetFullPath(stest));
+                    obj = new Uri(Path.GetFullPath(sPictureFile));
                 }
                 else
                 {
-                    stest = App.GetPicturePath(stest, false);
-                    if (File.Exists(stest))
+                    sPictureFile = App.GetPicturePath(sPictureFile, false);
+                    if (File.Exists(sPictureFile))
                     {
                         obj = new Uri(App.GetPicturePath(value as string, false));
-                        iRotation = Helpers.BackgroundPictureHelper.GetOrientation(stest);
+                        iRotation = Helpers.BackgroundPictureHelper.GetOrientation(sPictureFile);
                     }
                 }
                 
