@@ -304,11 +304,11 @@ namespace QuaviRex.Helpers
             double dScaleX = (double)dpiX / USER_DEFAULT_SCREEN_DPI;
             double dScaleY = (double)dpiY / USER_DEFAULT_SCREEN_DPI;
 
-            double dLeft = monitorInfo.rcWork.left / (double)dScaleX;
-            double dTop = monitorInfo.rcWork.top / (double)dScaleY;
+            double dLeft = monitorInfo.rcWork.left / dScaleX;
+            double dTop = monitorInfo.rcWork.top / dScaleY;
 
-            double dRight = (monitorInfo.rcWork.right) / (double)dScaleX;
-            double dBottom = (monitorInfo.rcWork.bottom) / (double)dScaleY;
+            double dRight = (monitorInfo.rcWork.right) / dScaleX;
+            double dBottom = (monitorInfo.rcWork.bottom) / dScaleY;
 
             return new Int32Rect((int)dLeft, (int)dTop, (int)(dRight - dLeft), (int)(dBottom - dTop));
         }
@@ -333,11 +333,11 @@ namespace QuaviRex.Helpers
             double dScaleX = (double)dpiX / USER_DEFAULT_SCREEN_DPI;
             double dScaleY = (double)dpiY / USER_DEFAULT_SCREEN_DPI;
 
-            double dLeft = monitorInfo.rcMonitor.left / (double)dScaleX;
-            double dTop = monitorInfo.rcMonitor.top / (double)dScaleY;
+            double dLeft = monitorInfo.rcMonitor.left / dScaleX;
+            double dTop = monitorInfo.rcMonitor.top / dScaleY;
 
-            double dRight = (monitorInfo.rcMonitor.right) / (double)dScaleX;
-            double dBottom = (monitorInfo.rcMonitor.bottom) / (double)dScaleY;
+            double dRight = (monitorInfo.rcMonitor.right) / dScaleX;
+            double dBottom = (monitorInfo.rcMonitor.bottom) / dScaleY;
 
             return new Int32Rect((int)dLeft, (int)dTop, (int)(dRight - dLeft), (int)(dBottom - dTop));
         }
