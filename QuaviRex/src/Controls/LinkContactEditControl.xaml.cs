@@ -601,11 +601,11 @@ namespace QuaviRex.Controls
 
 			if (listNames != null)
 			{
-				iCount = (int)listNames.Count;
+				iCount = listNames.Count;
 			}
 			if (listIds != null && listIds.Count > iCount)
 			{
-				iCount = (int)listIds.Count;
+				iCount = listIds.Count;
 			}
 
 			// A per-control PickerMultiSelect overrides the global preference, as in the picker.

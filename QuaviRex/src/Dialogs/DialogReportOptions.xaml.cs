@@ -1269,7 +1269,7 @@ namespace QuaviRex.Dialogs
         /// </summary>
         private DateTime GetLastDayOfWeek(DateTime dtDate)
         {
-            DayOfWeek firstDayOfWeek = (DayOfWeek)(int)(App.Prefs.Events.FirstDayOfWeek);
+            DayOfWeek firstDayOfWeek = App.Prefs.Events.FirstDayOfWeek;
             DayOfWeek lastDayOfWeek = DayOfWeek.Sunday;
             long lDaysShown = App.Prefs.Events.DaysShownWeek;
 

@@ -689,8 +689,8 @@ namespace QuaviRex.Dialogs
                 //   Check if coming via meeting from alarm to get alarmID
                 if (lID == 0 && page is not null)
                 {
-                    lID = (long)page.Parameters.GetLong("id", 0);
-                    lID2 = (long)page.Parameters.GetLong("internalid", 0);
+                    lID = page.Parameters.GetLong("id", 0);
+                    lID2 = page.Parameters.GetLong("internalid", 0);
                     recordType = page.PageRecordType;
                     const  string SQL_WHERE = "parentId=? AND parentId2=? AND recordType=?";
                     string[] selectionArgs = new string[] { lID.ToString(), lID2.ToString(), ((long)recordType).ToString() };
