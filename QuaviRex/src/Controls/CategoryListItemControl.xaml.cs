@@ -93,7 +93,7 @@ namespace QuaviRex.Controls
 
                 // Categories is a semicolon-separated list of names, e.g. "Work;Home" gives two
                 // entries.
-                List<string> categoryList = BaseTable.ToList(Categories, ';');
+                List<string> categoryList = BaseTable.ToList(Categories, Constants.DB.MULTICATEGORY_SEPERATOR);
 
                 int nRowIndex = 0;
 
@@ -177,7 +177,7 @@ namespace QuaviRex.Controls
                     CategoryManager = new CategoryManager();
                 }
 
-                List<string> categoryList =BaseTable.ToList(Categories, ';');
+                List<string> categoryList =BaseTable.ToList(Categories, Constants.DB.MULTICATEGORY_SEPERATOR);
 
                 string sCategories = "";
 
