@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
+using QuaviRex.Database;
 using QuaviRex.Options;
+using QuaviRex.Pages.DealPages;
 
 namespace QuaviRex.Controls
 {
@@ -306,23 +308,23 @@ namespace QuaviRex.Controls
             {
                 // The negative IDs -1, -2 and -3 are looked up by Value2 (2, 3 and 4) rather than
                 // by Value. The first option that matches wins.
-                if (lID == -1)
+                if (lID == DealStageListPage.STAGE_ID_INACTIVE)
                 {
-                    if (Option.Value2 == 2)
+                    if (Option.Value2 == (long)Deals.Status.Inactive)
                     {
                         Found = Option;
                     }
                 }
-                else if (lID == -2)
+                else if (lID == DealStageListPage.STAGE_ID_CLOSED_WON)
                 {
-                    if (Option.Value2 == 3)
+                    if (Option.Value2 == (long)Deals.Status.ClosedWon)
                     {
                         Found = Option;
                     }
                 }
-                else if (lID == -3)
+                else if (lID == DealStageListPage.STAGE_ID_CLOSED_LOST)
                 {
-                    if (Option.Value2 == 4)
+                    if (Option.Value2 == (long)Deals.Status.ClosedLost)
                     {
                         Found = Option;
                     }
