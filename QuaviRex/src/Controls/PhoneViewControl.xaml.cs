@@ -42,14 +42,14 @@ namespace QuaviRex.Controls
         /// <summary>
         /// Shows a separate "Dial" link only when true; both links can be visible at once.
         /// </summary>
-        public static readonly DependencyProperty IsWindowsDialerSupportedProperty = DependencyProperty.Register("IsWindowsDialerSupported", typeof(bool), typeof(PhoneViewControl), new PropertyMetadata(false, Temp));
+        public static readonly DependencyProperty IsWindowsDialerSupportedProperty = DependencyProperty.Register("IsWindowsDialerSupported", typeof(bool), typeof(PhoneViewControl), new PropertyMetadata(false, OnIsWindowsDialerSupportedChanged));
         public bool IsWindowsDialerSupported
         {
             get { return (bool)GetValue(IsWindowsDialerSupportedProperty); }
             set { SetValue(IsWindowsDialerSupportedProperty, value); }
         }
 
-        private static void Temp(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnIsWindowsDialerSupportedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
         }
 
