@@ -7,7 +7,7 @@ using Microsoft.Office.Core;
 namespace DraneBex.Helpers
 {
     /// <summary>
-    /// Keeps two ordered lists: Options holds the bar items, Options2 holds drop-down items. Both
+    /// Keeps two ordered lists: Options holds the bar items, MenuOptions holds drop-down items. Both
     /// stay sorted by ascending Placement, and an ID appears at most once across them.
     /// </summary>
     public class TopBarHelper
@@ -37,7 +37,7 @@ namespace DraneBex.Helpers
         public bool IncludeOptionsOnMenu { get; set; } = true;
 
         private List<TopBarOption> _Options = new List<TopBarOption>();
-        private List<TopBarOption> _Options2 = new List<TopBarOption>();
+        private List<TopBarOption> _MenuOptions = new List<TopBarOption>();
 
         public TopBarHelper()
         {
@@ -49,9 +49,9 @@ namespace DraneBex.Helpers
             get { return _Options; }
         }
 
-        public List<TopBarOption> Options2
+        public List<TopBarOption> MenuOptions
         {
-            get { return _Options2; }
+            get { return _MenuOptions; }
         }
 
         public ThemeInfo Theme
@@ -139,12 +139,12 @@ namespace DraneBex.Helpers
 
                 // The count is taken once. This is safe because the loop breaks right after its
                 // single insert.
-                count = iContested == 2 ? Options2.Count : Options.Count;
+                count = iContested == 2 ? MenuOptions.Count : Options.Count;
                 for (int i = 0; i < count; i++)
                 {
                     if (iContested == 2)
                     {
-                        optionEach = Options2[i];
+                        optionEach = MenuOptions[i];
                     }
                     else
                     {
@@ -155,7 +155,7 @@ namespace DraneBex.Helpers
                     {
                         if (iContested == 2)
                         {
-                            Options2.Insert(i, option);
+                            MenuOptions.Insert(i, option);
                         }
                         else
                         {
@@ -165,10 +165,10 @@ namespace DraneBex.Helpers
                                 // Exclude separators, which don't need to be in a list.
                                 if (!(option is TopBarSeparatorOption))
                                 {
-                                    // The mirror copy goes in at its own sorted position in Options2,
-                                    // since Options2 can also contain combo options.
-                                    int j = Options2.FindIndex(o => o.Placement > option.Placement);
-                                    Options2.Insert(j < 0 ? Options2.Count : j, option);
+                                    // The mirror copy goes in at its own sorted position in MenuOptions,
+                                    // since MenuOptions can also contain combo options.
+                                    int j = MenuOptions.FindIndex(o => o.Placement > option.Placement);
+                                    MenuOptions.Insert(j < 0 ? MenuOptions.Count : j, option);
                                 }
                             }
                             Options.Insert(i, option);
@@ -183,7 +183,7 @@ namespace DraneBex.Helpers
                 {
                     if (iContested == 2)
                     {
-                        Options2.Add(option);
+                        MenuOptions.Add(option);
                     }
                     else
                     {
@@ -193,8 +193,8 @@ namespace DraneBex.Helpers
                             // Exclude separators, which don't need to be in a list.
                             if (!(option is TopBarSeparatorOption))
                             {
-                                int j = Options2.FindIndex(o => o.Placement > option.Placement);
-                                Options2.Insert(j < 0 ? Options2.Count : j, option);
+                                int j = MenuOptions.FindIndex(o => o.Placement > option.Placement);
+                                MenuOptions.Insert(j < 0 ? MenuOptions.Count : j, option);
                             }
                         }
                         Options.Add(option);
@@ -204,7 +204,7 @@ namespace DraneBex.Helpers
         }
 
         /// <summary>
-        /// Checks both lists, so an option that lives only in Options2 still blocks a duplicate
+        /// Checks both lists, so an option that lives only in MenuOptions still blocks a duplicate
         /// with the same ID.
         /// </summary>
         public bool IsOption(int iTopBarID)
@@ -232,7 +232,7 @@ namespace DraneBex.Helpers
 
             if (topbar == null)
             {
-                foreach (TopBarOption option in Options2)
+                foreach (TopBarOption option in MenuOptions)
                 {
                     if (option.ID == iTopBarID)
                     {
@@ -248,7 +248,7 @@ namespace DraneBex.Helpers
         public void Clear()
         {
             Options.Clear();
-            Options2.Clear();
+            MenuOptions.Clear();
         }
 
         /// <summary>
@@ -265,12 +265,12 @@ namespace DraneBex.Helpers
                     Options.RemoveAt(i);
                 }
             }
-            count = (Options2 != null ? Options2.Count : 0) - 1;
+            count = (MenuOptions != null ? MenuOptions.Count : 0) - 1;
             for (int i = count; i >= 0; i--)
             {
-                if (Options2[i].ID == iTopBarID)
+                if (MenuOptions[i].ID == iTopBarID)
                 {
-                    Options2.RemoveAt(i);
+                    MenuOptions.RemoveAt(i);
                 }
             }
         }

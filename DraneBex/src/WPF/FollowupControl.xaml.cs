@@ -106,7 +106,7 @@ namespace DraneBex.WPF
       topBarHelper.Add((int)Constants.TopBar.TopBarIDs.AddTask);
       topBarHelper.Add((int)Constants.TopBar.TopBarIDs.AddCall);
       this.TopBarFollowup.ItemsSource = topBarHelper.Options;
-      this.TopBarFollowup.ItemsSource2 = topBarHelper.Options2;
+      this.TopBarFollowup.MenuItemsSource = topBarHelper.MenuOptions;
     }
     /// <summary>
     /// IDs other than the three added in AddTopBarItems are ignored.

@@ -45,15 +45,15 @@ namespace DraneBex.WPF
             }
         }
 
-        public static readonly DependencyProperty ItemsSource2Property =
-            DependencyProperty.Register("ItemsSource2", typeof(IEnumerable), typeof(TopBarControl), new PropertyMetadata(null, OnItemsSource2Changed));
+        public static readonly DependencyProperty MenuItemsSourceProperty =
+            DependencyProperty.Register("MenuItemsSource", typeof(IEnumerable), typeof(TopBarControl), new PropertyMetadata(null, OnMenuItemsSourceChanged));
 
-        public IEnumerable ItemsSource2
+        public IEnumerable MenuItemsSource
         {
-            get { return (IEnumerable)GetValue(ItemsSource2Property); }
+            get { return (IEnumerable)GetValue(MenuItemsSourceProperty); }
             set
             {
-                this.SetValue(ItemsSource2Property, value);
+                this.SetValue(MenuItemsSourceProperty, value);
             }
         }
 
@@ -252,22 +252,22 @@ namespace DraneBex.WPF
             InvalidateMeasure();
         }
 
-        private static void OnItemsSource2Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnMenuItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             TopBarControl control = d as TopBarControl;
 
             if (control != null)
             {
-                control.OnItemsSource2Changed();
+                control.OnMenuItemsSourceChanged();
             }
         }
 
-        private void OnItemsSource2Changed()
+        private void OnMenuItemsSourceChanged()
         {
         }
 
         /// <summary>
-        /// Searches ItemsSource first, then ItemsSource2, and the first match wins. Returns null
+        /// Searches ItemsSource first, then MenuItemsSource, and the first match wins. Returns null
         /// when neither holds the ID.
         /// </summary>
         public TopBarOption GetOptionByID(long lID)
@@ -286,7 +286,7 @@ namespace DraneBex.WPF
 
             if (option == null)
             {
-                foreach (TopBarOption o in this.ItemsSource2)
+                foreach (TopBarOption o in this.MenuItemsSource)
                 {
                     if (o.ID == lID)
                     {
