@@ -123,7 +123,7 @@ namespace DraneBex.Helpers
             // Do not add duplicates!
             if (!IsOption(option.ID))
             {
-                int iContested = 1;
+                int iTargetList = 1;
 
                 // This loop sorts topbar options based on placement
                 bool added = false;
@@ -134,15 +134,15 @@ namespace DraneBex.Helpers
                 // bar and may also be mirrored into the drop-down.
                 if (option is TopBarComboOption)
                 {
-                    iContested = 2;
+                    iTargetList = 2;
                 }
 
                 // The count is taken once. This is safe because the loop breaks right after its
                 // single insert.
-                count = iContested == 2 ? MenuOptions.Count : Options.Count;
+                count = iTargetList == 2 ? MenuOptions.Count : Options.Count;
                 for (int i = 0; i < count; i++)
                 {
-                    if (iContested == 2)
+                    if (iTargetList == 2)
                     {
                         optionEach = MenuOptions[i];
                     }
@@ -153,7 +153,7 @@ namespace DraneBex.Helpers
 
                     if (option.Placement < optionEach.Placement)
                     {
-                        if (iContested == 2)
+                        if (iTargetList == 2)
                         {
                             MenuOptions.Insert(i, option);
                         }
@@ -181,7 +181,7 @@ namespace DraneBex.Helpers
                 // If we didn't add this yet, add the button to the end of the list
                 if (!added)
                 {
-                    if (iContested == 2)
+                    if (iTargetList == 2)
                     {
                         MenuOptions.Add(option);
                     }
