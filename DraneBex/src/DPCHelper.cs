@@ -594,7 +594,7 @@ namespace DraneBex
                 List<string> lsColors = null;
                 item.Colors = new List<System.Windows.Media.Color>();
                 if (long.TryParse(lsResult.Count > index ? lsResult[index++] : "0", out iNumbers)) item.ID = iNumbers;
-                if (long.TryParse(lsResult.Count > index ? lsResult[index++] : "0", out iNumbers)) item.ID2 = iNumbers;
+                if (long.TryParse(lsResult.Count > index ? lsResult[index++] : "0", out iNumbers)) item.InternalID = iNumbers;
                 if (long.TryParse(lsResult.Count > index ? lsResult[index++] : "0", out iNumbers)) item.RecordType = (BaseTable.RecordType)iNumbers;
                 // Colors arrive as one semicolon-separated field and each entry is converted
                 // separately.
@@ -722,10 +722,10 @@ namespace DraneBex
             {
                 bool bResult = false;
                 string sData = null;
-                // Payload is id, second id and record type as a number, one per line, for example
+                // Payload is id, internal id and record type as a number, one per line, for example
                 // "12\n0\n3".
                 sData = followup.ID.ToString();
-                sData += "\n" + followup.ID2.ToString();
+                sData += "\n" + followup.InternalID.ToString();
                 sData += "\n" + ((long)followup.RecordType).ToString();
                 Log.d(TAG, "OpenFollowup()");
                 if (SendPipeMessage(OutlookMessage.OpenFollowup, sData))

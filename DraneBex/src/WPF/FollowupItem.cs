@@ -19,7 +19,7 @@ namespace DraneBex.WPF
         #region Properties (public)
         public BaseTable.RecordType RecordType { get; set; } = BaseTable.RecordType.Event;
         public long ID { get; set; }
-        public long ID2 { get; set; }
+        public long InternalID { get; set; }
         public DateTime StartTime { get; set; } = DateTime.MinValue;
         public string Subject { get; set; }
         public string Emoji { get; set; }
