@@ -58,13 +58,13 @@ namespace DraneBex
         /// method that needs the program's library is compiled; the library itself is started
         /// from StartupTimer_Elapsed.
         /// </summary>
-        private void ThisAddIn_Startup2()
+        private void BeginStartup()
         {
             AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
             UIDispatcher = Dispatcher.CurrentDispatcher;
 
             App.Initialize();
-            Log.d(TAG, "ThisAddIn_Startup2()");
+            Log.d(TAG, "BeginStartup()");
             InitializeProduct();
 
             Inspectors = Application.Inspectors;

@@ -98,7 +98,7 @@ namespace DraneBex
 
         private void ThisAddIn_Startup(object sender, System.EventArgs e)
         {
-            ThisAddIn_Startup2();
+            BeginStartup();
         }
 
         private void StartupTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
