@@ -530,8 +530,7 @@ namespace DraneBex
 
             if (!DPCHelper.UsePipes)
             {
-                var ret = QueryContactInfoResultToContactInfo(QuaviRex.Helpers.OutlookMessageHelper.OnOutlookMessage(QuaviRex.Helpers.OutlookMessageHelper.OutlookMessage.QueryContactInfo, sData));
-                return ret;
+                return QueryContactInfoResultToContactInfo(QuaviRex.Helpers.OutlookMessageHelper.OnOutlookMessage(QuaviRex.Helpers.OutlookMessageHelper.OutlookMessage.QueryContactInfo, sData));
             }
 
             ContactInfo infoResult = null;
