@@ -31,25 +31,25 @@ namespace DraneBex.WPF.Converters
                     // target shows nothing.
                     switch (lType)
                     {
-                        case 3:
+                        case (long)Histories.HistoryType.Call:
                             result = App.GetString("HistoryTypeCall");
                             break;
-                        case 4:
+                        case (long)Histories.HistoryType.Email:
                             result = App.GetString("HistoryTypeEmail");
                             break;
-                        case 1:
+                        case (long)Histories.HistoryType.Event:
                             result = App.GetString("HistoryTypeEvent");
                             break;
-                        case 5:
+                        case (long)Histories.HistoryType.Note:
                             result = App.GetString("HistoryTypeNote");
                             break;
-                        case 0:
+                        case (long)Histories.HistoryType.Other:
                             result = App.GetString("HistoryTypeOther");
                             break;
-                        case 6:
+                        case (long)Histories.HistoryType.SMSMMS:
                             result = App.GetString("HistoryTypeSMSMMS");
                             break;
-                        case 2:
+                        case (long)Histories.HistoryType.Task:
                             result = App.GetString("HistoryTypeTask");
                             break;
                     }
