@@ -22,11 +22,11 @@ namespace DraneBex.WPF.Converters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             string sDate = "";
-            int x = 0;
+            int iParameter = 0;
 
             if (parameter != null && parameter is int)
             {
-                x = (int)parameter;
+                iParameter = (int)parameter;
             }
 
             DateTime dtDate = DateTime.MinValue;
@@ -45,11 +45,11 @@ namespace DraneBex.WPF.Converters
 
             if (dtDate != DateTime.MinValue)
             {
-                if (x == PARAMETER_DATE_ONLY || x == PARAMETER_NONE_DISPLAY_TEXT)
+                if (iParameter == PARAMETER_DATE_ONLY || iParameter == PARAMETER_NONE_DISPLAY_TEXT)
                 {
                     sDate = dtDate.MediumDate();
                 }
-                else if (x == PARAMETER_RELATIVE_DATE)
+                else if (iParameter == PARAMETER_RELATIVE_DATE)
                 {
                     sDate = dtDate.GetRelativeDate(false);
                 }
@@ -57,7 +57,7 @@ namespace DraneBex.WPF.Converters
             else
             {
                 // Only this parameter turns a missing date into the localized None text.
-                if (x == PARAMETER_NONE_DISPLAY_TEXT)
+                if (iParameter == PARAMETER_NONE_DISPLAY_TEXT)
                 {
                     sDate = App.GetString("None");
                 }
