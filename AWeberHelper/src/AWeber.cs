@@ -446,15 +446,15 @@ namespace AWeberHelper
 						{
 							foreach (JObject entry in entries)
 							{
-								AWeberList list2 = new AWeberList();
+								AWeberList aweberList = new AWeberList();
 
-								list2.ID = entry["id"].ToObject<long>();
-								list2.Name = entry["name"].ToObject<string>();
+								aweberList.ID = entry["id"].ToObject<long>();
+								aweberList.Name = entry["name"].ToObject<string>();
 								// The account ID is taken from the argument because list entries
 								// are not read for it.
-								list2.AccountID = lAccountID;
+								aweberList.AccountID = lAccountID;
 
-								list.Add(list2);
+								list.Add(aweberList);
 							}
 						}
 
@@ -1095,11 +1095,11 @@ namespace AWeberHelper
 
 			if (json.ContainsKey("error") && json["error"] != null && json["error"].Type == Newtonsoft.Json.Linq.JTokenType.Object)
 			{
-				JObject json2 = json["error"].ToObject<JObject>();
+				JObject jsonError = json["error"].ToObject<JObject>();
 
-				if (json2 != null && json2.ContainsKey("message") && json2["message"] != null && json2["message"].Type == Newtonsoft.Json.Linq.JTokenType.String)
+				if (jsonError != null && jsonError.ContainsKey("message") && jsonError["message"] != null && jsonError["message"].Type == Newtonsoft.Json.Linq.JTokenType.String)
 				{
-					string sError = json2["message"].ToObject<string>();
+					string sError = jsonError["message"].ToObject<string>();
 
 					// The exact server wording must match, ignoring case; any change in that text
 					// stops the retry.
