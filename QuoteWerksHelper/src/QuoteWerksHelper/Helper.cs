@@ -450,15 +450,15 @@ namespace QuoteWerksHelper
                     if (!string.IsNullOrWhiteSpace(sDocNo))
                     {
                         int count = values.Count;
-                        int count2 = 0;
+                        int iFieldNumber = 0;
 
                         foreach (string sField in values.Keys)
                         {
-                            count2++;
+                            iFieldNumber++;
 
                             // The third argument is true only for the last key, e.g. with 3 keys
                             // it is passed as false, false, true.
-                            App.DocFunctions.SetDocumentHeaderValue(sField, values[sField], (count2 >= count));
+                            App.DocFunctions.SetDocumentHeaderValue(sField, values[sField], (iFieldNumber >= count));
                         }
                         bSuccess = true;
                     }
