@@ -600,10 +600,10 @@ namespace DraneBex
                             mailItem = null;
                             foreach (var item in explorerItems)
                             {
-                                var ev = item as OutlookInt.MailItem;
-                                if (ev != null && ev.EntryID.Equals(strThisEntry) == true)
+                                var explorerMail = item as OutlookInt.MailItem;
+                                if (explorerMail != null && explorerMail.EntryID.Equals(strThisEntry) == true)
                                 {
-                                    mailItem = ev;
+                                    mailItem = explorerMail;
                                     break;
                                 }
                             }
