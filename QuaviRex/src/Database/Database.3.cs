@@ -622,10 +622,10 @@ namespace QuaviRex.Database
                     DataRow record = dt.Rows.Count > 0 ? dt.Rows[0] : null;
                     if (record != null)
                     {
-                        recurrenceRule = record[10] as String;
-                        exceptionDates = record[11] as String;
-                        dtStartTimeLocal = BaseTable.ToDateTime((Int64)record[3]);
-                        dtEndTimeLocal = BaseTable.ToDateTime((Int64)record[4]);
+                        recurrenceRule = record[Events.Fields.COL_RRULE] as String;
+                        exceptionDates = record[Events.Fields.COL_EXCEPTION_DATES] as String;
+                        dtStartTimeLocal = BaseTable.ToDateTime((Int64)record[Events.Fields.COL_START_TIME_UTC]);
+                        dtEndTimeLocal = BaseTable.ToDateTime((Int64)record[Events.Fields.COL_END_TIME_UTC]);
 
                         // Identity, timing, recurrence, reminder and bookkeeping columns are left
                         // out so the copy does not inherit the parent's repeat rule or stored

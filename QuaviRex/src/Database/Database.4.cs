@@ -53,12 +53,12 @@ namespace QuaviRex.Database
                     {
                         bool recurStartDateSet = true;
 
-                        sRRule        = task[21]          as string;
-                        lStartDate    = (long)task[4];
-                        lStartDate2   = (long)task[13];
-                        lAlarmTime    = (long)task[8];
-                        recurrenceStartDate = (long)task[22];
-                        lOriginalAlarm= (long)task[25];
+                        sRRule        = task[Tasks.Fields.COL_RRULE]          as string;
+                        lStartDate    = (long)task[Tasks.Fields.COL_DUEDATE];
+                        lStartDate2   = (long)task[Tasks.Fields.COL_STARTDATE];
+                        lAlarmTime    = (long)task[Tasks.Fields.COL_ALARMTIME];
+                        recurrenceStartDate = (long)task[Tasks.Fields.COL_RECURRENCE_STARTDATE];
+                        lOriginalAlarm= (long)task[Tasks.Fields.COL_ORIGINALALARM];
 
                         // A zero originalAlarm means the recurring task has not yet kept its first
                         // alarm. The current alarm then serves as the reference, and
@@ -148,29 +148,29 @@ namespace QuaviRex.Database
                                     // back explicitly after the loop.
                                     for (int ixField = 0; ixField < QuaviRex.Database.Tasks.Fields.ALL_FIELDS.Length; ++ixField)
                                     {
-                                        if (ixField == 0)
+                                        if (ixField == Tasks.Fields.COL_ID)
                                         {
                                             continue;
                                         }
 
-                                        if (ixField == 21)
+                                        if (ixField == Tasks.Fields.COL_RRULE)
                                         {
                                             continue;
                                         }
 
-                                        if ((ixField != 22)
-                                            && (ixField != 23)
-                                            && (ixField != 4)
-                                            && (ixField != 13)
-                                            && (ixField != 5)
-                                            && (ixField != 8)
-                                            && (ixField != 11)
-                                            && (ixField != 17)
-                                            && (ixField != 10)
-                                            && (ixField != 18)
-                                            && (ixField != 19)
-                                            && (ixField != 44)
-                                            && (ixField != 46)
+                                        if ((ixField != Tasks.Fields.COL_RECURRENCE_STARTDATE)
+                                            && (ixField != Tasks.Fields.COL_PARENT_ID)
+                                            && (ixField != Tasks.Fields.COL_DUEDATE)
+                                            && (ixField != Tasks.Fields.COL_STARTDATE)
+                                            && (ixField != Tasks.Fields.COL_COMPLETED)
+                                            && (ixField != Tasks.Fields.COL_ALARMTIME)
+                                            && (ixField != Tasks.Fields.COL_PERCENT_COMPLETE)
+                                            && (ixField != Tasks.Fields.COL_WIRELESSID)
+                                            && (ixField != Tasks.Fields.COL_STATUS)
+                                            && (ixField != Tasks.Fields.COL_MODIFIED_HH)
+                                            && (ixField != Tasks.Fields.COL_MODIFIED_PC)
+                                            && (ixField != Tasks.Fields.COL_COMPLETEDDATE)
+                                            && (ixField != Tasks.Fields.COL_CREATEDATE)
                                            )
                                         {
                                             recordValues.Add(QuaviRex.Database.Tasks.Fields.ALL_FIELDS[ixField], task[ixField]);
@@ -346,12 +346,12 @@ namespace QuaviRex.Database
 
                     if (rec != null)
                     {
-                        dtStartTime = BaseTable.ToDateTime((long)rec[4]);
-                        dtEndTime   = BaseTable.ToDateTime((long)rec[5]);
-                        lParentID   = (long)rec[9];
+                        dtStartTime = BaseTable.ToDateTime((long)rec[InternalEvents.Fields.COL_START_TIME_UTC]);
+                        dtEndTime   = BaseTable.ToDateTime((long)rec[InternalEvents.Fields.COL_END_TIME_UTC]);
+                        lParentID   = (long)rec[InternalEvents.Fields.COL_RECURRING_PARENT_ID];
                         // All-day times stay in UTC. Only timed events are converted to local
                         // time.
-                        bAllday     = (long)rec[6] == 1;
+                        bAllday     = (long)rec[InternalEvents.Fields.COL_ALL_DAY] == 1;
                         rType       = (BaseTable.RecordType)(long)rec["internal_recordType"];
 
                         if (!bAllday)
@@ -509,7 +509,7 @@ namespace QuaviRex.Database
             String                      sSubject;
             Histories.HistoryType       type        = QuaviRex.Database.Histories.HistoryType.Task;
 
-            sSubject    = task[1] as string;
+            sSubject    = task[Tasks.Fields.COL_SUBJECT] as string;
 
             ActivityTypeHelper atHelper = new ActivityTypeHelper(App.Prefs.App.CRMStyle, App.Prefs.Events.UseActivityTypes);
 
@@ -529,31 +529,31 @@ namespace QuaviRex.Database
             }
 
             values.Add("subject", sSubject);
-            values.Add("category", task[2]);
-            values.Add("multiCategory", task[9]);
-            values.Add("contactNames", task[16]);
-            values.Add("contactIds", task[15]);
-            values.Add("priorityString", task[12]);
-            values.Add("priority", task[3]);
-            values.Add("private", task[14]);
-            values.Add("location", task[7]);
-            values.Add("locLong", task[28]);
-            values.Add("locLat", task[29]);
-            values.Add("locName", task[33]);
-            values.Add("locCompany", task[34]);
-            values.Add("locStreet", task[35]);
-            values.Add("locCity", task[36]);
-            values.Add("locState", task[37]);
-            values.Add("locZip", task[38]);
-            values.Add("locMapFile", task[41]);
-            values.Add("locMapFileOther", task[42]);
-            values.Add("locMapType", task[40]);
+            values.Add("category", task[Tasks.Fields.COL_CATEGORY]);
+            values.Add("multiCategory", task[Tasks.Fields.COL_MULTICATEGORY]);
+            values.Add("contactNames", task[Tasks.Fields.COL_MULTICONTACTNAMES]);
+            values.Add("contactIds", task[Tasks.Fields.COL_MULTICONTACTIDS]);
+            values.Add("priorityString", task[Tasks.Fields.COL_PRIORITY_STRING]);
+            values.Add("priority", task[Tasks.Fields.COL_PRIORITY]);
+            values.Add("private", task[Tasks.Fields.COL_PRIVATE]);
+            values.Add("location", task[Tasks.Fields.COL_LOCATION]);
+            values.Add("locLong", task[Tasks.Fields.COL_LOCATION_LONGITUDE]);
+            values.Add("locLat", task[Tasks.Fields.COL_LOCATION_LATITUDE]);
+            values.Add("locName", task[Tasks.Fields.COL_LOCATION_NAME]);
+            values.Add("locCompany", task[Tasks.Fields.COL_LOCATION_COMPANY]);
+            values.Add("locStreet", task[Tasks.Fields.COL_LOCATION_STREET]);
+            values.Add("locCity", task[Tasks.Fields.COL_LOCATION_CITY]);
+            values.Add("locState", task[Tasks.Fields.COL_LOCATION_STATE]);
+            values.Add("locZip", task[Tasks.Fields.COL_LOCATION_ZIP]);
+            values.Add("locMapFile", task[Tasks.Fields.COL_LOCATION_MAPFILE]);
+            values.Add("locMapFileOther", task[Tasks.Fields.COL_LOCATION_MAPFILE_OTHER]);
+            values.Add("locMapType", task[Tasks.Fields.COL_LOCATION_MAPTYPE]);
             values.Add("type", (long)type);
             values.Add("result", (long)Histories.HistoryResult.Unsupported);
-            values.Add("note", task[6]);
+            values.Add("note", task[Tasks.Fields.COL_NOTE]);
 
-            DateTime dtStartTime    = BaseTable.ToDateTime((long)task[13]);
-            DateTime dtEndTime      = BaseTable.ToDateTime((long)task[4]);
+            DateTime dtStartTime    = BaseTable.ToDateTime((long)task[Tasks.Fields.COL_STARTDATE]);
+            DateTime dtEndTime      = BaseTable.ToDateTime((long)task[Tasks.Fields.COL_DUEDATE]);
             // If no start date is set, the due date is used. If that is missing too, the current
             // time is used. The same fallback to now applies to the end date.
             if (dtStartTime == BaseTable.DateNotSet)
@@ -599,7 +599,7 @@ namespace QuaviRex.Database
             String                      sLocation   = null;
             Histories.HistoryType       type        = QuaviRex.Database.Histories.HistoryType.Event;
 
-            sSubject    = recordEvent[1] as string;
+            sSubject    = recordEvent[Events.Fields.COL_SUBJECT] as string;
             
             ActivityTypeHelper atHelper = new ActivityTypeHelper(App.Prefs.App.CRMStyle, App.Prefs.Events.UseActivityTypes);
 
@@ -631,30 +631,30 @@ namespace QuaviRex.Database
             }
 
             values["subject"]          = sSubject;
-            values["private"]          = (long)recordEvent[23];
-            values["category"]         = recordEvent[2] as string;
-            values["multiCategory"]    = recordEvent[20] as string;
-            values["contactIds"]       = recordEvent[21] as string;
-            values["contactNames"]     = recordEvent[22] as string;
+            values["private"]          = (long)recordEvent[Events.Fields.COL_PRIVATE];
+            values["category"]         = recordEvent[Events.Fields.COL_CATEGORY] as string;
+            values["multiCategory"]    = recordEvent[Events.Fields.COL_MULTICATEGORY] as string;
+            values["contactIds"]       = recordEvent[Events.Fields.COL_MULTICONTACTIDS] as string;
+            values["contactNames"]     = recordEvent[Events.Fields.COL_MULTICONTACTNAMES] as string;
             values["type"]             = (long)type;
             values["result"]           = (long)Histories.HistoryResult.Unsupported;
-            values["note"]             = recordEvent[16];
-            sLocation                  = recordEvent[17] as string;
+            values["note"]             = recordEvent[Events.Fields.COL_NOTE];
+            sLocation                  = recordEvent[Events.Fields.COL_LOCATION] as string;
             values["location"]         = sLocation;
-            values["locLat"]           = (double)recordEvent[39];
-            values["locLong"]          = (double)recordEvent[39];
-            values["locName"]          = recordEvent[41] as string;
-            values["locCompany"]       = recordEvent[42] as string;
-            values["locStreet"]        = recordEvent[43] as string;
-            values["locCity"]          = recordEvent[44] as string;
-            values["locState"]         = recordEvent[45] as string;
-            values["locZip"]           = recordEvent[46] as string;
-            values["locMapType"]       = (long)recordEvent[48];
-            values["locMapFile"]       = recordEvent[49] as string;
-            values["locMapFileOther"]  = recordEvent[50] as string;
+            values["locLat"]           = (double)recordEvent[Events.Fields.COL_LOCATION_LATITUDE];
+            values["locLong"]          = (double)recordEvent[Events.Fields.COL_LOCATION_LATITUDE];
+            values["locName"]          = recordEvent[Events.Fields.COL_LOCATION_NAME] as string;
+            values["locCompany"]       = recordEvent[Events.Fields.COL_LOCATION_COMPANY] as string;
+            values["locStreet"]        = recordEvent[Events.Fields.COL_LOCATION_STREET] as string;
+            values["locCity"]          = recordEvent[Events.Fields.COL_LOCATION_CITY] as string;
+            values["locState"]         = recordEvent[Events.Fields.COL_LOCATION_STATE] as string;
+            values["locZip"]           = recordEvent[Events.Fields.COL_LOCATION_ZIP] as string;
+            values["locMapType"]       = (long)recordEvent[Events.Fields.COL_LOCATION_MAPTYPE];
+            values["locMapFile"]       = recordEvent[Events.Fields.COL_LOCATION_MAPFILE] as string;
+            values["locMapFileOther"]  = recordEvent[Events.Fields.COL_LOCATION_MAPFILE_OTHER] as string;
             // The passed occurrence times are used; without them (no instance given) the master row's.
-            DateTime eventStartTime    = BaseTable.IsDateSet(dtStartTime) ? dtStartTime : BaseTable.ToDateTime((long)recordEvent[3]);
-            DateTime EventEndTime      = BaseTable.IsDateSet(dtEndTime) ? dtEndTime : BaseTable.ToDateTime((long)recordEvent[4]);
+            DateTime eventStartTime    = BaseTable.IsDateSet(dtStartTime) ? dtStartTime : BaseTable.ToDateTime((long)recordEvent[Events.Fields.COL_START_TIME_UTC]);
+            DateTime EventEndTime      = BaseTable.IsDateSet(dtEndTime) ? dtEndTime : BaseTable.ToDateTime((long)recordEvent[Events.Fields.COL_END_TIME_UTC]);
             // For an all-day event the history is dated on the event's day at the completion time,
             // and the duration is given in whole days or as 5 minutes.
             if (bAllday)
@@ -694,7 +694,7 @@ namespace QuaviRex.Database
             String                      sLocation   = null;
             Histories.HistoryType       type        = QuaviRex.Database.Histories.HistoryType.Event;
 
-            sSubject    = recordInternalEvent[12] as string;
+            sSubject    = recordInternalEvent[InternalEvents.Fields.COL_SUBJECT] as string;
 
             ActivityTypeHelper atHelper = new ActivityTypeHelper(App.Prefs.App.CRMStyle, App.Prefs.Events.UseActivityTypes);
 
@@ -724,17 +724,17 @@ namespace QuaviRex.Database
             }
 
             values["subject"]          = sSubject;
-            values["private"]          = (long)recordInternalEvent[16];
-            values["category"]         = recordInternalEvent[13] as string;
-            values["multiCategory"]    = recordInternalEvent[18] as string;
-            values["contactIds"]       = recordInternalEvent[20] as string;
+            values["private"]          = (long)recordInternalEvent[InternalEvents.Fields.COL_PRIVATE];
+            values["category"]         = recordInternalEvent[InternalEvents.Fields.COL_CATEGORY] as string;
+            values["multiCategory"]    = recordInternalEvent[InternalEvents.Fields.COL_MULTICATEGORY] as string;
+            values["contactIds"]       = recordInternalEvent[InternalEvents.Fields.COL_MULTICONTACTIDS] as string;
             values["contactNames"]     = recordInternalEvent["multiContactNames"] as string;
             values["type"]             = (long)type;
             values["result"]           = (long)Histories.HistoryResult.Unsupported;
-            sLocation                  = recordInternalEvent[14] as string;
+            sLocation                  = recordInternalEvent[InternalEvents.Fields.COL_LOCATION] as string;
             values["location"]         = sLocation;
-            DateTime eventStartTime    = BaseTable.ToDateTime((long)recordInternalEvent[4]);
-            DateTime eventEndTime      = BaseTable.ToDateTime((long)recordInternalEvent[5]);
+            DateTime eventStartTime    = BaseTable.ToDateTime((long)recordInternalEvent[InternalEvents.Fields.COL_START_TIME_UTC]);
+            DateTime eventEndTime      = BaseTable.ToDateTime((long)recordInternalEvent[InternalEvents.Fields.COL_END_TIME_UTC]);
             if (bAllday)
             {
                 // This is dated the same way as stored all-day events: the instance's day at the

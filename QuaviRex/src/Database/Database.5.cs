@@ -315,37 +315,37 @@ Log.d(TAG, "RolloverCalls()");
 
 							// Source columns are read by fixed position, so these indexes depend
 							// on the events table's column order.
-							oUpdateFields["subject"] = oRow[1] as string;
-							oUpdateFields["location"] = oRow[17] as string;
-							oUpdateFields["locCity"] = oRow[44] as string;
-							oUpdateFields["locCompany"] = oRow[42] as string;
-							oUpdateFields["locCountry"] = oRow[47] as string;
-							oUpdateFields["locLat"] = (double)oRow[39];
-							oUpdateFields["locLong"] = (double)oRow[38];
-							oUpdateFields["locMapFile"] = oRow[49] as string;
-							oUpdateFields["locMapFileOther"] = oRow[50] as string;
-							oUpdateFields["locMapType"] = (long)oRow[48];
-							oUpdateFields["locName"] = oRow[41] as string;
-							oUpdateFields["locState"] = oRow[45] as string;
-							oUpdateFields["locStreet"] = oRow[43] as string;
-							oUpdateFields["locZip"] = oRow[46] as string;
+							oUpdateFields["subject"] = oRow[Events.Fields.COL_SUBJECT] as string;
+							oUpdateFields["location"] = oRow[Events.Fields.COL_LOCATION] as string;
+							oUpdateFields["locCity"] = oRow[Events.Fields.COL_LOCATION_CITY] as string;
+							oUpdateFields["locCompany"] = oRow[Events.Fields.COL_LOCATION_COMPANY] as string;
+							oUpdateFields["locCountry"] = oRow[Events.Fields.COL_LOCATION_COUNTRY] as string;
+							oUpdateFields["locLat"] = (double)oRow[Events.Fields.COL_LOCATION_LATITUDE];
+							oUpdateFields["locLong"] = (double)oRow[Events.Fields.COL_LOCATION_LONGITUDE];
+							oUpdateFields["locMapFile"] = oRow[Events.Fields.COL_LOCATION_MAPFILE] as string;
+							oUpdateFields["locMapFileOther"] = oRow[Events.Fields.COL_LOCATION_MAPFILE_OTHER] as string;
+							oUpdateFields["locMapType"] = (long)oRow[Events.Fields.COL_LOCATION_MAPTYPE];
+							oUpdateFields["locName"] = oRow[Events.Fields.COL_LOCATION_NAME] as string;
+							oUpdateFields["locState"] = oRow[Events.Fields.COL_LOCATION_STATE] as string;
+							oUpdateFields["locStreet"] = oRow[Events.Fields.COL_LOCATION_STREET] as string;
+							oUpdateFields["locZip"] = oRow[Events.Fields.COL_LOCATION_ZIP] as string;
 							oUpdateFields["startTimestamp"] = BaseTable.ToDateTime(dtNowUtcMidnight, true);
-							oUpdateFields["clxcategory"] = oRow[2] as string;
-							oUpdateFields["multiCategory"] = oRow[20] as string;
-							oUpdateFields["multiContactNames"] = oRow[22] as string;
-							oUpdateFields["multiContactIds"] = oRow[21] as string;
+							oUpdateFields["clxcategory"] = oRow[Events.Fields.COL_CATEGORY] as string;
+							oUpdateFields["multiCategory"] = oRow[Events.Fields.COL_MULTICATEGORY] as string;
+							oUpdateFields["multiContactNames"] = oRow[Events.Fields.COL_MULTICONTACTNAMES] as string;
+							oUpdateFields["multiContactIds"] = oRow[Events.Fields.COL_MULTICONTACTIDS] as string;
 							// Record type 3 is written as a long to match the integer column.
 							oUpdateFields["recordType"] = 3L;
-							oUpdateFields["private"] = (long)oRow[23];
+							oUpdateFields["private"] = (long)oRow[Events.Fields.COL_PRIVATE];
 							oUpdateFields["modifiedHH"] = BaseTable.ToDateTime(dtNow, true);
 							oUpdateFields["createDate"] = BaseTable.ToDateTime(dtNow, true);
 							oUpdateFields["userID"] = oRow.GetInt64("userID", 0L);
 
-							dtOrigStart = BaseTable.ToDateTime((long)oRow[3]);
-							dtOrigEnd = BaseTable.ToDateTime((long)oRow[4]);
-							bool bAllDay = ((long)oRow[5] == 1L);
+							dtOrigStart = BaseTable.ToDateTime((long)oRow[Events.Fields.COL_START_TIME_UTC]);
+							dtOrigEnd = BaseTable.ToDateTime((long)oRow[Events.Fields.COL_END_TIME_UTC]);
+							bool bAllDay = ((long)oRow[Events.Fields.COL_ALL_DAY] == 1L);
 
-							sOrigNotes = oRow[16] as string;
+							sOrigNotes = oRow[Events.Fields.COL_NOTE] as string;
 
 							if (sOrigNotes == null)
 							{
@@ -484,10 +484,10 @@ Log.d(TAG, "RolloverCalls()");
 							oUpdateFields["alarmMins"] = -1L;
 							oUpdateFields["modifiedHH"] = BaseTable.ToDateTime(DateTime.UtcNow, true);
 
-							dtOrigStart = BaseTable.ToDateTime((long)oRow[3]);
-							dtOrigEnd = BaseTable.ToDateTime((long)oRow[4]);
+							dtOrigStart = BaseTable.ToDateTime((long)oRow[Events.Fields.COL_START_TIME_UTC]);
+							dtOrigEnd = BaseTable.ToDateTime((long)oRow[Events.Fields.COL_END_TIME_UTC]);
 
-							sOrigNotes = oRow[16] as string;
+							sOrigNotes = oRow[Events.Fields.COL_NOTE] as string;
 
 							if (sOrigNotes == null)
 							{
@@ -612,8 +612,8 @@ Log.d(TAG, "RolloverTaskCalls()");
 							lID = (long)oRow[0];
 							// Start is read from column 13 and the due time from column 4. These
 							// are fixed positions in the task table.
-							lStart = (long)oRow[13];
-							long lEndTimestamp = (long)oRow[4];
+							lStart = (long)oRow[Tasks.Fields.COL_STARTDATE];
+							long lEndTimestamp = (long)oRow[Tasks.Fields.COL_DUEDATE];
 							dtOrigStart = BaseTable.ToDateTime(lStart);
 							dtOrigEnd = BaseTable.ToDateTime(lEndTimestamp);
 
@@ -624,7 +624,7 @@ Log.d(TAG, "RolloverTaskCalls()");
 								oUpdateFields["alarmDateTime"] = 0L;
 							}
 
-							sNotes = oRow[6] as string;
+							sNotes = oRow[Tasks.Fields.COL_NOTE] as string;
 
 							// Don't alter anything if the task starts with the rollover data.
 							// It may be a duplicate.

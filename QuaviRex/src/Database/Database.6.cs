@@ -370,7 +370,7 @@ namespace QuaviRex.Database
 					{
 						// The instance start is converted to local time, so the exception below is
 						// taken from the local calendar day of the instance the user sees.
-						dtInternalStart = BaseTable.ToDateTime((Int64)drFound[4]).ToLocalTime();
+						dtInternalStart = BaseTable.ToDateTime((Int64)drFound[InternalEvents.Fields.COL_START_TIME_UTC]).ToLocalTime();
 						bFoundInternalEvent = true;
 					}
 				}
@@ -853,12 +853,12 @@ namespace QuaviRex.Database
 				{
 					foreach (DataRow dr in tList.Rows)
 					{
-						Int64 lColorIndex = (Int64)dr[6];
+						Int64 lColorIndex = (Int64)dr[Categories.Fields.COL_COLORINDEX];
 						if (lColorIndex >= 0)
 							cCategoryColor = Categories.Colors[lColorIndex];
 						else
-							cCategoryColor = Categories.ToColor(dr[2] as string);
-						dColorCategories[(dr[1] as string).ToUpper()] = cCategoryColor;
+							cCategoryColor = Categories.ToColor(dr[Categories.Fields.COL_COLOR] as string);
+						dColorCategories[(dr[Categories.Fields.COL_CATEGORY] as string).ToUpper()] = cCategoryColor;
 					}
 				}
 			}
