@@ -179,8 +179,8 @@ namespace QuaviRex.Database
                                     // The copy keeps the dates of the finished occurrence and is
                                     // linked to the recurring task through parentId.
                                     recordValues["completed"] = 1;
-                                    recordValues["startTimestamp"] = (long)lStartDate;
-                                    recordValues["startDate2"] = (long)lStartDate2;
+                                    recordValues["startTimestamp"] = lStartDate;
+                                    recordValues["startDate2"] = lStartDate2;
                                     recordValues["percentComplete"] = (long)100;
                                     recordValues["status"] = Options.StatusOption.GetString(QuaviRex.Database.Tasks.Status.Completed, true);
                                     recordValues["parentId"] = lTaskID;

@@ -79,7 +79,7 @@ namespace QuaviRex.Prefs
         {
             // Zero is the default, so a missing value maps to whichever LastListViewOption member
             // is zero.
-            get { return (LastListViewOption)GetUserPrefInt(PreferenceNames.LastListView, (long)0); }
+            get { return (LastListViewOption)GetUserPrefInt(PreferenceNames.LastListView, 0); }
             set { SetUserPref(PreferenceNames.LastListView, (long)value); }
         }
         public string GridFieldList
@@ -99,7 +99,7 @@ namespace QuaviRex.Prefs
         public SortDirectionOption SortDirection
         {
             get
-            { return (SortDirectionOption)GetUserPrefInt(PreferenceNames.SortDirection, (long)0); }
+            { return (SortDirectionOption)GetUserPrefInt(PreferenceNames.SortDirection, 0); }
             set
             { SetUserPref(PreferenceNames.SortDirection, (long)value); }
         }
@@ -126,13 +126,13 @@ namespace QuaviRex.Prefs
         }
         public Int64 ListLastRecordID
         {
-            get { return GetUserPrefInt(PreferenceNames.ListLastRecordID, (long)0); }
+            get { return GetUserPrefInt(PreferenceNames.ListLastRecordID, 0); }
             set { SetUserPref(PreferenceNames.ListLastRecordID, (long)value); }
         }
         #region new for v5
         public Int64 ListViewWidth
         {
-            get { return GetUserPrefInt(PreferenceNames.ListViewWidth, (long)0); }
+            get { return GetUserPrefInt(PreferenceNames.ListViewWidth, 0); }
             set { SetUserPref(PreferenceNames.ListViewWidth, (long)value); }
         }
         public bool UseExpenses
@@ -151,7 +151,7 @@ namespace QuaviRex.Prefs
         public SortDirectionOption GridSortDirection
         {
             get
-            { return (SortDirectionOption)GetUserPrefInt(PreferenceNames.GridSortDirection, (long)0); }
+            { return (SortDirectionOption)GetUserPrefInt(PreferenceNames.GridSortDirection, 0); }
             set
             { SetUserPref(PreferenceNames.GridSortDirection, (long)value); }
         }
