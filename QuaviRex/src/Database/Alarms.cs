@@ -699,7 +699,7 @@ namespace QuaviRex.Database
             // -1 in the alarm minutes marks the event as having no alarm.
             if (!bIsRecurring)
             {
-                newRecord.Add(Events.Fields.ALARM_MINS, -1L);
+                newRecord.Add(Events.Fields.ALARM_MINS, Events.ALARM_NOT_SET);
                 newRecord.Add(Events.Fields.MODIFIED_HH, ToDateTime(DateTime.UtcNow, true));
                 tableEvents.UpdateRecord(lEventID, newRecord);
             }
@@ -807,7 +807,7 @@ namespace QuaviRex.Database
                 }
             }
             newRecord.Clear();
-            newRecord.Add(Tasks.Fields.ALARM_TIME, 0L);
+            newRecord.Add(Tasks.Fields.ALARM_TIME, Tasks.ALARM_NOT_SET);
             newRecord.Add(Tasks.Fields.MODIFIED_HH, ToDateTime(DateTime.UtcNow, true));
             // Not recurring and no start time, clear the original alarm
             if (!bIsRecurring && lStartTime == 0)

@@ -87,7 +87,7 @@ namespace QuaviRex.Database
                             recordValues.Add("completed", (long)(bCompleted ? 1 : 0));
                             recordValues.Add("status", bCompleted ? Options.StatusOption.GetString(QuaviRex.Database.Tasks.Status.Completed, true) : Options.StatusOption.GetString(QuaviRex.Database.Tasks.Status.NotStarted, true));
                             recordValues.Add("percentComplete", (long)(bCompleted ? 100 : 0));
-                            recordValues.Add("alarmDateTime", (long)0);
+                            recordValues.Add("alarmDateTime", Tasks.ALARM_NOT_SET);
                             recordValues.Add("originalAlarm", (long)0);
                             recordValues.Add("completedDate", bCompleted ? BaseTable.ToDateTime(dtCompleted, true) : 0);
                             recordValues.Add("modifiedHH", BaseTable.ToDateTime(dtCompleted, true));
@@ -253,7 +253,7 @@ namespace QuaviRex.Database
                                     }
                                     else
                                     {
-                                        recordValues.Add("alarmDateTime", (long)0);
+                                        recordValues.Add("alarmDateTime", Tasks.ALARM_NOT_SET);
                                     }
 
                                     // This stores the reference alarm once, on the first
@@ -287,7 +287,7 @@ namespace QuaviRex.Database
                                 // cannot fire for the next occurrence.
                                 if (!recordValues.ContainsKey("alarmDateTime"))
                                 {
-                                    recordValues["alarmDateTime"] = (long)0;
+                                    recordValues["alarmDateTime"] = Tasks.ALARM_NOT_SET;
                                     App.CurrentApp.AlarmManager.ClearAlarm(lTaskID, BaseTable.RecordType.Task);
                                 }
 
@@ -302,7 +302,7 @@ namespace QuaviRex.Database
                         // cleared.
                         recordValues.Clear();
                         recordValues["completed"] = (long)(bCompleted ? 1 : 0);
-                        recordValues["alarmDateTime"] = (long)0;
+                        recordValues["alarmDateTime"] = Tasks.ALARM_NOT_SET;
                         if (!bCompleted)
                         {
                             recordValues["status"] = Options.StatusOption.GetString(QuaviRex.Database.Tasks.Status.NotStarted, true);
@@ -407,7 +407,7 @@ namespace QuaviRex.Database
                                 if ((lParentID == 0) || string.IsNullOrWhiteSpace(sRRule))
                                 {
                                     recordValues.Clear();
-                                    recordValues["alarmMins"] = -1L;
+                                    recordValues["alarmMins"] = Events.ALARM_NOT_SET;
                                     recordValues["completed"] = (long)(bComplete ? 1 : 0);
                                     recordValues["modifiedHH"]  = BaseTable.ToDateTime(dtCompleted, true);
                                     Events.UpdateRecord(lEventID, recordValues);
@@ -852,7 +852,7 @@ namespace QuaviRex.Database
                     if (eventRow != null)
                     {
                         // alarmMins -1 means the event has no alarm.
-                        if (-1 != (long)eventRow["alarmMins"])
+                        if (Events.ALARM_NOT_SET != (long)eventRow["alarmMins"])
                         {
                             // Instances are expanded up to 7 days ahead. Only the earliest one at
                             // or after the range start gets an alarm.

@@ -481,7 +481,7 @@ Log.d(TAG, "RolloverCalls()");
 							oUpdateFields["startTimestampUTC"] = BaseTable.ToDateTime(dtStart, true);
 							oUpdateFields["endTimestampUTC"] = BaseTable.ToDateTime(dtEnd, true);
 							// The alarm is set to -1 on every rolled call.
-							oUpdateFields["alarmMins"] = -1L;
+							oUpdateFields["alarmMins"] = Events.ALARM_NOT_SET;
 							oUpdateFields["modifiedHH"] = BaseTable.ToDateTime(DateTime.UtcNow, true);
 
 							dtOrigStart = BaseTable.ToDateTime((long)oRow[Events.Fields.COL_START_TIME_UTC]);
@@ -621,7 +621,7 @@ Log.d(TAG, "RolloverTaskCalls()");
 
 							if (bClearAlarmsOnRollover)
 							{
-								oUpdateFields["alarmDateTime"] = 0L;
+								oUpdateFields["alarmDateTime"] = Tasks.ALARM_NOT_SET;
 							}
 
 							sNotes = oRow[Tasks.Fields.COL_NOTE] as string;
