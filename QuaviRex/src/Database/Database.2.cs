@@ -606,7 +606,7 @@ namespace QuaviRex.Database
                 values = new Dictionary<string, object>();
                 values["clxcategory"] = App.GetString("CategoryUnfiled");
                 values["specialCode"] = 100L;
-                values["color"] = Categories.ToColor(Categories.Colors[10]);
+                values["color"] = Categories.ToColor(Categories.Colors[Categories.DEFAULT_COLORINDEX_NOCATEGORY]);
                 values["colorIndex"] = 10L;
                 values["isContact"] = 1L;
                 values["isCalendar"] = 1L;

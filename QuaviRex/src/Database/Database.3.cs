@@ -527,7 +527,7 @@ namespace QuaviRex.Database
 
                 if (!bCategoryColorAdded)
                 {
-                    valuesInternalEvent["colorInt"] = Categories.Colors[10];
+                    valuesInternalEvent["colorInt"] = Categories.Colors[Categories.DEFAULT_COLORINDEX_NOCATEGORY];
                 }
 
                 long alarmInstance;
