@@ -18,11 +18,11 @@ namespace QuaviRex.Options
             {
                 return new List<BusyStatusOption>()
                 {
-                    new BusyStatusOption(App.GetString("BusyStatusFree"), 0),
-                    new BusyStatusOption(App.GetString("BusyStatusTentative"), 1),
-                    new BusyStatusOption(App.GetString("BusyStatusBusy"), 2),
-                    new BusyStatusOption(App.GetString("BusyStatusOutOfOffice"), 3),
-                    new BusyStatusOption(App.GetString("BusyStatusWorkingElsewhere"), 4)
+                    new BusyStatusOption(App.GetString("BusyStatusFree"), Database.Events.BUSY_STATUS_FREE),
+                    new BusyStatusOption(App.GetString("BusyStatusTentative"), Database.Events.BUSY_STATUS_TENTATIVE),
+                    new BusyStatusOption(App.GetString("BusyStatusBusy"), Database.Events.BUSY_STATUS_BUSY),
+                    new BusyStatusOption(App.GetString("BusyStatusOutOfOffice"), Database.Events.BUSY_STATUS_OUT_OF_OFFICE),
+                    new BusyStatusOption(App.GetString("BusyStatusWorkingElsewhere"), Database.Events.BUSY_STATUS_WORKING_ELSEWHERE)
                 };
             }
         }
