@@ -642,7 +642,7 @@ namespace QuaviRex.Database
             sLocation                  = recordEvent[Events.Fields.COL_LOCATION] as string;
             values["location"]         = sLocation;
             values["locLat"]           = (double)recordEvent[Events.Fields.COL_LOCATION_LATITUDE];
-            values["locLong"]          = (double)recordEvent[Events.Fields.COL_LOCATION_LATITUDE];
+            values["locLong"]          = (double)recordEvent[Events.Fields.COL_LOCATION_LONGITUDE];
             values["locName"]          = recordEvent[Events.Fields.COL_LOCATION_NAME] as string;
             values["locCompany"]       = recordEvent[Events.Fields.COL_LOCATION_COMPANY] as string;
             values["locStreet"]        = recordEvent[Events.Fields.COL_LOCATION_STREET] as string;
