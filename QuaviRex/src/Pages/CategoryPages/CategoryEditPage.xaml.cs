@@ -245,7 +245,7 @@ namespace QuaviRex.Pages.CategoryPages
             // Drawing repeats until it lands on an index other than 10, so index 10 is never given
             // to a new category. With Colors.Length = 12, about one draw in 12 is thrown away.
             // Colors must hold at least one index besides 10, or the loop never ends.
-            while (nColorIndex < 0 || nColorIndex == 10)
+            while (nColorIndex < 0 || nColorIndex == Categories.DEFAULT_COLORINDEX_NOCATEGORY)
                 nColorIndex = rand.Next(0, Categories.Colors.Length);
 
             SetFieldLong("colorIndex", nColorIndex);

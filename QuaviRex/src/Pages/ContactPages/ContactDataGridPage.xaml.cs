@@ -208,7 +208,7 @@ namespace QuaviRex.Pages.ContactPages
             fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Anniversary"), Contacts.Fields.ANNIVERSARY));
             fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Spouse"), Contacts.Fields.SPOUSE));
             fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Children"), Contacts.Fields.CHILDREN));
-            for (int i = 1; i <= 20; i++)
+            for (int i = 1; i <= Contacts.Fields.CustomCount; i++)
                 fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(CustomFieldName(i), Contacts.Fields.GetCustomValue(i)));
             fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Note"), Contacts.Fields.NOTES, this.TryFindResource("StringLimitConverter") as IValueConverter, MaxNoteLength, true));
             fields.Add(BaseDataGridPage.FieldInfo.FieldInfoText(App.GetString("Contacts"), Contacts.Fields.MULTICONTACTNAMES, semicolonList, null, true));

@@ -286,7 +286,7 @@ namespace QuaviRex.Pages.DealPages
                         stage = 8;
                         // The text amount is rebuilt from the integer total whenever a currency is
                         // set, or when there is no text but a non-zero total.
-                        if (currencyID != -1 || (string.IsNullOrWhiteSpace(totalString) && total != 0))
+                        if (currencyID != Database.Deals.CURRENCY_NONE || (string.IsNullOrWhiteSpace(totalString) && total != 0))
                         {
                             // The currency digit table is read at most once per call, and only if
                             // some row needs it.

@@ -119,7 +119,7 @@ namespace QuaviRex.Pages.SettingPages
                 string label = null;
                 // Fills all 20 slots first so the indexed assignments below never go out of range;
                 // the generated text is then overwritten by the resource strings.
-                while (labelList.Count < 20)
+                while (labelList.Count < Userfields.Fields.USERFIELD_MAX)
                 {
                     labelList.Add("Custom " + ((int)labelList.Count + 1).ToString());
                 }
@@ -194,8 +194,8 @@ namespace QuaviRex.Pages.SettingPages
             long recordID = 0;
 
             Dictionary<string, object> nvPairs = new Dictionary<string, object>();
-            string[] indexLabels = new string[20];
-            long[] indexRecordID = new long[20];
+            string[] indexLabels = new string[Userfields.Fields.USERFIELD_MAX];
+            long[] indexRecordID = new long[Userfields.Fields.USERFIELD_MAX];
 
             // Builds a 0-based map of the stored label and record id per slot. A slot with no
             // record keeps record id 0, which is what marks it for insertion below.
@@ -208,7 +208,7 @@ namespace QuaviRex.Pages.SettingPages
                         index--;
                     label = dr[1] as string;
                     recordID = (long)dr[0];
-                    if (index >= 0 && index < 20)
+                    if (index >= 0 && index < Userfields.Fields.USERFIELD_MAX)
                     {
                         indexLabels[index] = label;
                         indexRecordID[index] = recordID;
@@ -220,8 +220,8 @@ namespace QuaviRex.Pages.SettingPages
             int i = 0;
             int validLabelCount = CustomLabels.Count;
             // At most 20 labels are written, matching the fixed slot arrays.
-            if (validLabelCount > 20)
-                validLabelCount = 20;
+            if (validLabelCount > Userfields.Fields.USERFIELD_MAX)
+                validLabelCount = Userfields.Fields.USERFIELD_MAX;
 
             // Update FieldNames as needed
             for (i = 0; i < validLabelCount; i++)
