@@ -309,7 +309,7 @@ namespace QuaviRex.Pages.EventPages
 			get
 			{
 				long lAlarmMins = GetFieldLong(Database.Events.Fields.ALARM_MINS, 0);
-				if (lAlarmMins == -1)
+				if (lAlarmMins == Database.Events.ALARM_NOT_SET)
 				{
 					return BaseTable.DateNotSet;
 				}
@@ -326,7 +326,7 @@ namespace QuaviRex.Pages.EventPages
 				if (BaseTable.ToDateTime(value, true) == -1
 					|| value == BaseTable.DateNotSet)
 				{
-					SetFieldLong(Database.Events.Fields.ALARM_MINS, -1);
+					SetFieldLong(Database.Events.Fields.ALARM_MINS, Database.Events.ALARM_NOT_SET);
 					OnPropertyChanged(nameof(AlldayAlarmTime));
 					OnPropertyChanged(nameof(AlldayAlarmTimeMilliseconds));
 					OnPropertyChanged(nameof(AlldayAlarmMinutesIntoDay));

@@ -407,8 +407,8 @@ namespace QuaviRex.Pages.EventPages {
         /// </summary>
         public string AlarmText {
             get {
-                long lAlarmMins = GetFieldLong(Database.Events.Fields.ALARM_MINS, -1);
-                if (this.DataContext == null || lAlarmMins == -1)
+                long lAlarmMins = GetFieldLong(Database.Events.Fields.ALARM_MINS, Database.Events.ALARM_NOT_SET);
+                if (this.DataContext == null || lAlarmMins == Database.Events.ALARM_NOT_SET)
                     return null;
                 return Allday
                     ? DateTimeFormatter.Time(DateTime.Today.AddMinutes(-lAlarmMins))

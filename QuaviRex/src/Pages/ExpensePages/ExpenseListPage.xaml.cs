@@ -198,7 +198,7 @@ namespace QuaviRex.Pages.ExpensePages
             // Prepends a group-by-date key so dated rows come first in ascending order. A zero or
             // null datetime maps to Int64.MaxValue, and max() keeps the larger value, so unset
             // dates sort last; a set date such as 1000 stays 1000.
-            if (SelectedGroupByID == 4L) SelectedSortField = "max(ifnull(datetime,0),ifnull(nullif(datetime,0)," + Int64.MaxValue + ")) ASC, " + SelectedSortField;	// Sort by nulls last when ASC
+            if (SelectedGroupByID == (long)ExpensePrefs.GroupByOption.Date) SelectedSortField = "max(ifnull(datetime,0),ifnull(nullif(datetime,0)," + Int64.MaxValue + ")) ASC, " + SelectedSortField;	// Sort by nulls last when ASC
 
             // A single character is not searched; the search needs at least two characters. When
             // the built clause is not empty, the result is capped at SEARCH_LIMIT rows.

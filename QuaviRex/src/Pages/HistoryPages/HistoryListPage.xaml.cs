@@ -283,7 +283,7 @@ namespace QuaviRex.Pages.HistoryPages
 				args.Add("0");
 			}
 
-			if(SelectedContactID == -1 && SelectedGroupByID == 4)
+			if(SelectedContactID == -1 && SelectedGroupByID == (long)HistoryPrefs.GroupByOption.Date)
 			{
 				// Forces unset dates (0) to the end of the date groups: nullif turns 0 into NULL,
 				// ifnull swaps NULL for long.MaxValue, and max keeps the larger value. For
