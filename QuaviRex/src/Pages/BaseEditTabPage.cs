@@ -148,7 +148,7 @@ namespace QuaviRex.Pages {
 					Double dFontSize = (Double)App.CurrentApp.FindResource(sResource);
 					// Storing in this page's resources overrides the application value for this
 					// page only.
-					this.Resources[sResource] = (Double)((lZoom * dFontSize) / 100.0);
+					this.Resources[sResource] = (lZoom * dFontSize) / 100.0;
 				}
 			}
 		}

@@ -291,7 +291,7 @@ namespace QuaviRex.Pages.ContactPages
         #region Members the tab pages use
         public bool IsHTMLNoteSupported
         {
-            get { return Product.IsHTMLNoteSupported && (bool)Prefs.General.ShowHTMLControls; }
+            get { return Product.IsHTMLNoteSupported && Prefs.General.ShowHTMLControls; }
         }
 
         /// <summary>Adds the date (and time) stamp to the note at the caret.</summary>

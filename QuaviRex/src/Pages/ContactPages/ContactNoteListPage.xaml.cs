@@ -74,7 +74,7 @@ namespace QuaviRex.Pages.ContactPages
         /// HTML notes need both product support and the user's preference; either one off disables
         /// them.
         /// </summary>
-        public bool IsHTMLNoteSupported { get { return Product.IsHTMLNoteSupported && (bool)Prefs.General.ShowHTMLControls; } }
+        public bool IsHTMLNoteSupported { get { return Product.IsHTMLNoteSupported && Prefs.General.ShowHTMLControls; } }
 
         #region Search
         protected override bool IsSearchTextSupported { get { return true; } }

@@ -552,7 +552,7 @@ namespace QuaviRex.Pages.DashboardPages
             rowToday[Fields.MULTICONTACTNAMES] = rowContact["multiContactNames"] as string;
             rowToday[Fields.MULTICONTACTIDS] = rowContact["multiContactIds"] as string;
             rowToday[Fields.ALARM_INSTANCE] = (long)0;
-            rowToday[Fields.PRIORITY] = (int)0;
+            rowToday[Fields.PRIORITY] = 0;
             rowToday[Fields.PRIORITY_STRING] = "";
             rowToday[Fields.LOCATION] = "";
             rowToday[Fields.STATUS] = "";

@@ -309,8 +309,8 @@ namespace QuaviRex.Pages.DashboardPages
                             dataRow2[Fields.USERNAME] = dataRow["name"] as string;
                             // Totals start at zero and are summed from the per-type columns in the
                             // pass further down.
-                            dataRow2[Fields.EVENT_COUNT] = (int)0;
-                            dataRow2[Fields.EVENT_COMPLETED_COUNT] = (int)0;
+                            dataRow2[Fields.EVENT_COUNT] = 0;
+                            dataRow2[Fields.EVENT_COMPLETED_COUNT] = 0;
                             dataRow2[Fields.DATE] = lDtDate;
                             dataRow2[Fields.HAS_RECORDS] = 0L;
 

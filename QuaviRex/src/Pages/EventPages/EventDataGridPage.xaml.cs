@@ -563,7 +563,7 @@ namespace QuaviRex.Pages.EventPages
         {
             if (SelectedSearchID != (long)Prefs.Events.SearchField)
             {
-                Prefs.Events.SearchField = (EventsPrefs.SearchFieldOption)(long)SelectedSearchID;
+                Prefs.Events.SearchField = (EventsPrefs.SearchFieldOption)SelectedSearchID;
             }
             base.OnSearchIDChanged();
         }

@@ -209,7 +209,7 @@ namespace QuaviRex.Pages.ExpensePages
                 // Categories are handed to the search builder only in CQL search mode with an
                 // active filter; otherwise null is passed.
                 String[] aCategoriesToFilter = (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0) ? CategoryFilterList.ToArray() : null;
-                sSearchSelection = Expenses.BuildSearchSelection((ExpensePrefs.SearchFieldOption)Prefs.Expenses.SearchField, SearchText, out listSearchArgs, aCategoriesToFilter);
+                sSearchSelection = Expenses.BuildSearchSelection(Prefs.Expenses.SearchField, SearchText, out listSearchArgs, aCategoriesToFilter);
                 if (!String.IsNullOrEmpty(sSearchSelection))
                 {
                     if (sSelection != null && sSelection.Length > 0) sSelection = "(" + sSelection + ") AND (";

@@ -94,14 +94,14 @@ namespace QuaviRex.Pages.HistoryPages
                 if (_Durations == null)
                 {
                     _Durations = new ObservableCollection<BaseOption<Int64>>();
-                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time0Minutes"), (long)(0L)));
-                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time5Minutes"), (long)(5L)));
-                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time10Minutes"), (long)(10L)));
-                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time15Minutes"), (long)(15L)));
-                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time30Minutes"), (long)(30L)));
-                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time1Hour"), (long)(60L)));
-                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time2Hour"), (long)(120L)));
-                    _Durations.Add(new BaseOption<Int64>(App.GetString("CustomDuration"), (long)(-1L)));
+                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time0Minutes"), 0L));
+                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time5Minutes"), 5L));
+                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time10Minutes"), 10L));
+                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time15Minutes"), 15L));
+                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time30Minutes"), 30L));
+                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time1Hour"), 60L));
+                    _Durations.Add(new BaseOption<Int64>(App.GetString("Time2Hour"), 120L));
+                    _Durations.Add(new BaseOption<Int64>(App.GetString("CustomDuration"), -1L));
                 }
                 return _Durations;
             }

@@ -169,7 +169,7 @@ namespace QuaviRex.Pages.SettingPages
                     _ReportDurationOptions = new List<BaseOption<long>>();
                     for (int i = 8; i <= 16; i++)
                     {
-                        _ReportDurationOptions.Add(new BaseOption<long>(App.GetString("TimeXHours", ((Int32)i).ToString()), i));
+                        _ReportDurationOptions.Add(new BaseOption<long>(App.GetString("TimeXHours", i.ToString()), i));
                     }
                 }
                 return _ReportDurationOptions;

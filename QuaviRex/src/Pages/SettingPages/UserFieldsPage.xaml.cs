@@ -121,7 +121,7 @@ namespace QuaviRex.Pages.SettingPages
                 // the generated text is then overwritten by the resource strings.
                 while (labelList.Count < Userfields.Fields.USERFIELD_MAX)
                 {
-                    labelList.Add("Custom " + ((int)labelList.Count + 1).ToString());
+                    labelList.Add("Custom " + (labelList.Count + 1).ToString());
                 }
 
                 labelList[0] = App.GetString("Custom1");

@@ -143,7 +143,7 @@ namespace QuaviRex.Pages.TaskPages
 			if (!String.IsNullOrEmpty(SearchText) && SearchText.Length > 1)
 			{
 				// Refer to temporary lists for adding the search values so we can maintain proper index order ourselves
-				sSearch = Tasks.BuildSearchSelection((TasksPrefs.SearchFieldOption)Prefs.Tasks.SearchField, SearchText, out listArgsTemp,
+				sSearch = Tasks.BuildSearchSelection(Prefs.Tasks.SearchField, SearchText, out listArgsTemp,
 					Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList?.Count > 0 ? CategoryFilterList.ToArray() : null
 					);
 				if (!string.IsNullOrEmpty(sSearch))
