@@ -57,8 +57,7 @@ namespace QuaviRex.Pages.ExpensePages
 		{
 			// Sorting by length first and then by name puts shorter symbols before longer ones,
 			// e.g. "$" before "EUR".
-			DataTable ret = App.DB.ExpenseCurrency.GetRecords(null, null, "length(name), name");
-			return ret;
+			return App.DB.ExpenseCurrency.GetRecords(null, null, "length(name), name");
 		}
 
 		protected override string GetRecordDisplayString(long lID)

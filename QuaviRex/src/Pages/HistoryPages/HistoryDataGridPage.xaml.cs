@@ -307,8 +307,7 @@ namespace QuaviRex.Pages.HistoryPages {
 			}
 
 			// Sort and grouping are passed as null, so this query does not order the rows.
-			DataTable rsHistories = App.DB.Histories.GetRecords(Histories.Fields.ALL_FIELDS, sSelection, listArgs.ToArray(), null, null, nRowLimit, nRowOffset);
-			return rsHistories;
+			return App.DB.Histories.GetRecords(Histories.Fields.ALL_FIELDS, sSelection, listArgs.ToArray(), null, null, nRowLimit, nRowOffset);
 		}
 
 

@@ -403,8 +403,7 @@ namespace QuaviRex.Pages.SettingPages
                 // context so it can close the delay box and show dialogs.
                 Task.Run(() =>
                 {
-                    bool bSuccess = Support.CheckForUpdatesCL();
-                    return bSuccess;
+                    return Support.CheckForUpdatesCL();
                 }).ContinueWith((T) =>
                 {
                     delay.Close();
