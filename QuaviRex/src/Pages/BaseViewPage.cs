@@ -377,7 +377,7 @@ namespace QuaviRex.Pages
         /// <summary>
         /// Stores a category list that names a category twice once with each category once.
         /// </summary>
-        protected void CheckAndRemoteDuplicateCategories(string sMultiCategory)
+        protected void CheckAndRemoveDuplicateCategories(string sMultiCategory)
         {
             if (string.IsNullOrEmpty(sMultiCategory) || RecordID == 0 || IsUserReadOnly)
                 return;
@@ -385,7 +385,7 @@ namespace QuaviRex.Pages
             List<string> listDistinct = list.Distinct(StringComparer.InvariantCultureIgnoreCase).ToList();
             if (listDistinct.Count == list.Count)
                 return;
-            Log.d(TAG, "CheckAndRemoteDuplicateCategories() removing duplicates from " + sMultiCategory);
+            Log.d(TAG, "CheckAndRemoveDuplicateCategories() removing duplicates from " + sMultiCategory);
             UpdateCategory(BaseTable.NormalizeList(string.Join(";", listDistinct)));
         }
 

@@ -107,7 +107,7 @@ namespace QuaviRex.Pages.ContactPages
         private void AddRemoveGridSplitterEvent(bool bAdd)
         {
             AddRemoveGridSplitterEvent(GridSplitterBottomPanels, bAdd, null, GridSplitterBottomPanels_RowHeightChanged);
-            AddRemoveGridSplitterEvent(GridSplitterNoteHistory, bAdd, GridSplitterHoteHistory_ColumnWidthChanged, null);
+            AddRemoveGridSplitterEvent(GridSplitterNoteHistory, bAdd, GridSplitterNoteHistory_ColumnWidthChanged, null);
         }
 
         private void GridSplitterBottomPanels_RowHeightChanged(object sender, EventArgs e)
@@ -289,7 +289,7 @@ namespace QuaviRex.Pages.ContactPages
             return bChanged;
         }
 
-        private void GridSplitterHoteHistory_ColumnWidthChanged(object sender, EventArgs e)
+        private void GridSplitterNoteHistory_ColumnWidthChanged(object sender, EventArgs e)
         {
             ColumnDefinition columnDefinition = sender as ColumnDefinition;
             if (columnDefinition != null)

@@ -228,7 +228,7 @@ namespace QuaviRex.Pages.EventPages
         {
             // Captured before base.OnLoaded runs, so the decision below uses the cache state from
             // the moment the page started loading.
-            bool bLaodFromCache = LoadingFromCache;
+            bool bLoadFromCache = LoadingFromCache;
 
             // The filter and the user filter are restored before base.OnLoaded, presumably so the
             // base load sees them already in place.
@@ -252,7 +252,7 @@ namespace QuaviRex.Pages.EventPages
             // When the page comes from cache, the cached panels are shown first. The data is
             // re-queried after CacheRefreshTimeMS, back on the UI thread, and only if the page is
             // still loaded by then.
-            if (bLaodFromCache)
+            if (bLoadFromCache)
             {
                 Task.Run(() => { System.Threading.Thread.Sleep(CacheRefreshTimeMS); }).ContinueWith(T => {
                     if (IsLoaded)

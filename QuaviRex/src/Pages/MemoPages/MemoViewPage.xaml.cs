@@ -128,7 +128,7 @@ namespace QuaviRex.Pages.MemoPages
 				}
 
 				Log.d(TAG, "LoadRecord(" + GetField(PARAMETER_SUBJECT) + ") Category: [" + GetField("multiCategory") + "] [" + GetField("clxcategory") + "]");
-				CheckAndRemoteDuplicateCategories(GetField("multiCategory") as string);
+				CheckAndRemoveDuplicateCategories(GetField("multiCategory") as string);
 			}, TaskSchedulerUI);
 
 
