@@ -404,7 +404,7 @@ namespace QuaviRex.Pages {
         /// </summary>
         protected void NextSearchField() {
             if (IsMiniMode) return;
-            TopBarComboOption option = TopBarHelper.GetOption(26) as TopBarComboOption;
+            TopBarComboOption option = TopBarHelper.GetOption(TopBarHelper.TOPBAR_ID_SEARCH_FIELD) as TopBarComboOption;
             if (option != null && option.Options.Count >= 2) {
                 int nSelectedIndex = -1;
                 int count = option.Options.Count;

@@ -445,10 +445,10 @@ namespace QuaviRex.Pages.ContactPages
             base.AddTopBarOptions(topBarHelper);
 
             // The delete option is handled in OnTopBarOption under the same ID 7.
-            topBarHelper.Add(7, 2020);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_DELETE, 2020);
 
-            topBarHelper.Remove(4);
-            topBarHelper.Add(13, 0);
+            topBarHelper.Remove(TopBarHelper.TOPBAR_ID_SWAP_TO_GRID);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_SWAP_TO_LIST, 0);
 
         }
 
@@ -456,7 +456,7 @@ namespace QuaviRex.Pages.ContactPages
         {
             base.OnTopBarOption(item);
 
-            if (item.ID == 7)
+            if (item.ID == TopBarHelper.TOPBAR_ID_DELETE)
             {
                 // Deletes the record shown at the current index, not one picked from a list.
                 this.OnDeleteRecord(this.CurrentIndexID);

@@ -327,7 +327,7 @@ namespace QuaviRex.Pages.ContactPages
             // panel.
             if(Prefs.Contacts.NoteTimeStampLocation == QuaviRex.Prefs.ContactsPrefs.NoteTimestampLocation.DetailPanel)
             {
-                topBarHelper.Add(48, 0);
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_TIMESTAMP, 0);
             }
         }
 

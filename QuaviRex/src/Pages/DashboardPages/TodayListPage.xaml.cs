@@ -1858,35 +1858,35 @@ namespace QuaviRex.Pages.DashboardPages
 
             if (IsTracking == false)
             {
-                topBarHelper.GetOption(1);
-                topBarHelper.Remove(1);
+                topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_ADD);
+                topBarHelper.Remove(TopBarHelper.TOPBAR_ID_ADD);
 
-                topBarHelper.Add(31);
-                topBarHelper.Add(32);
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD_FOLLOWUP_EVENT);
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_ADD_FOLLOWUP_TASK);
                 // The active menu also carries the no-due-date toggle. OnTopBarOptionChanged tells
                 // it apart by the selected id 100000.
                 topBarHelper.AddShowActive(GetShowTasksActiveOptions(), (Int32)App.Prefs.Dashboard.ShowActive,
                     (Boolean)App.Prefs.Dashboard.ShowNoDueDate, (BitmapImage)FindResource("ImageShowActive"));
-                topBarHelper.Add(15, GetShowTasksPastDueOptions(), (Int64)(Int32)App.Prefs.Dashboard.ShowPastDue,
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_PAST_DUE, GetShowTasksPastDueOptions(), (Int64)(Int32)App.Prefs.Dashboard.ShowPastDue,
                     (BitmapImage)FindResource("ImageShowPastDue"));
                 // The completed menu also carries the completed-at-bottom toggle, selected as id
                 // 100001.
                 topBarHelper.AddShowCompleted(GetShowCompletedOptions(), (Int32)App.Prefs.Dashboard.ShowCompleted, (Boolean)App.Prefs.Dashboard.ShowCompletedAtBottom,
                     (BitmapImage)FindResource("ImageShowCompleted"));
-                topBarHelper.Add(50, GetShowEventsFutureDays(), (Int64)App.Prefs.Dashboard.ShowFutureDays,
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_FUTURE_DAYS, GetShowEventsFutureDays(), (Int64)App.Prefs.Dashboard.ShowFutureDays,
                     (BitmapImage)FindResource("ImageShowActive"));
 
                 Controls.TopBarOption option = null;
 
                 // Options 14 and 15 are renamed after being added, so the labels say they filter
                 // tasks.
-                option = topBarHelper.GetOption(15);
+                option = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_SHOW_PAST_DUE);
                 if (option != null)
                 {
                     option.Name = App.GetString("ShowTasksPastDue");
                 }
 
-                option = topBarHelper.GetOption(14);
+                option = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_SHOW_ACTIVE);
                 if (option != null)
                 {
                     option.Name = App.GetString("ShowTasksActive");
@@ -1894,13 +1894,13 @@ namespace QuaviRex.Pages.DashboardPages
 
                 if (Product.DPCVersion >= 2)
                 {
-                    topBarHelper.Add(59);
+                    topBarHelper.Add(TopBarHelper.TOPBAR_ID_ROLLOVER_TASKS);
                 }
             }
             else
             {
                 // The option is fetched before Clear removes it, and then added back alone.
-                Controls.TopBarOption optionShowCategories = topBarHelper.GetOption(42);
+                Controls.TopBarOption optionShowCategories = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_USER_FILTER);
 
                 topBarHelper.Clear();
 
@@ -1919,13 +1919,13 @@ namespace QuaviRex.Pages.DashboardPages
             {
                 switch (item.ID)
                 {
-                    case 31:
+                    case TopBarHelper.TOPBAR_ID_ADD_FOLLOWUP_EVENT:
                         AddEvent();
                         break;
-                    case 32:
+                    case TopBarHelper.TOPBAR_ID_ADD_FOLLOWUP_TASK:
                         AddTask();
                         break;
-                    case 59:
+                    case TopBarHelper.TOPBAR_ID_ROLLOVER_TASKS:
                         OnRolloverTasks();
                         break;
                 }
@@ -1943,8 +1943,8 @@ namespace QuaviRex.Pages.DashboardPages
 
             switch (item.ID)
             {
-                case 14:
-                    if (item.SelectedID == 100000)
+                case TopBarHelper.TOPBAR_ID_SHOW_ACTIVE:
+                    if (item.SelectedID == TopBarHelper.TOPBAR_COMBO_ID_NO_DUE_DATE)
                     {
                         OnNoDueDate(item.SelectedOption.IsChecked);
                     }
@@ -1953,11 +1953,11 @@ namespace QuaviRex.Pages.DashboardPages
                         OnShowActive((TasksPrefs.ShowActiveOption)item.SelectedID);
                     }
                     break;
-                case 15:
+                case TopBarHelper.TOPBAR_ID_SHOW_PAST_DUE:
                     OnShowPastDue((TasksPrefs.ShowPastDueOption)item.SelectedID);
                     break;
-                case 16:
-                    if (item.SelectedID == 100001)
+                case TopBarHelper.TOPBAR_ID_SHOW_COMPLETED:
+                    if (item.SelectedID == TopBarHelper.TOPBAR_COMBO_ID_COMPLETED_AT_BOTTOM)
                     {
                         OnShowCompletedAtBottom(item.SelectedOption.IsChecked);
                     }
@@ -1966,7 +1966,7 @@ namespace QuaviRex.Pages.DashboardPages
                         OnShowCompleted((TasksPrefs.ShowCompletedOption)item.SelectedID);
                     }
                     break;
-                case 50:
+                case TopBarHelper.TOPBAR_ID_SHOW_FUTURE_DAYS:
                     OnShowFutureDays(item.SelectedID);
                     break;
             }

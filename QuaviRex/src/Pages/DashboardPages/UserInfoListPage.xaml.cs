@@ -277,14 +277,14 @@ namespace QuaviRex.Pages.DashboardPages
 			// order.
 			topBarHelper.Clear();
 
-			topBarHelper.Add(36, 0);
-			topBarHelper.Add(47, 0);
-			topBarHelper.Add(17, 0);
-			topBarHelper.Add(58, 0);
+			topBarHelper.Add(TopBarHelper.TOPBAR_ID_REPORT, 0);
+			topBarHelper.Add(TopBarHelper.TOPBAR_ID_GO_TO_DATE, 0);
+			topBarHelper.Add(TopBarHelper.TOPBAR_ID_SHOW_DATA, 0);
+			topBarHelper.Add(TopBarHelper.TOPBAR_ID_DAYS_SHOWN_DAY_OR_WEEK, 0);
 
 			TopBarToggleButtonOption item = null;
 
-			item = topBarHelper.GetOption(17) as TopBarToggleButtonOption;
+			item = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_SHOW_DATA) as TopBarToggleButtonOption;
 			if (item != null)
 			{
 				// Toggle value 1 means details shown or one day. Value 2 means details hidden or
@@ -292,7 +292,7 @@ namespace QuaviRex.Pages.DashboardPages
 				item.SelectedValue = Prefs.Dashboard.UserPanelShowData ? 1 : 2;
 			}
 
-			item = topBarHelper.GetOption(58) as TopBarToggleButtonOption;
+			item = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_DAYS_SHOWN_DAY_OR_WEEK) as TopBarToggleButtonOption;
 			if (item != null)
 			{
 				item.SelectedValue = Prefs.Dashboard.UserPanelDaysShown == 1 ? 1 : 2;
@@ -305,15 +305,15 @@ namespace QuaviRex.Pages.DashboardPages
 
 			switch(item.ID)
 			{
-				case 47:
+				case TopBarHelper.TOPBAR_ID_GO_TO_DATE:
 					OnGoToDate();
 					break;
-				case 17:
+				case TopBarHelper.TOPBAR_ID_SHOW_DATA:
 					// The cast assumes options 17 and 58 are toggle buttons, as set up in
 					// AddTopBarOptions.
 					OnShowData((int)(item as TopBarToggleButtonOption).SelectedValue);
 					break;
-				case 58:
+				case TopBarHelper.TOPBAR_ID_DAYS_SHOWN_DAY_OR_WEEK:
 					OnChangeDaysShown((int)(item as TopBarToggleButtonOption).SelectedValue);
 					break;
 			}

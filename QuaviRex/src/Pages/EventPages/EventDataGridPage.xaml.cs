@@ -535,10 +535,10 @@ namespace QuaviRex.Pages.EventPages
         {
             base.AddTopBarOptions(topBarHelper);
 
-            topBarHelper.Add(40, 0);
+            topBarHelper.Add(TopBarHelper.TOPBAR_ID_ALARMS, 0);
 
             // Option 13 is renamed only if the base page added it.
-            TopBarOption tbo = topBarHelper.GetOption(13);
+            TopBarOption tbo = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_SWAP_TO_LIST);
             if (tbo != null)
             {
                 tbo.Name = App.GetString("DayView");

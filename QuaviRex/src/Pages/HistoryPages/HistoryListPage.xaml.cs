@@ -722,7 +722,7 @@ namespace QuaviRex.Pages.HistoryPages
 			if(IsMiniMode)
 			{
 				// In mini mode, top bar option 1 is relabeled as the add-history action.
-				TopBarOption option = topBarHelper.GetOption(1);
+				TopBarOption option = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_ADD);
 				if(option != null)
 				{
 					option.Image = (BitmapImage)FindResource("ImageAddHistory");
