@@ -1900,13 +1900,13 @@ namespace QuaviRex.Pages.DashboardPages
             else
             {
                 // The option is fetched before Clear removes it, and then added back alone.
-                Controls.TopBarOption optionShowCategories = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_USER_FILTER);
+                Controls.TopBarOption optionUserFilter = topBarHelper.GetOption(TopBarHelper.TOPBAR_ID_USER_FILTER);
 
                 topBarHelper.Clear();
 
-                if (optionShowCategories != null)
+                if (optionUserFilter != null)
                 {
-                    topBarHelper.Add(optionShowCategories);
+                    topBarHelper.Add(optionUserFilter);
                 }
             }
         }
