@@ -355,13 +355,13 @@ namespace QuaviRex.Pages.ExpensePages
             List<GroupByOption> listGroupBy = base.GetGroupByOptions();
             if (listGroupBy == null) listGroupBy = new List<GroupByOption>();
 
-            listGroupBy.Add(new GroupByOption(0L, App.GetString("None")));
-            listGroupBy.Add(new GroupByOption(1L, App.GetString("Location")));
-            listGroupBy.Add(new GroupByOption(2L, App.GetString("Category")));
-            listGroupBy.Add(new GroupByOption(3L, App.GetString("Contacts")));
-            listGroupBy.Add(new GroupByOption(4L, App.GetString("Date")));
-            listGroupBy.Add(new GroupByOption(5L, App.GetString("Payment")));
-            listGroupBy.Add(new GroupByOption(6L, App.GetString("Currency")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.None, App.GetString("None")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.Location, App.GetString("Location")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.Category, App.GetString("Category")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.Contacts, App.GetString("Contacts")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.Date, App.GetString("Date")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.PaymentMethod, App.GetString("Payment")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.Currency, App.GetString("Currency")));
 
             return listGroupBy;
         }
@@ -371,10 +371,10 @@ namespace QuaviRex.Pages.ExpensePages
             List<SortByOption> listSortBy = base.GetSortByOptions();
             if (listSortBy == null) listSortBy = new List<SortByOption>();
 
-            listSortBy.Add(new SortByOption(1L, App.GetString("Vendor")));
-            listSortBy.Add(new SortByOption(2L, App.GetString("Date")));
-            listSortBy.Add(new SortByOption(3L, App.GetString("Category")));
-            listSortBy.Add(new SortByOption(4L, App.GetString("MostRecent")));
+            listSortBy.Add(new SortByOption((long)ExpensePrefs.SortByOption.Vendor, App.GetString("Vendor")));
+            listSortBy.Add(new SortByOption((long)ExpensePrefs.SortByOption.Date, App.GetString("Date")));
+            listSortBy.Add(new SortByOption((long)ExpensePrefs.SortByOption.Category, App.GetString("Category")));
+            listSortBy.Add(new SortByOption((long)ExpensePrefs.SortByOption.MostRecent, App.GetString("MostRecent")));
 
             return listSortBy;
         }

@@ -542,12 +542,12 @@ namespace QuaviRex.Pages.HistoryPages
 				options = new List<GroupByOption>();
 			}
 
-			options.Add(new GroupByOption(0, App.GetString("None")));
-			options.Add(new GroupByOption(1, App.GetString("Location")));
-			options.Add(new GroupByOption(2, App.GetString("Category")));
-			options.Add(new GroupByOption(3, App.GetString("Contacts")));
-			options.Add(new GroupByOption(4, App.GetString("Date")));
-			options.Add(new GroupByOption(5, App.GetString("HistoryType")));
+			options.Add(new GroupByOption((int)HistoryPrefs.GroupByOption.None, App.GetString("None")));
+			options.Add(new GroupByOption((int)HistoryPrefs.GroupByOption.Location, App.GetString("Location")));
+			options.Add(new GroupByOption((int)HistoryPrefs.GroupByOption.Category, App.GetString("Category")));
+			options.Add(new GroupByOption((int)HistoryPrefs.GroupByOption.Contacts, App.GetString("Contacts")));
+			options.Add(new GroupByOption((int)HistoryPrefs.GroupByOption.Date, App.GetString("Date")));
+			options.Add(new GroupByOption((int)HistoryPrefs.GroupByOption.Type, App.GetString("HistoryType")));
 
 			return options;
 		}
@@ -560,11 +560,11 @@ namespace QuaviRex.Pages.HistoryPages
 				options = new List<SortByOption>();
 			}
 
-			options.Add(new SortByOption(1, App.GetString("Subject")));
-			options.Add(new SortByOption(2, App.GetString("Date")));
-			options.Add(new SortByOption(3, App.GetString("Category")));
-			options.Add(new SortByOption(4, App.GetString("MostRecent")));
-			options.Add(new SortByOption(5, App.GetString("CreateDate")));
+			options.Add(new SortByOption((int)HistoryPrefs.SortByOption.Subject, App.GetString("Subject")));
+			options.Add(new SortByOption((int)HistoryPrefs.SortByOption.Date, App.GetString("Date")));
+			options.Add(new SortByOption((int)HistoryPrefs.SortByOption.Category, App.GetString("Category")));
+			options.Add(new SortByOption((int)HistoryPrefs.SortByOption.MostRecent, App.GetString("MostRecent")));
+			options.Add(new SortByOption((int)HistoryPrefs.SortByOption.CreateDate, App.GetString("CreateDate")));
 
 			return options;
 		}

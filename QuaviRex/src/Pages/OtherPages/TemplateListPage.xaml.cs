@@ -262,9 +262,9 @@ namespace QuaviRex.Pages.OtherPages
 			{
 				listSortByOptions = new List<QuaviRex.Options.SortByOption>();
 			}
-			listSortByOptions.Add(new QuaviRex.Options.SortByOption(1, App.GetString("Name")));
-            listSortByOptions.Add(new QuaviRex.Options.SortByOption(2, App.GetString("MostRecent")));
-            listSortByOptions.Add(new QuaviRex.Options.SortByOption(3, App.GetString("CreateDate")));
+			listSortByOptions.Add(new QuaviRex.Options.SortByOption((int)QuaviRex.Prefs.TemplatePrefs.SortByOption.Name, App.GetString("Name")));
+            listSortByOptions.Add(new QuaviRex.Options.SortByOption((int)QuaviRex.Prefs.TemplatePrefs.SortByOption.MostRecent, App.GetString("MostRecent")));
+            listSortByOptions.Add(new QuaviRex.Options.SortByOption((int)QuaviRex.Prefs.TemplatePrefs.SortByOption.CreateDate, App.GetString("CreateDate")));
             return listSortByOptions;
 		}
 
