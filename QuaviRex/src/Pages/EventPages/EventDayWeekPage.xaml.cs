@@ -176,7 +176,7 @@ namespace QuaviRex.Pages.EventPages
             DateTime dtStart = DateRangeStart;
             TextBlockTitle.Text = DaysShown == 1 ? dtStart.ToString("D") : dtStart.ToString("d") + " - " + dtStart.AddDays(DaysShown - 1).ToString("d");
             ButtonUser.Visibility = ViewMode == DayWeekMode.DayMultiUser ? Visibility.Visible : Visibility.Collapsed;
-            ButtonUser.Content = FirstUserFilterID == 0 ? App.GetString("Unassigned") : App.DB.Users.GetUserName(FirstUserFilterID);
+            ButtonUser.Content = FirstUserFilterID == Constants.UNASSIGNED_ID ? App.GetString("Unassigned") : App.DB.Users.GetUserName(FirstUserFilterID);
             ToggleButtonWeekGrid.Visibility = ViewMode == DayWeekMode.Week && !IsReport ? Visibility.Visible : Visibility.Collapsed;
             ToggleButtonWeekGrid.IsChecked = IsWeekGridShown;
             bool bNavigation = ViewMode != DayWeekMode.DayMultiUser;

@@ -95,8 +95,8 @@ namespace QuaviRex.Pages.UserPages
 			{
 				List<BaseOption<long>> users = new List<BaseOption<long>>();
 				
-				if (SourceUserID != 0)
-					users.Add(new BaseOption<long>(App.GetString("Unassigned"), 0));
+				if (SourceUserID != Constants.UNASSIGNED_ID)
+					users.Add(new BaseOption<long>(App.GetString("Unassigned"), Constants.UNASSIGNED_ID));
 				using (DataTable table = App.DB.Users.GetRecords("_id!=?", new String[] { SourceUserID.ToString() }))
 				{ 
 					if ((table != null) && (table.Rows.Count > 0))
