@@ -107,7 +107,7 @@ namespace QuaviRex.Pages.ContactPages
         private void AddRemoveGridSplitterEvent(bool bAdd)
         {
             AddRemoveGridSplitterEvent(GridSplitterBottomPanels, bAdd, null, GridSplitterBottomPanels_RowHeightChanged);
-            AddRemoveGridSplitterEvent(GridSplitterNoteHistory, bAdd, GridSplitterHoteHistory_ColumnWidthChanged, null);
+            AddRemoveGridSplitterEvent(GridSplitterNoteHistory, bAdd, GridSplitterNoteHistory_ColumnWidthChanged, null);
         }
 
         private void GridSplitterBottomPanels_RowHeightChanged(object sender, EventArgs e)
@@ -289,7 +289,7 @@ namespace QuaviRex.Pages.ContactPages
             return bChanged;
         }
 
-        private void GridSplitterHoteHistory_ColumnWidthChanged(object sender, EventArgs e)
+        private void GridSplitterNoteHistory_ColumnWidthChanged(object sender, EventArgs e)
         {
             ColumnDefinition columnDefinition = sender as ColumnDefinition;
             if (columnDefinition != null)
@@ -327,7 +327,7 @@ namespace QuaviRex.Pages.ContactPages
             // panel.
             if(Prefs.Contacts.NoteTimeStampLocation == QuaviRex.Prefs.ContactsPrefs.NoteTimestampLocation.DetailPanel)
             {
-                topBarHelper.Add(48, 0);
+                topBarHelper.Add(TopBarHelper.TOPBAR_ID_TIMESTAMP, 0);
             }
         }
 

@@ -198,7 +198,7 @@ namespace QuaviRex.Pages.ExpensePages
             // Prepends a group-by-date key so dated rows come first in ascending order. A zero or
             // null datetime maps to Int64.MaxValue, and max() keeps the larger value, so unset
             // dates sort last; a set date such as 1000 stays 1000.
-            if (SelectedGroupByID == 4L) SelectedSortField = "max(ifnull(datetime,0),ifnull(nullif(datetime,0)," + Int64.MaxValue + ")) ASC, " + SelectedSortField;	// Sort by nulls last when ASC
+            if (SelectedGroupByID == (long)ExpensePrefs.GroupByOption.Date) SelectedSortField = "max(ifnull(datetime,0),ifnull(nullif(datetime,0)," + Int64.MaxValue + ")) ASC, " + SelectedSortField;	// Sort by nulls last when ASC
 
             // A single character is not searched; the search needs at least two characters. When
             // the built clause is not empty, the result is capped at SEARCH_LIMIT rows.
@@ -209,7 +209,7 @@ namespace QuaviRex.Pages.ExpensePages
                 // Categories are handed to the search builder only in CQL search mode with an
                 // active filter; otherwise null is passed.
                 String[] aCategoriesToFilter = (Prefs.Categories.CategorySearch == CategoryPrefs.CategorySearchOption.SelectedCategory && CategoryFilterList != null && CategoryFilterList.Count > 0) ? CategoryFilterList.ToArray() : null;
-                sSearchSelection = Expenses.BuildSearchSelection((ExpensePrefs.SearchFieldOption)Prefs.Expenses.SearchField, SearchText, out listSearchArgs, aCategoriesToFilter);
+                sSearchSelection = Expenses.BuildSearchSelection(Prefs.Expenses.SearchField, SearchText, out listSearchArgs, aCategoriesToFilter);
                 if (!String.IsNullOrEmpty(sSearchSelection))
                 {
                     if (sSelection != null && sSelection.Length > 0) sSelection = "(" + sSelection + ") AND (";
@@ -355,13 +355,13 @@ namespace QuaviRex.Pages.ExpensePages
             List<GroupByOption> listGroupBy = base.GetGroupByOptions();
             if (listGroupBy == null) listGroupBy = new List<GroupByOption>();
 
-            listGroupBy.Add(new GroupByOption(0L, App.GetString("None")));
-            listGroupBy.Add(new GroupByOption(1L, App.GetString("Location")));
-            listGroupBy.Add(new GroupByOption(2L, App.GetString("Category")));
-            listGroupBy.Add(new GroupByOption(3L, App.GetString("Contacts")));
-            listGroupBy.Add(new GroupByOption(4L, App.GetString("Date")));
-            listGroupBy.Add(new GroupByOption(5L, App.GetString("Payment")));
-            listGroupBy.Add(new GroupByOption(6L, App.GetString("Currency")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.None, App.GetString("None")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.Location, App.GetString("Location")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.Category, App.GetString("Category")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.Contacts, App.GetString("Contacts")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.Date, App.GetString("Date")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.PaymentMethod, App.GetString("Payment")));
+            listGroupBy.Add(new GroupByOption((long)ExpensePrefs.GroupByOption.Currency, App.GetString("Currency")));
 
             return listGroupBy;
         }
@@ -371,10 +371,10 @@ namespace QuaviRex.Pages.ExpensePages
             List<SortByOption> listSortBy = base.GetSortByOptions();
             if (listSortBy == null) listSortBy = new List<SortByOption>();
 
-            listSortBy.Add(new SortByOption(1L, App.GetString("Vendor")));
-            listSortBy.Add(new SortByOption(2L, App.GetString("Date")));
-            listSortBy.Add(new SortByOption(3L, App.GetString("Category")));
-            listSortBy.Add(new SortByOption(4L, App.GetString("MostRecent")));
+            listSortBy.Add(new SortByOption((long)ExpensePrefs.SortByOption.Vendor, App.GetString("Vendor")));
+            listSortBy.Add(new SortByOption((long)ExpensePrefs.SortByOption.Date, App.GetString("Date")));
+            listSortBy.Add(new SortByOption((long)ExpensePrefs.SortByOption.Category, App.GetString("Category")));
+            listSortBy.Add(new SortByOption((long)ExpensePrefs.SortByOption.MostRecent, App.GetString("MostRecent")));
 
             return listSortBy;
         }
