@@ -383,7 +383,7 @@ namespace QuaviRex.Controls
             }
 
             TopBarFollowup.ItemsSource = topBarHelper.Options;
-            TopBarFollowup.ItemsSource2 = topBarHelper.Options2;
+            TopBarFollowup.MenuItemsSource = topBarHelper.MenuOptions;
         }
 
         /// <summary>

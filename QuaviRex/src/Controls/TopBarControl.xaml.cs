@@ -134,15 +134,15 @@ namespace QuaviRex.Controls
             }
         }
 
-        public static readonly DependencyProperty ItemsSource2Property =
-            DependencyProperty.Register("ItemsSource2",
+        public static readonly DependencyProperty MenuItemsSourceProperty =
+            DependencyProperty.Register("MenuItemsSource",
             typeof(IEnumerable),
             typeof(TopBarControl),
-            new PropertyMetadata(null, new PropertyChangedCallback(OnItemsSource2Changed)));
-        public IEnumerable ItemsSource2
+            new PropertyMetadata(null, new PropertyChangedCallback(OnMenuItemsSourceChanged)));
+        public IEnumerable MenuItemsSource
         {
-            get { return (IEnumerable)GetValue(ItemsSource2Property); }
-            set { SetValue(ItemsSource2Property, value); }
+            get { return (IEnumerable)GetValue(MenuItemsSourceProperty); }
+            set { SetValue(MenuItemsSourceProperty, value); }
         }
         #region MenuVisibility
         public static readonly DependencyProperty MenuVisibilityProperty =
@@ -257,8 +257,8 @@ namespace QuaviRex.Controls
                 if (this.ItemsSource != null)
                     foreach (object item in this.ItemsSource)
                         ret++;
-                if (this.ItemsSource2 != null)
-                    foreach (object item in this.ItemsSource2)
+                if (this.MenuItemsSource != null)
+                    foreach (object item in this.MenuItemsSource)
                         ret++;
 
                 return ret;
@@ -616,15 +616,15 @@ namespace QuaviRex.Controls
             this.OnPropertyChanged("CombinedCount");
         }
 
-        private static void OnItemsSource2Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnMenuItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             TopBarControl control = d as TopBarControl;
 
             if (control != null)
-                control.OnItemsSource2Changed();
+                control.OnMenuItemsSourceChanged();
         }
 
-        private void OnItemsSource2Changed()
+        private void OnMenuItemsSourceChanged()
         {
             this.OnPropertyChanged("CombinedCount");
         }
@@ -779,9 +779,9 @@ namespace QuaviRex.Controls
                 }
             }
 
-            if (ret == null && this.ItemsSource2 != null)
+            if (ret == null && this.MenuItemsSource != null)
             {
-                foreach (TopBarOption option in this.ItemsSource2 as IEnumerable)
+                foreach (TopBarOption option in this.MenuItemsSource as IEnumerable)
                 {
                     if (option.ID == lID)
                     {

@@ -9,7 +9,7 @@ namespace QuaviRex.Helpers
 {
     /// <summary>
     /// Collects a page's toolbar entries into two lists kept sorted by Placement. Options holds
-    /// entries for the bar and Options2 holds entries for the overflow menu. The same option object
+    /// entries for the bar and MenuOptions holds entries for the overflow menu. The same option object
     /// can sit in both lists at once.
     /// </summary>
     public class TopBarHelper
@@ -103,12 +103,12 @@ namespace QuaviRex.Helpers
 
         public BasePage Page;
         /// <summary>
-        /// When true, bar options other than separators are also placed in Options2. This is read
+        /// When true, bar options other than separators are also placed in MenuOptions. This is read
         /// only at insertion time, so changing it later does not touch options already added.
         /// </summary>
         public bool IncludeOptionsOnMenu { get; set; } = true;
         List<TopBarOption> _Options = new List<TopBarOption>();
-        List<TopBarOption> _Options2 = new List<TopBarOption>();
+        List<TopBarOption> _MenuOptions = new List<TopBarOption>();
 
         public TopBarHelper(BasePage page)
         {
@@ -127,11 +127,11 @@ namespace QuaviRex.Helpers
             }
         }
 
-        public List<TopBarOption> Options2
+        public List<TopBarOption> MenuOptions
         {
             get
             {
-                return _Options2;
+                return _MenuOptions;
             }
         }
 
@@ -264,7 +264,7 @@ namespace QuaviRex.Helpers
                         iPlace = 202000;
                         break;
                     // Separators go into Options only. Add(TopBarOption) keeps them out of
-                    // Options2 even when IncludeOptionsOnMenu is true.
+                    // MenuOptions even when IncludeOptionsOnMenu is true.
                     case TOPBAR_ID_SEPARATOR_CALENDAR_OPTIONS:
                         option = new TopBarSeparatorOption(iTopBarID);
                         iPlace = 99999;
@@ -696,13 +696,13 @@ namespace QuaviRex.Helpers
 
                 // The target list is scanned to find the insert position. The menu list finds its
                 // own position through MenuIndex.
-                iOptions = (iOptionMenu == 2) ? Options2.Count : Options.Count;
+                iOptions = (iOptionMenu == 2) ? MenuOptions.Count : Options.Count;
 
                 for (iIndex = 0; iIndex<iOptions; iIndex++)
                 {
                     if (iOptionMenu == 2)
                     {
-                        testOption = Options2[iIndex];
+                        testOption = MenuOptions[iIndex];
                     }
                     else
                     {
@@ -715,7 +715,7 @@ namespace QuaviRex.Helpers
                         // options when IncludeOptionsOnMenu is set, except separators.
                         if ((iOptionMenu == 2) || (IncludeOptionsOnMenu && !(option is TopBarSeparatorOption)))
                         {
-                            Options2.Insert(MenuIndex(option), option);
+                            MenuOptions.Insert(MenuIndex(option), option);
                         }
 
                         if (iOptionMenu == 1)
@@ -734,7 +734,7 @@ namespace QuaviRex.Helpers
                 {
                     if ((iOptionMenu == 2) || (IncludeOptionsOnMenu && !(option is TopBarSeparatorOption)))
                     {
-                        Options2.Insert(MenuIndex(option), option);
+                        MenuOptions.Insert(MenuIndex(option), option);
                     }
 
                     if (iOptionMenu == 1)
@@ -754,7 +754,7 @@ namespace QuaviRex.Helpers
         }
 
         /// <summary>
-        /// Searches Options before Options2. An option held in both lists is therefore found
+        /// Searches Options before MenuOptions. An option held in both lists is therefore found
         /// through Options. Returns null when the ID is in neither.
         /// </summary>
         public TopBarOption GetOption(int iTopBarID)
@@ -775,7 +775,7 @@ namespace QuaviRex.Helpers
 
             if (existingOption == null)
             {
-                foreach (TopBarOption testOption in Options2)
+                foreach (TopBarOption testOption in MenuOptions)
                 {
                     if (testOption.ID == iTopBarID)
                     {
@@ -795,7 +795,7 @@ namespace QuaviRex.Helpers
         public void Clear()
         {
             Options.Clear();
-            Options2.Clear();
+            MenuOptions.Clear();
         }
 
         /// <summary>
@@ -833,13 +833,13 @@ namespace QuaviRex.Helpers
                 }
             }
 
-            iIndex = ((Options2 != null) ? Options2.Count : 0) - 1;
+            iIndex = ((MenuOptions != null) ? MenuOptions.Count : 0) - 1;
 
             for (; iIndex >= 0; iIndex--)
             {
-                if (Options2[iIndex].ID == iTopBarID)
+                if (MenuOptions[iIndex].ID == iTopBarID)
                 {
-                    Options2.RemoveAt(iIndex);
+                    MenuOptions.RemoveAt(iIndex);
                 }
             }
 
@@ -847,7 +847,7 @@ namespace QuaviRex.Helpers
 
         /// <summary>
         /// Moves an option to a single list. It is taken out of both lists first, then inserted by
-        /// Placement into Options2 when iOptionIndex is 2, and into Options for any other value.
+        /// Placement into MenuOptions when iOptionIndex is 2, and into Options for any other value.
         /// IncludeOptionsOnMenu is not applied here, so a moved option ends up in exactly one list.
         /// An unknown ID is a no-op.
         /// </summary>
@@ -866,7 +866,7 @@ namespace QuaviRex.Helpers
                 switch (iOptionIndex)
                 {
                     case 2:
-                        optionList = Options2;
+                        optionList = MenuOptions;
                         break;
                     default:
                         optionList = Options;
@@ -901,7 +901,7 @@ namespace QuaviRex.Helpers
         {
             int iIndex = 0;
 
-            while ((iIndex < Options2.Count) && (option.Placement >= Options2[iIndex].Placement))
+            while ((iIndex < MenuOptions.Count) && (option.Placement >= MenuOptions[iIndex].Placement))
             {
                 iIndex++;
             }

@@ -863,7 +863,7 @@ namespace QuaviRex.Pages
                 return;
             control.Visibility = TopBarControlVisibility;
             control.ItemsSource = TopBarHelper.Options;
-            control.ItemsSource2 = TopBarHelper.Options2;
+            control.MenuItemsSource = TopBarHelper.MenuOptions;
             if (!string.IsNullOrEmpty(PageDisplayName) && string.IsNullOrEmpty(control.Title))
                 control.Title = PageDisplayName;
             control.TopBarOptionClicked += TopBarControl_TopBarOptionClicked;

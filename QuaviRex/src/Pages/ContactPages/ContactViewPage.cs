@@ -242,7 +242,7 @@ namespace QuaviRex.Pages.ContactPages
                 _NoteTopBarHelper = new TopBarHelper(this);
                 AddNoteTopBarOptions(_NoteTopBarHelper);
                 TopBarNoteControl.ItemsSource = _NoteTopBarHelper.Options;
-                TopBarNoteControl.ItemsSource2 = _NoteTopBarHelper.Options2;
+                TopBarNoteControl.MenuItemsSource = _NoteTopBarHelper.MenuOptions;
                 TopBarNoteControl.TopBarOptionClicked -= TopBarNoteControl_TopBarOptionClicked;
                 TopBarNoteControl.TopBarOptionClicked += TopBarNoteControl_TopBarOptionClicked;
             }
