@@ -833,11 +833,11 @@ namespace QuaviRex.Controls
                 {
                     if (startDateOption == CalendarHelper.StartDateOption.Date)
                     {
-                        CalendarHelper.MoveInternalEventToDate(item.ID2, dtValue);
+                        CalendarHelper.MoveInternalEventToDate(item.InternalID, dtValue);
                     }
                     else
                     {
-                        CalendarHelper.MoveEvent(item.ID2, startDateOption);
+                        CalendarHelper.MoveEvent(item.InternalID, startDateOption);
                     }
                 }
             }
@@ -1046,7 +1046,7 @@ namespace QuaviRex.Controls
             switch (item.RecordType)
             {
                 case BaseTable.RecordType.Event:
-                    QuaviRex.Pages.EventPages.EventEditPage.Show(ParentWindow, item.ID, item.ID2, parameters);
+                    QuaviRex.Pages.EventPages.EventEditPage.Show(ParentWindow, item.ID, item.InternalID, parameters);
                     break;
                 case BaseTable.RecordType.Task:
                     QuaviRex.Pages.TaskPages.TaskEditPage.Show(ParentWindow, item.ID, parameters);
@@ -1073,7 +1073,7 @@ namespace QuaviRex.Controls
                 switch (item.RecordType)
                 {
                     case BaseTable.RecordType.Event:
-                        QuaviRex.Pages.EventPages.EventViewPage.ShowWindow(item.ID, item.ID2, ParentWindow, null);
+                        QuaviRex.Pages.EventPages.EventViewPage.ShowWindow(item.ID, item.InternalID, ParentWindow, null);
                         break;
                     case BaseTable.RecordType.Task:
                         QuaviRex.Pages.TaskPages.TaskViewPage.ShowWindow(item.ID, ParentWindow, null);
@@ -1178,7 +1178,7 @@ namespace QuaviRex.Controls
                 switch (item.RecordType)
                 {
                     case BaseTable.RecordType.Event:
-                        string sEvent = CopyRecord.EventToString(item.ID, item.ID2);
+                        string sEvent = CopyRecord.EventToString(item.ID, item.InternalID);
                         if (String.IsNullOrWhiteSpace(sEvent))
                         {
                             break;
@@ -1479,11 +1479,11 @@ namespace QuaviRex.Controls
                 // With the completion-dialog preference on, cancelling the dialog skips that item.
                 // Only events and tasks are marked complete, but a change-log entry and refresh
                 // happen for every confirmed item, whatever its type.
-                if (!Prefs.Histories.UseCompletionDialog || QuaviRex.Pages.HistoryPages.HistoryEditMiniPage.ShowCompletionDialog(item.RecordType, item.ID, item.ID2))
+                if (!Prefs.Histories.UseCompletionDialog || QuaviRex.Pages.HistoryPages.HistoryEditMiniPage.ShowCompletionDialog(item.RecordType, item.ID, item.InternalID))
                 {
                     if (item.RecordType == BaseTable.RecordType.Event)
                     {
-                        App.DB.CompleteEvent(item.ID, item.ID2, true);
+                        App.DB.CompleteEvent(item.ID, item.InternalID, true);
                     }
                     else if (item.RecordType == BaseTable.RecordType.Task)
                     {

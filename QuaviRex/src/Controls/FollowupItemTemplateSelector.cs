@@ -10,7 +10,7 @@ namespace QuaviRex.Controls
     public class FollowupItem
     {
         public long ID { get; set; } = 0;
-        public long ID2 { get; set; } = 0;
+        public long InternalID { get; set; } = 0;
         public string? Subject { get; set; } = null;
         public string? Emoji { get; set; } = null;
 

@@ -406,7 +406,7 @@ namespace QuaviRex.Pages.ContactPages
 
         /// <summary>
         /// The rows of a follow-up query as panel items; an internal-events row is the occurrence
-        /// (ID2) of its calendar record (ID), whose note it reads.
+        /// (InternalID) of its calendar record (ID), whose note it reads.
         /// </summary>
         private static List<FollowupItem> ToFollowupItems(BaseTable source, DataTable table, string sStartField, FollowupItemType followupType)
         {
@@ -434,7 +434,7 @@ namespace QuaviRex.Pages.ContactPages
                         RecordType = recordType,
                         FollowupType = followupType,
                         ID = number(bInternal ? InternalEvents.Fields.MASTER_ID : source.GetIDField()),
-                        ID2 = bInternal ? number(InternalEvents.Fields.ID) : 0,
+                        InternalID = bInternal ? number(InternalEvents.Fields.ID) : 0,
                         Subject = value("subject") as string,
                         Emoji = value(InternalEvents.Fields.EMOJI) as string,
                         IsAllday = number(InternalEvents.Fields.ALL_DAY) != 0,
@@ -520,12 +520,12 @@ namespace QuaviRex.Pages.ContactPages
             FollowupItem item = e.Followup;
             bool bCompleted = !item.Completed;
             if (!IsUserReadOnly && (item.RecordType == BaseTable.RecordType.Task || item.RecordType == BaseTable.RecordType.Event)
-                && (!bCompleted || !Prefs.Histories.UseCompletionDialog || HistoryPages.HistoryEditMiniPage.ShowCompletionDialog(item.RecordType, item.ID, item.ID2)))
+                && (!bCompleted || !Prefs.Histories.UseCompletionDialog || HistoryPages.HistoryEditMiniPage.ShowCompletionDialog(item.RecordType, item.ID, item.InternalID)))
             {
                 if (item.RecordType == BaseTable.RecordType.Task)
                     App.DB.CompleteTask(item.ID, bCompleted);
                 else
-                    App.DB.CompleteEvent(item.ID, item.ID2, bCompleted);
+                    App.DB.CompleteEvent(item.ID, item.InternalID, bCompleted);
                 OnRecordChanged(item.RecordType, item.ID);
             }
             LoadFollowups();
