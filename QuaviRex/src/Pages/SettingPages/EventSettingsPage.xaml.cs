@@ -885,7 +885,7 @@ namespace QuaviRex.Pages.SettingPages
                 long lCount = 0;
                 // Recurring events are collected before any delete runs so their ids can be
                 // counted in the confirmation total.
-                List<long> recurringList = GetRecurringEventIdsEndingBeforeDate(dtDate);
+                List<long> recurringList = GetRecurringEventIdsEndingBeforeDate(dtDate, dlg.IncludeOwner ? dlg.UserID.ToString() + (dlg.IncludeUnassigned ? ";0" : "") : null);
 
                 // The single date argument is added only when the filter above has its
                 // placeholder, so the argument list stays in step with the placeholders in
@@ -909,8 +909,7 @@ namespace QuaviRex.Pages.SettingPages
                 // With no filter and no arguments, null is passed in both places and the count
                 // covers every event row.
                 lCount = App.DB.Events.GetRecordCount(strWhere, args.Count > 0 ? args.ToArray() : null);
-                // The total shown to the user is the filtered count plus the recurring ids, even
-                // though the owner filter is not applied to the recurring list.
+                // The total shown to the user is the filtered count plus the recurring ids.
                 lCount += (recurringList != null ? recurringList.Count : 0);
                 if (lCount > 0)
                 {
@@ -941,15 +940,18 @@ namespace QuaviRex.Pages.SettingPages
 
         /// <summary>
         /// Returns ids of recurring events whose recurrence end date is before dtDate; events with
-        /// an open-ended rule (end date DateTime.MaxValue) are never included.
+        /// an open-ended rule (end date DateTime.MaxValue) are never included. A user filter limits
+        /// them to those owners, as for the other purged events.
         /// </summary>
-        private List<long> GetRecurringEventIdsEndingBeforeDate(DateTime dtDate)
+        private List<long> GetRecurringEventIdsEndingBeforeDate(DateTime dtDate, String strUserFilter)
         {
             List<long> ids = new List<long>();
             String where = "rrule NOT NULL AND length(rrule)>0";
+            List<String> args = new List<String>();
+            Users.AddUserFilterToQuery(strUserFilter, PARAMETER_USER_ID, PARAMETER_MULTIUSER_ID, null, App.CurrentUserID, App.Prefs.App.MultiUserMultipleOwners, ref where, ref args);
             // Every recurring event is loaded and its rule parsed here, so the cost grows with the
             // number of recurring events in the table.
-            using (DataTable records = App.DB.Events.GetRecords(where, null))
+            using (DataTable records = App.DB.Events.GetRecords(where, args.Count > 0 ? args.ToArray() : null))
             {
                 if (records != null && records.Rows.Count > 0)
                 {
