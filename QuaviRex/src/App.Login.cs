@@ -654,6 +654,9 @@ namespace QuaviRex
             if (operation == DatabaseOperation.Move && Utility.IsFileLocked(DatabaseFileAndPath))
             {
                 Log.d(TAG, "OpenOrCreateDatabase() failed, db file is locked");
+                App.CurrentApp.InitializeDB(null);
+                ShowLoginPrompt();
+                App.CurrentApp?.LaunchSyncIfSetup();
                 return false;
             }
 
