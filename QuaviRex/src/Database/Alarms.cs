@@ -552,7 +552,7 @@ namespace QuaviRex.Database
                 {
                     if (lAlarmID == 0)
                     {
-                        lAlarmID = GetID(lEventID, lInternalEventID);
+                        lAlarmID = GetID(lEventID, lInternalEventID, RecordType.Event);
                     }
                 }
             }
@@ -603,7 +603,7 @@ namespace QuaviRex.Database
                 // The lAlarmID == 0 test is always true in this branch.
                 if (lTaskID != 0 && lAlarmID == 0)
                 {
-                    lAlarmID = GetID(lTaskID, 0);
+                    lAlarmID = GetID(lTaskID, 0, RecordType.Task);
                 }
             }
 
@@ -641,7 +641,7 @@ namespace QuaviRex.Database
                 {
                     if (lAlarmID == 0)
                     {
-                        lAlarmID = GetID(lEventID, lInternalEventID);
+                        lAlarmID = GetID(lEventID, lInternalEventID, RecordType.Event);
                     }
                 }
             }
@@ -683,7 +683,7 @@ namespace QuaviRex.Database
                 {
                     if (lAlarmID == 0)
                     {
-                        lAlarmID = GetID(lEventID, lInternalEventID);
+                        lAlarmID = GetID(lEventID, lInternalEventID, RecordType.Event);
                     }
                 }
             }
@@ -761,7 +761,7 @@ namespace QuaviRex.Database
             {
                 if (lTaskID != 0 && lAlarmID == 0)
                 {
-                    lAlarmID = GetID(lTaskID, 0);
+                    lAlarmID = GetID(lTaskID, 0, RecordType.Task);
                 }
             }
 
@@ -855,9 +855,10 @@ namespace QuaviRex.Database
 
         /// <summary>
         /// Finds the first alarm ID matching the parents, or 0. When both IDs are given both must
-        /// match. Otherwise only the non-zero one is used, and with both 0 nothing is queried.
+        /// match. Otherwise only the non-zero one is used, parentId together with the record type,
+        /// and with both 0 nothing is queried.
         /// </summary>
-        public long GetID(long lParentID, long lParentID2)
+        public long GetID(long lParentID, long lParentID2, RecordType recordType)
         {
             long lID = 0;
 
@@ -883,7 +884,7 @@ namespace QuaviRex.Database
             }
             else if (lParentID != 0)
             {
-                using(DataTable alarm = GetRecords(new string[] { Fields.ID }, Fields.PARENTID + DbHelper.OPERATOR_EQUAL + DbHelper.PARAM, new string[] { lParentID.ToString() }, null))
+                using(DataTable alarm = GetRecords(new string[] { Fields.ID }, Fields.PARENTID + DbHelper.OPERATOR_EQUAL + DbHelper.PARAM + DbHelper.OPERATOR_AND + Fields.RECORD_TYPE + DbHelper.OPERATOR_EQUAL + DbHelper.PARAM, new string[] { lParentID.ToString(), ((long)recordType).ToString() }, null))
                 {
                     if (alarm != null && alarm.Rows.Count > 0)
                     {
