@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using QuaviRex.Database;
+using QuaviRex.Prefs;
 using Xunit;
 using Record = QuaviRex.Database.Record;
 
@@ -40,6 +41,15 @@ namespace Tests.QuaviRexTests
 			Record record = new Record(new Dictionary<string, object> { { "completed", DBNull.Value }, { "priority", 2 } });
 			Assert.Equal(0L, record.GetLong(0));
 			Assert.Equal(2L, record.GetLong(1));
+		}
+
+		// The category filter holds for the terms added after the name fields too, such as notes.
+		[Fact]
+		public void ContactSearch_CategoryFilterCoversEveryTerm()
+		{
+			string sSelection = Contacts.BuildSearchSelection(ContactsPrefs.SearchFieldOption.NameCompanyNotes, "smith", out List<string> listArgs, true, new[] { "work" }, false, false, false);
+			Assert.EndsWith(") AND (multiCategory LIKE ?)", sSelection);
+			Assert.Equal("%;work;%", listArgs[listArgs.Count - 1]);
 		}
 	}
 }

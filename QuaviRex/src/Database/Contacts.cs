@@ -2556,7 +2556,7 @@ namespace QuaviRex.Database
             }
             return bRet;
         }
-        private static object[] BuildSearchSelectionParameters(ContactsPrefs.SearchFieldOption searchFieldOption, string sSearchText, bool bIsTableLarge, string[] sCategoryFilter, bool bIsAccount, bool bIsProject, bool bSearchPartial)
+        private static object[] BuildSearchSelectionParameters(ContactsPrefs.SearchFieldOption searchFieldOption, string sSearchText, bool bIsTableLarge, bool bIsAccount, bool bIsProject, bool bSearchPartial)
         {
             string sSelection = "";
             List<string> listSelectionArgs = new List<string>();
@@ -2811,32 +2811,6 @@ namespace QuaviRex.Database
                     listSelectionArgs.Add("%" + sApostropheReplaced + "%");
                 }
             }
-            // The text filter is wrapped so the category filter is ANDed with all of it.
-            if (sCategoryFilter != null && sCategoryFilter.Length > 0)
-            {
-                sSelection = "(" + sSelection + ") AND (";
-                string sCategorySelection = "";
-                foreach (string s in sCategoryFilter)
-                {
-                    if (sCategorySelection.Length > 0)
-                        sCategorySelection += " OR ";
-                    // "-" selects records with no categories at all.
-                    if (s.Equals("-"))
-                    {
-                        sCategorySelection += "length(" + Contacts.Fields.MULTICATEGORY + ")=0";
-                    }
-                    else
-                    {
-                        sCategorySelection += Contacts.Fields.MULTICATEGORY + " LIKE ?";
-                        // Categories are stored delimited by ';' on both sides, so ";work;" does
-                        // not match "homework".
-                        listSelectionArgs.Add("%;" + s + ";%");
-                    }
-                }
-                sSelection += sCategorySelection;
-                sSelection += ")";
-            }
-
             // The arguments are in the same order as the '?' marks; any change to the clause must
             // keep the two in step.
             return new object[] { sSelection, listSelectionArgs };
@@ -2849,7 +2823,7 @@ namespace QuaviRex.Database
                 return null;
             }
             int i = 0;
-            object[] returnObjects = BuildSearchSelectionParameters(searchFieldOption, sSearchText, bIsTableLarge, sCategoryFilter, bIsAccount, bIsProject, bSearchPartial);
+            object[] returnObjects = BuildSearchSelectionParameters(searchFieldOption, sSearchText, bIsTableLarge, bIsAccount, bIsProject, bSearchPartial);
             listSelectionArgs = new List<string>();
             string sSelection = "";
             if (returnObjects.Length == 2)
@@ -2974,6 +2948,31 @@ namespace QuaviRex.Database
                     sSelection += " OR " + Contacts.Fields.MULTICATEGORY + " LIKE ?";
                     listSelectionArgs.Add("%" + sSearchTextLoop + "%");
                 }
+            }
+            // The text filter is wrapped so the category filter is ANDed with all of it.
+            if (sCategoryFilter != null && sCategoryFilter.Length > 0)
+            {
+                sSelection = "(" + sSelection + ") AND (";
+                string sCategorySelection = "";
+                foreach (string s in sCategoryFilter)
+                {
+                    if (sCategorySelection.Length > 0)
+                        sCategorySelection += " OR ";
+                    // "-" selects records with no categories at all.
+                    if (s.Equals("-"))
+                    {
+                        sCategorySelection += "length(" + Contacts.Fields.MULTICATEGORY + ")=0";
+                    }
+                    else
+                    {
+                        sCategorySelection += Contacts.Fields.MULTICATEGORY + " LIKE ?";
+                        // Categories are stored delimited by ';' on both sides, so ";work;" does
+                        // not match "homework".
+                        listSelectionArgs.Add("%;" + s + ";%");
+                    }
+                }
+                sSelection += sCategorySelection;
+                sSelection += ")";
             }
             return sSelection;
         }
