@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using QuaviRex.Database;
 using QuaviRex.Prefs;
 using Xunit;
@@ -50,6 +51,23 @@ namespace Tests.QuaviRexTests
 			string sSelection = Contacts.BuildSearchSelection(ContactsPrefs.SearchFieldOption.NameCompanyNotes, "smith", out List<string> listArgs, true, new[] { "work" }, false, false, false);
 			Assert.EndsWith(") AND (multiCategory LIKE ?)", sSelection);
 			Assert.Equal("%;work;%", listArgs[listArgs.Count - 1]);
+		}
+
+		// A language written without word spaces, on a large table, still gives a whole clause.
+		[Fact]
+		public void ContactSearch_NoWordSpacesLargeTableHasNoDanglingOr()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("ja-JP");
+			try
+			{
+				string sSelection = Contacts.BuildSearchSelection(ContactsPrefs.SearchFieldOption.NameCompany, "smith", out List<string> listArgs, true, null, false, false, false);
+				Assert.DoesNotContain("OR  OR", sSelection);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 	}
 }

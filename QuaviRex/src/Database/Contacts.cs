@@ -2615,6 +2615,8 @@ namespace QuaviRex.Database
                         sSelection += Contacts.Fields.FULLNAME + " LIKE ?";
                         listSelectionArgs.Add("%" + sSearchText + "%");
                     }
+                    if (sSelection.EndsWith(" OR "))
+                        sSelection = sSelection.Substring(0, sSelection.Length - 4);
                 }
             }
             else
