@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using QuaviRex.Database;
+using QuaviRex.Prefs;
 using Xunit;
 using Record = QuaviRex.Database.Record;
 
@@ -40,6 +42,32 @@ namespace Tests.QuaviRexTests
 			Record record = new Record(new Dictionary<string, object> { { "completed", DBNull.Value }, { "priority", 2 } });
 			Assert.Equal(0L, record.GetLong(0));
 			Assert.Equal(2L, record.GetLong(1));
+		}
+
+		// The category filter holds for the terms added after the name fields too, such as notes.
+		[Fact]
+		public void ContactSearch_CategoryFilterCoversEveryTerm()
+		{
+			string sSelection = Contacts.BuildSearchSelection(ContactsPrefs.SearchFieldOption.NameCompanyNotes, "smith", out List<string> listArgs, true, new[] { "work" }, false, false, false);
+			Assert.EndsWith(") AND (multiCategory LIKE ?)", sSelection);
+			Assert.Equal("%;work;%", listArgs[listArgs.Count - 1]);
+		}
+
+		// A language written without word spaces, on a large table, still gives a whole clause.
+		[Fact]
+		public void ContactSearch_NoWordSpacesLargeTableHasNoDanglingOr()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("ja-JP");
+			try
+			{
+				string sSelection = Contacts.BuildSearchSelection(ContactsPrefs.SearchFieldOption.NameCompany, "smith", out List<string> listArgs, true, null, false, false, false);
+				Assert.DoesNotContain("OR  OR", sSelection);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 	}
 }
