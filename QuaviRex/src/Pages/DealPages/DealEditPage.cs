@@ -645,15 +645,17 @@ namespace QuaviRex.Pages.DealPages
 					long valueInLongTimes10 = 0;
 
 					// The value is tried as given, then with commas turned into periods, then with
-					// periods turned into commas. This accepts either decimal separator whatever
-					// the culture.
-					if (!double.TryParse(stringToParse, out valueInDouble))
+					// periods turned into commas, each without group separators. This accepts
+					// either decimal separator whatever the culture. Last, the culture parse with
+					// group separators takes text such as "1,234.50".
+					if (!double.TryParse(stringToParse, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDouble))
 					{
 						// Try replacing comma with period and try parse again...
-						if (!double.TryParse(stringToParse.Replace(",", "."), out valueInDouble))
+						if (!double.TryParse(stringToParse.Replace(",", "."), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDouble))
 						{
 							// Try replacing period with comma and try parse again...
-							if (!double.TryParse(stringToParse.Replace(".", ","), out valueInDouble))
+							if (!double.TryParse(stringToParse.Replace(".", ","), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDouble) &&
+								!double.TryParse(stringToParse, out valueInDouble))
 							{
 								Log.d(TAG, "Failed to parse Deal Total: " + stringToParse);
 								parseSucceeded = false;
@@ -672,9 +674,10 @@ namespace QuaviRex.Pages.DealPages
 					else if (parseSucceeded)
 					{
 						decimal valueInDecimal = 0;
-						if (decimal.TryParse(value, out valueInDecimal) ||
-							decimal.TryParse(value.Replace(",", "."), out valueInDecimal) ||
-							decimal.TryParse(value.Replace(".", ","), out valueInDecimal))
+						if (decimal.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDecimal) ||
+							decimal.TryParse(value.Replace(",", "."), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDecimal) ||
+							decimal.TryParse(value.Replace(".", ","), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDecimal) ||
+							decimal.TryParse(value, out valueInDecimal))
 						{
 							DealTotalNumber = valueInDecimal;
 						}
