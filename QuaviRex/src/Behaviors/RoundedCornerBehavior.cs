@@ -423,6 +423,11 @@ namespace QuaviRex.Behaviors
                 {
                 }
             }
+            else if (_adornerLayer != null && _adorner != null)
+            {
+                _adornerLayer.Remove(_adorner);
+                _adorner = null;
+            }
         }
     }
 }
