@@ -1396,13 +1396,13 @@ namespace QuaviRex.Pages.DashboardPages
                 bChecked = !bChecked;
 
                 // Check the completion dialog preference
-                if (bChecked || !Prefs.Histories.UseCompletionDialog || HistoryPages.HistoryEditMiniPage.ShowCompletionDialog(BaseTable.RecordType.Task, lTaskID))
+                if (!bChecked || !Prefs.Histories.UseCompletionDialog || HistoryPages.HistoryEditMiniPage.ShowCompletionDialog(BaseTable.RecordType.Task, lTaskID))
                 {
                     // The refresh the database write would trigger is skipped because RefreshList
                     // is called explicitly below, after the scroll or index to restore is
                     // recorded.
                     SkipNextRefresh();
-                    App.DB.CompleteTask(lTaskID, !bChecked);
+                    App.DB.CompleteTask(lTaskID, bChecked);
                     OnRecordChanged(BaseTable.RecordType.Task, lTaskID);
                 }
 
