@@ -423,8 +423,8 @@ namespace QuaviRex.Pages.LiveDeskCal
 
         void CurrentApp_DJOWMessageReceived(object source, App.DJOWMessageReceivedArgs e)
         {
-            // Only None and SyncEnd messages change the progress display.
-            if (e.Message == App.DJOWMessage.None || e.Message == App.DJOWMessage.SyncEnd)
+            // Only SyncStart and SyncEnd messages change the progress display.
+            if (e.Message == App.DJOWMessage.SyncStart || e.Message == App.DJOWMessage.SyncEnd)
             {
                 Log.d(TAG, "CurrentApp_DJOWMessageReceived(" + e.Message.ToString() + ")");
                 if (SyncProgressOption != null)
@@ -433,9 +433,9 @@ namespace QuaviRex.Pages.LiveDeskCal
                     SyncProgressOption.Syncing = (e.Message == App.DJOWMessage.SyncStart);
                     SyncProgressOption.IsVisible = SyncProgressOption.Syncing;
 
-                    if (e.Message == App.DJOWMessage.None)
+                    if (e.Message == App.DJOWMessage.SyncStart)
                     {
-                        // A None message resets the text and percent only when no sync was marked
+                        // A SyncStart message resets the text and percent only when no sync was marked
                         // as running before. This keeps progress that is already in flight.
                         if (!bOldValue)
                         {
