@@ -2092,10 +2092,8 @@ namespace QuaviRex.Pages.OtherPages
                         {
                             var row = dt.Rows[0];
                             sLocation = row.GetString(Database.Events.Fields.LOCATION, null);
-                            // For non-contact types the LATITUDE column is read into the longitude
-                            // variable and LONGITUDE into the latitude variable.
-                            dLongitude = row.GetDouble(Database.Events.Fields.LOCATION_LATITUDE);
-                            dLatitude = row.GetDouble(Database.Events.Fields.LOCATION_LONGITUDE);
+                            dLongitude = row.GetDouble(Database.Events.Fields.LOCATION_LONGITUDE);
+                            dLatitude = row.GetDouble(Database.Events.Fields.LOCATION_LATITUDE);
                         }
                     }
                     break;
@@ -2106,8 +2104,8 @@ namespace QuaviRex.Pages.OtherPages
                         {
                             var row = dt.Rows[0];
                             sLocation = row.GetString(Database.Tasks.Fields.LOCATION, null);
-                            dLongitude = row.GetDouble(Database.Tasks.Fields.LOCATION_LATITUDE);
-                            dLatitude = row.GetDouble(Database.Tasks.Fields.LOCATION_LONGITUDE);
+                            dLongitude = row.GetDouble(Database.Tasks.Fields.LOCATION_LONGITUDE);
+                            dLatitude = row.GetDouble(Database.Tasks.Fields.LOCATION_LATITUDE);
                         }
                     }
                     break;
@@ -2118,8 +2116,8 @@ namespace QuaviRex.Pages.OtherPages
                         {
                             var row = dt.Rows[0];
                             sLocation = row.GetString(Database.Memos.Fields.LOCATION, null);
-                            dLongitude = row.GetDouble(Database.Memos.Fields.LOCATION_LATITUDE);
-                            dLatitude = row.GetDouble(Database.Memos.Fields.LOCATION_LONGITUDE);
+                            dLongitude = row.GetDouble(Database.Memos.Fields.LOCATION_LONGITUDE);
+                            dLatitude = row.GetDouble(Database.Memos.Fields.LOCATION_LATITUDE);
                         }
                     }
                     break;
@@ -2130,8 +2128,8 @@ namespace QuaviRex.Pages.OtherPages
                         {
                             var row = dt.Rows[0];
                             sLocation = row.GetString(Database.Histories.Fields.LOCATION, null);
-                            dLongitude = row.GetDouble(Database.Histories.Fields.LOCATION_LATITUDE);
-                            dLatitude = row.GetDouble(Database.Histories.Fields.LOCATION_LONGITUDE);
+                            dLongitude = row.GetDouble(Database.Histories.Fields.LOCATION_LONGITUDE);
+                            dLatitude = row.GetDouble(Database.Histories.Fields.LOCATION_LATITUDE);
                         }
                     }
                     break;
@@ -2142,8 +2140,8 @@ namespace QuaviRex.Pages.OtherPages
                         {
                             var row = dt.Rows[0];
                             sLocation = row.GetString(Database.Expenses.Fields.LOCATION, null);
-                            dLongitude = row.GetDouble(Database.Expenses.Fields.LOCATION_LATITUDE);
-                            dLatitude = row.GetDouble(Database.Expenses.Fields.LOCATION_LONGITUDE);
+                            dLongitude = row.GetDouble(Database.Expenses.Fields.LOCATION_LONGITUDE);
+                            dLatitude = row.GetDouble(Database.Expenses.Fields.LOCATION_LATITUDE);
                         }
                     }
                     break;
@@ -2154,8 +2152,8 @@ namespace QuaviRex.Pages.OtherPages
                         {
                             var row = dt.Rows[0];
                             sLocation = row.GetString(Database.Deals.Fields.LOCATION, null);
-                            dLongitude = row.GetDouble(Database.Deals.Fields.LOCATION_LATITUDE);
-                            dLatitude = row.GetDouble(Database.Deals.Fields.LOCATION_LONGITUDE);
+                            dLongitude = row.GetDouble(Database.Deals.Fields.LOCATION_LONGITUDE);
+                            dLatitude = row.GetDouble(Database.Deals.Fields.LOCATION_LATITUDE);
                         }
                     }
                     break;
@@ -2163,7 +2161,7 @@ namespace QuaviRex.Pages.OtherPages
 
             if (dLongitude != 0 || dLatitude != 0 || !string.IsNullOrWhiteSpace(sLocation))
             {
-                LocationViewControl.LaunchMapInBrowser(sLocation, dLongitude, dLatitude);
+                LocationViewControl.LaunchMapInBrowser(sLocation, dLatitude, dLongitude);
             }
         }
 
