@@ -654,7 +654,8 @@ namespace QuaviRex
             if (operation == DatabaseOperation.Move && Utility.IsFileLocked(DatabaseFileAndPath))
             {
                 Log.d(TAG, "OpenOrCreateDatabase() failed, db file is locked");
-                App.CurrentApp.InitializeDB(null);
+                if (!App.CurrentApp.InitializeDB(null) && System.IO.File.Exists(System.IO.Path.Combine(AppDataPath, DatabaseEncryptedFile)))
+                    App.CurrentApp.ShowOpenEncryptedDatabasePrompt();
                 ShowLoginPrompt();
                 App.CurrentApp?.LaunchSyncIfSetup();
                 return false;
