@@ -157,12 +157,12 @@ namespace QuaviRex.Pages.SettingPages
             })
             .ContinueWith((T) =>
             {
-                // Reading Result rethrows any exception from GetUnusedCategories, wrapped in an
-                // AggregateException, inside this continuation.
-                List<Dictionary<string, object>> unusedCategories = T.Result;
                 // The box is closed before any prompt is shown, which also ends the modal
                 // ShowDialog below. Prompts therefore appear without the delay box behind them.
                 delayBox.Close();
+                // Reading Result rethrows any exception from GetUnusedCategories, wrapped in an
+                // AggregateException, inside this continuation.
+                List<Dictionary<string, object>> unusedCategories = T.Result;
 
                 if (!bCancel)
                 {
