@@ -418,7 +418,7 @@ namespace QuaviRex.Pages.SettingPages
                         if (parent is DialogWindow)
                             ((parent as DialogWindow).PageDialog as UserFieldsPage).Refresh();
 
-                        DialogPrompt.Show(App.GetString("SwapComplete"), DialogPrompt.PromptType.OK);
+                        DialogPrompt.Show(App.GetString(T.IsFaulted ? "SwapFailed" : "SwapComplete"), DialogPrompt.PromptType.OK);
                     }
 
                     , TaskScheduler.FromCurrentSynchronizationContext());
