@@ -499,12 +499,15 @@ namespace QuaviRex.Pages.SettingPages
             // passes.
             if (!dialogue.FileName.StartsWith(App.BackgroundPicturePath, StringComparison.InvariantCultureIgnoreCase))
             {
-                // Only the file name is kept. A picture from elsewhere with the same name as one
-                // already in the folder maps to that existing file.
+                // The copy keeps the original file name unless that name is already taken in the
+                // folder, in which case a unique suffix is added.
                 String selectedPath = System.IO.Path.Combine(App.BackgroundPicturePath, System.IO.Path.GetFileName(dialogue.FileName));
+                if (File.Exists(selectedPath))
+                {
+                    selectedPath = System.IO.Path.Combine(App.BackgroundPicturePath, System.IO.Path.GetFileNameWithoutExtension(dialogue.FileName) + "_" + DateTime.Now.Ticks + System.IO.Path.GetExtension(dialogue.FileName));
+                }
 
-                // An existing file of the same name is reused, not overwritten, so the copy never
-                // throws for an existing target.
+                // An existing file is never overwritten.
                 if (!File.Exists(selectedPath))
                 {
                     File.Copy(dialogue.FileName, selectedPath);
