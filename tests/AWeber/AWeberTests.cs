@@ -92,6 +92,16 @@ namespace Tests.AWeber
 		}
 
 		[Fact]
+		public void RefreshAccessToken_TokenExpiresAfterExpiresInSeconds()
+		{
+			AWeberHelper.AWeber aweber = SignIn();
+			aweber.RefreshAccessToken();
+
+			DateTime expected = DateTime.UtcNow + _Server.TokenLifetime;
+			Assert.InRange(aweber.ExpiresAtUTC, expected.AddMinutes(-1), expected.AddMinutes(1));
+		}
+
+		[Fact]
 		public void ApiCall_WithTokenExpiredOnServer_RefreshesAndRetries()
 		{
 			AWeberHelper.AWeber aweber = SignIn();
