@@ -144,10 +144,9 @@ namespace QuaviRex
 				}
 				sData = s;
 			}
-			// sDelimiter is a regular-expression pattern, not literal text, so a delimiter such as
-			// "|" or "." splits on regex meaning; plain delimiters work as expected. Empty fields
+			// sDelimiter is taken literally, so "|" or "." split like any other text. Empty fields
 			// between adjacent delimiters are kept.
-			return System.Text.RegularExpressions.Regex.Split(sData, sDelimiter);
+			return System.Text.RegularExpressions.Regex.Split(sData, System.Text.RegularExpressions.Regex.Escape(sDelimiter));
 		}
 
 		// taken from this stackoverflow.com post http://stackoverflow.com/questions/2353211/hsl-to-rgb-color-conversion

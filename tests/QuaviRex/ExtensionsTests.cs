@@ -68,6 +68,14 @@ namespace Tests.QuaviRexTests
 			Assert.Equal(bLink, sText.IsHTTP());
 		}
 
+		// A delimiter such as "." or "|" is split on as it is written.
+		[Fact]
+		public void SplitTakesTheDelimiterLiterally()
+		{
+			Assert.Equal(new[] { "192", "168", "0", "1" }, "192.168.0.1".ToArray("."));
+			Assert.Equal(new List<string> { "Anne", "Bob" }, "Anne|Bob".ToList("|"));
+		}
+
 		[Fact]
 		public void EmptyEntriesAreRemovedBeforeJoining()
 		{

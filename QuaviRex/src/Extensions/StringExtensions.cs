@@ -381,9 +381,9 @@ namespace QuaviRex.Extensions
                 }
             }
 
-            // The delimiter is used as a regular expression pattern, so characters such as "." or
-            // "|" are not taken literally. Empty input gives null, not an empty array.
-            return Regex.Split(sData, sDelimiter);
+            // The delimiter is taken literally, so "." or "|" split like any other text. Empty
+            // input gives null, not an empty array.
+            return Regex.Split(sData, Regex.Escape(sDelimiter));
         }
 
         public static string[] ToArray(this string sData, string sDelimiter)
