@@ -1381,8 +1381,9 @@ namespace QuaviRex.Extensions
             sParameters = sParameters.Trim();
             foreach (char c in sParameters)
             {
-                // Each '=' starts a new value; unquoted values are not closed by a space.
-                if (c == '=')
+                // The first '=' after a name starts its value; unquoted values are not closed by a
+                // space.
+                if (c == '=' && sValue == null)
                 {
                     sValue = "";
                 }
