@@ -394,18 +394,22 @@ public class CSVParser
   /// Escape tabs and line breaks
   /// </summary>
   /// <param name="sValue">String to encode</param>
+  /// <param name="cFieldDelimiter">Field Delimiter</param>
   /// <returns>Escaped string</returns>
-  string Encode(string sValue)
+  string Encode(string sValue, char cFieldDelimiter)
   {
     if (sValue == null)
       return "";
 
     // Tabs and line breaks become two-character escapes such as \t and \n, so a value cannot break
-    // a row or column in tab output. Commas and quotes are not escaped.
+    // a row or column in tab output. A value that still holds the field delimiter is quoted, its
+    // quotes doubled, so it reads back as one field.
     sValue = sValue.Replace("\t", "\\t");
     sValue = sValue.Replace("\r\n", "\n");
     sValue = sValue.Replace("\r", "\n");
     sValue = sValue.Replace("\n", "\\n");
+    if (sValue.IndexOf(cFieldDelimiter) >= 0)
+      sValue = "\"" + sValue.Replace("\"", "\"\"") + "\"";
 
     return sValue;
   }
@@ -451,7 +455,7 @@ public class CSVParser
         if (sb.Length > 0)
           sb.Append(cFieldDelimiter);
 
-        sb.Append(Encode(s));
+        sb.Append(Encode(s, cFieldDelimiter));
       }
 
       iSize = (Headers != null ? Headers.Count : -1);
@@ -475,7 +479,7 @@ public class CSVParser
 
           j++;
 
-          sb.Append(Encode(s));
+          sb.Append(Encode(s, cFieldDelimiter));
         }
 
         // Short rows are padded with empty cells up to the header count, so every output row is at

@@ -52,6 +52,20 @@ namespace Tests.QuaviRexTests
 			Assert.Equal(new[] { "2", "Anne" }, import.GetRow(0));
 		}
 
+		// The default output quotes a value that holds a comma, so the row keeps its width.
+		[Fact]
+		public void DefaultTableKeepsACommaInAValue()
+		{
+			CSVParser export = new CSVParser();
+			export.AddHeader("Name");
+			export.AddHeader("Phone");
+			export.AddRow(new List<string> { "Smith, Anne", "555-1234" });
+
+			CSVParser import = new CSVParser();
+			Assert.True(import.ParseData(export.ToTableString()));
+			Assert.Equal(new[] { "Smith, Anne", "555-1234" }, import.GetRow(1));
+		}
+
 		// Tabs are taken when the first line has no comma; one blank field past the first row's width is
 		// dropped; blank lines give no row.
 		[Theory]

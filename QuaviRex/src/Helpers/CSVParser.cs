@@ -408,7 +408,7 @@ namespace QuaviRex.Helpers
 
         // returns a TAB delimited value version of the record values
         //  with TAB, CR, LF encoded as \t, \n
-        private string Encode(string sValue, bool bQuoteValues = false)
+        private string Encode(string sValue, bool bQuoteValues = false, string sFieldDelimiter = ",")
         {
             if (sValue == null)
             {
@@ -425,6 +425,11 @@ namespace QuaviRex.Helpers
                 sValue = sValue.Replace("\n", "\\n");
             }
             sValue = sValue.Replace("\"", "\"\"");
+            // A value holding the field delimiter is quoted, which ParseData reads back as one field.
+            if (!bQuoteValues && sValue.Contains(sFieldDelimiter))
+            {
+                sValue = "\"" + sValue + "\"";
+            }
             return sValue;
         }
 
@@ -474,7 +479,7 @@ namespace QuaviRex.Helpers
                     {
                         buf.Append("\"");
                     }
-                    buf.Append(Encode(sHeader, bQuoteValues));
+                    buf.Append(Encode(sHeader, bQuoteValues, sFieldDelimiter));
                     if (bQuoteValues)
                     {
                         buf.Append("\"");
@@ -506,7 +511,7 @@ namespace QuaviRex.Helpers
                         {
                             buf.Append("\"");
                         }
-                        buf.Append(Encode(sField, bQuoteValues));
+                        buf.Append(Encode(sField, bQuoteValues, sFieldDelimiter));
                         if (bQuoteValues && !string.IsNullOrWhiteSpace(sField))
                         {
                             buf.Append("\"");
