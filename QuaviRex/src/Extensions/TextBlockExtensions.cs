@@ -425,7 +425,7 @@ namespace QuaviRex.Extensions
                     Int32 nIndex = sEmail.IndexOf(":");
                     String sAddress = sEmail.Substring(nIndex + 1);
 
-                    String sFull = Helpers.Email.EncodeForMailto(sName) + " <" + sAddress + ">";
+                    String sFull = sName + " <" + sAddress + ">";
 
                     Helpers.Email.LaunchEmail(sFull, null, null);
                 }

@@ -249,11 +249,12 @@ namespace QuaviRex.Helpers
         }
 
         /// <summary>
-        /// Only spaces, colons, backslashes, CR, LF, "=" and "&amp;" are escaped; "%" itself is
-        /// not, so existing percent sequences pass through unchanged.
+        /// Only "%", spaces, colons, backslashes, CR, LF, "=", "&amp;" and "#" are escaped; "%"
+        /// goes first, so the escapes added after it are kept.
         /// </summary>
         public static string EncodeForMailto(string sText)
         {
+            sText = sText.Replace("%", "%25");
             sText = sText.Replace(" ", "%20");
             sText = sText.Replace(":", "%3a");
             sText = sText.Replace("\\", "%5c");
@@ -261,6 +262,7 @@ namespace QuaviRex.Helpers
             sText = sText.Replace("\n", "%0a");
             sText = sText.Replace("=", "%3d");
             sText = sText.Replace("&", "%26");
+            sText = sText.Replace("#", "%23");
             return sText;
         }
     }
