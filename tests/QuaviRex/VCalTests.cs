@@ -182,6 +182,15 @@ namespace Tests.QuaviRexTests
 			Assert.Equal("ATTENDEE;CN=\"Smith\\, Anne\",ROLE=CHAIR:mailto:anne@example.com", line.ToVCalString());
 		}
 
+		// In a vCalendar 1.0 quoted-printable value each UTF-8 byte sequence gives one character; a
+		// byte that is not UTF-8 stays one character.
+		[Fact]
+		public void QuotedPrintableUtf8IsDecoded()
+		{
+			Assert.Equal("Café €5", VCalData.TranslateValue("Caf=C3=A9 =E2=82=AC5", "1.0"));
+			Assert.Equal("Café", VCalData.TranslateValue("Caf=E9", "1.0"));
+		}
+
 		// Text with only LF line ends, or whose first line ends in LF while others end in CRLF, reads the same.
 		[Theory]
 		[InlineData("\r\n")]

@@ -3,6 +3,7 @@ namespace QuaviRex.Helpers
 	using System;
 	using System.Collections.Generic;
 	using System.Globalization;
+	using System.Text;
 
 	/*
 		This class parses a VCard format as defined at http://www.imc.org/pdi/vcal-10.txt
@@ -117,11 +118,14 @@ namespace QuaviRex.Helpers
 			char ch;
 			char ch2;
 			char ch3;
+			List<byte> listBytes = new List<byte>();
 
 			iCount = sValue.Length;
 			for (iIndex = 0; iIndex < iCount; iIndex++)
 			{
 				ch = sValue[iIndex];
+				if (ch != '=' && listBytes.Count > 0)
+					sOutput += DecodeBytes(listBytes);
 				if (sVersion != null && sVersion.Equals("1.0", StringComparison.InvariantCultureIgnoreCase) && ch == '=')
 				{
 					if (iIndex + 2 < iCount)
@@ -136,14 +140,13 @@ namespace QuaviRex.Helpers
 							sHex += ch3;
 							try
 							{
-								// Each "=XX" becomes one char from its byte value, so multi-byte
-								// UTF-8 sequences decode to one char per byte.
-								sOutput += (char)int.Parse(sHex, NumberStyles.HexNumber);
+								// The bytes of consecutive "=XX" codes are decoded together.
+								listBytes.Add(byte.Parse(sHex, NumberStyles.HexNumber));
 							}
 							catch (Exception)
 							{
 								Log.d(TAG, "TranslateValue() failed to parse hex (" + sHex + "), treating as part of string");
-								sOutput += sHex;
+								sOutput += DecodeBytes(listBytes) + sHex;
 							}
 						}
 					}
@@ -185,7 +188,24 @@ namespace QuaviRex.Helpers
 					sOutput += ch;
 				}
 			}
-			return sOutput;
+			return sOutput + DecodeBytes(listBytes);
+		}
+
+		// Quoted-printable bytes are read as UTF-8; bytes that are not valid UTF-8 give one char
+		// each, as in ISO-8859-1.
+		private static string DecodeBytes(List<byte> listBytes)
+		{
+			string sText = null;
+			try
+			{
+				sText = new UTF8Encoding(false, true).GetString(listBytes.ToArray());
+			}
+			catch (ArgumentException)
+			{
+				sText = Encoding.GetEncoding("ISO-8859-1").GetString(listBytes.ToArray());
+			}
+			listBytes.Clear();
+			return sText;
 		}
 
 		/// <summary>
