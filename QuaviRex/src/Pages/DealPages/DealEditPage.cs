@@ -644,18 +644,18 @@ namespace QuaviRex.Pages.DealPages
 					double valueInDouble = 0;
 					long valueInLongTimes10 = 0;
 
-					// The value is tried as given, then with commas turned into periods, then with
-					// periods turned into commas, each without group separators. This accepts
-					// either decimal separator whatever the culture. Last, the culture parse with
-					// group separators takes text such as "1,234.50".
-					if (!double.TryParse(stringToParse, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDouble))
+					// The value is tried as given, when each group separator stands before three
+					// digits, then with commas turned into periods, then with periods turned into
+					// commas, these two without group separators. This accepts either decimal
+					// separator whatever the culture, and "12,50" is not read as 1250.
+					bool bGroupsValid = !System.Text.RegularExpressions.Regex.IsMatch(stringToParse, System.Text.RegularExpressions.Regex.Escape(System.Globalization.NumberFormatInfo.CurrentInfo.NumberGroupSeparator) + @"(?!\d{3}(\D|$))");
+					if (!bGroupsValid || !double.TryParse(stringToParse, out valueInDouble))
 					{
 						// Try replacing comma with period and try parse again...
 						if (!double.TryParse(stringToParse.Replace(",", "."), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDouble))
 						{
 							// Try replacing period with comma and try parse again...
-							if (!double.TryParse(stringToParse.Replace(".", ","), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDouble) &&
-								!double.TryParse(stringToParse, out valueInDouble))
+							if (!double.TryParse(stringToParse.Replace(".", ","), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDouble))
 							{
 								Log.d(TAG, "Failed to parse Deal Total: " + stringToParse);
 								parseSucceeded = false;
@@ -674,10 +674,9 @@ namespace QuaviRex.Pages.DealPages
 					else if (parseSucceeded)
 					{
 						decimal valueInDecimal = 0;
-						if (decimal.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDecimal) ||
+						if ((bGroupsValid && decimal.TryParse(value, out valueInDecimal)) ||
 							decimal.TryParse(value.Replace(",", "."), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDecimal) ||
-							decimal.TryParse(value.Replace(".", ","), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDecimal) ||
-							decimal.TryParse(value, out valueInDecimal))
+							decimal.TryParse(value.Replace(".", ","), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out valueInDecimal))
 						{
 							DealTotalNumber = valueInDecimal;
 						}

@@ -323,16 +323,16 @@ namespace QuaviRex.Pages.ExpensePages
                     double dblValue=0.0;
                     long dataValue=0;
 
-                    // The input is parsed with the current culture first, without group
-                    // separators. If that fails, every comma is turned into a period and the parse
-                    // is tried again. If that also fails, every period is turned into a comma. So
-                    // "12,50" still parses where the culture expects a period. Last, the culture
-                    // parse with group separators takes text such as "1,234.50". Input that fails
-                    // all four leaves the stored amount unchanged.
-                    if(double.TryParse(dblString,NumberStyles.Float,CultureInfo.CurrentCulture,out dblValue)) {
+                    // The input is parsed with the current culture first, but only when each group
+                    // separator stands before three digits, so "12,50" is not read as 1250. If that
+                    // fails, every comma is turned into a period and the parse is tried again. If
+                    // that also fails, every period is turned into a comma. These two parses take
+                    // no group separators, so "12,50" still parses where the culture expects a
+                    // period. Input that fails all three leaves the stored amount unchanged.
+                    bool bGroupsValid=!System.Text.RegularExpressions.Regex.IsMatch(dblString,System.Text.RegularExpressions.Regex.Escape(NumberFormatInfo.CurrentInfo.NumberGroupSeparator)+@"(?!\d{3}(\D|$))");
+                    if(bGroupsValid && double.TryParse(dblString,out dblValue)) {
                     } else if(double.TryParse(dblString.Replace(",","."),NumberStyles.Float,CultureInfo.CurrentCulture,out dblValue)) {
                     } else if(double.TryParse(dblString.Replace(".",","),NumberStyles.Float,CultureInfo.CurrentCulture,out dblValue)) {
-                    } else if(double.TryParse(dblString,out dblValue)) {
                     } else {
                         Log.d(TAG,"Failed to parse Expense Amount: "+dblString);
                         parsed=false;
