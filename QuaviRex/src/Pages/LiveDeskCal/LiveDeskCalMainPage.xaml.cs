@@ -435,8 +435,8 @@ namespace QuaviRex.Pages.LiveDeskCal
 
                     if (e.Message == App.DJOWMessage.SyncStart)
                     {
-                        // A SyncStart message resets the text and percent only when no sync was marked
-                        // as running before. This keeps progress that is already in flight.
+                        // A SyncStart message resets the text and percent only when no sync was
+                        // marked as running before. This keeps progress that is already in flight.
                         if (!bOldValue)
                         {
                             SyncProgressOption.SyncProgressText = App.GetString("Synchronizing");
