@@ -321,6 +321,8 @@ namespace QuaviRex.Pages.SettingPages
                         if (page != null)
                             page.SaveLabels();
                     }
+                    // Labels are read again after the save, so an edited label moves with its data.
+                    ObservableCollection<string> listLabels = UserLabelList;
 
                     DialogDelayBox dlgDelay = new DialogDelayBox(App.GetString("CreatingBackup"), parent);
                     // The backup, the contact rewrite and the label swap run off the UI thread so
@@ -399,14 +401,14 @@ namespace QuaviRex.Pages.SettingPages
                         Dictionary<string, object> nvPairs = null;
 
                         nvPairs = new Dictionary<string, object>();
-                        nvPairs[PARAMETER_NAME] = listCustomFields[iUserFieldFirst - 1];
+                        nvPairs[PARAMETER_NAME] = listLabels[iUserFieldFirst - 1];
                         // The userfields record at the second index takes the first field's label,
                         // and the record at the first index takes the second's, so labels follow
                         // the data they describe.
                         App.DB.Userfields.UpdateRecords("userindex=?", new string[] { iUserFieldSecond.ToString() }, nvPairs);
 
                         nvPairs = new Dictionary<string, object>();
-                        nvPairs[PARAMETER_NAME] = listCustomFields[iUserFieldSecond - 1];
+                        nvPairs[PARAMETER_NAME] = listLabels[iUserFieldSecond - 1];
                         App.DB.Userfields.UpdateRecords("userindex=?", new string[] { iUserFieldFirst.ToString() }, nvPairs);
 
 
@@ -621,8 +623,12 @@ namespace QuaviRex.Pages.SettingPages
                 if (selectedFieldType == FieldType.Dropdown)
                 {
                     // Choosing Dropdown and pressing OK without opening Settings still seeds
-                    // default values when none exist.
+                    // default values when none exist; the seeded values are taken into the pending
+                    // entry unless Settings gave values, so the save does not blank them.
                     InitializeDropdownOptions(lRecordID, fieldType, sDroplistValues, false);
+                    using (DataTable dt = App.DB.Userfields.GetRecord(lRecordID))
+                        if (dt != null && dt.Rows.Count > 0 && string.IsNullOrEmpty(CustomFieldInfoList[iIndex].DroplistValues))
+                            CustomFieldInfoList[iIndex].DroplistValues = dt.Rows[0]["fieldvalues"] as string;
                 }
 
                 // Only a real type change is recorded here; drop-list edits are recorded by
@@ -666,6 +672,8 @@ namespace QuaviRex.Pages.SettingPages
                 {
                     // Initialize with default droplist values
                     App.DB.Userfields.AddDefaultFieldValues(lRecordID);
+                    // This page's own write does not reload the labels over unsaved edits.
+                    SkipNextRefresh();
                     bSuccess = true;
                 }
                 else
