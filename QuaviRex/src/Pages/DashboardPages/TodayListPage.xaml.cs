@@ -37,7 +37,8 @@ namespace QuaviRex.Pages.DashboardPages
         /// </summary>
         private Database.BaseTable.RecordType AddRecordType = BaseTable.RecordType.Contact;
         /// <summary>
-        /// Set by ShowViewDialog and read once by OnEditRecord, which then resets it to Unknown.
+        /// Set by ShowViewDialog and read once by OnEditRecord, which then resets it to Unknown;
+        /// a modal view dialog also resets it when it closes.
         /// Unknown means the type must be looked up from the row.
         /// </summary>
         private Database.BaseTable.RecordType ViewRecordType = BaseTable.RecordType.Unknown;
@@ -1669,6 +1670,13 @@ namespace QuaviRex.Pages.DashboardPages
             }
 
             base.ShowViewDialog(uri, lID, lID2, sTitle);
+
+            // A modal view dialog has closed by now, edited or not, so a later edit from the list
+            // looks up its row again.
+            if (!IsFloating)
+            {
+                ViewRecordType = BaseTable.RecordType.Unknown;
+            }
         }
 
         /// <summary>
@@ -3240,11 +3248,11 @@ namespace QuaviRex.Pages.DashboardPages
 
                         bBeginTransaction = true;
                     }
-                    App.DB.Tasks.MoveTask(GetRecordID(lRecordID), dtTaskEnd, sRRULE);
+                    App.DB.Tasks.MoveTask(GetRecordID(lRecordID, BaseTable.RecordType.Task), dtTaskEnd, sRRULE);
                 }
                 else
                 {
-                    MoveTask(GetRecordID(lRecordID), startDateOption);
+                    MoveTask(GetRecordID(lRecordID, BaseTable.RecordType.Task), startDateOption);
                 }
             }
 
@@ -3355,7 +3363,7 @@ namespace QuaviRex.Pages.DashboardPages
                             bBeginTransaction = true;
                         }
 
-                        Int64 lTaskID = GetRecordID(lRecordID);
+                        Int64 lTaskID = GetRecordID(lRecordID, BaseTable.RecordType.Task);
 
                         App.DB.Tasks.MoveTask(lTaskID, dtTaskStart, sRRULE);
                         OnRecordChanged(BaseTable.RecordType.Task, lTaskID);
@@ -3379,8 +3387,8 @@ namespace QuaviRex.Pages.DashboardPages
         }
 
         /// <summary>
-        /// Sets the project of the selected records. With one record its current project pre-fills
-        /// the dialog. Cancelling leaves everything unchanged.
+        /// Sets the project of the selected tasks; other rows are skipped. With one task its current
+        /// project pre-fills the dialog. Cancelling leaves everything unchanged.
         /// </summary>
         private void OnChangeProject()
         {
@@ -3395,11 +3403,11 @@ namespace QuaviRex.Pages.DashboardPages
             List<Int64> listRecordIds = new List<Int64>();
             if (SelectedRecordIDs != null && SelectedRecordIDs.Count > 0)
             {
-                listRecordIds.AddRange(GetRecordIds(SelectedRecordIDs, BaseTable.RecordType.Unknown));
+                listRecordIds.AddRange(GetRecordIds(SelectedRecordIDs, BaseTable.RecordType.Task));
             }
             else if (SelectedRecordID != 0)
             {
-                listRecordIds.Add(GetRecordID(SelectedRecordID, BaseTable.RecordType.Unknown));
+                listRecordIds.Add(GetRecordID(SelectedRecordID, BaseTable.RecordType.Task));
             }
 
             String sProjectName = null;
