@@ -580,7 +580,7 @@ namespace QuaviRex
         private static DateTime GetLatestModifiedPCContacts()
         {
             DateTime dtLast = DateTime.MinValue;
-            using (System.Data.DataTable dt = DB.Events.GetRecords(new string[] { "modifiedPC" }, null, null, "modifiedPC DESC", null, 1, 0))
+            using (System.Data.DataTable dt = DB.Contacts.GetRecords(new string[] { "modifiedPC" }, null, null, "modifiedPC DESC", null, 1, 0))
             {
                 if (dt != null && dt.Rows.Count > 0)
                     dtLast = BaseTable.ToDateTime((long)dt.Rows[0]["modifiedPC"]);

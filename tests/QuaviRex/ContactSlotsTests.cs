@@ -11,7 +11,7 @@ namespace Tests.QuaviRexTests
 {
 	/// <summary>
 	/// The edit pages' save step (Contacts.UpdateConvertedFields with the loaded record) on a stored contact
-	/// with a work and a home phone and a work address.
+	/// with a work and a home phone and a work address, and the column positions of its custom slots.
 	/// </summary>
 	public class ContactSlotsTests
 	{
@@ -44,6 +44,14 @@ namespace Tests.QuaviRexTests
 			Assert.Equal("", values[F.GetPhoneValue(2)]);
 			Assert.Equal((long)Contacts.AddressLabel.None, values[F.GetAddressLabel(1)]);
 			Assert.Equal("", values[F.GetAddressStreet(1)]);
+		}
+
+		// Custom slots 10 to 20 sit after userID in ALL_FIELDS, not after slot 9.
+		[Fact]
+		public void CustomSlotTenColumnsAreItsOwn()
+		{
+			Assert.Equal(F.GetCustomValue(10), F.ALL_FIELDS[F.GetCustomValueCol(10)]);
+			Assert.Equal(F.GetCustomName(10), F.ALL_FIELDS[F.GetCustomNameCol(10)]);
 		}
 	}
 }

@@ -1022,11 +1022,11 @@ namespace QuaviRex.Database
             public static int GetCustomValueCol(int i)
             {
                 // Slot 1 gives 117, matching COL_CUSTOMVALUE1.
-                return 117 + (i - 1);
+                return i < 10 ? 117 + (i - 1) : 184 + (i - 10);
             }
             public static int GetCustomNameCol(int i)
             {
-                return 108 + (i - 1);
+                return i < 10 ? 108 + (i - 1) : 173 + (i - 10);
             }
             public static string GetCustomValue(int i)
             {

@@ -548,7 +548,7 @@ namespace QuaviRex.Database
 				}
 
 				//add a new internal event for the instance on the new date
-				CreateInternalEvent(lEventID, DateTime.MinValue, dtEndTime.AddDays(1));
+				CreateInternalEvent(lEventID, DateTime.MinValue, dtEndTime != DateTime.MinValue ? dtEndTime.AddDays(1) : DateTime.MinValue);
 			}
 			else
 			{
