@@ -796,8 +796,8 @@ namespace QuaviRex.Pages.CategoryPages
 				};
 	
 				dialog.CustomButtonRightText = App.GetString("Clear");
-				// Clear empties the current list's selection and closes the dialog. Result is not
-				// set here, so the Closed handler treats it like a cancel.
+				// Clear empties the current list's selection and closes the dialog. Result stays
+				// true, so the Closed handler sends the empty selection, which clears the filter.
 				dialog.CustomRightClicked += delegate (object sender, RoutedEventArgs e)
 				{
 					Log.d(TAG, "ShowCategoryPicker.CustomRightClicked()");
@@ -808,6 +808,7 @@ namespace QuaviRex.Pages.CategoryPages
 						if (baseListPage != null) // should never happen
 						{
 							baseListPage.ClearSelection();
+							baseListPage.SelectedRecordIDs.Clear();
 						}
 					};
 

@@ -1260,7 +1260,7 @@ namespace QuaviRex.Pages.EventPages
 				}
 
 				DateTime dtEnd = Parameters.Contains(PARAMETER_ENDTIME)
-					? BaseTable.ToDateTime(Parameters.GetLong(PARAMETER_ENDTIME, 0))
+					? BaseTable.ToDateTime(Parameters.GetLong(PARAMETER_ENDTIME, 0)).ToLocalTime()
 					: DateTime.MinValue;
 
 				// Use default duration
