@@ -107,10 +107,9 @@ public class CSVParser
           // literal character.
           if ((cValue == '\0' || cValue == cFieldDelimiter) || bString)
           {
-            // A doubled quote in one of those positions gives one literal quote, so "a""b" parses
-            // as a"b. At field start, "" gives a single quote character rather than an empty
-            // field.
-            if (j + 1 < iLength && sLine[j + 1] == '"')
+            // A doubled quote inside quotes gives one literal quote, so "a""b" parses as a"b. At
+            // field start a quote opens the field first, so """a" parses as "a and "" is empty.
+            if (bString && j + 1 < iLength && sLine[j + 1] == '"')
             {
               sCell += "\"";
               j++;
@@ -402,13 +401,13 @@ public class CSVParser
       return "";
 
     // Tabs and line breaks become two-character escapes such as \t and \n, so a value cannot break
-    // a row or column in tab output. A value that still holds the field delimiter is quoted, its
-    // quotes doubled, so it reads back as one field.
+    // a row or column in tab output. A value that still holds the field delimiter, or starts with
+    // a quote, is quoted, its quotes doubled, so it reads back as one field.
     sValue = sValue.Replace("\t", "\\t");
     sValue = sValue.Replace("\r\n", "\n");
     sValue = sValue.Replace("\r", "\n");
     sValue = sValue.Replace("\n", "\\n");
-    if (sValue.IndexOf(cFieldDelimiter) >= 0)
+    if (sValue.IndexOf(cFieldDelimiter) >= 0 || sValue.StartsWith("\""))
       sValue = "\"" + sValue.Replace("\"", "\"\"") + "\"";
 
     return sValue;

@@ -61,6 +61,21 @@ namespace Tests.DraneBexTests
 			Assert.Equal("anne@example.com", mail.GetType().GetField("ContactEmail").GetValue(mail));
 		}
 
+		// The default comma output quotes a value that starts with a quote, so it reads back whole
+		// and the row keeps its width.
+		[Fact]
+		public void DefaultTableKeepsAValueStartingWithAQuote()
+		{
+			CSVParser csv = new CSVParser();
+			Assert.True(csv.ParseData("Subject,From\r\nHi,Anne\r\n", null, ','));
+			csv.MakeFirstRowHeaders();
+			csv.GetRow(0)[0] = "\"Budget\" Q1, draft";
+
+			CSVParser read = new CSVParser();
+			Assert.True(read.ParseData(csv.ToTableString(), null, ','));
+			Assert.Equal(new List<string> { "\"Budget\" Q1, draft", "Anne" }, read.GetRow(1));
+		}
+
 		// Rows of another width than the first fail the parse; the rows read stay.
 		[Fact]
 		public void RowOfAnotherWidthFails()

@@ -52,6 +52,20 @@ namespace Tests.QuaviRexTests
 			Assert.Equal(new[] { "2", "Anne" }, import.GetRow(0));
 		}
 
+		// A value that starts with a quote is exported as "" inside the quotes and imports unchanged.
+		[Fact]
+		public void ValueStartingWithAQuoteImportsUnchanged()
+		{
+			CSVParser export = new CSVParser();
+			export.AddHeader("Note");
+			export.AddHeader("Phone");
+			export.AddRow(new List<string> { "\"VIP\" client, call first", "555-1234" });
+
+			CSVParser import = new CSVParser();
+			Assert.True(import.ParseData(export.ToTableString(",", "\r\n", true)));
+			Assert.Equal(new[] { "\"VIP\" client, call first", "555-1234" }, import.GetRow(1));
+		}
+
 		// The default output quotes a value that holds a comma, so the row keeps its width.
 		[Fact]
 		public void DefaultTableKeepsACommaInAValue()

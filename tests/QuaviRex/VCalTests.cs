@@ -191,6 +191,17 @@ namespace Tests.QuaviRexTests
 			Assert.Equal("Café", VCalData.TranslateValue("Caf=E9", "1.0"));
 		}
 
+		// A value that ends with '=' but is not quoted-printable, such as base64 padding, leaves the
+		// next line its own.
+		[Fact]
+		public void ValueEndingWithEqualsKeepsTheNextLine()
+		{
+			var ev = Import(Calendar("BEGIN:VEVENT", "DTSTART:20240311T140000Z",
+				"ATTACH;ENCODING=BASE64;VALUE=BINARY:QUJDRA==", "SUMMARY:Budget review", "END:VEVENT"))[0];
+
+			Assert.Equal("Budget review", ev["subject"]);
+		}
+
 		// Text with only LF line ends, or whose first line ends in LF while others end in CRLF, reads the same.
 		[Theory]
 		[InlineData("\r\n")]

@@ -2247,9 +2247,9 @@ namespace QuaviRex.Extensions
         /// </summary>
         static TextPointer GetTextPointerInBlock(Block block, string sText, int iTargetIndex, int iCurrentIndex, out int iNewIndex)
         {
-            // Blocks other than paragraphs and lists, such as tables, return 0 here, which resets
-            // the running offset for the blocks after them.
-            iNewIndex = 0;
+            // Blocks other than paragraphs and lists, such as tables, add no text to GetTextNoHTML,
+            // so the running offset passes them unchanged.
+            iNewIndex = iCurrentIndex;
 
             TextPointer textPointer = null;
 

@@ -93,10 +93,10 @@ namespace QuaviRex.Helpers
                         {
 
 
-                            // A doubled quote adds one literal quote; this is checked first, so ""
-                            // at the start of a field gives a quote character rather than an empty
-                            // field.
-                            if (i + 1 < iEnd && sData[i + 1] == '\"')
+                            // A doubled quote inside quotes adds one literal quote; at the start of
+                            // a field a quote opens the field first, so """a" gives "a and "" is
+                            // an empty field.
+                            if (bInQuotes && i + 1 < iEnd && sData[i + 1] == '\"')
                             {
                                 // this is a escaped quote
                                 sBuf += '\"';
@@ -425,8 +425,9 @@ namespace QuaviRex.Helpers
                 sValue = sValue.Replace("\n", "\\n");
             }
             sValue = sValue.Replace("\"", "\"\"");
-            // A value holding the field delimiter is quoted, which ParseData reads back as one field.
-            if (!bQuoteValues && sValue.Contains(sFieldDelimiter))
+            // A value holding the field delimiter, or starting with a quote, is quoted, which
+            // ParseData reads back as one field.
+            if (!bQuoteValues && (sValue.Contains(sFieldDelimiter) || sValue.StartsWith("\"")))
             {
                 sValue = "\"" + sValue + "\"";
             }

@@ -76,10 +76,12 @@ namespace QuaviRex.Helpers
 				if (iIndex + 1 < iCount)
 					sNextLine = arrayLines[iIndex + 1];
 
-				// collate with next line if necessary
-				while (sNextLine != null && (sNextLine.StartsWith(" ") || sNextLine.StartsWith("\t") || sLine.EndsWith("=")))
+				// collate with next line if necessary; a trailing '=' is a soft line break only in a
+				// quoted-printable value
+				bool bQuotedPrintable = sLine.IndexOf(':') > 0 && sLine.Substring(0, sLine.IndexOf(':')).IndexOf("QUOTED-PRINTABLE", StringComparison.InvariantCultureIgnoreCase) >= 0;
+				while (sNextLine != null && (sNextLine.StartsWith(" ") || sNextLine.StartsWith("\t") || (bQuotedPrintable && sLine.EndsWith("="))))
 				{
-					if (sLine.EndsWith("="))
+					if (bQuotedPrintable && sLine.EndsWith("="))
 						sLine = sLine.Substring(0, sLine.Length - 1) + sNextLine;
 					else
 						sLine += sNextLine.Substring(1);
