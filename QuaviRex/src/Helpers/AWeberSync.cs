@@ -370,6 +370,7 @@ namespace QuaviRex.Helpers
 			int                              nIndex    = 0;
 			AWeber                           aweber    = null;
 			int                              nTotal    = 0;
+			int                              nTransCount= 0;
 
 			try
 			{
@@ -402,7 +403,6 @@ namespace QuaviRex.Helpers
 					Dictionary<string, long>   emails     = new Dictionary<string, long>();
 					Dictionary<long, string>   names      = new Dictionary<long, string>();
 					List<string>               fields     = new List<string>();
-					int                        nTransCount= 0;
 
 					fields.Add("autoid"     );
 					fields.Add("fullName"   );
@@ -591,6 +591,12 @@ namespace QuaviRex.Helpers
 			catch (Exception ex)
 			{
 				Log.e(TAG, "DownloadListIntoCategory()", ex);
+				// Rolls back the open batch and reports no change, so the caller keeps its last sync time.
+				if (nTransCount > 0)
+				{
+					App.DB.CancelTransaction();
+				}
+				bChanges = false;
 			}
 
 			if (progress != null)

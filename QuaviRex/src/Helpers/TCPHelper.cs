@@ -227,7 +227,7 @@ namespace QuaviRex.Helpers
 			TCPData tcpData=(TCPData) ar.AsyncState;
 			Socket handler=tcpData.Handler;
 
-			// Zero bytes means the peer closed, so nothing more is read or processed.
+			// Zero bytes means the peer closed, so the pending start of a line is processed last.
 			int iLen=handler.EndReceive(ar);
 
 			if (iLen > 0)
@@ -266,6 +266,10 @@ namespace QuaviRex.Helpers
 				// When the data ends in '\n' this last piece is the empty string after it, so it
 				// fires nothing.
 				ProcessChatRead(aMessage[iLast]);
+			}
+			else
+			{
+				ProcessChatRead(tcpData.Data.ToString());
 			}
 
 			handler.Close();
