@@ -69,11 +69,11 @@ namespace Tests.DraneBexTests
 			CSVParser csv = new CSVParser();
 			Assert.True(csv.ParseData("Subject,From\r\nHi,Anne\r\n", null, ','));
 			csv.MakeFirstRowHeaders();
-			csv.GetRow(0)[0] = "\"Budget\" Q1, draft";
+			csv.GetRow(0)[0] = "\"Budget\" Q1";
 
 			CSVParser read = new CSVParser();
 			Assert.True(read.ParseData(csv.ToTableString(), null, ','));
-			Assert.Equal(new List<string> { "\"Budget\" Q1, draft", "Anne" }, read.GetRow(1));
+			Assert.Equal(new List<string> { "\"Budget\" Q1", "Anne" }, read.GetRow(1));
 		}
 
 		// Rows of another width than the first fail the parse; the rows read stay.

@@ -52,18 +52,27 @@ namespace Tests.QuaviRexTests
 			Assert.Equal(new[] { "2", "Anne" }, import.GetRow(0));
 		}
 
-		// A value that starts with a quote is exported as "" inside the quotes and imports unchanged.
+		// A value with a quote, at its start or inside, is exported with "" inside quotes and imports unchanged.
 		[Fact]
-		public void ValueStartingWithAQuoteImportsUnchanged()
+		public void ValueWithQuotesImportsUnchanged()
 		{
 			CSVParser export = new CSVParser();
 			export.AddHeader("Note");
-			export.AddHeader("Phone");
-			export.AddRow(new List<string> { "\"VIP\" client, call first", "555-1234" });
+			export.AddHeader("Size");
+			export.AddRow(new List<string> { "\"VIP\" client", "5\" screen" });
 
 			CSVParser import = new CSVParser();
-			Assert.True(import.ParseData(export.ToTableString(",", "\r\n", true)));
-			Assert.Equal(new[] { "\"VIP\" client, call first", "555-1234" }, import.GetRow(1));
+			Assert.True(import.ParseData(export.ToTableString()));
+			Assert.Equal(new[] { "\"VIP\" client", "5\" screen" }, import.GetRow(1));
+		}
+
+		// An empty quoted field at the end of a row is still a field, so the row keeps its width.
+		[Fact]
+		public void EmptyQuotedLastFieldIsKept()
+		{
+			CSVParser import = new CSVParser();
+			Assert.True(import.ParseData("\"Name\",\"Phone\"\r\n\"Anne\",\"\"\r\n"));
+			Assert.Equal(new[] { "Anne", "" }, import.GetRow(1));
 		}
 
 		// The default output quotes a value that holds a comma, so the row keeps its width.

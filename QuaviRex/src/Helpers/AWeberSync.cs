@@ -570,8 +570,8 @@ namespace QuaviRex.Helpers
 							// UploadContacts.
 							if (nTransCount >= 50)
 							{
-								nTransCount = 0;
 								App.DB.CommitTransaction();
+								nTransCount = 0;
 							}
 						}
 					}

@@ -112,7 +112,8 @@ namespace QuaviRex.Helpers
                             {
                                 bInQuotes = false;
                             }
-                            bJustAddedComma = false;
+                            // A quote adds no text, so a field begun by a delimiter stays pending
+                            // even when it is an empty quoted field, as in x,"".
                             continue;
                         }
                     }
@@ -425,9 +426,9 @@ namespace QuaviRex.Helpers
                 sValue = sValue.Replace("\n", "\\n");
             }
             sValue = sValue.Replace("\"", "\"\"");
-            // A value holding the field delimiter, or starting with a quote, is quoted, which
-            // ParseData reads back as one field.
-            if (!bQuoteValues && (sValue.Contains(sFieldDelimiter) || sValue.StartsWith("\"")))
+            // A value holding the field delimiter or a quote is quoted, which ParseData reads back
+            // as one field.
+            if (!bQuoteValues && (sValue.Contains(sFieldDelimiter) || sValue.Contains("\"")))
             {
                 sValue = "\"" + sValue + "\"";
             }
